@@ -1,0 +1,77 @@
+using System;
+using Microsoft.Win32;
+
+namespace ActivationClient
+{
+	public static class LicenseText
+	{
+		/// <summary>
+		/// Cached after the first read, so later changes to the user name are not reflected.
+		/// </summary>
+		public static string LicenseInfo
+		{
+			get
+			{
+				if (license == null)
+					license = DrmSettingsStore.Instance.GetLicenseUserName();
+
+				return license;
+			}
+		}
+
+		/// <summary>
+		/// Appends the user name parts only when the name is non-empty, then fills them into a
+		/// format string as arguments 0 and 1.
+		/// </summary>
+		public static string GetLicenseSummary()
+		{
+			string userName = DrmSettingsStore.Instance.GetLicenseUserName();
+			string license = StringResources.DecodeString(3906);
+			string license2 = string.Empty;
+            if (userName != string.Empty)
+            {
+                license = license + StringResources.DecodeString(3927) + userName;
+                license2 = StringResources.DecodeString(3930) + userName;
+            }
+
+            return String.Format(StringResources.DecodeString(3957), license, license2);
+		}
+
+		public static string GetLicenseDetails()
+		{
+			string userName = DrmSettingsStore.Instance.GetLicenseUserName();
+			string license = StringResources.DecodeString(3906);
+			string license2 = string.Empty;
+            if (userName != string.Empty)
+            {
+                license = license + StringResources.DecodeString(3927) + userName;
+                license2 = StringResources.DecodeString(3930) + userName;
+            }
+
+            return String.Format(StringResources.DecodeString(4175), license, license2);
+		}
+
+		/// <summary>
+		/// Reads the user name only when the store is initialized, otherwise it stays empty; the
+		/// status is format argument 2.
+		/// </summary>
+		public static string FormatLicenseStatus(string status)
+		{
+			string userName = string.Empty;
+			if (DrmSettingsStore.Instance.IsInitialized())
+				userName = DrmSettingsStore.Instance.GetLicenseUserName();
+
+			string license = StringResources.DecodeString(3906);
+			string license2 = string.Empty;
+			if (userName != string.Empty)
+			{
+				license = license + StringResources.DecodeString(3927) + userName;
+				license2 = StringResources.DecodeString(3930) + userName;
+			}
+
+			return String.Format(StringResources.DecodeString(4391), license, license2, status);
+		}
+
+		private static string license;
+	}
+}

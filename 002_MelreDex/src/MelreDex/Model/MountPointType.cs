@@ -1,0 +1,19 @@
+using System.Xml.Serialization;
+
+namespace MelreDex.Model
+{
+	/// <summary>
+	/// Kept in step with XmlMountPointType; the numbers start at 1, so default(MountPointType) is 0
+	/// and has no name.
+	/// </summary>
+	public enum MountPointType
+	{
+		USB = 1,
+		Media = 2,
+		Root = 3,
+		Application = 4,
+		Tracks = 5,
+		Books = 6,
+		Photos = 7,
+	}
+}

@@ -1,0 +1,1176 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace App.FileSystem
+{
+    /// <summary>
+    /// Base for a drive whose every request type runs through the same chain. Each
+    /// FileOperationFactory builds one frame per request, in list order. A frame may rewrite the
+    /// request or stop the chain. The core Visit method runs only if no frame stopped it. Then
+    /// every frame that was created is unwound, last created first. Subclasses supply the core work
+    /// through the abstract Visit methods and cannot change the chain order, because every Handle
+    /// override is sealed.
+    /// </summary>
+    public abstract class CompositeVisitor : DokanFileSystemBase
+    {
+        /// <summary>
+        /// Core work for HandleCreateFile. It receives the request as the last frame left it, not
+        /// the original, unless the chain is empty. It is never called when a frame stopped the
+        /// chain.
+        /// </summary>
+        protected abstract QuadFlagCheck VisitLiteral2(OpenRequest request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract ExistsCheck VisitIdentifier2(CleanupArgs request);
+        /// <summary>
+        /// Core work for HandleCreateDirectory. It gets the request returned by the last frame, or
+        /// the caller's request when there are no implementations.
+        /// </summary>
+        protected abstract LockedCheck VisitCall2(ReadRequest request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract BasicCheck VisitBinary2(WriteRequest request);
+        /// <summary>
+        /// Core work for HandleCloseFile. It runs only when every frame's ShouldContinue returned
+        /// true.
+        /// </summary>
+        protected abstract DeniedCheck VisitUnary2(FlushRequest request);
+        /// <summary>
+        /// Core work for HandleReadFile. Its return value is handed to every frame's Unwind before
+        /// HandleReadFile returns it.
+        /// </summary>
+        protected abstract FlagPairCheck VisitMember(ReadResult request);
+        /// <summary>
+        /// Core work for HandleWriteFile. It receives the request produced by the last frame's
+        /// Request property.
+        /// </summary>
+        protected abstract ActiveFlagPairCheck VisitIndex2(WriteResult request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract SecondFlagCheck VisitLambda2(LockRequest request);
+        /// <summary>
+        /// Core work for HandleGetFileInformation. It is skipped when any frame stops the chain.
+        /// </summary>
+        protected abstract NegatedPairCheck VisitConditional(FileInfoArgs request);
+        /// <summary>
+        /// Core work for HandleFindFiles. It is skipped when any frame stops the chain.
+        /// </summary>
+        protected abstract SecondFlagStrictCheck VisitCast(FindFilesRequest request);
+        /// <summary>
+        /// Core work for HandleSetFileAttributes. It is skipped when any frame stops the chain.
+        /// </summary>
+        protected abstract SpareCheck VisitNewObject2(AttributesArgs request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract IdleCheck VisitAssignment(FileTimesArgs request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract WriteFlagCheck VisitBlock2(CreateDirectoryRequest request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract ReadFlagCheck VisitReturn2(DeleteDirectoryRequest request);
+        /// <summary>
+        /// Core work for HandleMoveFile. It receives the request as rewritten by the chain.
+        /// </summary>
+        protected abstract OrderedFlagCheck VisitIfStatement2(RenameArgs request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract SharedFlagPairCheck VisitWhileLoop2(ResizeArgs request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract NoOpCheck VisitForLoop(SetLengthArgs request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract TraceCheck VisitTryStatement2(RangeArgs request);
+        /// <summary>
+        /// Core work for HandleUnlockFile. It receives the request as rewritten by the chain.
+        /// </summary>
+        protected abstract ProbeCheck VisitSwitchStatement(LockArgs request);
+        /// <summary>
+        /// The core decorator function
+        /// </summary>
+        protected abstract FallbackCheck VisitThrowStatement(DriveSpaceInfo request);
+        /// <summary>
+        /// Core work for HandleUnmount. It receives the request as rewritten by the chain.
+        /// </summary>
+        protected abstract PassCheck VisitVariableDeclaration(FlushResult request);
+        /// <summary>
+        /// Core work for HandleMounting. It receives the request as rewritten by the chain.
+        /// </summary>
+        protected abstract ReadOnlyCheck VisitBreak2(CloseResult request);
+
+        /// <summary>
+        /// List of function implementations used to build chain of resposibility
+        /// </summary>
+        private List<FileOperationFactory> implementations =
+            new List<FileOperationFactory>();
+
+        /// <summary>
+        /// Creates a chain from an IEnumerable
+        /// </summary>
+        public CompositeVisitor(IEnumerable<FileOperationFactory> implementations)
+        {
+            // A null sequence leaves the chain empty. Every Handle method then calls its Visit
+            // method directly with the caller's request and unwinds nothing. The list order fixes
+            // the order of the steps for every request type, and unwinding uses the reverse of
+            // that order.
+            if (implementations != null)
+                this.implementations.AddRange(implementations);
+        }
+
+        /// <summary>
+        /// Creates a chain from a single implementation
+        /// </summary>
+        public CompositeVisitor(FileOperationFactory implementation)
+        {
+            // The one implementation is added as given, so it becomes a chain of exactly one step.
+            this.implementations.Add(implementation);
+        }
+
+
+        protected sealed override QuadFlagCheck
+            HandleCreateFile(OpenRequest request)
+        {
+            // Starts as the caller's request and is replaced only by frames that let the chain go
+            // on. The core method therefore sees the output of the last frame.
+            OpenRequest current = request;
+            // Stays null only until the chain stops or the core method runs. Every path assigns it
+            // before the unwind loop starts.
+            QuadFlagCheck result = null;
+            // Also serves as the loop guard. Once a frame says stop, no later implementation is
+            // asked to create a frame.
+            bool proceed = true;
+            // LIFO storage gives the reverse order for unwinding. The first frame created is the
+            // last one unwound, so each step undoes its work after every step that ran inside it.
+            var stack = new Stack<LiteralFrame>();
+            // Each implementation receives the request as left by the one before it, not the
+            // original request.
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateOpen(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    // When the chain stops, the core method does not run. This new object with
+                    // IsEnabled set to true becomes the result that every created frame sees in
+                    // Unwind and that the caller receives.
+                    var shortResult = new QuadFlagCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitLiteral2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                // This includes the frame that stopped the chain, because it was pushed before
+                // proceed was checked.
+                LiteralFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern as HandleCreateFile, built from CreateClose frames and ending in
+        /// VisitIdentifier2.
+        /// </summary>
+        protected sealed override ExistsCheck
+            HandleOpenDirectory(CleanupArgs request)
+        {
+            CleanupArgs current = request;
+            ExistsCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<CloseOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateClose(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    // The chain stopped, so VisitIdentifier2 will not run. This enabled
+                    // ExistsCheck is what the frames and the caller receive.
+                    var shortResult = new ExistsCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitIdentifier2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                // The frames unwind in reverse creation order, including the frame that stopped
+                // the chain.
+                CloseOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateRead frames and ending in VisitCall2.
+        /// </summary>
+        protected sealed override LockedCheck
+            HandleCreateDirectory(ReadRequest request)
+        {
+            ReadRequest current = request;
+            LockedCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<CallFrame>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateRead(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new LockedCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitCall2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                CallFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateWrite frames and ending in VisitBinary2.
+        /// </summary>
+        protected sealed override BasicCheck
+            HandleCleanup(WriteRequest request)
+        {
+            WriteRequest current = request;
+            BasicCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<BinaryFrame>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateWrite(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new BasicCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitBinary2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                BinaryFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateFlush frames and ending in VisitUnary2.
+        /// </summary>
+        protected sealed override DeniedCheck
+            HandleCloseFile(FlushRequest request)
+        {
+            FlushRequest current = request;
+            DeniedCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<FlushOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateFlush(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new DeniedCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitUnary2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                FlushOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateDelete frames and ending in VisitMember.
+        /// </summary>
+        protected sealed override FlagPairCheck
+            HandleReadFile(ReadResult request)
+        {
+            ReadResult current = request;
+            FlagPairCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<DeleteOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateDelete(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new FlagPairCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitMember(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                DeleteOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateMove frames and ending in VisitIndex2.
+        /// </summary>
+        protected sealed override ActiveFlagPairCheck
+            HandleWriteFile(WriteResult request)
+        {
+            WriteResult current = request;
+            ActiveFlagPairCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<EnumerateRequest>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateMove(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new ActiveFlagPairCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitIndex2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                EnumerateRequest frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateLock frames and ending in VisitLambda2.
+        /// </summary>
+        protected sealed override SecondFlagCheck
+            HandleFlushFileBuffers(LockRequest request)
+        {
+            LockRequest current = request;
+            SecondFlagCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<AttributeRequest>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateLock(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new SecondFlagCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitLambda2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                AttributeRequest frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateUnlock frames and ending in VisitConditional.
+        /// </summary>
+        protected sealed override NegatedPairCheck
+            HandleGetFileInformation(FileInfoArgs request)
+        {
+            FileInfoArgs current = request;
+            NegatedPairCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<ConditionalFrame>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateUnlock(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new NegatedPairCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitConditional(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                ConditionalFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateFindFiles frames and ending in VisitCast.
+        /// </summary>
+        protected sealed override SecondFlagStrictCheck
+            HandleFindFiles(FindFilesRequest request)
+        {
+            FindFilesRequest current = request;
+            SecondFlagStrictCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<CastFrame>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateFindFiles(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new SecondFlagStrictCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitCast(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                CastFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateGetInfo frames and ending in VisitNewObject2.
+        /// </summary>
+        protected sealed override SpareCheck
+            HandleSetFileAttributes(AttributesArgs request)
+        {
+            AttributesArgs current = request;
+            SpareCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<GetInfoOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateGetInfo(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new SpareCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitNewObject2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                GetInfoOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateSetAttributes frames and ending in
+        /// VisitAssignment.
+        /// </summary>
+        protected sealed override IdleCheck
+            HandleSetFileTime(FileTimesArgs request)
+        {
+            FileTimesArgs current = request;
+            IdleCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<AssignmentFrame>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateSetAttributes(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new IdleCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitAssignment(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                AssignmentFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateDirectory frames and ending in VisitBlock2.
+        /// </summary>
+        protected sealed override WriteFlagCheck
+            HandleDeleteFile(CreateDirectoryRequest request)
+        {
+            CreateDirectoryRequest current = request;
+            WriteFlagCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<BlockFrame>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateDirectory(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new WriteFlagCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitBlock2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                BlockFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateDeleteDirectory frames and ending in
+        /// VisitReturn2.
+        /// </summary>
+        protected sealed override ReadFlagCheck
+            HandleDeleteDirectory(DeleteDirectoryRequest request)
+        {
+            DeleteDirectoryRequest current = request;
+            ReadFlagCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<DeleteDirectoryOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateDeleteDirectory(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new ReadFlagCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitReturn2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                DeleteDirectoryOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateSetTime frames and ending in VisitIfStatement2.
+        /// </summary>
+        protected sealed override OrderedFlagCheck
+            HandleMoveFile(RenameArgs request)
+        {
+            RenameArgs current = request;
+            OrderedFlagCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<IfStatementFrame>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateSetTime(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new OrderedFlagCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitIfStatement2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                IfStatementFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateGetVolume frames and ending in VisitWhileLoop2.
+        /// </summary>
+        protected sealed override SharedFlagPairCheck
+            HandleSetEndOfFile(ResizeArgs request)
+        {
+            ResizeArgs current = request;
+            SharedFlagPairCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<GetVolumeOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateGetVolume(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new SharedFlagPairCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitWhileLoop2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                GetVolumeOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateCleanup frames and ending in VisitForLoop.
+        /// </summary>
+        protected sealed override NoOpCheck
+            HandleSetAllocationSize(SetLengthArgs request)
+        {
+            SetLengthArgs current = request;
+            NoOpCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<CleanupOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateCleanup(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new NoOpCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitForLoop(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                CleanupOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateMount frames and ending in VisitTryStatement2.
+        /// </summary>
+        protected sealed override TraceCheck
+            HandleLockFile(RangeArgs request)
+        {
+            RangeArgs current = request;
+            TraceCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<MountOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateMount(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new TraceCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitTryStatement2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                MountOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateUnmount frames and ending in
+        /// VisitSwitchStatement.
+        /// </summary>
+        protected sealed override ProbeCheck
+            HandleUnlockFile(LockArgs request)
+        {
+            LockArgs current = request;
+            ProbeCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<SwitchStatementFrame>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateUnmount(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new ProbeCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitSwitchStatement(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                SwitchStatementFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateFindStreams frames and ending in
+        /// VisitThrowStatement.
+        /// </summary>
+        protected sealed override FallbackCheck
+            HandleGetDiskFreeSpace(DriveSpaceInfo request)
+        {
+            DriveSpaceInfo current = request;
+            FallbackCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<FindStreamsOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateFindStreams(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new FallbackCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitThrowStatement(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                FindStreamsOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateGetSecurity frames and ending in
+        /// VisitVariableDeclaration.
+        /// </summary>
+        protected sealed override PassCheck
+            HandleUnmount(FlushResult request)
+        {
+            FlushResult current = request;
+            PassCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<GetSecurityOperation>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateGetSecurity(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new PassCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitVariableDeclaration(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                GetSecurityOperation frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+        
+        /// <summary>
+        /// The same chain pattern, built from CreateSetSecurity frames and ending in VisitBreak2.
+        /// </summary>
+        protected sealed override ReadOnlyCheck
+            HandleMounting(CloseResult request)
+        {
+            CloseResult current = request;
+            ReadOnlyCheck result = null;
+            bool proceed = true;
+            var stack = new Stack<BreakFrame>();
+            for (int i = 0; i < implementations.Count && proceed; ++i)
+            {
+                // run throught prepare. This function can chain some objects to ligher our your chain if it has short
+                // circutit for logic.
+                var step = implementations[i].CreateSetSecurity(current);
+                // did we short curcuit?
+                proceed = step.ShouldContinue();
+                // Push it onto the stack
+                stack.Push(step);
+                // if we shortcirtuit, dont update request.
+                // We push the result regardless so it can handle 'unwinding' later.
+                if (proceed)
+                    current = step.Request;
+                else
+                {
+                    var shortResult = new ReadOnlyCheck();
+                    shortResult.IsEnabled = true;
+                    result = shortResult;
+                }
+            }
+
+            // Run though the 'real logic'.
+            if (proceed)
+                // run core logic
+                result = VisitBreak2(current);
+
+            // deal with unwinding or rolling back our changes. Chain will deal with it.
+            while (stack.Count > 0)
+            {
+                // The frames unwind last created first, and each receives the single shared
+                // result.
+                BreakFrame frame = stack.Pop();
+                frame.Unwind(result);
+            }
+
+            return result;
+        }
+    }
+}

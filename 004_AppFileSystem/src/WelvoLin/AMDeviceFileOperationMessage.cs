@@ -1,0 +1,9 @@
+namespace WelvoLin
+{
+  public enum AMDeviceFileOperationMessage
+  {
+    Unknown,
+    FakeFileCreated,
+    FakeFileDeleted
+  }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using Common.WinInterop.Helpers;
+using Common.WinInterop.ManagedProgram;
+using Common.Core.Logging;
+using Support;
+
+namespace PhoneStickAutoPlay {
+    public sealed class Program : ProgramBase {
+        public Program() {
+        }
+
+        /// <summary>
+        /// WPF needs the UI thread to run in the single-threaded apartment.
+        /// </summary>
+        [STAThread]
+        public static int Main(string[] args) {
+            Bootstrap.Initialize();
+
+            Program program = new Program() {
+                CurrentLogger = new LogWriter("autoplay")
+            };
+
+            return program.Run(args);
+        }
+
+        public override int RunInstance(List<string> argsList) {
+            App app = new App();
+            app.InitializeComponent();
+            app.Run();
+
+            return GetStandardSuccessExitCode();
+        }
+
+        /// <summary>
+        /// Returns true when the crash stays unhandled. That happens for a critical exception whose
+        /// report file couldn't be created or whose reporter process failed to start. Non-critical
+        /// exceptions return false.
+        /// </summary>
+        public override bool OnUnhandledException(Exception ex) {
+            if (ExceptionReporter.Checks.IsCritical(ex)) {
+                string reportFileName = ExceptionReporter.Checks.CreateReport(ex, true);
+
+                if (reportFileName != null) {
+                    // With a report at C:\r.txt the arguments become --sendreport
+                    // PhoneStickCore.exe "C:\r.txt". The quotes keep a path with spaces as one
+                    // argument.
+                    const string SEND_REPORT_FORMAT = "--sendreport {0} \"{1}\"";
+
+                    const string CORE_APP = "PhoneStickCore.exe";
+
+                    bool result = ProcessHelper.SafeStartProcess(new System.Diagnostics.Process() { StartInfo = new System.Diagnostics.ProcessStartInfo(PathHelper.GetAppFilePath("PhoneStickReporter.exe"), string.Format(SEND_REPORT_FORMAT, CORE_APP, reportFileName)) });
+                    return !result;
+                }
+                else {
+                    return true;
+                }
+            }
+            else {
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,325 @@
+namespace App
+{
+  using System;
+  using System.Collections.Generic;
+  using System.ServiceModel;
+  using System.Threading;
+  using Common.Core.Logging;
+  using MelreDex.WCFServices.PSSettingsService;
+  using Common.WinInterop.ManagedProgram;
+
+  /// <summary>
+  /// One instance serves all clients and calls may run in parallel, so shared state such as the
+  /// subscriber table is touched only under lock(this).
+  /// </summary>
+  [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+  public class PSSettingsServiceHost : IPSSettingsService
+  {
+    private System.Collections.Generic.Dictionary<string, MelreDex.WCFServices.PSSettingsService.IPSSettingsServiceChangesSubscriber> subscribers = new System.Collections.Generic.Dictionary<string, MelreDex.WCFServices.PSSettingsService.IPSSettingsServiceChangesSubscriber>();
+    public PSSettingsServiceHost()
+    {
+      Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(6185), Common.Core.Logging.LogMessageLevel.Service);
+      // Store change events are handed to the thread pool, so subscribers are notified off the
+      // thread that raised the change.
+      SettingsStore.Instance.EnabledChanged += new System.Action<bool>(OnEnabledChanged);
+      SettingsStore.Instance.AutoSaveChanged += new System.Action<bool>(OnAutoSaveChanged);
+      // If the tray helper is already switched on when the service starts, it is started in the
+      // active session now, because no logon event will arrive for a session that is already open.
+      if (SettingsStore.Instance.GetAutoSave())
+        StartTrayApp(SessionWatcherService.Instance.ActiveSessionId);
+      // Logon handling is wired up only after the first start attempt, so later starts come only
+      // from logon events.
+      SessionWatcherService.Instance.SessionLogon += new System.Action<int>(OnSessionLogon);
+      Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(6260), Common.Core.Logging.LogMessageLevel.Service);
+    }
+
+    /// <summary>
+    /// The helper is only started on enable; turning it off never stops a running helper, it only
+    /// notifies clients.
+    /// </summary>
+    private void ApplyShowTrayApp(bool enabled)
+    {
+      if (enabled)
+        StartTrayApp(SessionWatcherService.Instance.ActiveSessionId);
+      NotifyShowTrayAppChanged(enabled);
+    }
+
+    public bool SubscribeToPSSettingsChanges(string subscriberId)
+    {
+      lock (this)
+      {
+        try
+        {
+          // Throws when there is no current operation context or the channel has no callback
+          // contract; the catch turns that into a false return.
+          MelreDex.WCFServices.PSSettingsService.IPSSettingsServiceChangesSubscriber ipssettingsServiceChangesSubscriber = OperationContext.Current.GetCallbackChannel<MelreDex.WCFServices.PSSettingsService.IPSSettingsServiceChangesSubscriber>();
+          // Subscribing again with the same id replaces the earlier callback channel instead of
+          // adding a second one.
+          subscribers[subscriberId] = ipssettingsServiceChangesSubscriber;
+          return true;
+        }
+        catch
+        {
+          return false;
+        }
+      }
+    }
+
+    public void UnsubscribeFromPSSettingsChanges(string subscriberId)
+    {
+      lock (this)
+      {
+        // Removing an unknown id is ignored.
+        bool flag = subscribers.Remove(subscriberId);
+      }
+    }
+
+    /// <summary>
+    /// The public names here map onto store settings with different names, so the store key, not
+    /// the method name, decides what is read or written.
+    /// </summary>
+    public bool GetShowAutoPlay()
+    {
+      return SettingsStore.Instance.GetEnabled();
+    }
+
+    public void SetShowAutoPlay(bool value)
+    {
+      // Change events are raised by the store, not here; a client gets OnShowAutoPlayChanged only
+      // if the store raises EnabledChanged.
+      bool flag = SettingsStore.Instance.SetEnabled(value);
+    }
+
+    public bool GetShowTrayApp()
+    {
+      return SettingsStore.Instance.GetAutoSave();
+    }
+
+    public void SetShowTrayApp(bool value)
+    {
+      bool flag = SettingsStore.Instance.SetAutoSave(value);
+    }
+
+    public int GetProgramRunNumber(string name)
+    {
+      return SettingsStore.Instance.GetCounter(name);
+    }
+
+    public void SetProgramRunNumber(string name, int value)
+    {
+      bool flag = SettingsStore.Instance.SetCounter(name, value);
+    }
+
+    public bool GetEnableExtendedLogs()
+    {
+      return SettingsStore.Instance.GetDebugLogging();
+    }
+
+    public void SetEnableExtendedLogs(bool value)
+    {
+      bool flag = SettingsStore.Instance.SetDebugLogging(value);
+    }
+
+    public string GetDistributor()
+    {
+      return SettingsStore.Instance.GetProfileName();
+    }
+
+    public string GetLastActivationNumber()
+    {
+      return SettingsStore.Instance.GetServerAddress();
+    }
+
+    public bool GetShowWelcomeScreen()
+    {
+      return SettingsStore.Instance.GetTelemetry();
+    }
+
+    public void SetShowWelcomeScreen(bool value)
+    {
+      bool flag = SettingsStore.Instance.SetTelemetry(value);
+    }
+
+    public bool GetIsShownMountTutorialTracks(string name)
+    {
+      return SettingsStore.Instance.GetFeature(name);
+    }
+
+    public void SetIsShownMountTutorialTracks(string name, bool value)
+    {
+      bool flag = SettingsStore.Instance.SetFeature(name, value);
+    }
+
+    public bool GetIsShownMountTutorialBooks(string name)
+    {
+      return SettingsStore.Instance.GetOption(name);
+    }
+
+    public void SetIsShownMountTutorialBooks(string name, bool value)
+    {
+      bool flag = SettingsStore.Instance.SetOption(name, value);
+    }
+
+    public bool GetIsShownMountTutorialUSB(string name)
+    {
+      return SettingsStore.Instance.GetFilter(name);
+    }
+
+    public void SetIsShownMountTutorialUSB(string name, bool value)
+    {
+      bool flag = SettingsStore.Instance.SetFilter(name, value);
+    }
+
+    public bool GetShowReadWriteAttention(string name)
+    {
+      return SettingsStore.Instance.GetHint(name);
+    }
+
+    public void SetShowReadWriteAttention(string name, bool value)
+    {
+      bool flag = SettingsStore.Instance.SetHint(name, value);
+    }
+
+    public bool GetShowDRMAttention(string name)
+    {
+      return SettingsStore.Instance.GetNotice(name);
+    }
+
+    public void SetShowDRMAttention(string name, bool value)
+    {
+      bool flag = SettingsStore.Instance.SetNotice(name, value);
+    }
+
+    public bool GetShowWiFiMessage(string name)
+    {
+      return SettingsStore.Instance.GetPreference(name);
+    }
+
+    public void SetShowWiFiMessage(string name, bool value)
+    {
+      bool flag = SettingsStore.Instance.SetPreference(name, value);
+    }
+
+    private void NotifyShowAutoPlayChanged(bool value)
+    {
+      lock (this)
+      {
+        // The keys are copied first because a failing subscriber is removed inside the loop, and
+        // removing from a dictionary while enumerating its keys throws.
+        List<string> stringList = new System.Collections.Generic.List<string>(subscribers.Keys);
+        int index = 0;
+        while (index < stringList.Count)
+        {
+          try
+          {
+            // A callback runs inside the lock, so a slow client holds up every subscribe,
+            // unsubscribe and notification until it returns.
+            subscribers[stringList[index]].OnShowAutoPlayChanged(value);
+          }
+          catch
+          {
+            // Any exception drops the subscriber for good; the client must subscribe again to get
+            // later notifications.
+            bool flag = subscribers.Remove(stringList[index]);
+          }
+          ++index;
+        }
+      }
+    }
+
+    private void NotifyShowTrayAppChanged(bool value)
+    {
+      lock (this)
+      {
+        List<string> stringList = new System.Collections.Generic.List<string>(subscribers.Keys);
+        int index = 0;
+        while (index < stringList.Count)
+        {
+          try
+          {
+            subscribers[stringList[index]].OnShowTrayAppChanged(value);
+          }
+          catch
+          {
+            bool flag = subscribers.Remove(stringList[index]);
+          }
+          ++index;
+        }
+      }
+    }
+
+    public bool IsUpdated()
+    {
+      return SettingsStore.Instance.IsNewerVersionAvailable();
+    }
+
+    private void StartTrayApp(int sessionId)
+    {
+      Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(5942) + (object) sessionId, Common.Core.Logging.LogMessageLevel.Important);
+      // Success is taken as a return value of zero or more; the result is only logged, and a
+      // failed start is not retried.
+      bool flag1 = Common.WinInterop.Helpers.ProcessHelper.CreateProcessAsUser(PathResolver.GetExecutablePath(StringResources.ReadString(5448)), "", (string) null, StringResources.ReadString(5530), sessionId, 10U) >= 0L;
+      Common.WinInterop.ManagedProgram.ProgramBase program = Common.WinInterop.ManagedProgram.ProgramBase.Current;
+      string message = StringResources.ReadString(6051) + sessionId + StringResources.ReadString(6162) + flag1;
+      Common.Core.Logging.LogMessageLevel messageLevel = Common.Core.Logging.LogMessageLevel.Service;
+      program.Log(message, messageLevel);
+    }
+
+    private void OnEnabledChanged(bool enabled)
+    {
+      PSSettingsServiceHost.AutoPlayNotifier autoPlayNotifier = new PSSettingsServiceHost.AutoPlayNotifier();
+      autoPlayNotifier.enabled = enabled;
+      autoPlayNotifier.owner = this;
+      ThreadPool.QueueUserWorkItem(autoPlayNotifier.Run);
+    }
+
+    private void OnAutoSaveChanged(bool enabled)
+    {
+      PSSettingsServiceHost.TrayAppNotifier trayAppNotifier = new PSSettingsServiceHost.TrayAppNotifier();
+      trayAppNotifier.enabled = enabled;
+      trayAppNotifier.owner = this;
+      ThreadPool.QueueUserWorkItem(trayAppNotifier.Run);
+    }
+
+    private void OnSessionLogon(int sessionId)
+    {
+      PSSettingsServiceHost.RunNumberNotifier runNumberNotifier = new PSSettingsServiceHost.RunNumberNotifier();
+      runNumberNotifier.runNumber = sessionId;
+      runNumberNotifier.owner = this;
+      ThreadPool.QueueUserWorkItem(runNumberNotifier.Run);
+    }
+
+    private sealed class AutoPlayNotifier
+    {
+      public bool enabled;
+      public PSSettingsServiceHost owner;
+
+      public void Run(object state) => this.owner.NotifyShowAutoPlayChanged(this.enabled);
+    }
+
+    private sealed class TrayAppNotifier
+    {
+      public bool enabled;
+      public PSSettingsServiceHost owner;
+
+      public void Run(object state) => this.owner.ApplyShowTrayApp(this.enabled);
+    }
+
+    private sealed class RunNumberNotifier
+    {
+      public int runNumber;
+      public PSSettingsServiceHost owner;
+
+      /// <summary>
+      /// The setting is read again when the pool thread runs, so a logon that comes after the
+      /// helper is switched off starts nothing.
+      /// </summary>
+      public void Run(object state)
+      {
+        if (!SettingsStore.Instance.GetAutoSave())
+          return;
+        this.owner.StartTrayApp(this.runNumber);
+      }
+    }
+  }
+}

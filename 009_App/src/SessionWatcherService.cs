@@ -1,0 +1,167 @@
+using System;
+using System.ServiceProcess;
+
+using Common.Core.Logging;
+using Common.WinInterop.Win32;
+using Common.WinInterop.ManagedProgram;
+
+namespace App {
+
+    public class SessionWatcherService : System.ServiceProcess.ServiceBase {
+
+        private ServiceComponents serviceComponents;
+        private int activeSessionId;
+        private System.ComponentModel.IContainer components;
+
+        public SessionWatcherService() {
+            serviceComponents = new ServiceComponents();
+            activeSessionId = -1;
+            InitializeComponent();
+            SessionLogoff += HandleSessionLogoff;
+            SessionLock += HandleSessionLock;
+        }
+
+
+        /// <summary>
+        /// Created when the type initializes, so the constructor has already subscribed the save
+        /// handlers before the service is run.
+        /// </summary>
+        private static SessionWatcherService instance = new SessionWatcherService();
+        static public SessionWatcherService Instance { get { return instance; } }
+        /// <summary>
+        /// Stores the running assembly version before the status lines are logged.
+        /// </summary>
+        protected override void OnStart(string[] args) {
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3755));
+            bool versionUpdated = SettingsStore.Instance.SetLatestVersion(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3816) + serviceComponents.c2fd8194c999cad9235e5df49ea94d122());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3859) + serviceComponents.cbb5251ac7c7dacb78fb89e5d533d49cd());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3898) + serviceComponents.c4d19d411abb0f278e19e368abf379851());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3955) + serviceComponents.c79c6960e2736f61532fe7dda1e291090());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4000) + serviceComponents.cd11c829212fc5e32c4468744e4ccd98d());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4049) + serviceComponents.cd98c0bae77a2f701876efa85b5c4ff96());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4090) + serviceComponents.ca15581d8afde70b5ab48fddccbf6cb23());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4139) + serviceComponents.ca063ae79bee1d826d2d1a89ccec36435());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4186) + serviceComponents.c02a5da1db8981eadb114ccb15dec8fb4());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4227) + serviceComponents.c18b9891fcd6b9e38db544e09e9410225());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4282));
+        }
+
+        void SaveState() {
+            SettingsStore.Instance.SaveIfQueued();
+            DeviceDataService.Instance.SaveStateIfDirty();
+        }
+
+        /// <summary>
+        /// Termination is requested first, then the components are shut down in this fixed order,
+        /// and the closing line is logged last.
+        /// </summary>
+        protected override void OnStop() {
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4347));
+            LifetimeService2.Instance.RequestTermination(StringResources.ReadString(4406), null);
+            serviceComponents.c83bae5d4de8c7d6e76ac9f4b010a2565();
+            serviceComponents.ca5079e1da11956063b6dc9dbbde81017();
+            serviceComponents.c8d0a701d0b0b6ea8a1b452894d4b9f5a();
+            serviceComponents.cb2c4f2459362f3f57fb59f040c1544a4();
+            serviceComponents.c3b91ac5609002dc0c7e82487c51ecf36();
+            serviceComponents.c7d32b1f66920bdb95ba9395ca6ee44ba();
+            serviceComponents.c48b2e2446e1d74e2c6159d3fbb30fd59();
+            serviceComponents.c75ddd0710fce54c564b91e272be6a1e2();
+            serviceComponents.c1e01c32978ac3d60c0fe08a92c51b0e3();
+            serviceComponents.c6c34de8c3251b5b3377d40c0bb386938();
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4431));
+        }
+
+        /// <summary>
+        /// Only lock, logoff and logon are acted on; every other reason is just traced.
+        /// </summary>
+        protected override void OnSessionChange(SessionChangeDescription changeDescription)
+        {
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4494) + changeDescription.Reason + StringResources.ReadString(4593) + changeDescription.SessionId, Common.Core.Logging.LogMessageLevel.Trace);
+            switch (changeDescription.Reason) {
+                case SessionChangeReason.SessionLock:
+                    RaiseSessionLock(changeDescription.SessionId);
+                    break;
+                case SessionChangeReason.SessionLogoff:
+                    // Clears the cached session only if the logged-off session is the cached one.
+                    // A logoff from any other session leaves it unchanged.
+                    if (activeSessionId == changeDescription.SessionId) activeSessionId = -1;
+                    RaiseSessionLogoff(changeDescription.SessionId);
+                    break;
+                case SessionChangeReason.SessionLogon:
+                    activeSessionId = changeDescription.SessionId;
+                    RaiseSessionLogon(changeDescription.SessionId);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Prefers the session cached from the last logon. Without one, it asks for the console
+        /// session and caches it. If that call returns UInt32.MaxValue, meaning no console session,
+        /// this stays -1.
+        /// </summary>
+        public int ActiveSessionId {
+            get {
+                if (activeSessionId >= 0) return activeSessionId;
+                var sessionId = Common.WinInterop.Win32.NativeCode.WTSGetActiveConsoleSessionId();
+                if (sessionId == System.UInt32.MaxValue) return activeSessionId;
+                return activeSessionId = (int)sessionId;
+            }
+        }
+
+        public event System.Action<int> SessionLogon;
+
+        void RaiseSessionLogon(int sessionId)
+        {
+            // Copies the delegate first, so a handler removed on another thread between the null
+            // check and the call cannot cause a null call.
+            var handler = SessionLogon;
+            if (handler != null) handler(sessionId);
+        }
+
+        public event System.Action<int> SessionLogoff;
+
+        void RaiseSessionLogoff(int sessionId)
+        {
+            var handler = SessionLogoff;
+            if (handler != null) handler(sessionId);
+        }
+
+        public event System.Action<int> SessionLock;
+
+        void RaiseSessionLock(int sessionId)
+        {
+            var handler = SessionLock;
+            if (handler != null) handler(sessionId);
+        }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing && (components != null)) {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Session-change notifications reach OnSessionChange only because
+        /// CanHandleSessionChangeEvent is set here.
+        /// </summary>
+        void InitializeComponent() {
+            this.CanHandleSessionChangeEvent = true;
+            this.ServiceName = StringResources.ReadString(4622);
+        }
+
+        /// <summary>
+        /// Lock and logoff both save, so settings and device data are on disk before the user
+        /// leaves.
+        /// </summary>
+        void HandleSessionLogoff(int sessionId) {
+            SaveState();
+        }
+
+        void HandleSessionLock(int sessionId) {
+            SaveState();
+        }
+
+    }
+}

@@ -1,0 +1,652 @@
+using App;
+using Common.Core.Logging;
+using Common.Core.Serialization;
+using Common.WinInterop.Helpers;
+using Common.WinInterop.Logging;
+using Common.WinInterop.ManagedProgram;
+using System;
+using System.ServiceProcess;
+using System.Threading;
+
+namespace App
+{
+	public class SettingsStore
+	{
+		#region events
+		public event Action<bool> EnabledChanged = delegate { };
+		void OnEnabledChanged(bool value) { EnabledChanged(value); }
+		public event Action<bool> AutoSaveChanged = delegate { };
+		void OnAutoSaveChanged(bool value) { AutoSaveChanged(value); }
+		public event Action<int> CounterChanged = delegate { };
+		void OnCounterChanged(int value) { CounterChanged(value); }
+		public event Action<bool> DebugLoggingChanged = delegate { };
+		void OnDebugLoggingChanged(bool value) { DebugLoggingChanged(value); }
+		public event Action<bool> TelemetryChanged = delegate { };
+		void OnTelemetryChanged(bool value) { TelemetryChanged(value); }
+
+		public event Common.Core.Action<string, bool> HintChanged = delegate { };
+		void OnHintChanged(string name, bool value) { HintChanged(name, value); }
+
+		public event Common.Core.Action<string, bool> NoticeChanged = delegate { };
+		void OnNoticeChanged(string name, bool value) { NoticeChanged(name, value); }
+
+		public event Common.Core.Action<string, bool> PreferenceChanged = delegate { };
+		void OnPreferenceChanged(string name, bool value) { PreferenceChanged(name, value); }
+
+		public event Common.Core.Action<DateTime?, string> LastCheckChanged = delegate { };
+		void OnLastCheckChanged(DateTime? value, string source) { LastCheckChanged(value, source); }
+
+		public event Action<System.Version> LatestVersionChanged = delegate { };
+		void OnLatestVersionChanged(System.Version value) { LatestVersionChanged(value); }
+
+		public event Action<string> ServerAddressChanged = delegate { };
+		void OnServerAddressChanged(string value) { ServerAddressChanged(value); }
+
+		#endregion
+
+		#region timer
+		System.Threading.Timer saveTimer;
+		#endregion
+
+		#region creation
+		SettingsStore()
+		{
+			var data = SettingsData.cf1605ea35e29b173ab8692798dc402b1((Common.Core.Serialization.SettingsSaverBase)SettingsLoader.c1f0ae0cce403e78adb867549346c23cc(StringResources.ReadString(615)));
+			// When nothing could be loaded, fresh defaults are built and written at once, so the
+			// next start finds a stored file.
+			if (data is null)
+			{
+				data = new SettingsData();
+
+				bool saved = data.cbf7e789d4761e291232ec6ef53183e99();
+			}
+
+			// Debug logging is turned on at startup only when the logger writes to a text file.
+			// Other logger types keep their own threshold.
+			if (data.cd8ea646f11bdcb5f543ac1a8475dd90d)
+				if (Common.WinInterop.ManagedProgram.ProgramBase.Current.CurrentLogger is LoggerToTextFile textLogger)
+					textLogger.LoggerTreshold = Common.Core.Logging.LogMessageLevel.debug;
+
+			// Fires once after two minutes; OnSaveTimer re-arms it each time. Until then, changes
+			// live only in memory.
+			saveTimer = new System.Threading.Timer(OnSaveTimer, null, (int)TimeSpan.FromMinutes(2).TotalMilliseconds, System.Threading.Timeout.Infinite);
+		}
+		static SettingsStore instance = new SettingsStore();
+		#endregion
+		public static SettingsStore Instance => instance;
+
+		int saveQueued = 0;
+		/// <summary>
+		/// Only marks that a write is owed. The write itself happens on the timer thread or through
+		/// SaveIfQueued, so many changes in one window cost one save.
+		/// </summary>
+		void QueueSave()
+		{
+			var previous = Interlocked.Exchange(ref saveQueued, 1);
+		}
+
+		public ulong GetUsage()
+		{
+			// Each accessor locks the store and reads the shared data under that lock. A get
+			// therefore never sees a half-finished set on another thread.
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c1f25e81d13aed8cc52447987210ba50f;
+				else
+					return ulong.MaxValue;
+			}
+		}
+		public bool AddUsage(ulong amount)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					// The usage total is added without a checked block, so an overflow wraps
+					// around silently.
+					data.c1f25e81d13aed8cc52447987210ba50f += amount;
+					this.QueueSave();
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+		public bool GetEnabled()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c378ab24173705b3033ea41571fa5154d;
+				else
+					return true;
+			}
+		}
+		/// <summary>
+		/// Returns false only when no data is available. When the value is unchanged it returns
+		/// true without saving or raising the event.
+		/// </summary>
+		public bool SetEnabled(bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					if (data.c378ab24173705b3033ea41571fa5154d != value)
+					{
+						data.c378ab24173705b3033ea41571fa5154d = value;
+						this.QueueSave();
+						// Handlers run inside the store lock, on the caller's thread. A handler
+						// that waits on another thread which calls into this store can deadlock.
+						OnEnabledChanged(value);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool GetAutoSave()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c9da2be760294b7ff4b1a4c3d6f633087;
+				else
+					return true;
+			}
+		}
+		public bool SetAutoSave(bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					if (data.c9da2be760294b7ff4b1a4c3d6f633087 != value)
+					{
+						data.c9da2be760294b7ff4b1a4c3d6f633087 = value;
+						this.QueueSave();
+						OnAutoSaveChanged(value);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public int GetCounter(string name)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.cf581850a5051e60069540d15f29e9441.ValueByName(name);
+				else
+					return 0;
+			}
+		}
+		public bool SetCounter(string name, int value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					// FindOrCreateByName adds an entry even when the value is unchanged, so an
+					// unknown name leaves an entry behind that is saved with the next queued
+					// change.
+					var flag = data.cf581850a5051e60069540d15f29e9441.FindOrCreateByName(name);
+					if (flag.Flag != value)
+					{
+						flag.Flag = value;
+						this.QueueSave();
+						// Only the value is reported, not the counter name, so listeners cannot
+						// tell which counter changed.
+						OnCounterChanged(value);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool GetTelemetry()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c0161f47599f555a09ac13f0505926475;
+				else
+					return true;
+			}
+		}
+		public bool SetTelemetry(bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					if (data.c0161f47599f555a09ac13f0505926475 != value)
+					{
+						data.c0161f47599f555a09ac13f0505926475 = value;
+						this.QueueSave();
+						OnTelemetryChanged(value);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool GetDebugLogging()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.cd8ea646f11bdcb5f543ac1a8475dd90d;
+				else
+					return true;
+			}
+		}
+		public bool SetDebugLogging(bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					if (data.cd8ea646f11bdcb5f543ac1a8475dd90d != value)
+					{
+						data.cd8ea646f11bdcb5f543ac1a8475dd90d = value;
+						this.QueueSave();
+						OnDebugLoggingChanged(value);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public string GetProfileName()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c32bfa635d5a80c97ceea3102553fcc99;
+				else
+					return string.Empty;
+			}
+		}
+
+		public bool GetFeature(string name)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c1c85f15b941d01c8dcac10ef5813632a.ValueByName(name);
+				else
+					return true;
+			}
+		}
+		public bool SetFeature(string name, bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					var flag = data.c1c85f15b941d01c8dcac10ef5813632a.FindOrCreateByName(name);
+					if (flag.Flag != value)
+					{
+						flag.Flag = value;
+						// Features, options and filters raise no change event. Listeners learn of
+						// these only by reading them again.
+						this.QueueSave();
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool GetOption(string name)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c2fa3a509267bd51016c0196b497fcb14.ValueByName(name);
+				else
+					return true;
+			}
+		}
+		public bool SetOption(string name, bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					var flag = data.c2fa3a509267bd51016c0196b497fcb14.FindOrCreateByName(name);
+					if (flag.Flag != value)
+					{
+						flag.Flag = value;
+						this.QueueSave();
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool GetFilter(string name)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.ce1af9e18e2a2222c1d8ea507ecad901d.ValueByName(name);
+				else
+					return true;
+			}
+		}
+		public bool SetFilter(string name, bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					var flag = data.ce1af9e18e2a2222c1d8ea507ecad901d.FindOrCreateByName(name);
+					if (flag.Flag != value)
+					{
+						flag.Flag = value;
+						this.QueueSave();
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool GetHint(string name)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.ca1a815a155cc4a48e76dde7eae4131ab.ValueByName(name);
+				else
+					return true;
+			}
+		}
+		public bool SetHint(string name, bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					var flag = data.ca1a815a155cc4a48e76dde7eae4131ab.FindOrCreateByName(name);
+					if (flag.Flag != value)
+					{
+						flag.Flag = value;
+						this.QueueSave();
+						this.OnHintChanged(name, value);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool GetNotice(string name)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c7083bff28679bfee638f0ae5c821e7c6.ValueByName(name);
+				else
+					return true;
+			}
+		}
+		public bool SetNotice(string name, bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					var flag = data.c7083bff28679bfee638f0ae5c821e7c6.FindOrCreateByName(name);
+					if (flag.Flag != value)
+					{
+						flag.Flag = value;
+						this.QueueSave();
+						this.OnNoticeChanged(name, value);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool GetPreference(string name)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.cd2f67e3ba2006b9f5e42bfdf46407ed7.ValueByName(name);
+				else
+					return true;
+			}
+		}
+		public bool SetPreference(string name, bool value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					var flag = data.cd2f67e3ba2006b9f5e42bfdf46407ed7.FindOrCreateByName(name);
+					if (flag.Flag != value)
+					{
+						flag.Flag = value;
+						this.QueueSave();
+						this.OnPreferenceChanged(name, value);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public DateTime? GetLastCheck()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c68e5e3b0bcd5b2bb1c1448d809b54cbe;
+				else
+					return null;
+			}
+		}
+
+		public string GetLastCheckSource()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.cd3e8f86cdf9526ebea5521ef8a6c7ee1;
+				else
+					return null;
+			}
+		}
+		public bool SetLastCheck(DateTime? value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					// Writes and raises the event only when the value truly changes: null to a
+					// date, a date to null, or one date to another. Setting the same value again
+					// neither saves nor notifies.
+					if ((data.c68e5e3b0bcd5b2bb1c1448d809b54cbe != value) && ((data.c68e5e3b0bcd5b2bb1c1448d809b54cbe is null) || (value is null) || ((data.c68e5e3b0bcd5b2bb1c1448d809b54cbe ?? default) != (value ?? default))))
+					{
+						data.c68e5e3b0bcd5b2bb1c1448d809b54cbe = value;
+						this.QueueSave();
+						// The event carries the stored source with the new time. This setter does
+						// not change that source.
+						this.OnLastCheckChanged(value, data.cd3e8f86cdf9526ebea5521ef8a6c7ee1);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public System.Version GetLatestVersion()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.c6aa8823d3bb11ddd38cb307f83caee18;
+				else
+					return null;
+			}
+		}
+		public bool SetLatestVersion(System.Version value)
+		{
+			Common.Core.Logging.Logger.Log(StringResources.ReadString(1), Common.Core.Logging.LogMessageLevel.info);
+			bool result = false;
+			// The log calls sit outside the lock so that logging does not lengthen the time the
+			// store is held.
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					Common.Core.Logging.Logger.Log(StringResources.ReadString(90), Common.Core.Logging.LogMessageLevel.debug);
+					if (data.c6aa8823d3bb11ddd38cb307f83caee18 != value)
+					{
+						data.c6aa8823d3bb11ddd38cb307f83caee18 = value;
+						this.QueueSave();
+						this.OnLatestVersionChanged(value);
+					}
+					result = true;
+				}
+			}
+			Common.Core.Logging.Logger.Log(StringResources.ReadString(199) + result, Common.Core.Logging.LogMessageLevel.info);
+			return result;
+		}
+
+		public string GetServerAddress()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+					return data.cdf4fa21863d589a5f5f644c5464b029b;
+				else
+					return null;
+			}
+		}
+		public bool SetServerAddress(string value)
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					if (data.cdf4fa21863d589a5f5f644c5464b029b != value)
+					{
+						data.cdf4fa21863d589a5f5f644c5464b029b = value;
+						this.QueueSave();
+						this.OnServerAddressChanged(value);
+					}
+					return true;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool IsNewerVersionAvailable()
+		{
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					var latest = data.c6aa8823d3bb11ddd38cb307f83caee18;
+					// Version comparison treats null as lower than any version, so a store with no
+					// latest version recorded reports false here. The installed version is read
+					// inside the store lock, and the first call may touch the registry while
+					// holding it.
+					if (latest > GetInstalledVersion())
+						return true;
+					else
+						return false;
+				}
+				else
+					return false;
+			}
+		}
+
+		public bool SaveSettings()
+		{
+			Common.Core.Logging.Logger.Log(StringResources.ReadString(312), Common.Core.Logging.LogMessageLevel.info);
+			bool result = false;
+			// The write runs under the store lock, so setters block until the save ends and the
+			// file holds one consistent snapshot.
+			lock (this)
+			{
+				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				{
+					Common.Core.Logging.Logger.Log(StringResources.ReadString(375), Common.Core.Logging.LogMessageLevel.debug);
+					result = data.cbf7e789d4761e291232ec6ef53183e99();
+				}
+			}
+			Common.Core.Logging.Logger.Log(StringResources.ReadString(458) + result, Common.Core.Logging.LogMessageLevel.info);
+			return result;
+		}
+		public bool SaveIfQueued()
+		{
+			// Clearing the flag before saving means a change made during the save raises it again
+			// and is picked up on the next tick. If the flag was already 0, nothing is written and
+			// the call counts as success.
+			if (Interlocked.Exchange(ref saveQueued, 0) == 0)
+				return true;
+			bool saved = this.SaveSettings();
+			// A failed save re-raises the flag so the next tick tries again. Changes are never
+			// dropped on a write error.
+			if (!saved)
+				this.QueueSave();
+			return saved;
+		}
+		void OnSaveTimer(object state)
+		{
+			var saved = this.SaveIfQueued();
+			// The timer is one-shot (period Infinite) and re-armed only after the save finishes.
+			// Ticks therefore never overlap, and the gap is two minutes from the end of one save
+			// to the start of the next.
+			var changed = saveTimer.Change((int)TimeSpan.FromMinutes(2).TotalMilliseconds, System.Threading.Timeout.Infinite);
+		}
+
+		Version installedVersion = null;
+		Version GetInstalledVersion()
+		{
+			// Cached after the first call, so a later registry change is not seen until restart.
+			// Any failure to open the key, read the value or parse it leaves the default 4.0.0,
+			// which is then cached as well.
+			if (installedVersion is not null)
+				return installedVersion;
+			Version version = new(4, 0, 0);
+			try
+			{
+				var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.ReadString(545), true);
+				var s = RegistryHelper.SafeGetValue(k, StringResources.ReadString(584)).ToString();
+				version = new Version(s);
+			}
+			catch { }
+			installedVersion = version;
+			return version;
+		}
+	}
+}

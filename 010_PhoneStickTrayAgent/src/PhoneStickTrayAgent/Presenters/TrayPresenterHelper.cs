@@ -1,0 +1,604 @@
+using System.Collections.Generic;
+using PhoneStickTrayAgent.Views;
+using Common.UI.Presenters;
+using System.Collections.Specialized;
+using System.Threading;
+using System.Windows.Threading;
+using System;
+using MelreDex.Model;
+using Common.Core.Collections;
+using NativeInterop;
+
+
+namespace PhoneStickTrayAgent.Presenters
+{
+    public sealed class TrayPresenterHelper : PropertyChangedClass
+    {
+        /// <summary>
+        /// Created lazily on first read of Current and then reused for the life of the process.
+        /// </summary>
+        static TrayPresenterHelper _current;
+        ContextMenuItemColletionPresenter _contextMenuItemColletionPresenter;
+        /// <summary>
+        /// Last connection state seen for each UDID. Current_DeviceConnectionStateChanged compares
+        /// against it to decide whether to rebuild a device's menu block or only update its header
+        /// state.
+        /// </summary>
+        Dictionary<string, ConnectionState> savedStates = new Dictionary<string, ConnectionState>();
+        Dictionary<string, bool> baloonShown = new Dictionary<string, bool>();
+        /// <summary>
+        /// UDIDs whose mount points the user asked to change while they were mounting. Each listed
+        /// mount type opens in the file browser once a later change reports it mounted. A key is
+        /// kept only while its list is non-empty, so ContainsKey means a request is pending.
+        /// </summary>
+        Dictionary<string, List<MountPointType>> udidToOpenExplorer = new Dictionary<string, List<MountPointType>>();
+
+        internal event Action<string> DeviceConnected;
+
+        internal event Action<MountPoint> MountPointChanged;
+
+        internal event EventHandler NoDeviceConnected;
+        /// <summary>
+        /// The handler is copied to a local first, so an unsubscribe between the null check and the
+        /// call cannot leave a null delegate to invoke. The other Raise methods do the same.
+        /// </summary>
+        void RaiseNoDeviceConnected()
+        {
+            var raiseEvent = NoDeviceConnected;
+            if (raiseEvent != null)
+                raiseEvent(this, EventArgs.Empty);
+        }
+
+        void RaiseMountPointChanged(MountPoint mountPoint)
+        {
+            var raiseEvent = MountPointChanged;
+
+            if (raiseEvent != null)
+                raiseEvent(mountPoint);
+        }
+
+        void RaiseDeviceConnected(string deviceName)
+        {
+            var raiseEvent = DeviceConnected;
+
+            if (raiseEvent != null)
+                raiseEvent(deviceName);
+        }
+
+        public static TrayPresenterHelper Current
+        {
+            get
+            {
+                if (_current == null)
+                    _current = new TrayPresenterHelper();
+
+                return _current;
+            }
+        }
+
+        public ContextMenuItemColletionPresenter ContextMenuItemColletionPresenter
+        {
+            get
+            {
+                return _contextMenuItemColletionPresenter;
+            }
+            set
+            {
+                if (_contextMenuItemColletionPresenter == value) return;
+
+                _contextMenuItemColletionPresenter = value;
+
+                OnPropertyChanged("ContextMenuItemColletionPresenter");
+            }
+        }
+
+        public TrayPresenterHelper()
+        {
+            ContextMenuItemColletionPresenter = new ContextMenuItemColletionPresenter();
+
+            ContextMenuItemColletionPresenter.ContextMenuItemColletion.CollectionChanged += new NotifyCollectionChangedEventHandler(ContextMenuItemColletion_CollectionChanged);
+        }
+
+        /// <summary>
+        /// Puts the "no device" entry and its separator back whenever the menu list becomes empty.
+        /// addNoDevice turns this off while AddDeviceToCollection removes that entry. Otherwise
+        /// removing the placeholder from an otherwise empty list would add it straight back.
+        /// </summary>
+        void ContextMenuItemColletion_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            ObservableList<DeviceContextMenuItemPresenter> observableList = sender as ObservableList<DeviceContextMenuItemPresenter>;
+
+            if ((observableList == null) || (observableList.Count != 0) || (!addNoDevice))
+                return;
+
+            // Invoke blocks until the dispatcher runs the delegate. The placeholder and separator
+            // are therefore in the list before this handler returns.
+            App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+            {
+
+                RaiseNoDeviceConnected();
+
+                ContextMenuItemColletionPresenter.ContextMenuItemColletion.Add(new NoDeviceMenuItemPresenter());
+
+                ContextMenuItemColletionPresenter.ContextMenuItemColletion.Add(new SeparatorContextMenuItemPresenter());
+            
+            });
+        }
+
+        /// <summary>
+        /// Returns without subscribing to any event if the service is not initialized or cannot
+        /// list devices. The menu then stays as it is until Load is called again.
+        /// </summary>
+        public void Load()
+        {
+            if (!ServiceLocator.Current.IsInitialized()) return;
+
+            if (!ServiceLocator.Current.CanListDevices()) return;
+
+            ServiceLocator.Current.DeviceConnectionStateChanged += Current_DeviceConnectionStateChanged;
+
+            ServiceLocator.Current.DeviceRenamed += Current_DeviceRenamed;
+
+            ServiceLocator.Current.DeviceDeletedDisconnected += Current_DeviceDeletedDisconnected;
+
+            ServiceLocator.Current.MountPointChanged += Current_MountPointChanged;
+
+            var confs = ServiceLocator.Current.GetDevicesConfigurations();
+
+            // The placeholder is added after every known device, so it appears only when no
+            // connected device added a menu item.
+            if (confs.Devices != null)
+                foreach (var device in confs.Devices)
+                    AddDeviceToCollection(device);
+
+            AddNoDeviceLabel();
+        }
+
+        /// <summary>
+        /// Returns false when the service reports no version for the UDID.
+        /// </summary>
+        public bool GetIsIos7(string udid)
+        {
+            Version ver = ServiceLocator.Current.GetDeviceIosVersion(udid);
+
+            if (ver != null)
+                return (ver >= new Version(7, 0, 0));
+            return false;
+        }
+
+        void Current_IsWiFiEnabledChanged(string udid, bool isEnabled)
+        {
+            
+        }
+
+        void Current_WakeupStarted(string udid)
+        {
+
+        }
+
+        void Current_WakeupFinished(string udid, bool connected)
+        {
+             
+        }
+
+        /// <summary>
+        /// While false, an emptied menu list does not get the "no device" entry back.
+        /// </summary>
+        bool addNoDevice = true;
+
+        /// <summary>
+        /// Builds one device block in this order: header, its mount points, then a separator tagged
+        /// with the device. Each item carries AssociatedDevice, so a later RemoveAll by UDID clears
+        /// the whole block. The state is recorded even for devices that are not connected, but only
+        /// connected devices get menu items. Runs under lock(this) so blocks built from background
+        /// threads do not interleave.
+        /// </summary>
+        void AddDeviceToCollection(Device device)
+        {
+            lock (this)
+            {
+                DeviceContextMenuItemPresenter devicePresenter = new DeviceContextMenuItemPresenter();
+
+                devicePresenter.AssociatedDevice = device;
+
+                devicePresenter.Header = device.Name;
+
+                devicePresenter.State = device.State;
+
+                if (!savedStates.ContainsKey(device.UDID))
+                    savedStates.Add(device.UDID, device.State);
+                else
+                    savedStates[device.UDID] = device.State;
+
+                if (device.IsConnected)
+                {
+                    RaiseDeviceConnected(null);
+
+                    addNoDevice = false;
+
+                    App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+                    {
+
+                        // Removes the placeholder and only the separator without a device. Device
+                        // separators carry AssociatedDevice, so separators of other devices stay.
+                        ContextMenuItemColletionPresenter.ContextMenuItemColletion.RemoveAll((DeviceContextMenuItemPresenter presenter) =>
+                        {
+                            if (presenter.GetType() == typeof(NoDeviceMenuItemPresenter))
+                                return true;
+
+                            if (presenter.GetType() == typeof(SeparatorContextMenuItemPresenter))
+                                return (presenter.AssociatedDevice == null);
+
+                            return false;
+                        });
+
+                    });
+
+                    addNoDevice = true;
+
+                    // The mount points are read outside the dispatcher call, so the UI thread does
+                    // not wait on the service.
+                    var mountPoints = ServiceLocator.Current.GetMountPoints(device.UDID);
+
+                    App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+                    {
+                        ContextMenuItemColletionPresenter.ContextMenuItemColletion.Add(devicePresenter);
+                    });
+
+                    // App mount points are listed only while IsMounting is set, and a non-App
+                    // mount point is always listed.
+                    foreach (var mountPoint in mountPoints.MountPoints)
+                    {
+                        if (mountPoint.MountType == MountPointType.App)
+                        {
+                            AppMountPointContextMenuItemPresenter appMountPointContextMenuItemPresenter = new AppMountPointContextMenuItemPresenter();
+
+                            AppMountPoint appMountPoint = mountPoint as AppMountPoint;
+
+                            if ((appMountPoint!=null)&&(((MountPoint)appMountPoint).IsMounting))
+                            {
+                                appMountPointContextMenuItemPresenter.AssociatedApp = appMountPoint.Info;
+                                appMountPointContextMenuItemPresenter.AssociatedDevice = device;
+                                appMountPointContextMenuItemPresenter.AssociatedMountPoint = mountPoint;
+
+                                App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+                                {
+                                    ContextMenuItemColletionPresenter.ContextMenuItemColletion.Add(appMountPointContextMenuItemPresenter);
+                                });
+                            }
+                        }
+                        else
+                        {
+                            MountPointContextMenuItemPresenter mountPointContextMenuItemPresenter = new MountPointContextMenuItemPresenter();
+
+                            mountPointContextMenuItemPresenter.AssociatedDevice = device;
+                            mountPointContextMenuItemPresenter.AssociatedMountPoint = mountPoint;
+                            mountPointContextMenuItemPresenter.DeviceType = device.PSDeviceType;
+
+                            App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+                            {
+                                ContextMenuItemColletionPresenter.ContextMenuItemColletion.Add(mountPointContextMenuItemPresenter);
+                            });
+                        }
+                    }
+
+                    App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+                    {
+                        ContextMenuItemColletionPresenter.ContextMenuItemColletion.Add(new SeparatorContextMenuItemPresenter() { AssociatedDevice = device });
+                    });
+                }
+            }
+        }
+
+        /// <summary>
+        /// A rebuild of the device block happens only when the UDID is new, or when it crosses
+        /// between Paired and an available state. Any other non-disconnect change only updates the
+        /// state shown on the existing header. A disconnect removes every item of the device and
+        /// may bring back the placeholder.
+        /// </summary>
+        void Current_DeviceConnectionStateChanged(string udid, ConnectionState state)
+        {
+            if (state != ConnectionState.Disconnected)
+            {
+                if ((!savedStates.ContainsKey(udid)) ||
+                    ((savedStates[udid] == ConnectionState.Paired) && (Device.IsStateAvaliable(state))) ||
+                    ((Device.IsStateAvaliable(savedStates[udid])) && (state == ConnectionState.Paired)))
+                {
+                    // The state is recorded before the background rebuild starts. A second event
+                    // for the same UDID then compares against the new state and does not start
+                    // another rebuild.
+                    savedStates[udid] = state;
+
+                    // Runs on a background thread because GetDeviceByUDID and the mount point
+                    // query go to the service. The menu is changed only through the dispatcher.
+                    new Thread(delegate()
+                    {
+                        // Holds the same lock as AddDeviceToCollection, so the removal and
+                        // re-adding for one device are not mixed with another rebuild.
+                        lock (this)
+                        {
+                            Device device = ServiceLocator.Current.GetDeviceByUDID(udid);
+
+                            App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+                            {
+                                ContextMenuItemColletionPresenter.ContextMenuItemColletion.RemoveAll((DeviceContextMenuItemPresenter device1) => 
+                                {
+                                    if ((device1.AssociatedDevice != null) && (device1.UDID == udid))
+                                        return true;
+
+                                    return false;
+                                });
+                            });
+
+                            AddDeviceToCollection(device);
+
+                            if (Device.IsStateAvaliable(state))
+                            {
+                                RaiseDeviceConnected(device.Name);
+
+                                // Marks that the connection notice for this UDID has been raised.
+                                baloonShown[udid] = true;
+                            }
+                        }
+
+                    }) { IsBackground = true }.Start();
+                    return;
+                }
+
+                // Matches the exact DeviceContextMenuItemPresenter type, so the header is found
+                // and not a mount point item of the same device.
+                DeviceContextMenuItemPresenter oldPresenter = ContextMenuItemColletionPresenter.ContextMenuItemColletion.Find((device) =>
+                {
+                    if ((device!=null)&&(device.AssociatedDevice!=null)&&(device.UDID==udid)&&(device.GetType()==typeof(DeviceContextMenuItemPresenter)))
+                        return true;
+
+                    return false;
+                });
+
+                if (oldPresenter!=null)
+                    oldPresenter.State = state;
+
+                savedStates[udid] = state;
+                return;
+            }
+
+            App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+            {
+                ContextMenuItemColletionPresenter.ContextMenuItemColletion.RemoveAll((device) =>
+                {
+                    if ((device.AssociatedDevice != null) && (device.UDID == udid))
+                        return true;
+                    return false;
+                });
+            });
+
+            AddNoDeviceLabel();
+
+            savedStates[udid] = state;
+        }
+
+        void AddMountPointToOpenExplorerList(MountPoint mountPoint)
+        {
+            // Adding the same mount type twice makes two entries. Each later mount change that
+            // finds it removes one.
+            if (udidToOpenExplorer.ContainsKey(mountPoint.UDID))
+            {
+                List<MountPointType> mountPoints = udidToOpenExplorer[mountPoint.UDID];
+                mountPoints.Add(mountPoint.MountType);
+            }
+            else
+            {
+                udidToOpenExplorer.Add(mountPoint.UDID, new List<MountPointType>() { mountPoint.MountType});
+            }
+        }
+
+        void RemoveMountPointFromOpenExplorerList(MountPoint mountPoint)
+        {
+            if (udidToOpenExplorer.ContainsKey(mountPoint.UDID))
+            {
+                List<MountPointType> mountPoints = udidToOpenExplorer[mountPoint.UDID];
+                mountPoints.Remove(mountPoint.MountType);
+                if (mountPoints.Count == 0)
+                    udidToOpenExplorer.Remove(mountPoint.UDID);
+            }
+        }
+
+        /// <summary>
+        /// A pending request is consumed on the first change event for that mount type, whether or
+        /// not the mount point is mounted by then. The browser opens only if it is.
+        /// </summary>
+        void TryRunOpenExplorer(MountPointContextMenuItemPresenter mountPointContextMenuItemPresenter)
+        {
+            if (udidToOpenExplorer.ContainsKey(mountPointContextMenuItemPresenter.AssociatedMountPoint.UDID))
+            {
+                List<MountPointType> mountPoints = udidToOpenExplorer[mountPointContextMenuItemPresenter.AssociatedMountPoint.UDID];
+
+                if (mountPoints.Contains(mountPointContextMenuItemPresenter.AssociatedMountPoint.MountType))
+                {
+                    if (mountPointContextMenuItemPresenter.IsMounted)
+                        mountPointContextMenuItemPresenter.OpenInExplorerCommmand.Execute(null);
+
+                    RemoveMountPointFromOpenExplorerList(mountPointContextMenuItemPresenter.AssociatedMountPoint);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A request to open the browser is recorded only if the mount point is mounting when the
+        /// change is requested. It is recorded before the service call, so a change event raised
+        /// during that call already finds it.
+        /// </summary>
+        public void ChangeMountPoint(MountPointContextMenuItemPresenter mountPoint)
+        {
+            MountPoint mountPoint1 = mountPoint.AssociatedMountPoint;
+
+            if (mountPoint1.IsMounting)
+                AddMountPointToOpenExplorerList(mountPoint1);
+
+            ServiceLocator.Current.ChangeMountPoint(mountPoint1);
+        }
+
+        void Current_DeviceDeletedDisconnected(string udid)
+        {
+            App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+            {
+                ContextMenuItemColletionPresenter.ContextMenuItemColletion.RemoveAll((device) =>
+                {
+                    if ((device.AssociatedDevice != null) && (device.UDID == udid))
+                        return true;
+                    return false;
+                });
+
+                AddNoDeviceLabel();
+            });
+        }
+
+        /// <summary>
+        /// Looks up the existing menu item by UDID and mount type. The exact type check keeps app
+        /// items and plain mount point items apart. For a plain mount point, its item gets the new
+        /// data and may open the browser. For an app mount point that already has an item, every
+        /// app item of that device is removed. For a new app mount point, a new item is inserted.
+        /// </summary>
+        void Current_MountPointChanged(MountPoint mountPoint)
+        {
+            bool isAppMountPoint = !(mountPoint as AppMountPoint == null);
+
+            DeviceContextMenuItemPresenter mountPointMenuItemPresenter = !isAppMountPoint ? (DeviceContextMenuItemPresenter)(ContextMenuItemColletionPresenter.ContextMenuItemColletion.Find((device) =>
+            {
+                return ((device.GetType() == typeof(MountPointContextMenuItemPresenter)) && (device is MountPointContextMenuItemPresenter) && ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint != null) &&
+                    ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint.UDID == mountPoint.UDID) && ((device as MountPointContextMenuItemPresenter).MountType == mountPoint.MountType));
+            }) as MountPointContextMenuItemPresenter) :
+            ContextMenuItemColletionPresenter.ContextMenuItemColletion.Find((device) => 
+            {
+                return ((device.GetType() == typeof(AppMountPointContextMenuItemPresenter)) && (device is AppMountPointContextMenuItemPresenter) && ((device as AppMountPointContextMenuItemPresenter).AssociatedMountPoint != null) &&
+                    ((device as AppMountPointContextMenuItemPresenter).AssociatedMountPoint.UDID == mountPoint.UDID) && ((device as AppMountPointContextMenuItemPresenter).MountType == mountPoint.MountType));
+            }) as AppMountPointContextMenuItemPresenter;
+
+            if (mountPointMenuItemPresenter!=null)
+            {
+                if (!isAppMountPoint)
+                {
+                    MountPointContextMenuItemPresenter mountPointMenuItemPresenter1 = mountPointMenuItemPresenter as MountPointContextMenuItemPresenter;
+
+                    if (mountPointMenuItemPresenter1 != null)
+                        mountPointMenuItemPresenter1.AssociatedMountPoint = mountPoint;
+
+                    TryRunOpenExplorer(mountPointMenuItemPresenter1);
+                }
+                else
+                {
+                    App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+                    {
+                        ContextMenuItemColletionPresenter.ContextMenuItemColletion.RemoveAll((device) => 
+                        {
+                            if ((device.GetType() == typeof(AppMountPointContextMenuItemPresenter)) && (device.AssociatedDevice != null) && 
+                                (device.UDID == mountPoint.UDID))
+                                return true;
+                            return false;
+                        });
+                    });
+                }
+            }
+            else if (isAppMountPoint)
+            {
+                // A new app item is placed right after the device's Backups item, or after its
+                // Restore item if there is no Backups item. If the device has neither, the app
+                // mount point is not shown.
+                int index = ContextMenuItemColletionPresenter.ContextMenuItemColletion.FindIndex(0, (device) => 
+                {
+                    if ((device != null) && (device.GetType() == typeof(MountPointContextMenuItemPresenter)) && (device is MountPointContextMenuItemPresenter) && 
+                        ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint != null) && ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint.UDID == mountPoint.UDID) && 
+                        ((device as MountPointContextMenuItemPresenter).MountType == MountPointType.Backups))
+                        return true;
+                    return false; 
+                });
+
+                if (index == -1)
+                {
+                    index = ContextMenuItemColletionPresenter.ContextMenuItemColletion.FindIndex(0, (device) =>
+                    {
+                        if ((device != null) && (device.GetType() == typeof(MountPointContextMenuItemPresenter)) && (device is MountPointContextMenuItemPresenter) && 
+                            ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint != null) && ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint.UDID == mountPoint.UDID) && 
+                            ((device as MountPointContextMenuItemPresenter).MountType == MountPointType.Restore))
+                            return true;
+                        return false;
+                    });
+                }
+
+                if (index == -1)
+                    return;
+
+                AppMountPointContextMenuItemPresenter appMountPointContextMenuItemPresenter = new AppMountPointContextMenuItemPresenter();
+
+                AppMountPoint appMountPoint = mountPoint as AppMountPoint;
+                if ((appMountPoint != null) && (((MountPoint)appMountPoint).IsMounting))
+                {
+                    appMountPointContextMenuItemPresenter.AssociatedApp = appMountPoint.Info;
+                    appMountPointContextMenuItemPresenter.AssociatedMountPoint = mountPoint;
+                    // The app item takes its device from the neighbouring mount point item, so it
+                    // is removed with that device's block.
+                    appMountPointContextMenuItemPresenter.AssociatedDevice = ContextMenuItemColletionPresenter.ContextMenuItemColletion[index].AssociatedDevice;
+
+                    App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+                    {
+                        ContextMenuItemColletionPresenter.ContextMenuItemColletion.Insert(index + 1, appMountPointContextMenuItemPresenter);
+                    });
+                }
+            }
+
+            // Raised for every change, including ones that leave the menu unchanged.
+            RaiseMountPointChanged(mountPoint);
+        }
+
+        void Current_DeviceRenamed(string udid, string newName)
+        {
+            DeviceContextMenuItemPresenter oldPresenter = ContextMenuItemColletionPresenter.ContextMenuItemColletion.Find((device) =>
+            {
+                if ((device != null) && (device.AssociatedDevice != null) && (device.UDID == udid))
+                    return true;
+
+                return false;
+            });
+
+            if (oldPresenter != null)
+                oldPresenter.Header = newName;
+        }
+
+        void Current_DeviceConnected(string udid)
+        {
+            new Thread(delegate()
+            {
+                Device device = ServiceLocator.Current.GetDeviceByUDID(udid);
+
+                AddDeviceToCollection(device);
+
+                RaiseDeviceConnected(device.Name);
+
+            })
+            { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Adds the placeholder only when the list holds nothing at all, not even a separator.
+        /// </summary>
+        void AddNoDeviceLabel()
+        {
+            if (ContextMenuItemColletionPresenter.ContextMenuItemColletion.Count == 0)
+            {
+                App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
+                {
+                    ContextMenuItemColletionPresenter.ContextMenuItemColletion.Add(new NoDeviceMenuItemPresenter());
+
+                    ContextMenuItemColletionPresenter.ContextMenuItemColletion.Add(new SeparatorContextMenuItemPresenter());
+                });
+            }
+        }
+
+        public byte[] ApplicationIcon(string udid, string bundleId)
+        {
+            var info = ServiceLocator.Current.GetAppInfo(udid, bundleId);
+
+            return info.Icon;
+        }
+    }
+}
