@@ -12,5 +12,8 @@ namespace ActivationClient
 		Read = 1,
 		Write = 2,
 		Eject = 4,
+		Paired = 8,
+		Usb = 16,
+		WiFi = 32,
 	}
 }

@@ -15,5 +15,10 @@ namespace MelreDex.Model
 		Tracks = 5,
 		Books = 6,
 		Photos = 7,
+		AFC6 = 8,
+		Docs = 9,
+		Containers_Data = 10,
+		Containers_Bundle = 11,
+		App = 12,
 	}
 }

@@ -1,0 +1,38 @@
+using System.Runtime.Serialization;
+using MelreDex.Data;
+
+namespace ActivationClient
+{
+	/// <summary>
+	/// One stored device as the service reports it.
+	/// </summary>
+	[DataContract]
+	public class DeviceInfo
+	{
+		[DataMember]
+		public string Udid { get; set; }
+
+		[DataMember]
+		public string Name { get; set; }
+
+		[DataMember]
+		public DeviceModelType ModelType { get; set; }
+
+		[DataMember]
+		public DriveFlags Flags { get; set; }
+
+		[DataMember]
+		public bool IsWiFiAvailable { get; set; }
+
+		[DataMember]
+		public bool IsTrusted { get; set; }
+
+		/// <summary>
+		/// Connected over USB or Wi-Fi, as the flags say.
+		/// </summary>
+		public bool IsConnected
+		{
+			get { return (Flags & (DriveFlags.Usb | DriveFlags.WiFi)) != DriveFlags.None; }
+		}
+	}
+}
