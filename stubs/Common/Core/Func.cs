@@ -1,0 +1,10 @@
+// Stand-in for the maker's framework delegates (Common.Core.Func): the result type comes first.
+namespace Common.Core
+{
+    public delegate TResult Func<TResult>();
+    public delegate TResult Func<TResult, T1>(T1 arg1);
+    public delegate TResult Func<TResult, T1, T2>(T1 arg1, T2 arg2);
+    public delegate TResult Func<TResult, T1, T2, T3>(T1 arg1, T2 arg2, T3 arg3);
+    public delegate TResult Func<TResult, T1, T2, T3, T4>(T1 arg1, T2 arg2, T3 arg3, T4 arg4);
+    public delegate TResult Func<TResult, T1, T2, T3, T4, T5>(T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5);
+}

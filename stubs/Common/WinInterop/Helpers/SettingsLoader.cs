@@ -1,0 +1,18 @@
+// Stand-in for the maker's framework: gives the saver of a named settings file. A relative name is
+// kept in the machine-wide application data folder, under PhoneStick.
+using System;
+using System.IO;
+using Common.WinInterop.Serialization;
+
+namespace Common.WinInterop.Helpers
+{
+    public static class SettingsLoader
+    {
+        public static XmlFileSettingsSaver GetSaver(string fileName)
+        {
+            if (!Path.IsPathRooted(fileName))
+                fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PhoneStick", fileName);
+            return new XmlFileSettingsSaver(fileName);
+        }
+    }
+}
