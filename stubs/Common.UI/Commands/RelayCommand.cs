@@ -1,0 +1,34 @@
+// Stand-in for the maker's Common.UI RelayCommand: an ICommand that runs a delegate.
+using System;
+using System.Windows.Input;
+
+namespace Common.UI.Commands
+{
+	public class RelayCommand : ICommand
+	{
+		private readonly Action<object> execute;
+		private readonly Predicate<object> canExecute;
+
+		public RelayCommand(Action<object> execute, Predicate<object> canExecute = null)
+		{
+			this.execute = execute;
+			this.canExecute = canExecute;
+		}
+
+		public event EventHandler CanExecuteChanged
+		{
+			add { CommandManager.RequerySuggested += value; }
+			remove { CommandManager.RequerySuggested -= value; }
+		}
+
+		public bool CanExecute(object parameter)
+		{
+			return canExecute == null || canExecute(parameter);
+		}
+
+		public void Execute(object parameter)
+		{
+			execute(parameter);
+		}
+	}
+}
