@@ -5,6 +5,8 @@ using System.ServiceModel;
 using MelreDex.WCFServices.ActivationService;
 using MelreDex.TrackReporting;
 using Common.WinInterop;
+using Common.WinInterop.Helpers;
+using Common.Licensing;
 using Common.WinInterop.ManagedProgram;
 using Common.Core.Exceptions;
 using Common.Core.Logging;

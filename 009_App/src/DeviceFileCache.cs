@@ -703,7 +703,7 @@ namespace App
                         if (_Result)
                         {
                             TrackReporter.Instance.SendTrack(
-                                TrackTypes.MountTrack,
+                                TrackTypes.PointMounted,
                                 _Model.ModelType.ToString(),
                                 mountPoint.MountType.ToString(),
                                 (mountPoint is ApplicationMountPoint

@@ -258,7 +258,7 @@ namespace App
       Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(5942) + (object) sessionId, Common.Core.Logging.LogMessageLevel.Important);
       // Success is taken as a return value of zero or more; the result is only logged, and a
       // failed start is not retried.
-      bool flag1 = Common.WinInterop.Helpers.ProcessHelper.CreateProcessAsUser(PathResolver.GetExecutablePath(StringResources.ReadString(5448)), "", (string) null, StringResources.ReadString(5530), sessionId, 10U) >= 0L;
+      bool flag1 = Common.WinInterop.Helpers.ProcessHelper.CreateProcessAsUser(Common.WinInterop.Helpers.PathResolver.GetFullPath(StringResources.ReadString(5448)), "", (string) null, StringResources.ReadString(5530), sessionId, 10U) >= 0L;
       Common.WinInterop.ManagedProgram.ProgramBase program = Common.WinInterop.ManagedProgram.ProgramBase.Current;
       string message = StringResources.ReadString(6051) + sessionId + StringResources.ReadString(6162) + flag1;
       Common.Core.Logging.LogMessageLevel messageLevel = Common.Core.Logging.LogMessageLevel.Service;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using Common.Core;
+using Common.Licensing;
 using Common.WinInterop;
 
 namespace App

@@ -1,4 +1,4 @@
-using App;
+using ActivationClient;
 using Common.Core.Logging;
 using Common.Core.Serialization;
 using Common.WinInterop.Helpers;
@@ -51,21 +51,21 @@ namespace App
 		#region creation
 		SettingsStore()
 		{
-			var data = SettingsData.cf1605ea35e29b173ab8692798dc402b1((Common.Core.Serialization.SettingsSaverBase)SettingsLoader.c1f0ae0cce403e78adb867549346c23cc(StringResources.ReadString(615)));
+			var data = AppSettings.Load((Common.Core.Serialization.SettingsSaverBase)SettingsLoader.GetSaver(StringResources.ReadString(615)));
 			// When nothing could be loaded, fresh defaults are built and written at once, so the
 			// next start finds a stored file.
 			if (data is null)
 			{
-				data = new SettingsData();
+				data = new AppSettings();
 
-				bool saved = data.cbf7e789d4761e291232ec6ef53183e99();
+				bool saved = data.Save();
 			}
 
 			// Debug logging is turned on at startup only when the logger writes to a text file.
 			// Other logger types keep their own threshold.
-			if (data.cd8ea646f11bdcb5f543ac1a8475dd90d)
+			if (data.EnableExtendedLogs)
 				if (Common.WinInterop.ManagedProgram.ProgramBase.Current.CurrentLogger is LoggerToTextFile textLogger)
-					textLogger.LoggerTreshold = Common.Core.Logging.LogMessageLevel.debug;
+					textLogger.LoggerTreshold = Common.Core.Logging.LogMessageLevel.Debug;
 
 			// Fires once after two minutes; OnSaveTimer re-arms it each time. Until then, changes
 			// live only in memory.
@@ -91,8 +91,8 @@ namespace App
 			// therefore never sees a half-finished set on another thread.
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c1f25e81d13aed8cc52447987210ba50f;
+				if (AppSettings.Load() is { } data)
+					return data.TransferredBytes;
 				else
 					return ulong.MaxValue;
 			}
@@ -101,11 +101,11 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
 					// The usage total is added without a checked block, so an overflow wraps
 					// around silently.
-					data.c1f25e81d13aed8cc52447987210ba50f += amount;
+					data.TransferredBytes += amount;
 					this.QueueSave();
 					return true;
 				}
@@ -117,8 +117,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c378ab24173705b3033ea41571fa5154d;
+				if (AppSettings.Load() is { } data)
+					return data.ShowAutoPlay;
 				else
 					return true;
 			}
@@ -131,11 +131,11 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					if (data.c378ab24173705b3033ea41571fa5154d != value)
+					if (data.ShowAutoPlay != value)
 					{
-						data.c378ab24173705b3033ea41571fa5154d = value;
+						data.ShowAutoPlay = value;
 						this.QueueSave();
 						// Handlers run inside the store lock, on the caller's thread. A handler
 						// that waits on another thread which calls into this store can deadlock.
@@ -152,8 +152,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c9da2be760294b7ff4b1a4c3d6f633087;
+				if (AppSettings.Load() is { } data)
+					return data.ShowTrayApp;
 				else
 					return true;
 			}
@@ -162,11 +162,11 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					if (data.c9da2be760294b7ff4b1a4c3d6f633087 != value)
+					if (data.ShowTrayApp != value)
 					{
-						data.c9da2be760294b7ff4b1a4c3d6f633087 = value;
+						data.ShowTrayApp = value;
 						this.QueueSave();
 						OnAutoSaveChanged(value);
 					}
@@ -181,8 +181,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.cf581850a5051e60069540d15f29e9441.ValueByName(name);
+				if (AppSettings.Load() is { } data)
+					return data.ProgramRunNumbers.ValueByName(name);
 				else
 					return 0;
 			}
@@ -191,12 +191,12 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
 					// FindOrCreateByName adds an entry even when the value is unchanged, so an
 					// unknown name leaves an entry behind that is saved with the next queued
 					// change.
-					var flag = data.cf581850a5051e60069540d15f29e9441.FindOrCreateByName(name);
+					var flag = data.ProgramRunNumbers.FindOrCreateByName(name);
 					if (flag.Flag != value)
 					{
 						flag.Flag = value;
@@ -216,8 +216,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c0161f47599f555a09ac13f0505926475;
+				if (AppSettings.Load() is { } data)
+					return data.ShowWelcomeScreen;
 				else
 					return true;
 			}
@@ -226,11 +226,11 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					if (data.c0161f47599f555a09ac13f0505926475 != value)
+					if (data.ShowWelcomeScreen != value)
 					{
-						data.c0161f47599f555a09ac13f0505926475 = value;
+						data.ShowWelcomeScreen = value;
 						this.QueueSave();
 						OnTelemetryChanged(value);
 					}
@@ -245,8 +245,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.cd8ea646f11bdcb5f543ac1a8475dd90d;
+				if (AppSettings.Load() is { } data)
+					return data.EnableExtendedLogs;
 				else
 					return true;
 			}
@@ -255,11 +255,11 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					if (data.cd8ea646f11bdcb5f543ac1a8475dd90d != value)
+					if (data.EnableExtendedLogs != value)
 					{
-						data.cd8ea646f11bdcb5f543ac1a8475dd90d = value;
+						data.EnableExtendedLogs = value;
 						this.QueueSave();
 						OnDebugLoggingChanged(value);
 					}
@@ -274,8 +274,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c32bfa635d5a80c97ceea3102553fcc99;
+				if (AppSettings.Load() is { } data)
+					return data.Distributor;
 				else
 					return string.Empty;
 			}
@@ -285,8 +285,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c1c85f15b941d01c8dcac10ef5813632a.ValueByName(name);
+				if (AppSettings.Load() is { } data)
+					return data.MountTutorialTracksShown.ValueByName(name);
 				else
 					return true;
 			}
@@ -295,9 +295,9 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					var flag = data.c1c85f15b941d01c8dcac10ef5813632a.FindOrCreateByName(name);
+					var flag = data.MountTutorialTracksShown.FindOrCreateByName(name);
 					if (flag.Flag != value)
 					{
 						flag.Flag = value;
@@ -316,8 +316,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c2fa3a509267bd51016c0196b497fcb14.ValueByName(name);
+				if (AppSettings.Load() is { } data)
+					return data.MountTutorialBooksShown.ValueByName(name);
 				else
 					return true;
 			}
@@ -326,9 +326,9 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					var flag = data.c2fa3a509267bd51016c0196b497fcb14.FindOrCreateByName(name);
+					var flag = data.MountTutorialBooksShown.FindOrCreateByName(name);
 					if (flag.Flag != value)
 					{
 						flag.Flag = value;
@@ -345,8 +345,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.ce1af9e18e2a2222c1d8ea507ecad901d.ValueByName(name);
+				if (AppSettings.Load() is { } data)
+					return data.MountTutorialUsbShown.ValueByName(name);
 				else
 					return true;
 			}
@@ -355,9 +355,9 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					var flag = data.ce1af9e18e2a2222c1d8ea507ecad901d.FindOrCreateByName(name);
+					var flag = data.MountTutorialUsbShown.FindOrCreateByName(name);
 					if (flag.Flag != value)
 					{
 						flag.Flag = value;
@@ -374,8 +374,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.ca1a815a155cc4a48e76dde7eae4131ab.ValueByName(name);
+				if (AppSettings.Load() is { } data)
+					return data.ReadWriteAttentionShown.ValueByName(name);
 				else
 					return true;
 			}
@@ -384,9 +384,9 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					var flag = data.ca1a815a155cc4a48e76dde7eae4131ab.FindOrCreateByName(name);
+					var flag = data.ReadWriteAttentionShown.FindOrCreateByName(name);
 					if (flag.Flag != value)
 					{
 						flag.Flag = value;
@@ -404,8 +404,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c7083bff28679bfee638f0ae5c821e7c6.ValueByName(name);
+				if (AppSettings.Load() is { } data)
+					return data.DrmAttentionShown.ValueByName(name);
 				else
 					return true;
 			}
@@ -414,9 +414,9 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					var flag = data.c7083bff28679bfee638f0ae5c821e7c6.FindOrCreateByName(name);
+					var flag = data.DrmAttentionShown.FindOrCreateByName(name);
 					if (flag.Flag != value)
 					{
 						flag.Flag = value;
@@ -434,8 +434,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.cd2f67e3ba2006b9f5e42bfdf46407ed7.ValueByName(name);
+				if (AppSettings.Load() is { } data)
+					return data.WiFiMessageShown.ValueByName(name);
 				else
 					return true;
 			}
@@ -444,9 +444,9 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					var flag = data.cd2f67e3ba2006b9f5e42bfdf46407ed7.FindOrCreateByName(name);
+					var flag = data.WiFiMessageShown.FindOrCreateByName(name);
 					if (flag.Flag != value)
 					{
 						flag.Flag = value;
@@ -464,8 +464,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c68e5e3b0bcd5b2bb1c1448d809b54cbe;
+				if (AppSettings.Load() is { } data)
+					return data.LastUpdateCheck;
 				else
 					return null;
 			}
@@ -475,8 +475,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.cd3e8f86cdf9526ebea5521ef8a6c7ee1;
+				if (AppSettings.Load() is { } data)
+					return data.LastUpdateCheckTimeText;
 				else
 					return null;
 			}
@@ -485,18 +485,18 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
 					// Writes and raises the event only when the value truly changes: null to a
 					// date, a date to null, or one date to another. Setting the same value again
 					// neither saves nor notifies.
-					if ((data.c68e5e3b0bcd5b2bb1c1448d809b54cbe != value) && ((data.c68e5e3b0bcd5b2bb1c1448d809b54cbe is null) || (value is null) || ((data.c68e5e3b0bcd5b2bb1c1448d809b54cbe ?? default) != (value ?? default))))
+					if ((data.LastUpdateCheck != value) && ((data.LastUpdateCheck is null) || (value is null) || ((data.LastUpdateCheck ?? default) != (value ?? default))))
 					{
-						data.c68e5e3b0bcd5b2bb1c1448d809b54cbe = value;
+						data.LastUpdateCheck = value;
 						this.QueueSave();
 						// The event carries the stored source with the new time. This setter does
 						// not change that source.
-						this.OnLastCheckChanged(value, data.cd3e8f86cdf9526ebea5521ef8a6c7ee1);
+						this.OnLastCheckChanged(value, data.LastUpdateCheckTimeText);
 					}
 					return true;
 				}
@@ -509,33 +509,33 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.c6aa8823d3bb11ddd38cb307f83caee18;
+				if (AppSettings.Load() is { } data)
+					return data.ProgramVersionValue;
 				else
 					return null;
 			}
 		}
 		public bool SetLatestVersion(System.Version value)
 		{
-			Common.Core.Logging.Logger.Log(StringResources.ReadString(1), Common.Core.Logging.LogMessageLevel.info);
+			Common.Core.Logging.Logger.Log(StringResources.ReadString(1), Common.Core.Logging.LogMessageLevel.Info);
 			bool result = false;
 			// The log calls sit outside the lock so that logging does not lengthen the time the
 			// store is held.
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					Common.Core.Logging.Logger.Log(StringResources.ReadString(90), Common.Core.Logging.LogMessageLevel.debug);
-					if (data.c6aa8823d3bb11ddd38cb307f83caee18 != value)
+					Common.Core.Logging.Logger.Log(StringResources.ReadString(90), Common.Core.Logging.LogMessageLevel.Debug);
+					if (data.ProgramVersionValue != value)
 					{
-						data.c6aa8823d3bb11ddd38cb307f83caee18 = value;
+						data.ProgramVersionValue = value;
 						this.QueueSave();
 						this.OnLatestVersionChanged(value);
 					}
 					result = true;
 				}
 			}
-			Common.Core.Logging.Logger.Log(StringResources.ReadString(199) + result, Common.Core.Logging.LogMessageLevel.info);
+			Common.Core.Logging.Logger.Log(StringResources.ReadString(199) + result, Common.Core.Logging.LogMessageLevel.Info);
 			return result;
 		}
 
@@ -543,8 +543,8 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
-					return data.cdf4fa21863d589a5f5f644c5464b029b;
+				if (AppSettings.Load() is { } data)
+					return data.LastActivationNumber;
 				else
 					return null;
 			}
@@ -553,11 +553,11 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					if (data.cdf4fa21863d589a5f5f644c5464b029b != value)
+					if (data.LastActivationNumber != value)
 					{
-						data.cdf4fa21863d589a5f5f644c5464b029b = value;
+						data.LastActivationNumber = value;
 						this.QueueSave();
 						this.OnServerAddressChanged(value);
 					}
@@ -572,9 +572,9 @@ namespace App
 		{
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					var latest = data.c6aa8823d3bb11ddd38cb307f83caee18;
+					var latest = data.ProgramVersionValue;
 					// Version comparison treats null as lower than any version, so a store with no
 					// latest version recorded reports false here. The installed version is read
 					// inside the store lock, and the first call may touch the registry while
@@ -591,19 +591,19 @@ namespace App
 
 		public bool SaveSettings()
 		{
-			Common.Core.Logging.Logger.Log(StringResources.ReadString(312), Common.Core.Logging.LogMessageLevel.info);
+			Common.Core.Logging.Logger.Log(StringResources.ReadString(312), Common.Core.Logging.LogMessageLevel.Info);
 			bool result = false;
 			// The write runs under the store lock, so setters block until the save ends and the
 			// file holds one consistent snapshot.
 			lock (this)
 			{
-				if (SettingsData.cf1605ea35e29b173ab8692798dc402b1() is { } data)
+				if (AppSettings.Load() is { } data)
 				{
-					Common.Core.Logging.Logger.Log(StringResources.ReadString(375), Common.Core.Logging.LogMessageLevel.debug);
-					result = data.cbf7e789d4761e291232ec6ef53183e99();
+					Common.Core.Logging.Logger.Log(StringResources.ReadString(375), Common.Core.Logging.LogMessageLevel.Debug);
+					result = data.Save();
 				}
 			}
-			Common.Core.Logging.Logger.Log(StringResources.ReadString(458) + result, Common.Core.Logging.LogMessageLevel.info);
+			Common.Core.Logging.Logger.Log(StringResources.ReadString(458) + result, Common.Core.Logging.LogMessageLevel.Info);
 			return result;
 		}
 		public bool SaveIfQueued()

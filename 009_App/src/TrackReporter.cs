@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using Common.Core.Helpers;
 using Common.Core.Serialization;
+using Common.Licensing;
 using MelreDex.TrackReporting;
 using MelreDex.WCFServices.TrackService;
 using Common.WinInterop.Helpers;
@@ -19,15 +20,14 @@ namespace App
     /// The class that receives tracking information and sends it to the tracking server
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-    public class TrackReporter : Common
-.PS.WCFServices.TrackService.ITrackService
+    public class TrackReporter : ITrackService
     {
         private JsonArrayCollection pendingTracks = new JsonArrayCollection();
 
         /// <summary>
         /// A reference to the <see cref="SettingsSaverBase"/> object that allows saving and loading settings
         /// </summary>
-        private SettingsSaverBase settings = SettingsSaverFactory.GetSaver("PhoneStickSettings"
+        private SettingsSaverBase settings = SettingsLoader.GetSaver("PhoneStickSettings"
 );
 
         /// <summary>
@@ -74,6 +74,14 @@ namespace App
                 });
         }
 
+        /// <summary>
+        /// The WCF operation of the track contract. Nothing in the product sends a measurement, and
+        /// the measurement type carries no fields to report, so it is not posted.
+        /// </summary>
+        public void SendTrack(GoogleAnalytics.MeasurementProtocol.Measurements.IMeasurement measurement)
+        {
+        }
+
         private void ProcessTrack(TrackTypes trackType, params string[] args)
         {
             // Tracks from parallel pool threads are built and posted one at a time. The lock also
@@ -93,12 +101,12 @@ namespace App
                     properties.Add("Track Type", trackType.ToString());
                     switch (trackType)
                     {
-                        case TrackTypes.DeviceConnect:
+                        case TrackTypes.DeviceConnected:
                         case TrackTypes.DeviceDisconnect:
                             properties.Add("Support ID", SettingsStore.Instance.GetServerAddress());
                             break;
-                        case TrackTypes.SetMountPath:
-                            // A SetMountPath track needs args[0] as the model name and args[1] as
+                        case TrackTypes.PointMounted:
+                            // A PointMounted track needs args[0] as the model name and args[1] as
                             // the file system type. With fewer than two, nothing is sent.
                             if (args == null || args.Length < 2)
                             {
@@ -337,12 +345,18 @@ namespace App
                     break;
                 case DeviceModelType.IPhone4SGSM:
                 case DeviceModelType.IPhone4SCDMA:
+                    result[0] = "iPhone";
+                    result[1] = "iPhone 4S";
+                    break;
                 case DeviceModelType.IPhone5GSM:
                 case DeviceModelType.IPhone5CDMA:
+                    result[0] = "iPhone";
+                    result[1] = "iPhone 5";
+                    break;
                 case DeviceModelType.IPhone5CGSM:
                 case DeviceModelType.IPhone5CCDMA:
                     result[0] = "iPhone";
-                    result[1] = "iPhone 4S";
+                    result[1] = "iPhone 5C";
                     break;
                 case DeviceModelType.Unknown:
                     break;

@@ -1,5 +1,7 @@
 namespace ActivationClient
 {
+	using Common.Licensing;
+
 	/// <summary>
 	/// Product title taken from the embedded string table.
 	/// </summary>

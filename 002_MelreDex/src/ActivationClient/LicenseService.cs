@@ -4,6 +4,7 @@ using MelreDex.Activation;
 using System.Reflection;
 
 using Common.Core.Serialization;
+using Common.Licensing;
 
 namespace ActivationClient
 {
@@ -30,7 +31,7 @@ namespace ActivationClient
 
 		#endregion
 
-		private XmlFileSettingsSaver settingsFile = SettingsFactory.CreateXmlFileSettingsSaver("PerAct.Core.config");
+		private XmlFileSettingsSaver settingsFile = Common.WinInterop.Helpers.SettingsLoader.GetSaver("PerAct.Core.config");
 
 		private LicenseService() {}
 

@@ -13,6 +13,16 @@ namespace MelreDex.TrackReporting
 
         PointMounted,
 
-        AppStarted
+        AppStarted,
+
+        DeviceDisconnect,
+
+        Connect,
+
+        Disconnect,
+
+        ActivationServerUnreachable,
+
+        ActivationNoNetwork
     }
 }
