@@ -1,4 +1,5 @@
 using MelreDex.Model;
+using ActivationClient;
 using System.Windows.Interop;
 using NativeInterop;
 
@@ -12,12 +13,12 @@ namespace PhoneStickTrayAgent.Presenters
     /// </summary>
     internal sealed class AppMountPointContextMenuItemPresenter : MountPointContextMenuItemPresenter
     {
-        private AppInfo _associatedApp = null;
+        private ApplicationInfo _associatedApp = null;
         public AppMountPointContextMenuItemPresenter() 
         {
         }
 
-        public AppInfo AssociatedApp 
+        public ApplicationInfo AssociatedApp 
         { 
             get
             {
@@ -41,7 +42,7 @@ namespace PhoneStickTrayAgent.Presenters
             get
             {
                 // Throws if AssociatedApp has not been set.
-                return AssociatedApp.AppName;
+                return AssociatedApp.Name;
             }
         }
 
@@ -63,7 +64,7 @@ namespace PhoneStickTrayAgent.Presenters
                     // The stream is left open because the default BitmapImage cache option may
                     // keep reading it after EndInit.
                     var ms = new System.IO.MemoryStream(
-                        TrayPresenterHelper.Current.ApplicationIcon(this.AssociatedApp.MountPointPath, this.AssociatedApp.InstalledBytes));
+                        TrayPresenterHelper.Current.ApplicationIcon(this.AssociatedApp.Udid, this.AssociatedApp.BundleId));
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
                     bi.StreamSource = ms;

@@ -1,5 +1,6 @@
 using System.Windows.Media;
 using MelreDex.Data;
+using ActivationClient;
 using NativeInterop;
 
 namespace PhoneStickTrayAgent.Presenters
@@ -17,7 +18,7 @@ namespace PhoneStickTrayAgent.Presenters
     /// </summary>
     public class MountPointContextMenuItemPresenter : DeviceContextMenuItemPresenter
     {
-        private MountPoint _associatedMountPoint;
+        private MountPointInfo _associatedMountPoint;
 
         private ICommand _openInExplorerCommmand = null;
 
@@ -30,7 +31,7 @@ namespace PhoneStickTrayAgent.Presenters
                 var explorerProc = new System.Diagnostics.Process()
                                        {
                                            StartInfo =
-                                               new System.Diagnostics.ProcessStartInfo(this.AssociatedMountPoint.Path + ResourceStrings.Get(4465))
+                                               new System.Diagnostics.ProcessStartInfo(this.AssociatedMountPoint.DriveLetter + ResourceStrings.Get(4465))
                                        };
                 // The process is started through the shared helper instead of Process.Start
                 // directly, so start failures are handled in one place rather than in each menu
@@ -39,7 +40,7 @@ namespace PhoneStickTrayAgent.Presenters
             });
         }
 
-        public MountPoint AssociatedMountPoint
+        public MountPointInfo AssociatedMountPoint
         {
             get
             {
@@ -228,13 +229,13 @@ namespace PhoneStickTrayAgent.Presenters
         {
             get
             {
-                return this.AssociatedMountPoint.CurrentMountPointType;
+                return this.AssociatedMountPoint.Type;
             }
             set
             {
-                if (this.AssociatedMountPoint.CurrentMountPointType != value)
+                if (this.AssociatedMountPoint.Type != value)
                 {
-                    this.AssociatedMountPoint.CurrentMountPointType = value;
+                    this.AssociatedMountPoint.Type = value;
                     // Changing the type changes both the label and the image, so both are
                     // notified.
                     this.OnPropertyChanged(ResourceStrings.Get(3649));
@@ -279,21 +280,21 @@ namespace PhoneStickTrayAgent.Presenters
                         return
                             new BitmapImage(
                                 new Uri(
-                                    TrayPresenterHelper.Current.GetIsIos7(this.AssociatedDevice.Device) ? ResourceStrings.Get(3862) : ResourceStrings.Get(3943),
+                                    TrayPresenterHelper.Current.GetIsIos7(this.UDID) ? ResourceStrings.Get(3862) : ResourceStrings.Get(3943),
                                     UriKind.RelativeOrAbsolute));
 
                     case MountPointType.ApplicationsData:
                         return
                             new BitmapImage(
                                 new Uri(
-                                    TrayPresenterHelper.Current.GetIsIos7(this.AssociatedDevice.Device) ? ResourceStrings.Get(4022) : ResourceStrings.Get(4111),
+                                    TrayPresenterHelper.Current.GetIsIos7(this.UDID) ? ResourceStrings.Get(4022) : ResourceStrings.Get(4111),
                                     UriKind.RelativeOrAbsolute));
 
                     case MountPointType.DeviceData:
                         return
                             new BitmapImage(
                                 new Uri(
-                                    TrayPresenterHelper.Current.GetIsIos7(this.AssociatedDevice.Device) ? ResourceStrings.Get(4192) : ResourceStrings.Get(4281),
+                                    TrayPresenterHelper.Current.GetIsIos7(this.UDID) ? ResourceStrings.Get(4192) : ResourceStrings.Get(4281),
                                     UriKind.RelativeOrAbsolute));
 
                     // Device and any other type have no image, and the binding receives null.
@@ -380,11 +381,11 @@ namespace PhoneStickTrayAgent.Presenters
         {
             get
             {
-                return this.AssociatedMountPoint.IsMounted;
+                return this.AssociatedMountPoint.Mounted;
             }
             set
             {
-                if (this.AssociatedMountPoint.IsMounted != value)
+                if (this.AssociatedMountPoint.Mounted != value)
                 {
                     // The warning appears only when mounting, only for area types in the attention
                     // list, and only for users who are not exempt. Unmounting never shows it.
@@ -399,7 +400,7 @@ namespace PhoneStickTrayAgent.Presenters
 
                     // The state is changed before the notifications, so handlers that re-read
                     // MountName or IsMounted see the new value.
-                    this.AssociatedMountPoint.IsMounted = value;
+                    this.AssociatedMountPoint.Mounted = value;
                     this.OnPropertyChanged(ResourceStrings.Get(3630));
                     this.OnPropertyChanged(ResourceStrings.Get(3689));
                 }

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Threading;
 using System;
 using MelreDex.Model;
+using ActivationClient;
 using Common.Core.Collections;
 using NativeInterop;
 
@@ -24,7 +25,7 @@ namespace PhoneStickTrayAgent.Presenters
         /// against it to decide whether to rebuild a device's menu block or only update its header
         /// state.
         /// </summary>
-        Dictionary<string, ConnectionState> savedStates = new Dictionary<string, ConnectionState>();
+        Dictionary<string, DriveFlags> savedStates = new Dictionary<string, DriveFlags>();
         Dictionary<string, bool> baloonShown = new Dictionary<string, bool>();
         /// <summary>
         /// UDIDs whose mount points the user asked to change while they were mounting. Each listed
@@ -35,7 +36,7 @@ namespace PhoneStickTrayAgent.Presenters
 
         internal event Action<string> DeviceConnected;
 
-        internal event Action<MountPoint> MountPointChanged;
+        internal event Action<MountPointInfo> MountPointChanged;
 
         internal event EventHandler NoDeviceConnected;
         /// <summary>
@@ -49,7 +50,7 @@ namespace PhoneStickTrayAgent.Presenters
                 raiseEvent(this, EventArgs.Empty);
         }
 
-        void RaiseMountPointChanged(MountPoint mountPoint)
+        void RaiseMountPointChanged(MountPointInfo mountPoint)
         {
             var raiseEvent = MountPointChanged;
 
@@ -193,7 +194,7 @@ namespace PhoneStickTrayAgent.Presenters
         /// connected devices get menu items. Runs under lock(this) so blocks built from background
         /// threads do not interleave.
         /// </summary>
-        void AddDeviceToCollection(Device device)
+        void AddDeviceToCollection(DeviceInfo device)
         {
             lock (this)
             {
@@ -203,12 +204,12 @@ namespace PhoneStickTrayAgent.Presenters
 
                 devicePresenter.Header = device.Name;
 
-                devicePresenter.State = device.State;
+                devicePresenter.State = device.Flags;
 
-                if (!savedStates.ContainsKey(device.UDID))
-                    savedStates.Add(device.UDID, device.State);
+                if (!savedStates.ContainsKey(device.Udid))
+                    savedStates.Add(device.Udid, device.Flags);
                 else
-                    savedStates[device.UDID] = device.State;
+                    savedStates[device.Udid] = device.Flags;
 
                 if (device.IsConnected)
                 {
@@ -238,26 +239,26 @@ namespace PhoneStickTrayAgent.Presenters
 
                     // The mount points are read outside the dispatcher call, so the UI thread does
                     // not wait on the service.
-                    var mountPoints = ServiceLocator.Current.GetMountPoints(device.UDID);
+                    var mountPoints = ServiceLocator.Current.GetMountPoints(device.Udid);
 
                     App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
                     {
                         ContextMenuItemColletionPresenter.ContextMenuItemColletion.Add(devicePresenter);
                     });
 
-                    // App mount points are listed only while IsMounting is set, and a non-App
+                    // App mount points are listed only while Mounted is set, and a non-App
                     // mount point is always listed.
                     foreach (var mountPoint in mountPoints.MountPoints)
                     {
-                        if (mountPoint.MountType == MountPointType.App)
+                        if (mountPoint.Type == MountPointType.App)
                         {
                             AppMountPointContextMenuItemPresenter appMountPointContextMenuItemPresenter = new AppMountPointContextMenuItemPresenter();
 
-                            AppMountPoint appMountPoint = mountPoint as AppMountPoint;
+                            MountPointDetails appMountPoint = mountPoint as MountPointDetails;
 
-                            if ((appMountPoint!=null)&&(((MountPoint)appMountPoint).IsMounting))
+                            if ((appMountPoint!=null)&&(((MountPointInfo)appMountPoint).Mounted))
                             {
-                                appMountPointContextMenuItemPresenter.AssociatedApp = appMountPoint.Info;
+                                appMountPointContextMenuItemPresenter.AssociatedApp = appMountPoint.Application;
                                 appMountPointContextMenuItemPresenter.AssociatedDevice = device;
                                 appMountPointContextMenuItemPresenter.AssociatedMountPoint = mountPoint;
 
@@ -273,7 +274,7 @@ namespace PhoneStickTrayAgent.Presenters
 
                             mountPointContextMenuItemPresenter.AssociatedDevice = device;
                             mountPointContextMenuItemPresenter.AssociatedMountPoint = mountPoint;
-                            mountPointContextMenuItemPresenter.DeviceType = device.PSDeviceType;
+                            mountPointContextMenuItemPresenter.DeviceType = device.ModelType;
 
                             App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
                             {
@@ -296,13 +297,13 @@ namespace PhoneStickTrayAgent.Presenters
         /// state shown on the existing header. A disconnect removes every item of the device and
         /// may bring back the placeholder.
         /// </summary>
-        void Current_DeviceConnectionStateChanged(string udid, ConnectionState state)
+        void Current_DeviceConnectionStateChanged(string udid, DriveFlags state)
         {
-            if (state != ConnectionState.Disconnected)
+            if (state != DriveFlags.None)
             {
                 if ((!savedStates.ContainsKey(udid)) ||
-                    ((savedStates[udid] == ConnectionState.Paired) && (Device.IsStateAvaliable(state))) ||
-                    ((Device.IsStateAvaliable(savedStates[udid])) && (state == ConnectionState.Paired)))
+                    ((savedStates[udid] == DriveFlags.Paired) && (DeviceInfo.IsConnectedState(state))) ||
+                    ((DeviceInfo.IsConnectedState(savedStates[udid])) && (state == DriveFlags.Paired)))
                 {
                     // The state is recorded before the background rebuild starts. A second event
                     // for the same UDID then compares against the new state and does not start
@@ -317,7 +318,7 @@ namespace PhoneStickTrayAgent.Presenters
                         // re-adding for one device are not mixed with another rebuild.
                         lock (this)
                         {
-                            Device device = ServiceLocator.Current.GetDeviceByUDID(udid);
+                            DeviceInfo device = ServiceLocator.Current.GetDeviceByUDID(udid);
 
                             App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
                             {
@@ -332,7 +333,7 @@ namespace PhoneStickTrayAgent.Presenters
 
                             AddDeviceToCollection(device);
 
-                            if (Device.IsStateAvaliable(state))
+                            if (DeviceInfo.IsConnectedState(state))
                             {
                                 RaiseDeviceConnected(device.Name);
 
@@ -377,29 +378,29 @@ namespace PhoneStickTrayAgent.Presenters
             savedStates[udid] = state;
         }
 
-        void AddMountPointToOpenExplorerList(MountPoint mountPoint)
+        void AddMountPointToOpenExplorerList(MountPointInfo mountPoint)
         {
             // Adding the same mount type twice makes two entries. Each later mount change that
             // finds it removes one.
-            if (udidToOpenExplorer.ContainsKey(mountPoint.UDID))
+            if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
             {
-                List<MountPointType> mountPoints = udidToOpenExplorer[mountPoint.UDID];
-                mountPoints.Add(mountPoint.MountType);
+                List<MountPointType> mountPoints = udidToOpenExplorer[mountPoint.Udid];
+                mountPoints.Add(mountPoint.Type);
             }
             else
             {
-                udidToOpenExplorer.Add(mountPoint.UDID, new List<MountPointType>() { mountPoint.MountType});
+                udidToOpenExplorer.Add(mountPoint.Udid, new List<MountPointType>() { mountPoint.Type});
             }
         }
 
-        void RemoveMountPointFromOpenExplorerList(MountPoint mountPoint)
+        void RemoveMountPointFromOpenExplorerList(MountPointInfo mountPoint)
         {
-            if (udidToOpenExplorer.ContainsKey(mountPoint.UDID))
+            if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
             {
-                List<MountPointType> mountPoints = udidToOpenExplorer[mountPoint.UDID];
-                mountPoints.Remove(mountPoint.MountType);
+                List<MountPointType> mountPoints = udidToOpenExplorer[mountPoint.Udid];
+                mountPoints.Remove(mountPoint.Type);
                 if (mountPoints.Count == 0)
-                    udidToOpenExplorer.Remove(mountPoint.UDID);
+                    udidToOpenExplorer.Remove(mountPoint.Udid);
             }
         }
 
@@ -409,11 +410,11 @@ namespace PhoneStickTrayAgent.Presenters
         /// </summary>
         void TryRunOpenExplorer(MountPointContextMenuItemPresenter mountPointContextMenuItemPresenter)
         {
-            if (udidToOpenExplorer.ContainsKey(mountPointContextMenuItemPresenter.AssociatedMountPoint.UDID))
+            if (udidToOpenExplorer.ContainsKey(mountPointContextMenuItemPresenter.AssociatedMountPoint.Udid))
             {
-                List<MountPointType> mountPoints = udidToOpenExplorer[mountPointContextMenuItemPresenter.AssociatedMountPoint.UDID];
+                List<MountPointType> mountPoints = udidToOpenExplorer[mountPointContextMenuItemPresenter.AssociatedMountPoint.Udid];
 
-                if (mountPoints.Contains(mountPointContextMenuItemPresenter.AssociatedMountPoint.MountType))
+                if (mountPoints.Contains(mountPointContextMenuItemPresenter.AssociatedMountPoint.Type))
                 {
                     if (mountPointContextMenuItemPresenter.IsMounted)
                         mountPointContextMenuItemPresenter.OpenInExplorerCommmand.Execute(null);
@@ -430,9 +431,9 @@ namespace PhoneStickTrayAgent.Presenters
         /// </summary>
         public void ChangeMountPoint(MountPointContextMenuItemPresenter mountPoint)
         {
-            MountPoint mountPoint1 = mountPoint.AssociatedMountPoint;
+            MountPointInfo mountPoint1 = mountPoint.AssociatedMountPoint;
 
-            if (mountPoint1.IsMounting)
+            if (mountPoint1.Mounted)
                 AddMountPointToOpenExplorerList(mountPoint1);
 
             ServiceLocator.Current.ChangeMountPoint(mountPoint1);
@@ -459,19 +460,19 @@ namespace PhoneStickTrayAgent.Presenters
         /// data and may open the browser. For an app mount point that already has an item, every
         /// app item of that device is removed. For a new app mount point, a new item is inserted.
         /// </summary>
-        void Current_MountPointChanged(MountPoint mountPoint)
+        void Current_MountPointChanged(MountPointInfo mountPoint)
         {
-            bool isAppMountPoint = !(mountPoint as AppMountPoint == null);
+            bool isAppMountPoint = !(mountPoint as MountPointDetails == null);
 
             DeviceContextMenuItemPresenter mountPointMenuItemPresenter = !isAppMountPoint ? (DeviceContextMenuItemPresenter)(ContextMenuItemColletionPresenter.ContextMenuItemColletion.Find((device) =>
             {
                 return ((device.GetType() == typeof(MountPointContextMenuItemPresenter)) && (device is MountPointContextMenuItemPresenter) && ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint != null) &&
-                    ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint.UDID == mountPoint.UDID) && ((device as MountPointContextMenuItemPresenter).MountType == mountPoint.MountType));
+                    ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint.Udid == mountPoint.Udid) && ((device as MountPointContextMenuItemPresenter).MountType == mountPoint.Type));
             }) as MountPointContextMenuItemPresenter) :
             ContextMenuItemColletionPresenter.ContextMenuItemColletion.Find((device) => 
             {
                 return ((device.GetType() == typeof(AppMountPointContextMenuItemPresenter)) && (device is AppMountPointContextMenuItemPresenter) && ((device as AppMountPointContextMenuItemPresenter).AssociatedMountPoint != null) &&
-                    ((device as AppMountPointContextMenuItemPresenter).AssociatedMountPoint.UDID == mountPoint.UDID) && ((device as AppMountPointContextMenuItemPresenter).MountType == mountPoint.MountType));
+                    ((device as AppMountPointContextMenuItemPresenter).AssociatedMountPoint.Udid == mountPoint.Udid) && ((device as AppMountPointContextMenuItemPresenter).MountType == mountPoint.Type));
             }) as AppMountPointContextMenuItemPresenter;
 
             if (mountPointMenuItemPresenter!=null)
@@ -492,7 +493,7 @@ namespace PhoneStickTrayAgent.Presenters
                         ContextMenuItemColletionPresenter.ContextMenuItemColletion.RemoveAll((device) => 
                         {
                             if ((device.GetType() == typeof(AppMountPointContextMenuItemPresenter)) && (device.AssociatedDevice != null) && 
-                                (device.UDID == mountPoint.UDID))
+                                (device.UDID == mountPoint.Udid))
                                 return true;
                             return false;
                         });
@@ -507,8 +508,8 @@ namespace PhoneStickTrayAgent.Presenters
                 int index = ContextMenuItemColletionPresenter.ContextMenuItemColletion.FindIndex(0, (device) => 
                 {
                     if ((device != null) && (device.GetType() == typeof(MountPointContextMenuItemPresenter)) && (device is MountPointContextMenuItemPresenter) && 
-                        ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint != null) && ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint.UDID == mountPoint.UDID) && 
-                        ((device as MountPointContextMenuItemPresenter).MountType == MountPointType.Backups))
+                        ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint != null) && ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint.Udid == mountPoint.Udid) && 
+                        ((device as MountPointContextMenuItemPresenter).MountType == MountPointType.Backup))
                         return true;
                     return false; 
                 });
@@ -518,7 +519,7 @@ namespace PhoneStickTrayAgent.Presenters
                     index = ContextMenuItemColletionPresenter.ContextMenuItemColletion.FindIndex(0, (device) =>
                     {
                         if ((device != null) && (device.GetType() == typeof(MountPointContextMenuItemPresenter)) && (device is MountPointContextMenuItemPresenter) && 
-                            ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint != null) && ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint.UDID == mountPoint.UDID) && 
+                            ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint != null) && ((device as MountPointContextMenuItemPresenter).AssociatedMountPoint.Udid == mountPoint.Udid) && 
                             ((device as MountPointContextMenuItemPresenter).MountType == MountPointType.Restore))
                             return true;
                         return false;
@@ -530,10 +531,10 @@ namespace PhoneStickTrayAgent.Presenters
 
                 AppMountPointContextMenuItemPresenter appMountPointContextMenuItemPresenter = new AppMountPointContextMenuItemPresenter();
 
-                AppMountPoint appMountPoint = mountPoint as AppMountPoint;
-                if ((appMountPoint != null) && (((MountPoint)appMountPoint).IsMounting))
+                MountPointDetails appMountPoint = mountPoint as MountPointDetails;
+                if ((appMountPoint != null) && (((MountPointInfo)appMountPoint).Mounted))
                 {
-                    appMountPointContextMenuItemPresenter.AssociatedApp = appMountPoint.Info;
+                    appMountPointContextMenuItemPresenter.AssociatedApp = appMountPoint.Application;
                     appMountPointContextMenuItemPresenter.AssociatedMountPoint = mountPoint;
                     // The app item takes its device from the neighbouring mount point item, so it
                     // is removed with that device's block.
@@ -568,7 +569,7 @@ namespace PhoneStickTrayAgent.Presenters
         {
             new Thread(delegate()
             {
-                Device device = ServiceLocator.Current.GetDeviceByUDID(udid);
+                DeviceInfo device = ServiceLocator.Current.GetDeviceByUDID(udid);
 
                 AddDeviceToCollection(device);
 
