@@ -32,7 +32,12 @@ namespace ActivationClient
 		/// </summary>
 		public bool IsConnected
 		{
-			get { return (Flags & (DriveFlags.Usb | DriveFlags.WiFi)) != DriveFlags.None; }
+			get { return IsConnectedState(Flags); }
+		}
+
+		public static bool IsConnectedState(DriveFlags flags)
+		{
+			return (flags & (DriveFlags.Usb | DriveFlags.WiFi)) != DriveFlags.None;
 		}
 	}
 }

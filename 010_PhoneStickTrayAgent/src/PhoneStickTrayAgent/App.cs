@@ -1,4 +1,5 @@
 using System.Windows;
+using MelreDex.Mount.Service;
 using PhoneStickTrayAgent.Presenters;
 using PhoneStickTrayAgent.Views;
 
@@ -31,7 +32,9 @@ namespace PhoneStickTrayAgent
         {
             base.OnStartup(e);
             trayIcon = new TrayIcon(TrayPresenterHelper.Current);
-            TrayPresenterHelper.Current.Load();
+            // Off the UI thread: Load waits on the service and hands each menu change back
+            // through this application's dispatcher.
+            ServiceUsbDeviceManager.Current.ExecuteAsync(TrayPresenterHelper.Current.Load);
         }
 
         protected override void OnExit(ExitEventArgs e)

@@ -20,5 +20,13 @@ namespace MelreDex.Model
 		Containers_Data = 10,
 		Containers_Bundle = 11,
 		App = 12,
+		Backup = 20,
+		Restore = 21,
+		Manufacturer = 22,
+		RetailSolutions = 23,
+		Applications = 24,
+		ApplicationsData = 25,
+		DeviceData = 26,
+		Device = 27,
 	}
 }

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Common.Core;
 using Common.Core.Collections;
 using MelreDex;
+using MelreDex.Mount.Service;
 using Common.UI.Commands;
 using NativeInterop;
 using Action = Common.Core.Action;
@@ -104,7 +105,7 @@ namespace PhoneStickTrayAgent.Presenters
         { 
             // UDID is read when the command runs, not when it is built, so it uses whatever value
             // the item holds at that time.
-            _wakeupCommmand = new RelayCommand(o => ServiceLocator.DeviceService.WakeupDevice(UDID));
+            _wakeupCommmand = new RelayCommand(o => ServiceUsbDeviceManager.Current.WakeupDevice(UDID));
         }
 
         readonly ICommand _wakeupCommmand;

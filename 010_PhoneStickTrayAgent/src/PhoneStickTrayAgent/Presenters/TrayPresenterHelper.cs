@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using System;
 using MelreDex.Model;
 using ActivationClient;
+using MelreDex.Mount.Service;
 using Common.Core.Collections;
 using NativeInterop;
 
@@ -132,19 +133,19 @@ namespace PhoneStickTrayAgent.Presenters
         /// </summary>
         public void Load()
         {
-            if (!ServiceLocator.Current.IsInitialized()) return;
+            if (!ServiceUsbDeviceManager.Current.Connect()) return;
 
-            if (!ServiceLocator.Current.CanListDevices()) return;
+            if (!ServiceUsbDeviceManager.Current.IsExternalAPIAvailable()) return;
 
-            ServiceLocator.Current.DeviceConnectionStateChanged += Current_DeviceConnectionStateChanged;
+            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged += Current_DeviceConnectionStateChanged;
 
-            ServiceLocator.Current.DeviceRenamed += Current_DeviceRenamed;
+            ServiceUsbDeviceManager.Current.DeviceRenamed += Current_DeviceRenamed;
 
-            ServiceLocator.Current.DeviceDeletedDisconnected += Current_DeviceDeletedDisconnected;
+            ServiceUsbDeviceManager.Current.DeviceDeleted += Current_DeviceDeletedDisconnected;
 
-            ServiceLocator.Current.MountPointChanged += Current_MountPointChanged;
+            ServiceUsbDeviceManager.Current.MountPointChanged += Current_MountPointChanged;
 
-            var confs = ServiceLocator.Current.GetDevicesConfigurations();
+            var confs = ServiceUsbDeviceManager.Current.WmdcDeviceList();
 
             // The placeholder is added after every known device, so it appears only when no
             // connected device added a menu item.
@@ -160,7 +161,7 @@ namespace PhoneStickTrayAgent.Presenters
         /// </summary>
         public bool GetIsIos7(string udid)
         {
-            Version ver = ServiceLocator.Current.GetDeviceIosVersion(udid);
+            Version ver = ServiceUsbDeviceManager.Current.GetIosVersion(udid);
 
             if (ver != null)
                 return (ver >= new Version(7, 0, 0));
@@ -239,7 +240,7 @@ namespace PhoneStickTrayAgent.Presenters
 
                     // The mount points are read outside the dispatcher call, so the UI thread does
                     // not wait on the service.
-                    var mountPoints = ServiceLocator.Current.GetMountPoints(device.Udid);
+                    var mountPoints = ServiceUsbDeviceManager.Current.GetListOfMountPoints(device.Udid);
 
                     App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
                     {
@@ -318,7 +319,7 @@ namespace PhoneStickTrayAgent.Presenters
                         // re-adding for one device are not mixed with another rebuild.
                         lock (this)
                         {
-                            DeviceInfo device = ServiceLocator.Current.GetDeviceByUDID(udid);
+                            DeviceInfo device = ServiceUsbDeviceManager.Current.WmdcDevice(udid);
 
                             App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
                             {
@@ -436,7 +437,7 @@ namespace PhoneStickTrayAgent.Presenters
             if (mountPoint1.Mounted)
                 AddMountPointToOpenExplorerList(mountPoint1);
 
-            ServiceLocator.Current.ChangeMountPoint(mountPoint1);
+            ServiceUsbDeviceManager.Current.ChangeMountPoint(mountPoint1);
         }
 
         void Current_DeviceDeletedDisconnected(string udid)
@@ -569,7 +570,7 @@ namespace PhoneStickTrayAgent.Presenters
         {
             new Thread(delegate()
             {
-                DeviceInfo device = ServiceLocator.Current.GetDeviceByUDID(udid);
+                DeviceInfo device = ServiceUsbDeviceManager.Current.WmdcDevice(udid);
 
                 AddDeviceToCollection(device);
 
@@ -597,7 +598,7 @@ namespace PhoneStickTrayAgent.Presenters
 
         public byte[] ApplicationIcon(string udid, string bundleId)
         {
-            var info = ServiceLocator.Current.GetAppInfo(udid, bundleId);
+            var info = ServiceUsbDeviceManager.Current.GetIconForApp(udid, bundleId);
 
             return info.Icon;
         }
