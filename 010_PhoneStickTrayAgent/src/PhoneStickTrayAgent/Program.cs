@@ -155,7 +155,7 @@ public sealed class Program: SingleInstanceProgramBase
 	public override WCFUriBase GetSingleInstanceWcfUri(int processId)
 	{
 		// Each process gets its own pipe address keyed by its process id.
-		return ProcessPipeUri.Create(processId.ToString());
+		return SingleInstanceWcfUri.Create(ProgramId, processId.ToString());
 	}
 	/// <summary>Method to act upon unhandled exception.</summary>
 	/// <param name="ex">Unhandled exception.</param>
@@ -176,7 +176,7 @@ public sealed class Program: SingleInstanceProgramBase
 							{
 								StartInfo = new System.Diagnostics.ProcessStartInfo(
 									PathResolver.GetFullPath(ProgramConstants.ReportCrashExe),
-									String.Format("{0}{1}", ProgramConstants.CrashInfoCommandLineArg, exceptionDetails))
+									String.Format("{0}\"{1}\"", ProgramConstants.CrashInfoCommandLineArg, exceptionDetails))
 							});
 
 				// The exception is treated as handled only if the crash reporter could not be
