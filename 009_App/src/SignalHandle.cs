@@ -21,7 +21,7 @@ namespace App
         /// <summary>
         /// The signaled flag.
         /// </summary>
-        bool isSignaled = true;
+        bool isSignaled;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SignalHandle"/> class.
@@ -29,8 +29,6 @@ namespace App
         /// <param name="name">The name of the handle.</param>
         public SignalHandle(string name)
         {
-            // isSignaled starts as true while the event starts unset. The flag and the event are
-            // not in step until Signal is called.
             this.name = name;
         }
 

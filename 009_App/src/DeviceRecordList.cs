@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace App
+{
+    public class DeviceRecordList : List<DeviceRecord>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace App
+{
+    /// <summary>
+    /// The stored devices.
+    /// </summary>
+    public class DeviceStateData
+    {
+        public DeviceRecordList Devices { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace App
+{
+    public class MountPointCollection
+    {
+        public MountPointEntryList Entries { get; set; }
+    }
+}
