@@ -6,6 +6,9 @@ using PhoneStick.Windows;
 using System.Reflection;
 using Common.WinInterop.Helpers;
 using System.Diagnostics;
+using ActivationClient;
+using MelreDex.Activation;
+using PhoneStick.Services;
 
 namespace PhoneStick.MainControls
 {
@@ -19,7 +22,7 @@ namespace PhoneStick.MainControls
         /// </summary>
         public AboutPanel() {
             InitializeComponent();
-            currentVersionLbl.Text = ApplicationInfo.Version.ToString(3);
+            currentVersionLbl.Text = BuildSettings.AppVersion.ToString(3);
             InitializeConnection();
         }
 
@@ -34,7 +37,7 @@ namespace PhoneStick.MainControls
                 var isActivated = ActivationManager.Current.IsActivated;
                 string isActivateText = isActivated ? FullAboutWindow.EnabledString : FullAboutWindow.DisabledString;
                 var licenseType = ActivationManager.Current.LicenseType;
-                var isTrial = LicenseInfo.IsTrialLicense(licenseType);
+                var isTrial = ActivationPresenter.IsLicenseTrial(licenseType);
                 if (isTrial) {
                     isActivateText += FullAboutWindow.FullTrialString;
                 }
@@ -72,17 +75,18 @@ namespace PhoneStick.MainControls
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Common.Core.Action)delegate
             {
                 var isActivateText = isActivated ? FullAboutWindow.EnabledString : FullAboutWindow.DisabledString;
-                var isTrial = LicenseInfo.IsTrialLicense(licenseType);
+                var isTrial = ActivationPresenter.IsLicenseTrial(licenseType);
                 if (isTrial) {
                     isActivateText += FullAboutWindow.FullTrialString;
                 }
                 isActivatedLbl.Text = isActivateText;
 
-                DateTime expireDate;
-                // An expiry string that cannot be parsed leaves the previous date text in place,
-                // but the row is still shown, because visibility only checks for null.
-                if (licenseExpirationDat != null && DateTime.TryParse(licenseExpirationDat, out expireDate)) {
-                    expireDateLbl.Text = expireDate.ToShortDateString();
+                // The manager has already read the service's date text; one it cannot read leaves the
+                // previous date text in place, but the row is still shown, because visibility only
+                // checks for null.
+                DateTime? expireDate = ActivationManager.Current.LicenseExpirationDate;
+                if (licenseExpirationDat != null && expireDate != null) {
+                    expireDateLbl.Text = expireDate.Value.ToShortDateString();
                 }
                 // Unlike the first fill, this also makes the row visible again, so a license that
                 // becomes an activated trial brings the expiry row back.
@@ -111,8 +115,8 @@ namespace PhoneStick.MainControls
 
         private void sendErrorLbl_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // The bug report address goes through LinkBuilder before it is started as a process.
-            ProcessHelper.SafeStartProcess(new System.Diagnostics.Process { StartInfo = new ProcessStartInfo(LinkBuilder.Build("http://www.vendor-site.example/bug-report/phonestick-bug-report/")) });
+            // The bug report address goes through LinkHelper before it is started as a process.
+            ProcessHelper.SafeStartProcess(new System.Diagnostics.Process { StartInfo = new ProcessStartInfo(LinkHelper.PrepareLink("http://www.vendor-site.example/bug-report/phonestick-bug-report/")) });
         }
 
         private void fbLikeBtn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

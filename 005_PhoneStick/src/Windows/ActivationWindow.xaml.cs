@@ -9,6 +9,8 @@ using Common.UI.Animations.Easing;
 using Common.UI.Controls;
 using Common.UI.Helpers;
 using PhoneStick.Services;
+using ActivationClient;
+using MelreDex.Activation;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -82,20 +84,37 @@ public sealed partial class ActivationWindow : AdvancedWindow
         // Pastes are intercepted so the key can be cleaned and auto-submitted.
         DataObject.AddPastingHandler(activationKey, new DataObjectPastingEventHandler(this.OnPaste));
 
-        // The service is queried once, so handlers are attached only if it was active when the
-        // window was created. A service that starts later stays unused by this window.
-        isConnectedToService = ActivationService.Instance.IsActive();
-        if (isConnectedToService)
-        {
-            ActivationService.Instance.LicenseInfoChanged += new Common.Core.Action<bool, string, string, string>(this.Current_LicenseInfoChanged);
-            ActivationService.Instance.ActivationErrorOccurred += new System.Action<int>(this.Current_ActivationErrorOccurred);
-        }
+        // The service is queried here, so handlers are attached only if it was active when the
+        // window was created; isItDeveloperComputer connects again once the service has started.
+        isItDeveloperComputer();
 
         // Captured before activation so the success view can still hide the Facebook button if the
         // trial flag is cleared by activation.
-        isFBTrialBeforeActivation = AppSettings.Current.IsTrial_FB;
-        isConnectTSettings = TSettingsService.Instance.IsActive();
+        isFBTrialBeforeActivation = ActivationPresenter.Current.IsTrial_FB;
         activationKey.Focus();
+    }
+
+    /// <summary>
+    /// Raised with the licence info when the service reports an activated licence.
+    /// </summary>
+    public event Common.Core.Action<bool, string, string, string> ActivationSuccessEvent;
+
+    /// <summary>
+    /// Connects this window to the activation and settings services if it is not connected yet;
+    /// the main window calls it after it has started the service.
+    /// </summary>
+    public void isItDeveloperComputer()
+    {
+        if (!isConnectedToService)
+        {
+            isConnectedToService = ActivationManager.Current.IsInitialized;
+            if (isConnectedToService)
+            {
+                ActivationManager.Current.LicenseInfoChanged += new Common.Core.Action<bool, string, string, string>(this.Current_LicenseInfoChanged);
+                ActivationManager.Current.ActivationErrorOccurred += new System.Action<int>(this.Current_ActivationErrorOccurred);
+            }
+        }
+        isConnectTSettings = TSettingsService.Instance.IsActive();
     }
 
     public void DoActivate()
@@ -109,7 +128,7 @@ public sealed partial class ActivationWindow : AdvancedWindow
         {
             // Reusing the key the TSettings service already reports counts as an error without
             // calling the activation service. The fixed code is resolved to text by
-            // ActivationErrorsHelper.
+            // ErrorMessages.
             errorCode = 335544320;
             CurrentState = ActivationWindowState.ErrorCode;
             return;
@@ -128,7 +147,7 @@ public sealed partial class ActivationWindow : AdvancedWindow
             return;
         }
 
-        ActivationService.Instance.Activate(key, null);
+        ActivationManager.Current.Activate(key, null);
     }
 
     private void controlBox_CloseInvoked()
@@ -169,7 +188,9 @@ public sealed partial class ActivationWindow : AdvancedWindow
     {
         if (isActivated)
         {
-            _isTrial = AppSettings.IsTrial(licenseType);
+            _isTrial = ActivationPresenter.IsLicenseTrial(licenseType);
+            if (ActivationSuccessEvent != null)
+                ActivationSuccessEvent(isActivated, licenseType, licenseExpirationVersion, licenseExpirationDate);
 
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Common.Core.Action(() =>
             {
@@ -289,7 +310,7 @@ public sealed partial class ActivationWindow : AdvancedWindow
                 case ActivationWindowState.ErrorCode:
                 {
                     wnd.infoText.Foreground = new BrushConverter().ConvertFromString("#ff0000") as System.Windows.Media.Brush;
-                    wnd.infoText.Text = ActivationErrorsHelper.GetErrorMessage(wnd.errorCode);
+                    wnd.infoText.Text = ErrorMessages.GetErrorMessage(wnd.errorCode);
                     wnd.activationKey.BorderBrush =
                         wnd.activationKey.RealTextForeground =
                             new BrushConverter().ConvertFromString("#ff0000") as System.Windows.Media.Brush;
@@ -320,7 +341,7 @@ public sealed partial class ActivationWindow : AdvancedWindow
                         {
                             // IsTrial_FB is read when the animation completes, not when
                             // SuccessCode was set.
-                            if (AppSettings.Current.IsTrial_FB)
+                            if (ActivationPresenter.Current.IsTrial_FB)
                             {
                                 wnd.congratsText1.Text = "PhoneStick has been started for Facebook games in TRIAL version only.";
                             }
@@ -344,7 +365,7 @@ public sealed partial class ActivationWindow : AdvancedWindow
                                 EasingFadeIn(duration, new CubicEase(), FillBehavior.Stop).Begin();
                         });
 
-                    if (AppSettings.Current.IsTrial_FB || wnd.isFBTrialBeforeActivation)
+                    if (ActivationPresenter.Current.IsTrial_FB || wnd.isFBTrialBeforeActivation)
                     {
                         wnd.facebookBtn.Visibility = Visibility.Hidden;
                     }

@@ -18,6 +18,13 @@ using System.Windows.Media.Imaging;
 
 public sealed partial class FullAboutWindow : AdvancedWindow
 {
+    /// <summary>
+    /// The activation state texts the About tab shows; the trial text is appended to the first.
+    /// </summary>
+    public static readonly string EnabledString = "Activated";
+    public static readonly string DisabledString = "Not activated";
+    public static readonly string FullTrialString = " (trial)";
+
     public FullAboutWindow()
     {
         InitializeComponent();

@@ -119,16 +119,16 @@ namespace MelreDex.Activation
 		{
 			// When settings are not initialized, all state keeps its defaults and no change event
 			// is subscribed, so later license changes are not seen.
-			if (!CommonSettings.Instance.IsInitialized())
+			if (!ActivationManager.Current.IsInitialized)
 				return;
 
-			this.IsActivated = CommonSettings.Instance.IsActivated();
+			this.IsActivated = ActivationManager.Current.IsActivated;
 			if ( this.IsActivated )
-				this.ProcessLicenseType( CommonSettings.Instance.GetLicenseType() );
+				this.ProcessLicenseType( ActivationManager.Current.LicenseType );
 
-			this.ShorUserName = CommonSettings.Instance.GetShortUserName();
+			this.ShorUserName = ActivationManager.Current.ShorUserName;
 
-			CommonSettings.Instance.LicenseInfoChanged += Current_LicenseInfoChanged;
+			ActivationManager.Current.LicenseInfoChanged += Current_LicenseInfoChanged;
 		}
 
 		void Current_LicenseInfoChanged(bool isActivated, string licenseType, string licenseExpirationVersion, string licenseExpirationDate)

@@ -1,0 +1,111 @@
+using System;
+using ActivationClient;
+using MelreDex.Activation;
+using MelreDex.WCFServices.ActivationService;
+using MelreDex.WCFServices.UpdateService;
+using Xunit;
+
+namespace PhoneStick.Tests
+{
+    /// <summary>
+    /// The main app's About, Activation and Settings tabs: what the activation and update services
+    /// send, as the client wrappers hand it to the screens.
+    /// </summary>
+    public class MainScreensTests
+    {
+        [Fact]
+        public void LicenseInfoFromTheServiceReachesTheScreensWithItsExpiryDate()
+        {
+            var manager = ActivationManager.Current;
+            object[] raised = null;
+            Common.Core.Action<bool, string, string, string> handler = (a, t, v, d) => raised = new object[] { a, t, v, d };
+            manager.LicenseInfoChanged += handler;
+            try
+            {
+                ((IActivationServiceChangesSubscriber)manager).OnLicenseInfoChanged(true, "Free Trial (Facebook)", "2.0", "14.12.26 10:30");
+            }
+            finally
+            {
+                manager.LicenseInfoChanged -= handler;
+            }
+
+            Assert.Equal(new object[] { true, "Free Trial (Facebook)", "2.0", "14.12.26 10:30" }, raised);
+            Assert.True(manager.IsActivated);
+            Assert.Equal(new DateTime(2026, 12, 14, 10, 30, 0), manager.LicenseExpirationDate);
+
+            ((IActivationServiceChangesSubscriber)manager).OnLicenseInfoChanged(false, null, null, null);
+            Assert.False(manager.IsActivated);
+            Assert.Null(manager.LicenseExpirationDate);
+        }
+
+        [Fact]
+        public void RefusedActivationCodeReachesTheWindowAndReadsAsItsText()
+        {
+            var manager = ActivationManager.Current;
+            int code = 0;
+            Action<int> handler = c => code = c;
+            manager.ActivationErrorOccurred += handler;
+            try
+            {
+                ((IActivationServiceChangesSubscriber)manager).OnActivationErrorOccurred((9 << 24) + 0);
+            }
+            finally
+            {
+                manager.ActivationErrorOccurred -= handler;
+            }
+
+            Assert.Equal(9 << 24, code);
+            Assert.StartsWith("Unable to proccess current request [9]", ErrorMessages.GetErrorMessage(code));
+        }
+
+        [Fact]
+        public void TrialIsTheFreeTrialPrefixAndFacebookTrialNeedsBoth()
+        {
+            Assert.True(ActivationPresenter.IsLicenseTrial("free trial (7 days)"));
+            Assert.False(ActivationPresenter.IsLicenseTrial("Full (Free Trial ("));
+            Assert.False(ActivationPresenter.IsLicenseTrial(null));
+            Assert.True(ActivationPresenter.IsLicenseFacebookTrial("Free Trial (Facebook)"));
+            Assert.False(ActivationPresenter.IsLicenseFacebookTrial("Full Facebook"));
+        }
+
+        [Fact]
+        public void LastUpdateCheckTimeTravelsAsTextAndIsShownAsADate()
+        {
+            var updater = ApplicationUpdater.Current;
+            DateTime? raised = null;
+            Action<DateTime?> handler = d => raised = d;
+            updater.LastCheckDateChanged += handler;
+            try
+            {
+                ((IUpdateServiceEventsSubscriber)updater).OnLastUpdateCheckTimeChanged("2026/12/14 10:30");
+            }
+            finally
+            {
+                updater.LastCheckDateChanged -= handler;
+            }
+
+            Assert.Equal(new DateTime(2026, 12, 14, 10, 30, 0), raised);
+            Assert.Equal(raised, updater.LastCheckDate);
+        }
+
+        [Fact]
+        public void DownloadedUpdateMakesItAvailable()
+        {
+            var updater = ApplicationUpdater.Current;
+            Version raised = null;
+            Action<Version> handler = v => raised = v;
+            updater.NewVersionAvailable += handler;
+            try
+            {
+                ((IUpdateServiceEventsSubscriber)updater).OnUpdateDownloaded(new Version(2, 1));
+            }
+            finally
+            {
+                updater.NewVersionAvailable -= handler;
+            }
+
+            Assert.Equal(new Version(2, 1), raised);
+            Assert.True(updater.UpdateAvailable);
+        }
+    }
+}
