@@ -43,14 +43,11 @@ namespace PhoneStickAutoPlay {
                 string reportFileName = ExceptionReporter.Checks.CreateReport(ex, true);
 
                 if (reportFileName != null) {
-                    // With a report at C:\r.txt the arguments become --sendreport
-                    // PhoneStickCore.exe "C:\r.txt". The quotes keep a path with spaces as one
-                    // argument.
-                    const string SEND_REPORT_FORMAT = "--sendreport {0} \"{1}\"";
+                    // With a report at C:\r.txt the arguments become -errorfile "C:\r.txt". The
+                    // quotes keep a path with spaces as one argument.
+                    const string SEND_REPORT_FORMAT = "-errorfile \"{0}\"";
 
-                    const string CORE_APP = "PhoneStickCore.exe";
-
-                    bool result = ProcessHelper.SafeStartProcess(new System.Diagnostics.Process() { StartInfo = new System.Diagnostics.ProcessStartInfo(PathHelper.GetAppFilePath("PhoneStickReporter.exe"), string.Format(SEND_REPORT_FORMAT, CORE_APP, reportFileName)) });
+                    bool result = ProcessHelper.SafeStartProcess(new System.Diagnostics.Process() { StartInfo = new System.Diagnostics.ProcessStartInfo(PathHelper.GetAppFilePath("PhoneStickCrashReporter.exe"), string.Format(SEND_REPORT_FORMAT, reportFileName)) });
                     return !result;
                 }
                 else {

@@ -35,7 +35,8 @@ namespace PhoneStickCrashReporter
 
                 if (allArgs != null)
                 {
-                    if (allArgs.Contains("-mode=\"silent\""))
+                    // Windows argument parsing drops the quotes, so -mode="silent" arrives as -mode=silent.
+                    if (allArgs.Contains("-mode=\"silent\"") || allArgs.Contains("-mode=silent"))
                         silent = true;
 
                     var idx = allArgs.IndexOf("-errorfile");
@@ -86,16 +87,16 @@ namespace PhoneStickCrashReporter
                 {
                     try
                     {
-                        // If this file, the crash file or the log file can't be read, the catch
-                        // skips the whole window update, but the window is still activated.
+                        // If this file can't be read, the catch skips the whole window update, but
+                        // the window is still activated. A missing crash or log file adds nothing.
                         string errorDetails = errorLocation != null ? File.ReadAllText(errorLocation) : "";
                         if (errorDetails == null)
                             errorDetails = "";
 
 
                         errorDetails = errorDetailsFromCustomLocations = errorDetailsFromCustomLocations + errorDetails;
-                        errorDetails += File.ReadAllText(Paths.CrashLocation);
-                        string logDetails = File.ReadAllText(Paths.LogLocation);
+                        errorDetails += File.Exists(Paths.CrashLocation) ? File.ReadAllText(Paths.CrashLocation) : "";
+                        string logDetails = File.Exists(Paths.LogLocation) ? File.ReadAllText(Paths.LogLocation) : "";
                         mainWnd.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(() =>
                             {
                                 mainWnd.CrashText = errorDetails;
@@ -109,7 +110,7 @@ namespace PhoneStickCrashReporter
                     }
                     catch { }
 
-                    mainWnd.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(mainWnd.Activate));
+                    mainWnd.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(() => mainWnd.Activate()));
                 }
             }
             finally

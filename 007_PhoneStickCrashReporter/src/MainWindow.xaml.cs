@@ -6,7 +6,6 @@ using System.Web;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using Common.UI.Controls.Interfaces;
 using Common.WinInterop.Helpers;
 using Common.Core.Helpers;
 using System.Windows.Threading;
@@ -30,7 +29,7 @@ namespace PhoneStickCrashReporter
             {
                 // With the WindowsMediaPlayer style, any style change shuts the application down.
                 // The shutdown goes through the application dispatcher.
-                App.VisualStyleChanged += new Action<string[]>(delegate(string[] args)
+                App.VisualStyleChanged += new Common.Core.Action<string[]>(delegate(string[] args)
                 {
                     Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(delegate
                     {
@@ -220,7 +219,7 @@ namespace PhoneStickCrashReporter
             helper.RequestCompleted +=
                 new EventHandler<RequestCompletedEventArgs>(OnReportSend);
 
-            StringBuilder bodyParams = new StringBuilder("object=<this-product-id>&version={0}&platform={1}&product={2}&email={3}&name={4}&comments={5}&crash={6}&logs={7}" +
+            StringBuilder bodyParams = new StringBuilder("object=<this-product-id>&version={1}&platform={2}&product={0}&email={3}&name={4}&comments={5}&crash={6}&logs={7}" +
                 "&sysinfo={8}&date={9}&stamp={10}&memory={11}");
 
 
@@ -230,13 +229,13 @@ namespace PhoneStickCrashReporter
             // the form body. Name and comment go inside the crash field through ConcatCrash.
             string[] parameters =  {HttpUtility.UrlEncode("PhoneStickWin"), HttpUtility.UrlEncode(Common.Core.Paths.RunningAppVersion.ToString(3)), HttpUtility.UrlEncode(SystemInfoData.Current.OsVersion), HttpUtility.UrlEncode(Email), HttpUtility.UrlEncode(string.Empty), HttpUtility.UrlEncode(string.Empty),
                                    HttpUtility.UrlEncode(ConcatCrash()), HttpUtility.UrlEncode(String.Empty), HttpUtility.UrlEncode(string.Empty), 
-                                   HttpUtility.UrlEncode(string.Empty), HttpUtility.UrlEncode(string.Empty)};
+                                   HttpUtility.UrlEncode(string.Empty), HttpUtility.UrlEncode(string.Empty), HttpUtility.UrlEncode(string.Empty)};
 
             string args = string.Format(formatedBody, parameters);
 
             // After URL encoding the body is plain ASCII, so its UTF-8 bytes are the same as
             // ASCII. The result arrives through RequestCompleted in OnReportSend.
-            helper.SendPOSTRequestWithResponseAsync("http://hook.reports.example/ping.php", ASCIIEncoding.UTF8.GetBytes(args), true);
+            helper.SendPOSTRequestWithResponseAsync(System.Configuration.ConfigurationManager.AppSettings["ReportAddress"], ASCIIEncoding.UTF8.GetBytes(args), true);
 
         }
 
