@@ -16,6 +16,9 @@ namespace DriversInstaller
         internal DriversDownloader(CommonData data): base(data)
         {
             _helper = new InternetHelper();
+            _helper.DownloadCanceled += RaiseDownloadCanceled;
+            _helper.DownloadProgressChanged += (s, e) => RaiseDownloadProgressChanged((ulong) e.DownloadedSize, (ulong) e.TotalSize);
+            _helper.RequestCompleted += RequestCompletedHandler;
         }
 
         internal void DownloadDriversAsync()
@@ -26,9 +29,6 @@ namespace DriversInstaller
         internal void DownloadDrivers()
         {
             LockObj.EnterWriteLock();
-            _helper.DownloadCanceled += RaiseDownloadCanceled;
-            _helper.DownloadProgressChanged += (s, e) => RaiseDownloadProgressChanged((ulong) e.DownloadedSize, (ulong) e.TotalSize);
-            _helper.RequestCompleted += RequestCompletedHandler;
 
             FileStream file = null;
             try

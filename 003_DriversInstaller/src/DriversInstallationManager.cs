@@ -39,6 +39,7 @@ namespace DriversInstaller
                 _driversDownloader.DownloadProgressChanged += RaiseDownloadProgressChanged;
                 _driversDownloader.ExceptionOccurs += OnExceptionOccurs;
                 _driversDownloader.InstallRequired += OnInstallRequired;
+                _driversDownloader.DownloadCanceled += RaiseDownloadCanceled;
 
                 _driversInstaller = new Installer(_commonData);
                 _driversInstaller.ExceptionOccurs += OnExceptionOccurs;

@@ -16,7 +16,7 @@ namespace DriversInstaller
 
         public event Common.Core.Action<List<Error>, Exception, bool, bool> ExceptionOccurs;
 
-        protected void RaiseExceptionOccurs(List<Error> description, Exception exception, bool showSendReport, bool showTryAgain)
+        protected void RaiseExceptionOccurs(List<Error> description, Exception exception, bool showSendReport, bool showTryAgain = false)
         {
             var eventInstance = ExceptionOccurs;
             if (eventInstance != null)

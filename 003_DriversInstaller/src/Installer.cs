@@ -10,7 +10,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Common.Core.Helpers;
-using DriversInstaller.Data;
 using Common.WinInterop.Helpers;
 
 #endregion
@@ -39,6 +38,9 @@ namespace DriversInstaller
         static extern int SHGetFolderPath(IntPtr hwndOwner, int nFolder, IntPtr hToken, int dwFlags, StringBuilder lpszPath);
 
         private readonly ManualResetEvent _installationResetEvent = new ManualResetEvent(false);
+
+        // Set by a failed step; the steps after it are skipped and the process ends as Failed.
+        private volatile bool _failed;
 
         public static string GetAllUsersDesktopFolderPath()
         {
@@ -87,6 +89,8 @@ namespace DriversInstaller
 
                 var result = unzipProcess.Start();
                 unzipProcess.WaitForExit();
+                if (unzipProcess.ExitCode != 0)
+                    throw new InvalidOperationException("7z exit code " + unzipProcess.ExitCode);
             }
             catch (Exception e)
             {
@@ -99,11 +103,9 @@ namespace DriversInstaller
             }
             finally
             {
-                if (success)
-                {
-                    var result = _installationResetEvent.Set();
-                    RaiseDriversExtractingFinished(true);
-                }
+                _failed |= !success;
+                var result = _installationResetEvent.Set();
+                RaiseDriversExtractingFinished(success);
                 if (unzipProcess != null) unzipProcess.Close();
             }
         }
@@ -116,6 +118,12 @@ namespace DriversInstaller
         private bool RunInstallMsiInternal(string sMsiPath, bool quiet = true, bool writeEntryToRegistry = false)
         {
             var success = true;
+
+            if (_failed)
+            {
+                _installationResetEvent.Set();
+                return false;
+            }
 
             if (!String.IsNullOrEmpty(sMsiPath))
             {
@@ -134,7 +142,7 @@ namespace DriversInstaller
                                 "/i \"{0}\" /q{1} REBOOT=ReallySuppress {2}",
                                 sMsiPath,
                                 quiet ? "n" : "b",
-                                writeEntryToRegistry ? string.Empty : "WRITEENTRYTOREGISTRY=1")
+                                writeEntryToRegistry ? "WRITEENTRYTOREGISTRY=1" : string.Empty)
                         }
                     };
 
@@ -145,6 +153,9 @@ namespace DriversInstaller
 
                     var result = msiProcess.Start();
                     msiProcess.WaitForExit();
+                    // 3010: installed, a restart is needed to finish.
+                    if (msiProcess.ExitCode != 0 && msiProcess.ExitCode != 3010)
+                        throw new InvalidOperationException("msiexec exit code " + msiProcess.ExitCode);
 
                     return true;
                 }
@@ -161,11 +172,12 @@ namespace DriversInstaller
                 }
                 finally
                 {
+                    _failed |= !success;
                     if (success)
                     {
                         RaiseMsIinstallinFinished(Path.GetFileName(sMsiPath));
-                        var result = _installationResetEvent.Set();
                     }
+                    _installationResetEvent.Set();
 
                     if (msiProcess != null) msiProcess.Close();
                 }
@@ -175,7 +187,9 @@ namespace DriversInstaller
             {
                 CommonData.ErrorsHolder[Common.Core.Data.ErrorsDictNames.InstallingProcessError]
             }, null, true);
-            
+            _failed = true;
+            _installationResetEvent.Set();
+
             return false;
         }
 
@@ -203,23 +217,27 @@ namespace DriversInstaller
 
         internal void InstallDownloadedDriver()
         {
-            if (CommonData.InstallOption == InstallingOptions.Download)
+            _failed = false;
+            if (CommonData.InstallOption == InstallOption.Download)
             {
                 try
                 {
                     var processInfo = new ProcessStartInfo(Path.Combine(CommonData.DriversInstallCacheDir, CommonData.LoadedDriverName));
                     var installator = Process.Start(processInfo);
                     installator.WaitForExit();
+                    if (installator.ExitCode != 0)
+                        throw new InvalidOperationException("setup exit code " + installator.ExitCode);
                 }
                 catch (Exception e)
                 {
+                    _failed = true;
                     RaiseExceptionOccurs(new List<Error>
                     {
                         CommonData.ErrorsHolder[Common.Core.Data.ErrorsDictNames.InstallingProcessError]
                     }, e, true);
                 }
             }
-            else if (CommonData.InstallOption == InstallingOptions.Advanced)
+            else if (CommonData.InstallOption == InstallOption.Advanced)
             {
                 UnzipExistedFilesAsync();
 
@@ -227,25 +245,26 @@ namespace DriversInstaller
                 var result = _installationResetEvent.WaitOne();
                 result = _installationResetEvent.Reset();
 
-                RunInstallMsiAsync(Path.Combine(CommonData.DriversInstallCacheDir, FindAppByName("AppleApplicationSupport64.msi")), true, true);
+                RunInstallMsiAsync(FindAppByName("AppleApplicationSupport64.msi"), true, true);
                 
                 result = _installationResetEvent.WaitOne();
                 result = _installationResetEvent.Reset(); 
 
-                RunInstallMsiAsync(Path.Combine(CommonData.DriversInstallCacheDir, FindAppByName("AppleMobileDeviceSupport64.msi")), true, true);
+                RunInstallMsiAsync(FindAppByName("AppleMobileDeviceSupport64.msi"), true, true);
                 
                 result = _installationResetEvent.WaitOne();
                 result = _installationResetEvent.Reset();
 
-                RunInstallMsiAsync(Path.Combine(CommonData.DriversInstallCacheDir, FindAppByName("iTunes64.msi")), true, false);
+                RunInstallMsiAsync(FindAppByName("iTunes64.msi"), true, false);
                 
                 result = _installationResetEvent.WaitOne();
                 result = _installationResetEvent.Reset();
 
-                RemoveItunesJunk();
+                if (!_failed)
+                    RemoveItunesJunk();
             }
 
-            RaiseDriversInstallationProcessFinished(DriversManagerResult.Successful);
+            RaiseDriversInstallationProcessFinished(_failed ? DriversInstallationProcessResult.Failed : DriversInstallationProcessResult.Successful);
         }
 
         private void RemoveItunesJunk()
@@ -305,10 +324,6 @@ namespace DriversInstaller
                             continue;
                         }
                     }
-                    else if (Directory.Exists(dir.FullName))
-                    {
-                        Directory.Delete(dir.FullName, true);
-                    }
                 }
 
                 var rootPath = Path.Combine(
@@ -358,9 +373,9 @@ namespace DriversInstaller
             }
         }
 
-        public event Action<DriversManagerResult> DriversInstallationProcessFinished;
+        public event Action<DriversInstallationProcessResult> DriversInstallationProcessFinished;
 
-        private void RaiseDriversInstallationProcessFinished(DriversManagerResult result)
+        private void RaiseDriversInstallationProcessFinished(DriversInstallationProcessResult result)
         {
             if (DriversInstallationProcessFinished != null)
             {

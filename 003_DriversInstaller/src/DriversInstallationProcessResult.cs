@@ -1,0 +1,8 @@
+namespace DriversInstaller
+{
+    public enum DriversInstallationProcessResult
+    {
+        Successful,
+        Failed,
+    }
+}

@@ -1,0 +1,10 @@
+namespace DriversInstaller
+{
+    internal enum InstallerStates
+    {
+        NotStartedYet,
+        DownloadingDrivers,
+        InstallingDrivers,
+        Done,
+    }
+}
