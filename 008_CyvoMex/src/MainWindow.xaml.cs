@@ -16,7 +16,9 @@ namespace CyvoMex
     using System.Windows.Media.Imaging;
     using MelreDex.Activation;
     using Common.Core.Logging;
-    using Support;
+    using ActivationClient;
+    using Common.WinInterop.SingleInstance;
+    using MelreDex.Mount.Service;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml
@@ -63,7 +65,7 @@ namespace CyvoMex
 
             // The icon is optional. A missing or unreadable file is ignored and the window keeps
             // the default.
-            if (SystemInfo.OsVersion >= OsVersion.Win7)
+            if (SystemInfo.OsVersion >= OSVersion.Windows7)
             {
                 try
                 {
@@ -94,18 +96,18 @@ namespace CyvoMex
             }
 
             titleText.Text = string.Format("Limitation: {0}", Common.Core.ConverterPrimitives.BytesCountToStringConverterPrimitive.SafeConvert((long)lastSetTotalBytesCount, LimitationPopupLocalizedResources.Current, true, false));
-            TrafficMonitor.Current.TransferredBytesCountChanged += Current_TransferredBytesCountChanged;
+            MountServiceClient.Current.TransferredBytesCountChanged += Current_TransferredBytesCountChanged;
             // Without a traffic monitor there is nothing to show, so the app exits.
-            if (!TrafficMonitor.Current.IsAvailable())
+            if (!MountServiceClient.Current.Connect())
             {
                 System.Windows.Application.Current.Shutdown();
             }
             else
             {
-                ByteCountSnapshot info = TrafficMonitor.Current.GetCurrentPartnerApplicationInfo();
+                DataSize info = MountServiceClient.Current.GetTransferredBytesCount();
                 // An approaching-limit notice reopens a closed popup regardless of
                 // ReshowUsedBytesThreshold.
-                TrafficMonitor.Current.TrafficLimitApproaching += delegate(uint mb)
+                MountServiceClient.Current.SpaceReservationRestricted += delegate(uint mb)
                     {
                         object result = Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Common.Core.Action(delegate
                         {
@@ -119,11 +121,11 @@ namespace CyvoMex
 
                 if (info != null)
                 {
-                    UpdateTitleIfNeeded(info.TotalBytesCount);
-                    currentUsedBytes = info.UsedBytesCount;
+                    UpdateTitleIfNeeded(info.BytesReservedForTransfer);
+                    currentUsedBytes = info.TransferredBytesOfSpaceReservation;
                     // Signed subtraction: when usage exceeds the total, the result is negative
                     // instead of wrapping, and the throttled-speed text is shown.
-                    long remainingBytesCount = (long)info.TotalBytesCount - (long)info.UsedBytesCount;
+                    long remainingBytesCount = (long)info.BytesReservedForTransfer - (long)info.TransferredBytesOfSpaceReservation;
                     if (remainingBytesCount >= 1024)
                     {
                         // Invariant culture, so 1048576 bytes left shows as "1,048,576 B" whatever
@@ -140,9 +142,9 @@ namespace CyvoMex
                 }
             }
 
-            if (LicenseManager.Current.IsAvailable())
+            if (ActivationManager.Current.IsInitialized)
             {
-                string currentLicense = LicenseManager.Current.GetLicenseCode();
+                string currentLicense = ActivationManager.Current.LicenseType;
                 // Licences that are not trial get the social-media offer alongside the upgrade
                 // button.
                 if (!ActivationPresenter.IsLicenseTrial(currentLicense))
@@ -151,7 +153,7 @@ namespace CyvoMex
                     facebookLikeBtn.Visibility = Visibility.Visible;
                 }
 
-                LicenseManager.Current.ActivationChangedInformationArrived += delegate(bool activated, string licenseType, string str2, string str3)
+                ActivationManager.Current.LicenseInfoChanged += delegate(bool activated, string licenseType, string str2, string str3)
                 {
                     // A non-trial activation closes the app, and a trial activation only hides the
                     // offer. Deactivation changes nothing.
@@ -178,8 +180,6 @@ namespace CyvoMex
 
                 };
             }
-
-            bool featuresAvailable = FeatureFlags.Current.IsAvailable();
         }
         #endregion
 
@@ -200,15 +200,15 @@ namespace CyvoMex
             }
         }
 
-        private void Current_TransferredBytesCountChanged(ByteCountSnapshot retVal)
+        private void Current_TransferredBytesCountChanged(DataSize retVal)
         {
             if (retVal != null)
             {
                 // Invoke blocks the calling thread until the UI update finishes.
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Common.Core.Action(delegate
                 {
-                    UpdateTitleIfNeeded(retVal.TotalBytesCount);
-                    this.currentUsedBytes = retVal.UsedBytesCount;
+                    UpdateTitleIfNeeded(retVal.BytesReservedForTransfer);
+                    this.currentUsedBytes = retVal.TransferredBytesOfSpaceReservation;
                     // Unsigned difference: if usage falls below the value recorded at close, it
                     // wraps to a huge number and the popup reopens too.
                     if (isHided && (currentUsedBytes - lastShownUsedBytes > ReshowUsedBytesThreshold))
@@ -217,7 +217,7 @@ namespace CyvoMex
                         this.isHided = false;
                     }
 
-                    long remainingBytesCount = (long)retVal.TotalBytesCount - (long)retVal.UsedBytesCount;
+                    long remainingBytesCount = (long)retVal.BytesReservedForTransfer - (long)retVal.TransferredBytesOfSpaceReservation;
                     // Below 512 bytes left, the plan is treated as throttled: fixed speed text on
                     // grey instead of the count on pink.
                     if (remainingBytesCount >= 512)
@@ -262,7 +262,7 @@ namespace CyvoMex
 			// The popup closes whether or not the main application started.
 			bool startResult = Common.WinInterop.Helpers.ProcessHelper.SafeStartProcess(new Process()
 			{
-				StartInfo = new ProcessStartInfo(PathResolver.ResolvePath("MainApplication.exe"), "-onlylaunchbrowser")
+				StartInfo = new ProcessStartInfo(PathResolver.GetFullPath("PhoneStick.exe"), "/EnterLicenseKey")
 			});
 
             Close();
@@ -274,6 +274,10 @@ namespace CyvoMex
             // this value.
             lastShownUsedBytes = currentUsedBytes;
             isHided = true;
+            // Hidden, not closed, so that more traffic or a near limit can show it again; an
+            // application shutdown still closes it.
+            e.Cancel = true;
+            Hide();
             base.OnClosing(e);
         }
 

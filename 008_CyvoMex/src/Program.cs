@@ -26,7 +26,7 @@ namespace CyvoMex
         public static int Main(string[] args)
         {
             // Called before the program object is built or anything else runs.
-            ProcessBootstrap.Initialize();
+            Bootstrap.Initialize();
             // Single-instance detection uses a WCF endpoint; see GetSingleInstanceWcfUri.
             var programToRun = new Program()
             {
@@ -106,17 +106,17 @@ namespace CyvoMex
 
         public override bool OnUnhandledException(Exception ex)
         {
-            // Ignored exceptions return false. Otherwise, when a problem-steps description exists,
-            // the support tool starts silently and the result is true only if it failed to start.
-            // Without a description the result is true.
-            if (!UnhandledExceptionReporter.Current.IsIgnoredException(ex))
+            // Ignored exceptions return false. Otherwise, when a crash file exists, the crash
+            // reporter starts with it and the result is true only if it failed to start.
+            // Without a file the result is true.
+            if (!ExceptionReporter.IsClosedByUnhandledException(ex))
             {
-                string possibleProblemSteps = UnhandledExceptionReporter.Current.GenerateProblemStepsDescription(ex, true);
+                string possibleProblemSteps = ExceptionReporter.GetExceptionDetails(ex, true);
                 if (possibleProblemSteps != null)
                 {
                     bool openingProblemResult = ProcessHelper.SafeStartProcess(new Process
                     {
-                        StartInfo = new ProcessStartInfo(PathResolver.ResolvePath("BriviLinSupport.exe"), string.Format("/silentmode /{0} {1}", "problemsteps", possibleProblemSteps))
+                        StartInfo = new ProcessStartInfo(PathResolver.GetFullPath("PhoneStickCrashReporter.exe"), string.Format("-errorfile \"{0}\"", possibleProblemSteps))
                     });
 
                     return !openingProblemResult;

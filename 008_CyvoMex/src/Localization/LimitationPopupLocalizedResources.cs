@@ -3,11 +3,12 @@ namespace CyvoMex.Localization
     using System.Windows;
     using System.Windows.Controls;
     using Common.Core;
+    using Common.Core.ConverterPrimitives;
 
     /// <summary>
     /// Contains localized resources related to main 'exe' project
     /// </summary>
-    public sealed class LimitationPopupLocalizedResources
+    public sealed class LimitationPopupLocalizedResources : IBytesCountUnits
     {
         #region Properties
 
@@ -71,6 +72,11 @@ namespace CyvoMex.Localization
         /// </summary>
         public string ZeroBytesCountFull { get { return "zero bytes"; } }
         #endregion
+
+        string IBytesCountUnits.Gb { get { return GigabytesShort; } }
+        string IBytesCountUnits.Mb { get { return MegabytesShort; } }
+        string IBytesCountUnits.Kb { get { return KilobytesShort; } }
+        string IBytesCountUnits.B { get { return BytesShort; } }
 
         /// <summary>
         /// Created during type initialization, so Current is never null. All property values are

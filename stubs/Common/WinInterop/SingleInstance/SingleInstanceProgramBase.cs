@@ -1,7 +1,8 @@
 // Stand-in for the maker's framework: a program that runs once per machine. The first instance
 // holds a named semaphore, writes its process id beside the crash file and listens on
 // GetSingleInstanceWcfUri; a later launch hands its arguments there (OnExternalArgumentsArrived)
-// and runs RunSecondInstance. ForceFirstInstanceCommandLineArgument skips the check.
+// and runs RunSecondInstance; the first instance hands them to OnExternalArgumentsArrived and
+// InstanceMonitor. ForceFirstInstanceCommandLineArgument skips the check.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,7 +29,7 @@ namespace Common.WinInterop.SingleInstance
 
         public virtual string ForceFirstInstanceCommandLineArgument
         {
-            get { return "/forcefirstinstance"; }
+            get { return Common.Core.Constants.ForceFirstInstanceCommandLineArgument; }
         }
 
         public abstract int RunFirstInstance(List<string> argsList);
@@ -57,6 +58,7 @@ namespace Common.WinInterop.SingleInstance
                     host = new ServiceHost(new ArgumentsReceiver(this));
                     host.AddServiceEndpoint(typeof(ISingleInstanceService), new NetNamedPipeBinding(NetNamedPipeSecurityMode.None), GetSingleInstanceWcfUri(processId).Uri);
                     host.Open();
+                    InstanceMonitor.Current.SetListening(true);
                     Directory.CreateDirectory(Path.GetDirectoryName(InstanceFile));
                     File.WriteAllText(InstanceFile, processId.ToString());
                 }
@@ -71,6 +73,7 @@ namespace Common.WinInterop.SingleInstance
                 }
                 finally
                 {
+                    InstanceMonitor.Current.SetListening(false);
                     if (host != null)
                         host.Abort();
                     if (acquired)
@@ -122,6 +125,7 @@ namespace Common.WinInterop.SingleInstance
             public void PassArguments(string[] args)
             {
                 program.OnExternalArgumentsArrived(args);
+                InstanceMonitor.Current.RaiseExternalArgumentsArrived(args);
             }
         }
     }
