@@ -9,7 +9,6 @@ using System.Threading;
 using System.Windows;
 using System.IO.IsolatedStorage;
 using PhoneStick.Windows;
-using PhoneStick.Helpers;
 using Common.Core.Logging;
 using Common.Licensing;
 using Common.Core;

@@ -47,7 +47,7 @@ namespace PhoneStick
                     {
                         needActivation = ActivationPolicy.Current.IsActivationRequited()
                             && ActivationPolicy.Current.IsActivationSupported()
-                            && ActivationEngine.Current.IsActivated == false;
+                            && MelreDex.Activation.ActivationPresenter.Current.IsActivated == false;
                     }
                     catch {}
                 }

@@ -18,11 +18,6 @@ using System.Windows.Navigation;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using Common.Core;
-using Common.Core.FileSystem;
-using Common.Core.HigherTypes;
-using Common.Core.HigherTypes.Collections;
-using Common.Core.HigherTypes.Collections.IListExtenders;
-using Common.Core.Observable;
 using MelreDex;
 using MelreDex.Model;
 using MelreDex.Resources;
@@ -31,7 +26,6 @@ using Common.UI.Animations;
 using Common.UI.Animations.Easing;
 using Common.UI.ControlExtenders;
 using Common.UI.Helpers;
-using Common.UI.Localizations;
 using Common.WinInterop.Helpers;
 using Common.WinInterop.Win32;
 using PhoneStick.Windows;
@@ -40,14 +34,12 @@ using PhoneStick.MainControls;
 using PhoneStick.Controls;
 using PhoneStick.Localization;
 using Common.UI.Controls;
-using Common.UI.Controls.Primitives;
 using ButtonBase = System.Windows.Controls.Primitives.ButtonBase;
 using System.Windows.Media.Effects;
 using MenuItem = System.Windows.Controls.MenuItem;
 using TabControl = System.Windows.Controls.TabControl;
 using Binding = System.Windows.Data.Binding;
 using System.Windows.Data;
-using ButtonState = System.Windows.Input.ButtonState;
 using Action = Common.Core.Action;
 using IEasingFunction = Common.UI.Animations.Easing.IEasingFunction;
 using CubicEase = Common.UI.Animations.Easing.CubicEase;
@@ -67,7 +59,7 @@ namespace PhoneStick
 
             // Before Windows 8.1 the window keeps the default icon. Icon load errors are swallowed
             // so a missing resource can't stop construction.
-            if (ReadableOSVersion.Windows81 > SystemInfo.OsVersion)
+            if (OSVersion.Windows8_1 > SystemInfo.OsVersion)
                 return;
 
             try
@@ -347,12 +339,12 @@ namespace PhoneStick
                 installITunesPanel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
                 installITunesPanel.Visibility = Visibility.Visible;
 
-                if (ReadableOSVersion.Windows7 == SystemInfo.OsVersion)
+                if (OSVersion.Windows7 == SystemInfo.OsVersion)
                 {
                     supportBtn2.ImageSource = new BitmapImage(new Uri("Images/support_image_button_dark.png", UriKind.RelativeOrAbsolute));
                 }
 
-                if (SystemInfo.OsVersion >= ReadableOSVersion.Windows7)
+                if (SystemInfo.OsVersion >= OSVersion.Windows7)
                 {
                     supportBtn2.ShowImage = !WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator);
                 }
@@ -397,8 +389,8 @@ namespace PhoneStick
             else
                 switch (SystemInfo.OsVersion)
                 {
-                    case ReadableOSVersion.Windows8:
-                    case ReadableOSVersion.Windows8_1:
+                    case OSVersion.Windows8:
+                    case OSVersion.Windows8_1:
                         chipLogoBlock.Visibility = Visibility.Visible;
                         break;
                 }
@@ -566,7 +558,7 @@ namespace PhoneStick
         /// </summary>
         private void PhoneStickWin8ActivationSuccessEventHandler(bool isActivated, string licenseType, string licenseExpirationVersion, string licenseExpirationDate)
         {
-            if (isActivated && !MelreDex.Models.Activation.IsTrialLicense(licenseType))
+            if (isActivated && !MelreDex.Activation.ActivationPresenter.IsLicenseTrial(licenseType))
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
@@ -599,7 +591,7 @@ namespace PhoneStick
             }
 
             shakeThreadTutorial = true;
-            if (mountPoint == MountPointType.Sitestore)
+            if (mountPoint == MountPointType.USB)
             {
                 if (wasConfigured_iPhone == false)
                 {
@@ -625,7 +617,7 @@ namespace PhoneStick
                 }
             }
 
-            if (mountPoint == MountPointType.Itunes)
+            if (mountPoint == MountPointType.Tracks)
             {
                 if (wasConfigured_iPod == false)
                 {
@@ -645,7 +637,7 @@ namespace PhoneStick
 
             // Brickstore always ends the tutorial. It hides skip and stops the shake thread, so
             // only the thank-you button is left.
-            if (mountPoint == MountPointType.Brickstore)
+            if (mountPoint == MountPointType.Books)
             {
                 selectionRectangle.Rect = new Rect(750, 115, 602, 200);
 
@@ -873,7 +865,7 @@ namespace PhoneStick
 
         private void mainWindowElement_ContentRendered(object sender, EventArgs e)
         {
-            MelreDex.Presenters.PresenterHelper.Current.SaveTrackInfo(TrackTypes.ApplicationStart);
+            MelreDex.Presenters.PresenterHelper.Current.SaveTrackInfo(TrackTypes.AppStarted);
 
             if (serviceStarted)
             {
@@ -905,7 +897,7 @@ namespace PhoneStick
 
                 // At most one popup per launch. Unactivated users can only get the Facebook
                 // prompt, and activated users can only get the rate-us prompt.
-                if (!MelreDex.Models.Activation.Current.IsActivated)
+                if (!MelreDex.Activation.ActivationPresenter.Current.IsActivated)
                 {
                     // canShowFacebookPopup is cleared in Window_Loaded whenever the service, the
                     // external API or Dokan is missing, so the prompt never covers those setup
@@ -1089,7 +1081,7 @@ namespace PhoneStick
         private void FacebookLike()
         {
             HideFacebookPopup(true);
-            bool started = ProcessHelper.SafeStartBrowserLink(String.Format("http://www.facebook.com/{0}", MelreDex.Models.Activation.Current.ShorUserName));
+            bool started = ProcessHelper.SafeStartBrowserLink(String.Format("http://www.facebook.com/{0}", MelreDex.Activation.ActivationPresenter.Current.ShorUserName));
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -1221,7 +1213,7 @@ namespace PhoneStick
 
             // Below Windows 8 the button text changes because the link opens a web page instead of
             // the Store.
-            if (SystemInfo.OsVersion < ReadableOSVersion.Windows8)
+            if (SystemInfo.OsVersion < OSVersion.Windows8)
             {
                 rateWin8Btn.Content = "It's Free";
             }
@@ -1243,7 +1235,7 @@ namespace PhoneStick
                     rateUsPopup.Visibility = Visibility.Collapsed;
                     if (openStore)
                     {
-                        if (SystemInfo.OsVersion >= ReadableOSVersion.Windows8)
+                        if (SystemInfo.OsVersion >= OSVersion.Windows8)
                         {
                             var started = ProcessHelper.SafeStartProcess(new Process() { StartInfo = new ProcessStartInfo("microsoft.windows.store:navigate?appid=YOUR_STORE_APP_ID", "-storeapp") });
                         }

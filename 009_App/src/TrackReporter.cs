@@ -75,11 +75,14 @@ namespace App
         }
 
         /// <summary>
-        /// The WCF operation of the track contract. Nothing in the product sends a measurement, and
-        /// the measurement type carries no fields to report, so it is not posted.
+        /// The WCF operation of the track contract: a client program's track is queued like the
+        /// service's own.
         /// </summary>
         public void SendTrack(GoogleAnalytics.MeasurementProtocol.Measurements.IMeasurement measurement)
         {
+            var track = measurement as MelreDex.TrackReporting.TrackMeasurement;
+            if (track != null)
+                SendTrack(track.TrackType, track.Args ?? new string[0]);
         }
 
         private void ProcessTrack(TrackTypes trackType, params string[] args)

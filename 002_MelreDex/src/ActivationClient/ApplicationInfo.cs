@@ -19,5 +19,15 @@ namespace ActivationClient
 
 		[DataMember]
 		public byte[] Icon { get; set; }
+
+		/// <summary>
+		/// The same application on the same device, whichever instance carries it.
+		/// </summary>
+		public static bool IsAppsEquals(ApplicationInfo app1, ApplicationInfo app2)
+		{
+			if (app1 == null || app2 == null)
+				return app1 == app2;
+			return app1.Udid == app2.Udid && app1.BundleId == app2.BundleId;
+		}
 	}
 }

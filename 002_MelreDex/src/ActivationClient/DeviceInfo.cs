@@ -39,5 +39,18 @@ namespace ActivationClient
 		{
 			return (flags & (DriveFlags.Usb | DriveFlags.WiFi)) != DriveFlags.None;
 		}
+
+		public bool HasConnectionFlag(DriveFlags flag)
+		{
+			return HasConnectionFlag(Flags, flag);
+		}
+
+		/// <summary>
+		/// True when the state holds any of the given flags.
+		/// </summary>
+		public static bool HasConnectionFlag(DriveFlags state, DriveFlags flag)
+		{
+			return (state & flag) != DriveFlags.None;
+		}
 	}
 }

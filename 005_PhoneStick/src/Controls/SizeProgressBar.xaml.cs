@@ -6,8 +6,7 @@ namespace PhoneStick.Controls
 	using System.Windows.Input;
 	using System.Windows.Media.Animation;
 	using Common.Core;
-	using Common.Core.Threading;
-	using Common.UI;
+		using Common.UI;
 	using Common.UI.Animations;
 	using Common.UI.Animations.Easing;
 

@@ -6,8 +6,7 @@ namespace PhoneStick.Controls
 	using System.Windows.Media;
 	using System.Windows.Media.Animation;
 	using Common.Core;
-	using Common.Core.Threading;
-	using Common.UI;
+		using Common.UI;
 	using PhoneStick.Localization;
 	using PhoneStick.Presenters;
 

@@ -6,6 +6,7 @@ namespace PhoneStick.Controls {
 	using System.Windows.Media.Animation;
 	using Common.UI.Animations;
 	using Common.UI.Animations.Easing;
+	using CircleEase = Common.UI.Animations.Easing.CircleEase;
 
 	public sealed partial class ToggleSwitch : UserControl {
 		/// <summary>

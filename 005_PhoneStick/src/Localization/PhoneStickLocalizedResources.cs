@@ -4,7 +4,7 @@ namespace PhoneStick.Localization
 	/// Fixed English size unit texts exposed through one shared Current instance, so bindings can
 	/// reach them through a static path.
 	/// </summary>
-	public sealed class PhoneStickLocalizedResources
+	public sealed partial class PhoneStickLocalizedResources
 	{
 		private static PhoneStickLocalizedResources current = new PhoneStickLocalizedResources();
 		public static PhoneStickLocalizedResources Current

@@ -180,14 +180,14 @@ namespace PhoneStick.MainControls
 
 				// Panels that animate themselves are started at ContextIdle, after layout and
 				// render have run, so their own appear animation starts from a drawn state.
-				if (panelBaseNew is MelreDex.IAnimatable)
+				if (panelBaseNew is ActivationClient.IPageAnimation)
 				{
 					this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new Common.Core.Action(
 					delegate
 					{
 						panelBaseNew.FindOrAddRenderTransform<System.Windows.Media.TranslateTransform>().X = 0;
 
-						var anim = (panelBaseNew as IAnimatable);
+						var anim = (panelBaseNew as ActivationClient.IPageAnimation);
 
 						anim.AnimateAppear(oldTab == TabsEnum.Null);
 					}));

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Common.UI.Animations;
-using PhoneStick.Properties;
 
 namespace PhoneStick.MainControls
 {

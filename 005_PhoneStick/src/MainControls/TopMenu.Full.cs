@@ -2,11 +2,8 @@ using System;
 using System.Windows;
 using Common.UI.Animations;
 using Common.UI.Animations.Easing;
-using MelreDex.Commands;
-using MelreDex.ViewModels.Commands;
 using System.Windows.Input;
 using MelreDex;
-using PhoneStick.Pages;
 using PhoneStick.Windows;
 
 namespace PhoneStick.MainControls

@@ -1,12 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows;
-using MelreDex.Commands;
-using MelreDex.Commands.MessageBox;
-using MelreDex.ViewModels.Commands;
-using PhoneStick.Helpers;
-using Common.Core.Win32;
-using PhoneStick.Pages;
 using PhoneStick.Windows;
 
 namespace PhoneStick.MainControls
@@ -27,11 +21,11 @@ namespace PhoneStick.MainControls
 
 			var multibinding = new System.Windows.Data.MultiBinding();
 			var bind1 = new System.Windows.Data.Binding();
-			bind1.Source = MelreDex.Program.Current;
+			bind1.Source = MelreDex.Activation.ActivationPresenter.Current;
 			bind1.Path = new PropertyPath("IsActivated");
 
 			var bind2 = new System.Windows.Data.Binding();
-			bind2.Source = MelreDex.Program.Current;
+			bind2.Source = MelreDex.Activation.ActivationPresenter.Current;
 			bind2.Path = new PropertyPath("IsTrial");
 
 			multibinding.Bindings.Add(bind1);

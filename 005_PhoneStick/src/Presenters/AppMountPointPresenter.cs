@@ -1,3 +1,5 @@
+using ActivationClient;
+
 namespace PhoneStick.Presenters
 {
     /// <summary>
@@ -27,8 +29,8 @@ namespace PhoneStick.Presenters
         /// Initializes a new instance of the AppMountPointPresenter class.
         /// </summary>
         /// <param name="mountPoint">Associated MountPoint model object.</param>
-        public AppMountPointPresenter(AppMountPoint mountPoint)
-            : base((MountPoint)mountPoint)
+        public AppMountPointPresenter(MountPointDetails mountPoint)
+            : base((MountPointInfo)mountPoint)
         {
             // The selected app is taken from the model so the view starts with the app already
             // assigned to this mount point.
@@ -73,7 +75,7 @@ namespace PhoneStick.Presenters
                 // is updated and the change reported, but no property change is raised here.
                 selectedApp = value;
                 // The cast throws if the associated mount point is not an AppMountPoint.
-                var mountPoint = (AppMountPoint)AssociatedMountPoint;
+                var mountPoint = (MountPointDetails)AssociatedMountPoint;
                 mountPoint.Application = value.AssociatedApp;
                 PresenterHelper.Current.ChangeMountPoint(this, IsMounted, true);
             }
@@ -84,7 +86,7 @@ namespace PhoneStick.Presenters
         /// <summary>
         /// Gets/Sets the AssociatedMountPoint.
         /// </summary>
-        public override MountPoint AssociatedMountPoint
+        public override MountPointInfo AssociatedMountPoint
         {
             get
             {
@@ -97,7 +99,7 @@ namespace PhoneStick.Presenters
                     base.AssociatedMountPoint = value;
                     // The backing field is set directly so that replacing the model does not
                     // report a mount point change as a user app selection.
-                    selectedApp = new AppPresenter(((AppMountPoint)value).Application);
+                    selectedApp = new AppPresenter(((MountPointDetails)value).Application);
                     OnPropertyChanged(StringTable.Get(4053));
                 }
             }

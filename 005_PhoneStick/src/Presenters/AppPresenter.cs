@@ -3,6 +3,7 @@ using System.Threading;
 using System.Windows.Media.Imaging;
 using Common.Core;
 using Common.UI.Presenters;
+using ActivationClient;
 
 namespace PhoneStick.Presenters
 {
@@ -15,7 +16,7 @@ namespace PhoneStick.Presenters
 
         private static readonly System.Type thisType = typeof(AppPresenter);
 
-        private DeviceApp _associatedApp;
+        private ApplicationInfo _associatedApp;
         private BitmapSource _applicationIcon;
         private int isIconUpdating;
 
@@ -25,7 +26,7 @@ namespace PhoneStick.Presenters
         /// Initializes a new instance of the AppPresenter class.
         /// </summary>
         /// <param name="app">Associated application.</param>
-        public AppPresenter(DeviceApp app)
+        public AppPresenter(ApplicationInfo app)
         {
             AssociatedApp = app;
         }
@@ -35,7 +36,7 @@ namespace PhoneStick.Presenters
         /// <summary>
         /// Gets/Sets the AssociatedApp.
         /// </summary>
-        public DeviceApp AssociatedApp
+        public ApplicationInfo AssociatedApp
         {
             get
             {
@@ -59,7 +60,7 @@ namespace PhoneStick.Presenters
         {
             get
             {
-                return AssociatedApp.FriendlyName;
+                return AssociatedApp.Name;
             }
         }
 
@@ -104,7 +105,7 @@ namespace PhoneStick.Presenters
         /// </summary>
         private void UpdateAppIconSync()
         {
-            var pngData = PresenterHelper.Current.ApplicationIcon(this.AssociatedApp.PackageFullName, AssociatedApp.AppID);
+            var pngData = PresenterHelper.Current.ApplicationIcon(this.AssociatedApp.Udid, AssociatedApp.BundleId);
             // When no icon data comes back the flag stays set, so later reads do not start new
             // loads for this presenter.
             if (pngData != null)

@@ -25,14 +25,14 @@ namespace PhoneStick.Presenters {
 			this.DeviceCollection.CollectionChanged += this.OnDeviceCollectionChanged;
 		}
 
-		public DeviceCollectionPresenter(DeviceCollection deviceCollection)
+		public DeviceCollectionPresenter(ActivationClient.DeviceList deviceCollection)
 			: this()
 		{
 			// Items are gathered first and added in one AddRange call, so the handler below sees
 			// them as one Add or Reset rather than one event per item.
-			var itemList = new List<DevicePresenter>(deviceCollection.Items.Length);
-			for (int i = 0; i < deviceCollection.Items.Length; i++) {
-				itemList.Add(new DevicePresenter(deviceCollection.Items[i]));
+			var itemList = new List<DevicePresenter>(deviceCollection.Devices.Length);
+			for (int i = 0; i < deviceCollection.Devices.Length; i++) {
+				itemList.Add(new DevicePresenter(deviceCollection.Devices[i]));
 			}
 			this.DeviceCollection.AddRange(itemList);
 		}

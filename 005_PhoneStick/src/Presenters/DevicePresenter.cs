@@ -1,5 +1,6 @@
 using System;
 using MelreDex.Data;
+using ActivationClient;
 using System.Windows.Input;
 using Common.UI.Presenters;
 using System.Windows.Media.Imaging;
@@ -16,13 +17,13 @@ namespace PhoneStick.Presenters
         /// <summary>
         /// Occurs when the mount points are changed
         /// </summary>
-        public event Action<MountPoint> MountPointChanged;
+        public event Action<MountPointInfo> MountPointChanged;
 
         /// <summary>
         /// Raises the <see cref="MountPointChanged">MountPointChanged</see> event
         /// </summary>
         /// <param name="mountPoint">The mount point that has been changed</param>
-        public void RaiseMountPointChanged(MountPoint mountPoint)
+        public void RaiseMountPointChanged(MountPointInfo mountPoint)
         {
             // The handler is invoked directly, so one that unsubscribes concurrently between the
             // null check and the call could leave it null.
@@ -30,8 +31,8 @@ namespace PhoneStick.Presenters
                 MountPointChanged(mountPoint);
         }
 
-        MountModel _associatedDevice;
-        public MountModel AssociatedDevice
+        DeviceInfo _associatedDevice;
+        public DeviceInfo AssociatedDevice
         {
             get { return _associatedDevice; }
             set
@@ -182,7 +183,7 @@ namespace PhoneStick.Presenters
                 // loads Image/Devices/phone/deviceicon_small.png. A new bitmap is created on every
                 // read.
                 string file = string.Format("Image/Devices/{0}/deviceicon_small.png", DeviceType.ToDeviceString().ToLower());
-                return new BitmapImage(new Uri(file));
+                return new BitmapImage(new Uri(file, UriKind.Relative));
             }
         }
 
@@ -382,7 +383,7 @@ namespace PhoneStick.Presenters
         /// Does not chain to the parameterless constructor: commands and MountPoints stay null in
         /// this instance.
         /// </summary>
-        public DevicePresenter(MountModel device)
+        public DevicePresenter(DeviceInfo device)
         {
             AssociatedDevice = device;
         }

@@ -4,6 +4,8 @@ using System.Windows.Input;
 using MelreDex.Data;
 using MelreDex.Model;
 using MelreDex.Windows;
+using MelreDex.Mount.Service;
+using ActivationClient;
 using Common.UI.Commands;
 using Common.UI.Presenters;
 using Common.WinInterop.Helpers;
@@ -20,7 +22,7 @@ namespace PhoneStick.Presenters
         private readonly ICommand _openInExplorerCommmand;
         private readonly ICommand _mountCommmand;
 
-        private MountPoint _associatedMountPoint;
+        private MountPointInfo _associatedMountPoint;
         private MountPointStates _mountState;
         private DeviceModelType _deviceType;
         private bool isStaticReadOnly;
@@ -56,7 +58,7 @@ namespace PhoneStick.Presenters
                                                                    // itself.
                                                                    ProcessHelper.SafeStartProcess(new System.Diagnostics.Process
                                                                    {
-                                                                       StartInfo = new System.Diagnostics.ProcessStartInfo(AssociatedMountPoint.DefaultDriveLetter + ":\\" + (MountType != MountPointType.Phone ? "" : StringTable.Get(4013)))
+                                                                       StartInfo = new System.Diagnostics.ProcessStartInfo(AssociatedMountPoint.DriveLetter + ":\\" + (MountType != MountPointType.Phone ? "" : StringTable.Get(4013)))
                                                                    });
                                                                }
                                                            });
@@ -69,7 +71,7 @@ namespace PhoneStick.Presenters
         /// Initializes a new instance of the MountPointPresenter class.
         /// </summary>
         /// <param name="mountPoint">Associated MountPoint model object.</param>
-        public MountPointPresenter(MountPoint mountPoint)
+        public MountPointPresenter(MountPointInfo mountPoint)
             : this()
         {
             AssociatedMountPoint = mountPoint;
@@ -98,7 +100,7 @@ namespace PhoneStick.Presenters
         /// <summary>
         /// Gets/Sets the AssociatedMountPoint.
         /// </summary>
-        public virtual MountPoint AssociatedMountPoint
+        public virtual MountPointInfo AssociatedMountPoint
         {
             get
             {
@@ -193,28 +195,28 @@ namespace PhoneStick.Presenters
         {
             get
             {
-                return AssociatedMountPoint.IsReadWrite;
+                return AssociatedMountPoint.Writable;
             }
             set
             {
-                if (AssociatedMountPoint.IsReadWrite != value)
+                if (AssociatedMountPoint.Writable != value)
                 {
                     // The model is updated before the dialog is shown, so the view reflects the
                     // new value while the user decides.
-                    AssociatedMountPoint.IsReadWrite = value;
+                    AssociatedMountPoint.Writable = value;
                     OnPropertyChanged(StringTable.Get(3052));
                     // The warning appears only when turning read-write on, for the listed types,
                     // and while the current user has not dismissed it.
-                    if (typesWithReadWriteAttention.Contains(this.MountType) && value && !AttentionSettings.Current.IsReadWriteAttentionDismissed(System.Environment.UserName))
+                    if (typesWithReadWriteAttention.Contains(this.MountType) && value && SettingsServiceClient.Current.GetShowReadWriteAttention(System.Environment.UserName))
                     {
-                        var changeResult = new ReadWriteAttention(ReadWriteAttention.ClientConnectRequest.EnableRWAllDeviceDrives) { Owner = MainWindow.Current, ShowInTaskbar = false }.ShowDialog();
+                        var changeResult = new ReadWriteAttention(AttentionKind.None) { Owner = MainWindow.Current, ShowInTaskbar = false }.ShowDialog();
                         // A closed or cancelled dialog returns null or false; both count as a
                         // refusal and roll the model back.
                         if (changeResult == null || !changeResult.Value)
                         {
                             // The rollback writes the model directly rather than through this
                             // setter, so no second dialog or recursive change is triggered.
-                            AssociatedMountPoint.IsReadWrite = !value;
+                            AssociatedMountPoint.Writable = !value;
                             OnPropertyChanged(StringTable.Get(3052));
                             // The change is still reported after a rollback, with false as the
                             // last argument, while the other paths pass true.
@@ -242,13 +244,13 @@ namespace PhoneStick.Presenters
         {
             get
             {
-                return AssociatedMountPoint.MountType;
+                return AssociatedMountPoint.Type;
             }
             set
             {
-                if (AssociatedMountPoint.MountType != value)
+                if (AssociatedMountPoint.Type != value)
                 {
-                    AssociatedMountPoint.MountType = value;
+                    AssociatedMountPoint.Type = value;
                     OnPropertyChanged(StringTable.Get(3094));
                     OnPropertyChanged(StringTable.Get(3531));
                 }
@@ -378,22 +380,22 @@ namespace PhoneStick.Presenters
         {
             get
             {
-                return AssociatedMountPoint.IsMounted;
+                return AssociatedMountPoint.Mounted;
             }
             set
             {
-                if (AssociatedMountPoint.IsMounted != value)
+                if (AssociatedMountPoint.Mounted != value)
                 {
                     // The DRM dialog is informational only: its result is ignored and mounting
                     // always continues.
-                    if (ReadWriteAttention.typesWithDRMAttention.Contains(this.MountType) && value && !AttentionSettings.Current.IsDrmAttentionDismissed(System.Environment.UserName))
+                    if (ReadWriteAttention.typesWithDRMAttention.Contains(this.MountType) && value && SettingsServiceClient.Current.GetShowDRMAttention(System.Environment.UserName))
                     {
-                        var changeResult = new ReadWriteAttention(ReadWriteAttention.ClientConnectRequest.MountRWDrive) { Owner = MainWindow.Current, ShowInTaskbar = false }.ShowDialog();
+                        var changeResult = new ReadWriteAttention(AttentionKind.DrmWarning) { Owner = MainWindow.Current, ShowInTaskbar = false }.ShowDialog();
                     }
 
                     // The model is changed before notifications so bound properties read the new
                     // mount state.
-                    AssociatedMountPoint.IsMounted = value;
+                    AssociatedMountPoint.Mounted = value;
                     OnPropertyChanged(StringTable.Get(3075));
                     OnPropertyChanged(StringTable.Get(3181));
                     OnPropertyChanged(StringTable.Get(3113));

@@ -1,6 +1,7 @@
 using System;
 using Common.Core.Collections;
 using MelreDex.Data;
+using ActivationClient;
 using Common.UI.Presenters;
 
 namespace PhoneStick.Presenters
@@ -10,13 +11,13 @@ namespace PhoneStick.Presenters
         /// <summary>
         /// Occurs when the MountPoint "IsMounted" value is changed
         /// </summary>
-        public event Action<MountPoint> MountPointChanged;
+        public event Action<MountPointInfo> MountPointChanged;
 
         /// <summary>
         /// Raises the <see cref="MountPointChanged">MountPointChanged</see> event
         /// </summary>
         /// <param name="mountPoint">The mount point that has been changed</param>
-        public void RaiseMountPointChanged(MountPoint mountPoint)
+        public void RaiseMountPointChanged(MountPointInfo mountPoint)
         {
             if (MountPointChanged != null)
                 MountPointChanged(mountPoint);

@@ -7,22 +7,10 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using Common.Core.Collections;
-using MelreDex.Commands;
-using MelreDex.DiagnosticDeviceAccess;
-using MelreDex.DiagnosticDeviceAccess.API;
-using MelreDex.DiagnosticDeviceAccess.Daemon;
-using MelreDex.Mount.Common;
-using MelreDex.Mount.Model;
+using ActivationClient;
+using MelreDex.Model;
 using MelreDex.Mount.Service;
-using MelreDex.Mount.Service.ServiceContract;
-using MelreDex.Mount.Service.ServiceContract.Callbacks;
-using MelreDex.Mount.Service.ServiceContract.Messages;
-using MelreDex.MountPoints.AppStation;
-using MelreDex.MountPoints.FakeMounter;
 using Common.UI.Presenters;
-using Common.WinInterop.Commands;
-using Common.WinInterop.Controls;
-using Common.WinInterop.EntryPoint;
 using Common.WinInterop.Helpers;
 using Common.WinInterop.ManagedProgram;
 using Microsoft.Win32;
@@ -37,7 +25,7 @@ namespace PhoneStick.Presenters
 	/// the UI. Service callbacks arrive off the GUI thread, so every change to a presenter or
 	/// collection is marshalled through CurrentApp.Dispatcher.
 	/// </summary>
-	public sealed class PresenterHelper : PropertyChangedClass
+	public sealed partial class PresenterHelper : PropertyChangedClass
 	{
 		public event System.Action<MountPointType> MountPointMounted;
 		public void RaiseMountPointMounted(MountPointType mountPoint)
@@ -301,15 +289,15 @@ namespace PhoneStick.Presenters
 		/// </summary>
 		private void UpdateDevicesSync()
 		{
-			WmdcDeviceListResponse devices = ServiceUsbDeviceManager.Current.WmdcDeviceList();
-			if (null == devices.Devices)
+			DeviceList devices = ServiceUsbDeviceManager.Current.WmdcDeviceList();
+			if (null == devices || null == devices.Devices)
 				return;
 
 			for (int i = 0; i < devices.Devices.Length; i++)
 			{
 				// Find device among existing
 				var device = this.DeviceCollectionPresenter.DeviceCollection.Find(
-					devPresenter => devPresenter.UDID == devices.Devices[i].UDID);
+					devPresenter => devPresenter.UDID == devices.Devices[i].Udid);
 
 				// Add into collection if device is new
 				if (null == device)
@@ -367,16 +355,16 @@ namespace PhoneStick.Presenters
 			}
 		}
 
-		private void Current_DeviceConnectionStateChanged(string udid, DeviceConnectionState connectionState)
+		private void Current_DeviceConnectionStateChanged(string udid, DriveFlags connectionState)
 		{
 			// Find device presenter
 			DevicePresenter devicePresenter = this.DeviceCollectionPresenter.DeviceCollection.Find(device => device.UDID == udid);
 			if (null == devicePresenter)
 			{
 				// Add device if is connected, nothing if any other status
-				if (WmdcDevice.IsConnected(connectionState))
+				if (DeviceInfo.IsConnectedState(connectionState))
 				{
-					WmdcDevice newDeviceProperties = ServiceUsbDeviceManager.Current.WmdcDevice(udid);
+					DeviceInfo newDeviceProperties = ServiceUsbDeviceManager.Current.WmdcDevice(udid);
 					
 					AddDeviceToCollection(newDeviceProperties);
 				}
@@ -385,7 +373,7 @@ namespace PhoneStick.Presenters
 			{
 				// The Awake flag only ever sets CanWakeup to true. Nothing in this handler sets it
 				// back to false.
-				if (WmdcDevice.HasConnectionFlag(connectionState, DeviceConnectionState.Awake))
+				if (DeviceInfo.HasConnectionFlag(connectionState, DriveFlags.Paired))
 				{
 					CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
 				                                                                    {
@@ -393,17 +381,17 @@ namespace PhoneStick.Presenters
 				                                                                    });
 				}
 
-				if (WmdcDevice.IsConnected(connectionState))
+				if (DeviceInfo.IsConnectedState(connectionState))
 				{
 					// Only if device is disconnected - we need to update device data
 					if (false == devicePresenter.IsConnected)
 					{
-						WmdcDevice connectedDevice = ServiceUsbDeviceManager.Current.WmdcDevice(udid);
+						DeviceInfo connectedDevice = ServiceUsbDeviceManager.Current.WmdcDevice(udid);
 
 						CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
 						                                                                    {
-						                                                                    	devicePresenter.IsWifiSupported = connectedDevice.IsWifiSupported;
-						                                                                    	devicePresenter.IsWifiEnabled   = connectedDevice.IsWifiEnabled;
+						                                                                    	devicePresenter.IsWifiSupported = connectedDevice.IsWiFiAvailable;
+						                                                                    	devicePresenter.IsWifiEnabled   = connectedDevice.IsWiFiAvailable;
 						                                                                    });
 
 						UpdateSizesAsync(devicePresenter);
@@ -415,8 +403,8 @@ namespace PhoneStick.Presenters
 					
 					CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
 					                                                                    {
-					                                                                    	devicePresenter.IsUSBConnected = WmdcDevice.HasConnectionFlag(connectionState, DeviceConnectionState.CompositionUsb);
-					                                                                    	devicePresenter.IsWiFiConnected = WmdcDevice.HasConnectionFlag(connectionState, DeviceConnectionState.CompositionWifi);
+					                                                                    	devicePresenter.IsUSBConnected = DeviceInfo.HasConnectionFlag(connectionState, DriveFlags.Usb);
+					                                                                    	devicePresenter.IsWiFiConnected = DeviceInfo.HasConnectionFlag(connectionState, DriveFlags.WiFi);
 					                                                                    	
 					                                                                    	RaiseEventsAboutConnectedDeviceCount();
 					                                                                    });
@@ -446,7 +434,7 @@ namespace PhoneStick.Presenters
 
 		private static void UpdateSizesSync(DevicePresenter devicePresenter)
 		{
-			PartAndTotalBytesCount partAndTotalBytesCount = MountServiceClient.Current.GetUsedSpace(devicePresenter.UDID);
+			DataSize partAndTotalBytesCount = MountServiceClient.Current.GetUsedSpace(devicePresenter.UDID);
 			long usbStickSize = MountServiceClient.Current.GetUsbStickSize(devicePresenter.UDID);
 
 			// A negative size from the service is shown as 0. The clamp also keeps the cast to
@@ -463,15 +451,15 @@ namespace PhoneStick.Presenters
 			                                                                    	// updated.
 			                                                                    	if (null != partAndTotalBytesCount)
 			                                                                    	{
-			                                                                    		devicePresenter.Capacity  = partAndTotalBytesCount.PartitionSize;
-			                                                                    		devicePresenter.FreeSpace = partAndTotalBytesCount.FreeSpace;
+			                                                                    		devicePresenter.Capacity  = partAndTotalBytesCount.TransferredBytesOfSpaceReservation + partAndTotalBytesCount.BytesReservedForTransfer;
+			                                                                    		devicePresenter.FreeSpace = partAndTotalBytesCount.BytesReservedForTransfer;
 			                                                                    	}
 
 			                                                                    	devicePresenter.UsbStickSize = (ulong)usbStickSize;
 			                                                                    });
 		}
 
-		private void Current_UsedSpaceChanged(string udid, MelreDex.Mount.Model.PartAndTotalBytesCount newSize)
+		private void Current_UsedSpaceChanged(string udid, DataSize newSize)
 		{
 			// Run in GUI Thread
 			var devicePresenter = this.DeviceCollectionPresenter.DeviceCollection.Find(device => device.UDID == udid);
@@ -479,7 +467,7 @@ namespace PhoneStick.Presenters
 			{
 				CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
 				                                                                    {
-				                                                                    	devicePresenter.FreeSpace = newSize.FreeSpace;
+				                                                                    	devicePresenter.FreeSpace = newSize.BytesReservedForTransfer;
 				                                                                    });
 			}
 		}
@@ -497,18 +485,18 @@ namespace PhoneStick.Presenters
 			}
 		}
 
-		private void AddDeviceToCollection(WmdcDevice device)
+		private void AddDeviceToCollection(DeviceInfo device)
 		{
 			DevicePresenter devicePresenter = new DevicePresenter();
 			devicePresenter.AssociatedDevice = device;
 
-			devicePresenter.DeviceName      = device.DeviceName;
-			devicePresenter.IsWifiSupported = device.IsWifiSupported;
-			devicePresenter.IsWifiEnabled   = device.IsWifiEnabled;
-			devicePresenter.IsUSBConnected  = device.HasConnectionFlag(DeviceConnectionState.CompositionUsb);
-			devicePresenter.IsWiFiConnected = device.HasConnectionFlag(DeviceConnectionState.CompositionWifi);
-			devicePresenter.CanWakeup       = device.HasConnectionFlag(DeviceConnectionState.Awake);
-			devicePresenter.DeviceType      = device.DeviceType;
+			devicePresenter.DeviceName      = device.Name;
+			devicePresenter.IsWifiSupported = device.IsWiFiAvailable;
+			devicePresenter.IsWifiEnabled   = device.IsWiFiAvailable;
+			devicePresenter.IsUSBConnected  = device.HasConnectionFlag(DriveFlags.Usb);
+			devicePresenter.IsWiFiConnected = device.HasConnectionFlag(DriveFlags.WiFi);
+			devicePresenter.CanWakeup       = device.HasConnectionFlag(DriveFlags.Paired);
+			devicePresenter.DeviceType      = device.ModelType;
 
 			// Only if device is connected - we need to get sizes
 			if (devicePresenter.IsConnected)
@@ -549,16 +537,16 @@ namespace PhoneStick.Presenters
 				// App mount points get a dedicated presenter, and their app list is filled in on
 				// this same worker thread. Other mount types are instead marked read-only when the
 				// service disallows redirection for that type and device.
-				if (MountPointType.App == mountPoint.MountType)
+				if (MountPointType.App == mountPoint.Type)
 				{
-					mountPointPresenter = new AppMountPointPresenter((AppMountPoint)mountPoint) { DeviceType = devicePresenter.DeviceType };
+					mountPointPresenter = new AppMountPointPresenter((MountPointDetails)mountPoint) { DeviceType = devicePresenter.DeviceType };
 
 					UpdateAppsSync(mountPointPresenter);
 				}
 				else
 				{
 					mountPointPresenter = new MountPointPresenter(mountPoint) { DeviceType = devicePresenter.DeviceType };
-					mountPointPresenter.IsStaticReadOnly = !ServiceUsbDeviceManager.Current.IsRedirectionAllowed(mountPoint.MountType, devicePresenter.UDID);
+					mountPointPresenter.IsStaticReadOnly = !ServiceUsbDeviceManager.Current.IsRedirectionAllowed(mountPoint.Type, devicePresenter.UDID);
 				}
 
 				CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
@@ -582,7 +570,7 @@ namespace PhoneStick.Presenters
 
 		private static void UpdateAppsSync(MountPointPresenter mountPointPresenter)
 		{
-			var deviceApps = ServiceUsbDeviceManager.Current.GetDeviceApps(mountPointPresenter.AssociatedMountPoint.UDID);
+			var deviceApps = ServiceUsbDeviceManager.Current.GetDeviceApps(mountPointPresenter.AssociatedMountPoint.Udid);
 			if (null == deviceApps || null == deviceApps.Applications)
 				return;
 
@@ -598,9 +586,9 @@ namespace PhoneStick.Presenters
 			                                                                    });
 		}
 
-		private void Current_ApplicationUninstalled(WpfApplication uninstalledApp)
+		private void Current_ApplicationUninstalled(ApplicationInfo uninstalledApp)
 		{
-			string udid = uninstalledApp.UDID;
+			string udid = uninstalledApp.Udid;
 
 			// Run in GUI Thread
 			var devicePresenter = this.DeviceCollectionPresenter.DeviceCollection.Find(device => device.UDID == udid);
@@ -612,7 +600,7 @@ namespace PhoneStick.Presenters
 					// Removal matches on WpfApplication.IsAppsEquals, not on reference identity.
 					// This is because the uninstalled app arrives as a new instance from the
 					// service.
-					AppPresenter uninstalledApppresenter = mountPointPresenter.DeviceApps.AppCollection.Find(app => WpfApplication.IsAppsEquals(app.AssociatedApp, uninstalledApp));
+					AppPresenter uninstalledApppresenter = mountPointPresenter.DeviceApps.AppCollection.Find(app => ApplicationInfo.IsAppsEquals(app.AssociatedApp, uninstalledApp));
 					if (uninstalledApppresenter != null)
 					{
 						CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
@@ -624,9 +612,9 @@ namespace PhoneStick.Presenters
 			}
 		}
 
-		private void Current_ApplicationInstalled(WpfApplication installedApp)
+		private void Current_ApplicationInstalled(ApplicationInfo installedApp)
 		{
-			string udid = installedApp.UDID;
+			string udid = installedApp.Udid;
 
 			// Run in GUI Thread
 			var devicePresenter = this.DeviceCollectionPresenter.DeviceCollection.Find(device => device.UDID == udid);
@@ -643,16 +631,16 @@ namespace PhoneStick.Presenters
 			}
 		}
 
-		private void Current_MountPointChanged(MountPoint mountPoint)
+		private void Current_MountPointChanged(MountPointInfo mountPoint)
 		{
-			string udid = mountPoint.UDID;
+			string udid = mountPoint.Udid;
 
 			// Run in GUI Thread
 			var devicePresenter = this.DeviceCollectionPresenter.DeviceCollection.Find(device => device.UDID == udid);
 			if (null != devicePresenter)
 			{
 				// get MountPointPresenter
-				MountPointPresenter mountPointPresenter = devicePresenter.MountPoints.MountCollection.Find(point => point.MountType == mountPoint.MountType);
+				MountPointPresenter mountPointPresenter = devicePresenter.MountPoints.MountCollection.Find(point => point.MountType == mountPoint.Type);
 				if (null != mountPointPresenter)
 				{
 					CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
@@ -668,22 +656,22 @@ namespace PhoneStick.Presenters
 			}
 		}
 		
-		private void Current_MountPointChanging(MountPoint mountPoint)
+		private void Current_MountPointChanging(MountPointInfo mountPoint)
 		{
-			string udid = mountPoint.UDID;
+			string udid = mountPoint.Udid;
 
 			// Run in GUI Thread
 			var devicePresenter = this.DeviceCollectionPresenter.DeviceCollection.Find(device => device.UDID == udid);
 			if (null != devicePresenter)
 			{
 				// get MountPointPresenter
-				MountPointPresenter mountPointPresenter = devicePresenter.MountPoints.MountCollection.Find(point => point.MountType == mountPoint.MountType);
+				MountPointPresenter mountPointPresenter = devicePresenter.MountPoints.MountCollection.Find(point => point.MountType == mountPoint.Type);
 				if (null != mountPointPresenter)
 				{
 					// Only a real change of mounted state starts a transition. The direction comes
 					// from the presenter's current state: not mounted means Mounting, mounted
 					// means Ejecting.
-					if (mountPointPresenter.IsMounted != mountPoint.IsMounted)
+					if (mountPointPresenter.IsMounted != mountPoint.Mounted)
 					{
 						CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
 					                                                                    {
@@ -768,33 +756,33 @@ namespace PhoneStick.Presenters
 			// For app mount points, a copy is sent with the app's Icon set to null. The fields
 			// shown are the only ones carried over to the service.
 			var tmpMountPoint = mountPoint.AssociatedMountPoint;
-			if (MountPointType.App == tmpMountPoint.MountType)
+			if (MountPointType.App == tmpMountPoint.Type)
 			{
-				var tmp = new AppMountPoint();
-				tmp.UDID       = tmpMountPoint.UDID;
-				tmp.IsMounted  = tmpMountPoint.IsMounted;
-				tmp.LetterPath = tmpMountPoint.LetterPath;
-				tmp.MountType  = tmpMountPoint.MountType;
-				tmp.AssociatedApp = new WpfApplication
+				var tmp = new MountPointDetails();
+				tmp.Udid       = tmpMountPoint.Udid;
+				tmp.Mounted  = tmpMountPoint.Mounted;
+				tmp.DriveLetter = tmpMountPoint.DriveLetter;
+				tmp.Type  = tmpMountPoint.Type;
+				tmp.Application = new ApplicationInfo
 				{
-					UDID          = tmp.UDID,
+					Udid          = tmp.Udid,
 					Icon          = null,
-					BundleId      = ((AppMountPoint)tmpMountPoint).AssociatedApp.BundleId,
-					Name          = ((AppMountPoint)tmpMountPoint).AssociatedApp.Name,
+					BundleId      = ((MountPointDetails)tmpMountPoint).Application.BundleId,
+					Name          = ((MountPointDetails)tmpMountPoint).Application.Name,
 				};
 
 				tmpMountPoint = tmp;
 			}
 
-			var devicePresenter = this.DeviceCollectionPresenter.DeviceCollection.Find(device => device.UDID == tmpMountPoint.UDID);
+			var devicePresenter = this.DeviceCollectionPresenter.DeviceCollection.Find(device => device.UDID == tmpMountPoint.Udid);
 			if (null != devicePresenter)
 			{
-				var point = devicePresenter.MountPoints.MountCollection.Find(p => p.MountType == tmpMountPoint.MountType);
+				var point = devicePresenter.MountPoints.MountCollection.Find(p => p.MountType == tmpMountPoint.Type);
 					if (null != point)
 					{
 						if (changeMountState)
 						{
-							if (tmpMountPoint.IsMounted)
+							if (tmpMountPoint.Mounted)
 							{
 								point.MountState = MountPointStates.Mounting;
 							}
@@ -808,7 +796,7 @@ namespace PhoneStick.Presenters
 
 			// The area is queued for Explorer before the service is asked to mount it. This way
 			// the MountPointChanged callback can find it in TryRunOpenExplorer.
-			if (tmpMountPoint.IsMounted && openExplorer)
+			if (tmpMountPoint.Mounted && openExplorer)
 			{
 				AddMountPointToOpenExplorerList(tmpMountPoint);
 				RaiseMountStarted(EventArgs.Empty);
@@ -823,27 +811,27 @@ namespace PhoneStick.Presenters
 		/// each call to Remove drops only one of them.
 		/// </summary>
 		private Dictionary<string, List<MountPointType>> udidToOpenExplorer = new Dictionary<string, List<MountPointType>>();
-		private void AddMountPointToOpenExplorerList(MountPoint mountPoint)
+		private void AddMountPointToOpenExplorerList(MountPointInfo mountPoint)
 		{
-			if (udidToOpenExplorer.ContainsKey(mountPoint.UDID))
+			if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
 			{
-				udidToOpenExplorer[mountPoint.UDID].Add(mountPoint.MountType);
+				udidToOpenExplorer[mountPoint.Udid].Add(mountPoint.Type);
 			}
 			else
 			{
-				udidToOpenExplorer.Add(mountPoint.UDID, new List<MountPointType>() { mountPoint.MountType });
+				udidToOpenExplorer.Add(mountPoint.Udid, new List<MountPointType>() { mountPoint.Type });
 			}
 		}
 
-		private void RemoveMountPointFromOpenExplorerList(MountPoint mountPoint)
+		private void RemoveMountPointFromOpenExplorerList(MountPointInfo mountPoint)
 		{
-			if (udidToOpenExplorer.ContainsKey(mountPoint.UDID))
+			if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
 			{
-				var list = udidToOpenExplorer[mountPoint.UDID];
-				var result = list.Remove(mountPoint.MountType);
+				var list = udidToOpenExplorer[mountPoint.Udid];
+				var result = list.Remove(mountPoint.Type);
 				if (0 == list.Count)
 				{
-					var result2 = udidToOpenExplorer.Remove(mountPoint.UDID);
+					var result2 = udidToOpenExplorer.Remove(mountPoint.Udid);
 				}
 			}
 		}
@@ -854,10 +842,10 @@ namespace PhoneStick.Presenters
 		/// </summary>
 		private void TryRunOpenExplorer(MountPointPresenter mountPointPresenter)
 		{
-			if (udidToOpenExplorer.ContainsKey(mountPointPresenter.AssociatedMountPoint.UDID))
+			if (udidToOpenExplorer.ContainsKey(mountPointPresenter.AssociatedMountPoint.Udid))
 			{
-				var list = udidToOpenExplorer[mountPointPresenter.AssociatedMountPoint.UDID];
-				if (list.Contains(mountPointPresenter.AssociatedMountPoint.MountType))
+				var list = udidToOpenExplorer[mountPointPresenter.AssociatedMountPoint.Udid];
+				if (list.Contains(mountPointPresenter.AssociatedMountPoint.Type))
 				{
 					if (mountPointPresenter.IsMounted)
 					{
@@ -870,14 +858,14 @@ namespace PhoneStick.Presenters
 
 						if (SettingsServiceClient.Current.Connect())
 						{
-							autoMusicImport     = SettingsServiceClient.Current.GetAutoImportMusicSetting(Environment.UserName);
-							autoDocumentsImport = SettingsServiceClient.Current.GetAutoImportDocumentSetting(Environment.UserName);
-							autoPicturesImport  = SettingsServiceClient.Current.GetAutoImportPictureSetting(Environment.UserName);
+							autoMusicImport     = SettingsServiceClient.Current.GetIsShownMountTutorialTracks(Environment.UserName);
+							autoDocumentsImport = SettingsServiceClient.Current.GetIsShownMountTutorialBooks(Environment.UserName);
+							autoPicturesImport  = SettingsServiceClient.Current.GetIsShownMountTutorialUSB(Environment.UserName);
 						}
 
 						switch (mountPointPresenter.MountType)
 						{
-							case MountPointType.Music:
+							case MountPointType.Tracks:
 								{
 									if (autoMusicImport)
 									{
@@ -895,7 +883,7 @@ namespace PhoneStick.Presenters
 										               			bool? result = wnd.ShowDialog();
 
 										               			this.RaiseMountPointMounted(mountPointPresenter.MountType);
-										               			SettingsServiceClient.Current.SetAutoImportMusicSetting(Environment.UserName, true);
+										               			SettingsServiceClient.Current.SetIsShownMountTutorialTracks(Environment.UserName, true);
 										               		});
 										               	}
 											) { IsBackground = true }.Start();
@@ -914,13 +902,13 @@ namespace PhoneStick.Presenters
 										               			bool? result = wnd.ShowDialog();
 
 										               			this.RaiseMountPointMounted(mountPointPresenter.MountType);
-										               			SettingsServiceClient.Current.SetAutoImportDocumentSetting(Environment.UserName, true);
+										               			SettingsServiceClient.Current.SetIsShownMountTutorialBooks(Environment.UserName, true);
 										               		});
 										               	}
 											) { IsBackground = true }.Start();
 									}
 								} break;
-							case MountPointType.WinMe:
+							case MountPointType.USB:
 								{
 									if (autoPicturesImport)
 									{
@@ -933,7 +921,7 @@ namespace PhoneStick.Presenters
 												bool? result = wnd.ShowDialog();
 
 												this.RaiseMountPointMounted(mountPointPresenter.MountType);
-												SettingsServiceClient.Current.SetAutoImportPictureSetting(Environment.UserName, true);
+												SettingsServiceClient.Current.SetIsShownMountTutorialUSB(Environment.UserName, true);
 											});
 										}
 										){ IsBackground = true }.Start();

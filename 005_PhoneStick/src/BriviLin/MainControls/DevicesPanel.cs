@@ -1,11 +1,11 @@
-using Common.Core.Helpers;
 using Common.UI.Controls;
 using Common.UI.ControlExtenders;
-using BriviLin.Localization;
-using BriviLin.Presenters;
-using BriviLin.Properties;
-using BriviLin.Windows;
-using BriviLin.Tools;
+using PhoneStick.Localization;
+using PhoneStick.Presenters;
+using PhoneStick.Windows;
+using ActivationClient;
+using MelreDex.Activation;
+using MelreDex.Mount.Service;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -13,32 +13,24 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
-using Common.Core.Presenters;
 using Common.WinInterop.Helpers;
 using Common.Core.Logging;
 using Common.Core.ConverterPrimitives;
 using Common.Core;
-using BriviLin.Windows.Primitives;
 using System.Windows.Media.Animation;
-using BriviLin.Animations;
-using BriviLin.Controls.Primitives;
-using BriviLin.Enums;
-using BriviLin.Converters;
-using BriviLin.Controls;
-using Common.UI.Controls.Primitives;
-using MelreDex.LibusbWrapper;
+using Common.UI.Animations;
+using PhoneStick.Controls;
 using System.Linq.Expressions;
 using System.Collections.Specialized;
 using System.Dynamic;
-using Common.Core.Helpers.Interop;
 
 
-namespace BriviLin.MainControls
+namespace PhoneStick.MainControls
 {
 	/// <summary>
 	/// Interaction logic for DevicesPanel.xaml
 	/// </summary>
-	public sealed partial class DevicesPanel : ContentPanelBase, IPanelWithAnimation
+	public sealed partial class DevicesPanel : ContentPanelBase, IPageAnimation
 	{
 		ulong currentUsedBytes;
 		ulong lastShownUsedBytes;
@@ -54,28 +46,28 @@ namespace BriviLin.MainControls
 
 
 		/// <summary>
-		/// Both bottom grids share the same two sources; passing LicenseType.Buy as the converter
-		/// parameter gives the opposite visibility, so exactly one grid is meant to show.
+		/// Both bottom grids share the same two sources; passing "Inverted" as the converter
+		/// parameter gives the opposite visibility, so exactly one grid shows.
 		/// </summary>
 		MultiBinding CreateBindingForBottomGrids(bool inverted)
 		{
 			MultiBinding multiBinding = new MultiBinding();
 			Binding isActivatedBinding = new Binding()
 			{
-				Source = Application.Current,
-				Path = new PropertyPath(Application.Current.GetPropertyName(j => j.IsActivated))
+				Source = ActivationPresenter.Current,
+				Path = new PropertyPath("IsActivated")
 			};
 			Binding licenseTypeBinding = new Binding()
 			{
-				Source = Application.Current,
-				Path = new PropertyPath(Application.Current.GetPropertyName(j => j.LicenseType))
+				Source = ActivationPresenter.Current,
+				Path = new PropertyPath("IsTrial")
 			};
 			multiBinding.Bindings.Add(isActivatedBinding);
 			multiBinding.Bindings.Add(licenseTypeBinding);
 			multiBinding.Converter = new IsActivatedIsTrialToVisibilityMultiConverter();
 			if (inverted)
 			{
-				multiBinding.ConverterParameter = Common.Core.Licensing.LicenseType.Buy;
+				multiBinding.ConverterParameter = "Inverted";
 			}
 
 			return multiBinding;
@@ -90,25 +82,25 @@ namespace BriviLin.MainControls
 			BindingExpressionBase bindingExpressionBase = this.notActivatedGrid.SetBinding(UIElement.VisibilityProperty, notActivatedBinding);
 			BindingExpressionBase activatedBindingExpressionBase = this.activatedGrid.SetBinding(UIElement.VisibilityProperty, activatedBinding);
 
-			if (LicenseChecker.Instance.IsVistaOrHigher)
+			if (ActivationManager.Current.IsInitialized)
 			{
 				// This handler only refreshes the running total, and only for an activated license
 				// that is not a bought one.
-				LicenseChecker.Instance.LicenseChecked += new Common.Core.Action<bool, string, string, string>(delegate(bool isActivated, string licenseType, string licenseExpirationVersion, string licenseExpirationDat)
+				ActivationManager.Current.LicenseInfoChanged += new Common.Core.Action<bool, string, string, string>(delegate(bool isActivated, string licenseType, string licenseExpirationVersion, string licenseExpirationDat)
 				{
-					bool isBuyLicense = Application.IsBuyLicense(licenseType);
+					bool isBuyLicense = !ActivationPresenter.IsLicenseTrial(licenseType);
 					if (isActivated && !isBuyLicense)
 					{
-						if (Metro.Instance.IsVistaOrHigher)
+						if (MountServiceClient.Current.Connect())
 						{
-							PartAndTotalBytesCount partAndTotalBytesCount2 = Metro.Instance.GetBytesCounts();
-							string stringTotalTransferred = BytesCountToStringConverterPrimitive.SafeConvert((long)partAndTotalBytesCount2.TotalSecondaryStorageBytesCount,
-								BriviLinLocalizedResources.Current, true);
+							DataSize partAndTotalBytesCount2 = MountServiceClient.Current.GetTransferredBytesCount();
+							string stringTotalTransferred = BytesCountToStringConverterPrimitive.SafeConvert((long)partAndTotalBytesCount2.TransferredBytesOfSpaceReservation,
+								PhoneStickLocalizedResources.Current, true);
 							this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Common.Core.Action(delegate()
 								{
 									// The string is computed on the calling thread; only the text
 									// assignment runs on the dispatcher.
-									this.youTotalTransfer.SetTextForInlines(string.Format(BriviLinResources.YouTotalTransfer, !(stringTotalTransferred == string.Empty) ? stringTotalTransferred : " 0 B"));
+									this.youTotalTransfer.SetTextForInlines(string.Format(PhoneStickLocalizedResources.Current.YouTotalTransfer, !(stringTotalTransferred == string.Empty) ? stringTotalTransferred : " 0 B"));
 								}));
 						}
 					}
@@ -119,61 +111,61 @@ namespace BriviLin.MainControls
 			string stringTotalTransfer;
 			ulong canTransfer;
 
-			if (Metro.Instance.IsVistaOrHigher)
+			if (MountServiceClient.Current.Connect())
 			{
-				PartAndTotalBytesCount partAndTotalBytesCount = Metro.Instance.GetBytesCounts();
+				DataSize partAndTotalBytesCount = MountServiceClient.Current.GetTransferredBytesCount();
 				// Clamped to zero before subtracting because both counts are unsigned; without the
 				// check a total above the allowance would wrap to a huge remaining value. Example:
 				// allowance 100 MB, used 30 MB, leaves 70 MB; used 120 MB leaves 0.
-				canTransfer = (partAndTotalBytesCount.SecondaryStorageBytesCount < partAndTotalBytesCount.TotalSecondaryStorageBytesCount) ? ((ulong)0) : ((ulong)(partAndTotalBytesCount.SecondaryStorageBytesCount - partAndTotalBytesCount.TotalSecondaryStorageBytesCount));
-				stringCanTransfer = BytesCountToStringConverterPrimitive.SafeConvert((long)canTransfer, BriviLinLocalizedResources.Current, true);
-				stringTotalTransfer = BytesCountToStringConverterPrimitive.SafeConvert((long)partAndTotalBytesCount.TotalSecondaryStorageBytesCount, BriviLinLocalizedResources.Current, true);
+				canTransfer = (partAndTotalBytesCount.BytesReservedForTransfer < partAndTotalBytesCount.TransferredBytesOfSpaceReservation) ? ((ulong)0) : ((ulong)(partAndTotalBytesCount.BytesReservedForTransfer - partAndTotalBytesCount.TransferredBytesOfSpaceReservation));
+				stringCanTransfer = BytesCountToStringConverterPrimitive.SafeConvert((long)canTransfer, PhoneStickLocalizedResources.Current, true);
+				stringTotalTransfer = BytesCountToStringConverterPrimitive.SafeConvert((long)partAndTotalBytesCount.TransferredBytesOfSpaceReservation, PhoneStickLocalizedResources.Current, true);
 
 				// Anything under 1024 bytes is shown as nothing left rather than as a tiny
 				// remaining amount.
 				if (canTransfer >= 1024)
 				{
-					this.youCanTransfer.SetTextForInlines(string.Format(BriviLinResources.YouCanTransfeAboutFull, stringCanTransfer));
+					this.youCanTransfer.SetTextForInlines(string.Format(PhoneStickLocalizedResources.Current.YouCanTransfeAboutFull, stringCanTransfer));
 				}
 				else
 				{
-					this.youCanTransfer.SetTextForInlines(BriviLinResources.YouCanNotTransfeFull);
+					this.youCanTransfer.SetTextForInlines(PhoneStickLocalizedResources.Current.YouCanNotTransfeFull);
 				}
 
 				// The converter can return an empty string, so " 0 B" is substituted to keep the
 				// sentence readable.
-				this.youTotalTransfer.SetTextForInlines(string.Format(BriviLinResources.YouTotalTransfer, !(stringTotalTransfer == string.Empty) ?
+				this.youTotalTransfer.SetTextForInlines(string.Format(PhoneStickLocalizedResources.Current.YouTotalTransfer, !(stringTotalTransfer == string.Empty) ?
 					stringTotalTransfer : " 0 B"));
 
 				// Counts arrive off the UI thread, so every text update is marshalled through
 				// BeginInvoke.
-				Metro.Instance.BytesCountsChanged += new System.Action<PartAndTotalBytesCount>(delegate (PartAndTotalBytesCount partAndTotalBytesCount2)
+				MountServiceClient.Current.TransferredBytesCountChanged += new System.Action<DataSize>(delegate (DataSize partAndTotalBytesCount2)
 				{
 					this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Common.Core.Action(delegate()
 					{
 						// Same clamped difference as at startup; the captured locals are reused
 						// here and only touched on the dispatcher thread.
-						canTransfer = (partAndTotalBytesCount2.SecondaryStorageBytesCount < partAndTotalBytesCount2.TotalSecondaryStorageBytesCount) ? ((ulong)0) : ((ulong)(partAndTotalBytesCount2.SecondaryStorageBytesCount - partAndTotalBytesCount2.TotalSecondaryStorageBytesCount));
-						stringCanTransfer = BytesCountToStringConverterPrimitive.SafeConvert((long)canTransfer, BriviLinLocalizedResources.Current, true);
-						stringTotalTransfer = BytesCountToStringConverterPrimitive.SafeConvert((long)partAndTotalBytesCount2.TotalSecondaryStorageBytesCount, BriviLinLocalizedResources.Current, true);
+						canTransfer = (partAndTotalBytesCount2.BytesReservedForTransfer < partAndTotalBytesCount2.TransferredBytesOfSpaceReservation) ? ((ulong)0) : ((ulong)(partAndTotalBytesCount2.BytesReservedForTransfer - partAndTotalBytesCount2.TransferredBytesOfSpaceReservation));
+						stringCanTransfer = BytesCountToStringConverterPrimitive.SafeConvert((long)canTransfer, PhoneStickLocalizedResources.Current, true);
+						stringTotalTransfer = BytesCountToStringConverterPrimitive.SafeConvert((long)partAndTotalBytesCount2.TransferredBytesOfSpaceReservation, PhoneStickLocalizedResources.Current, true);
 
 						if (canTransfer >= 1024)
 						{
-							this.youCanTransfer.SetTextForInlines(string.Format(BriviLinResources.YouCanTransfeAboutFull, stringCanTransfer));
+							this.youCanTransfer.SetTextForInlines(string.Format(PhoneStickLocalizedResources.Current.YouCanTransfeAboutFull, stringCanTransfer));
 						}
 						else
 						{
-							this.youCanTransfer.SetTextForInlines(BriviLinResources.YouCanNotTransfeFull);
+							this.youCanTransfer.SetTextForInlines(PhoneStickLocalizedResources.Current.YouCanNotTransfeFull);
 						}
 
-						this.currentUsedBytes = partAndTotalBytesCount2.TotalSecondaryStorageBytesCount;
+						this.currentUsedBytes = partAndTotalBytesCount2.TransferredBytesOfSpaceReservation;
 						// The difference is unsigned, so if the total ever drops below the last
 						// shown value it wraps to a huge number and the text refreshes at once.
 						// 23068672 bytes is 22 MiB (22 × 1024 × 1024), so the running total is
 						// redrawn only after that much more data has moved.
 						if (this.currentUsedBytes - this.lastShownUsedBytes >= 23068672)
 						{
-							this.youTotalTransfer.SetTextForInlines(string.Format(BriviLinResources.YouTotalTransfer, !(stringTotalTransfer == string.Empty) ? stringTotalTransfer : " 0 B"));
+							this.youTotalTransfer.SetTextForInlines(string.Format(PhoneStickLocalizedResources.Current.YouTotalTransfer, !(stringTotalTransfer == string.Empty) ? stringTotalTransfer : " 0 B"));
 
 							this.lastShownUsedBytes = this.currentUsedBytes;
 						}
@@ -303,14 +295,14 @@ namespace BriviLin.MainControls
 
 		private void tweetBtn_Click(object sender, RoutedEventArgs e)
 		{
-			PartAndTotalBytesCount partAndTotalBytesCount = Metro.Instance.GetBytesCounts();
+			DataSize partAndTotalBytesCount = MountServiceClient.Current.GetTransferredBytesCount();
 
 			// Integer division truncates, so 1,572,864 bytes gives 1 MB.
-			ulong totalMegabytes = partAndTotalBytesCount.TotalSecondaryStorageBytesCount / 1024 / 1024;
+			ulong totalMegabytes = partAndTotalBytesCount.TransferredBytesOfSpaceReservation / 1024 / 1024;
 
 			string url = string.Format("https://twitter.com/intent/tweet?text=" +
-				"I checked that I can transfer about {0} {1} {2} of data %20using the BriviLin - this is awesome! &hashtags=brivilin&url=http://www.example-app.example",
-				1, 7, totalMegabytes);
+				"I checked that I can transfer about {0} MB of data %20using the BriviLin - this is awesome! &hashtags=brivilin&url=http://www.example-app.example",
+				totalMegabytes);
 
 			bool value = ProcessHelper.SafeStartBrowserLink(url);
 		}

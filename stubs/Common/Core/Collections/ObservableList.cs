@@ -64,6 +64,11 @@ namespace Common.Core.Collections
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
+        public int IndexOf(T item)
+        {
+            return items.IndexOf(item);
+        }
+
         public T Find(Predicate<T> match)
         {
             return items.Find(match);

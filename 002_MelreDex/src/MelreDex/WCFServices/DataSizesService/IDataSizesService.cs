@@ -1,6 +1,5 @@
 using System.ServiceModel;
 using System.Runtime.Remoting.Messaging;
-using Common.Core.Shared;
 using ActivationClient;
 
 namespace MelreDex.WCFServices.DataSizesService

@@ -12,6 +12,7 @@ namespace MelreDex.WCFServices.TrackService
         /// serializer for the call to succeed.
         /// </summary>
         [System.ServiceModel.OperationContractAttribute(Name="SendTrack", IsOneWay=true)]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(MelreDex.TrackReporting.TrackMeasurement))]
         void SendTrack(GoogleAnalytics.MeasurementProtocol.Measurements.IMeasurement measurement);
     }
 }

@@ -1,0 +1,10 @@
+namespace PhoneStick
+{
+	/// <summary>
+	/// Names of the app's bindable properties.
+	/// </summary>
+	public static class AssemblyPhoneStick
+	{
+		public const string HasAnyDevice = "HasAnyDevice";
+	}
+}

@@ -1,0 +1,8 @@
+namespace PhoneStick
+{
+	public static class AssemblyPhoneStickConsts
+	{
+		/// <summary>The main app's process name.</summary>
+		public const string PhoneStick = "PhoneStick";
+	}
+}

@@ -1,0 +1,10 @@
+namespace PhoneStick.Presenters
+{
+	public enum DeviceStatus
+	{
+		NotConnected,
+		ConnectedNotMounted,
+		ConnectedMounted,
+		Connected,
+	}
+}

@@ -1,0 +1,10 @@
+namespace PhoneStick.Presenters
+{
+	public enum MountPointStates
+	{
+		Stable,
+		Mounting,
+		Ejecting,
+		Enabled,
+	}
+}
