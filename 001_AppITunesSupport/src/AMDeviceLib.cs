@@ -164,6 +164,14 @@ namespace AMDeviceLib
         IPhone5GSM,
         IPhone5CDMA,
         IPhone5CGSM,
-        IPhone5CCDMA
+        IPhone5CCDMA,
+        iPhone4Cdma,
+        iPhone5C,
+        iPhone5S,
+        iPadAir,
+        iPadAirWhite,
+        iPadMiniRetina,
+        AppleTV2,
+        AppleTV3,
     }
 }

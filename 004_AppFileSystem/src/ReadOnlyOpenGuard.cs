@@ -8,7 +8,7 @@ namespace App.FileSystem {
         protected override void HandleFindFiles(CastFrame frame, SecondFlagStrictCheck check) { }
 
         protected override bool CanOpen(LiteralFrame frame) {
-            if (frame.Info.Access == System.IO.FileAccess.Read && frame.Info.Mode == System.IO.FileMode.Open && (frame.Info.Options & System.IO.FileOptions.DeleteOnClose) == 0) {
+            if (frame.Request.Access == System.IO.FileAccess.Read && frame.Request.Mode == System.IO.FileMode.Open && (frame.Request.Options & System.IO.FileOptions.DeleteOnClose) == 0) {
                 return true;
             }
             return false;

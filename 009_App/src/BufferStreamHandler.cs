@@ -1,16 +1,22 @@
 using System;
+using App.FileSystem;
 
 using Common.Core;
 using Common.WinInterop;
 
 namespace App
 {
-    public class BufferStreamHandler : StreamHandler
+    /// <summary>
+    /// Counts the drive's reads and writes against the transfer quota. The 004 chain names its
+    /// steps by other operations: CanDelete/HandleDelete run for ReadFile, CanMove/HandleMove for
+    /// WriteFile, CanGetVolume for SetEndOfFile and CanCleanup for SetAllocationSize.
+    /// </summary>
+    public class BufferStreamHandler : FileOperationFactory
     {
-        protected override bool OnBeforeRead(ReadRequest request)
+        protected override bool CanDelete(DeleteOperation request)
         {
             long remaining;
-            bool rv = RateLimiter.Instance.TryAcquire((uint)request.Args.Buffer.Length, out remaining);
+            bool rv = RateLimiter.Instance.TryAcquire((uint)request.Request.Buffer.Length, out remaining);
             if (!rv && remaining > 0L && remaining <= (long)0x00000000ffffffffL)
             {
                 uint chunk = (uint)remaining;
@@ -22,18 +28,18 @@ namespace App
             return rv;
         }
 
-        protected override void OnAfterRead(ReadRequest request, ReadResult result)
+        protected override void HandleDelete(DeleteOperation request, FlagPairCheck result)
         {
-            if (result.GetStatus() == 0)
-                RateLimiter.Instance.Release((uint)request.Args.Buffer.Length, request.Args.ReadBytes);
+            if (result.Evaluate() == 0)
+                RateLimiter.Instance.Release((uint)request.Request.Buffer.Length, request.Request.ReadBytes);
             else
-                RateLimiter.Instance.Reduce((uint)request.Args.Buffer.Length);
+                RateLimiter.Instance.Reduce((uint)request.Request.Buffer.Length);
         }
 
-        protected override bool OnBeforeWrite(WriteRequest request)
+        protected override bool CanMove(EnumerateRequest request)
         {
             long remaining;
-            bool rv = RateLimiter.Instance.TryAcquire((uint)request.Args.Buffer.Length, out remaining);
+            bool rv = RateLimiter.Instance.TryAcquire((uint)request.Request.Buffer.Length, out remaining);
             if (!rv && remaining > 0L && remaining <= (long)0x00000000ffffffffL)
             {
                 uint chunk = (uint)remaining;
@@ -45,22 +51,22 @@ namespace App
             return rv;
         }
 
-        protected override void OnAfterWrite(WriteRequest request, WriteResult result)
+        protected override void HandleMove(EnumerateRequest request, ActiveFlagPairCheck result)
         {
-            if (result.GetStatus() == 0)
-                RateLimiter.Instance.Release((uint)request.Args.Buffer.Length, request.Args.WrittenBytes);
+            if (result.Evaluate() == 0)
+                RateLimiter.Instance.Release((uint)request.Request.Buffer.Length, request.Request.WrittenBytes);
             else
-                RateLimiter.Instance.Reduce((uint)request.Args.Buffer.Length);
+                RateLimiter.Instance.Reduce((uint)request.Request.Buffer.Length);
         }
 
-        protected override bool OnBeforeSetLength(SetLengthRequest request)
+        protected override bool CanGetVolume(GetVolumeOperation request)
         {
-            return RateLimiter.Instance.CanAcquire((uint)request.Args.Length);
+            return RateLimiter.Instance.CanAcquire((uint)request.Request.Length);
         }
 
-        protected override bool OnBeforeSetAllocation(AllocationRequest request)
+        protected override bool CanCleanup(CleanupOperation request)
         {
-            return RateLimiter.Instance.CanAcquire((uint)request.Args.Length);
+            return RateLimiter.Instance.CanAcquire((uint)request.Request.Length);
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 
-using DokanNet;
-
 using Common.Core;
 using Common.WinInterop;
 
@@ -77,6 +75,11 @@ namespace App
                 nameText = "_";
 
             return string.Format(format, kindValue, nameText);
+        }
+
+        public static bool AreEqual(CacheKey left, CacheKey right)
+        {
+            return left == right;
         }
 
         public static bool operator ==(CacheKey left, CacheKey right)

@@ -11,6 +11,8 @@ using WelvoLin;
 using AMDeviceLib;
 using MelreDex;
 using MelreDex.Model;
+using ActivationClient;
+using App.FileSystem;
 
 namespace App
 {
@@ -191,7 +193,7 @@ namespace App
                         if (ShouldAcceptSession(_Model))
                         {
                             ProgramBase.Current.Log("What_ConnectHandler()::Serviced.", LogMessageLevel.Information);
-                            var _SerialNumber = _Model.SerialNumber;
+                            var _SerialNumber = _Model.Udid;
                             if (_SerialNumber != null)
                             {
                                 ProgramBase.Current.Log("What_ConnectHandler()::SerialNumber::" + _SerialNumber);
@@ -212,7 +214,7 @@ namespace App
                                     // handlers that call back with this serial number already find
                                     // it.
                                     sessions[_SerialNumber] = _Model;
-                                    _Model.CacheDirectory = DirectoryHelper.CreateCacheDirectory("What_ConnectHandler");
+                                    _Model.CacheDirectory = DirectoryHelper.CreateCacheDirectory(_SerialNumber);
                                     _Model.IconChanged += OnApplicationIconChanged;
                                     _Model.AppDataChanged += OnApplicationDataChanged;
                                     RaiseSessionAdded(_Model);
@@ -273,8 +275,8 @@ namespace App
                         _MyModel.DetachHandle(args.AMDeviceHandle);
                         // The session is dropped only when neither connection remains. Otherwise
                         // listeners get an update for the connection that is still open.
-                        if (!_MyModel.HasPrimaryConnection
-                            && !_MyModel.HasSecondaryConnection)
+                        if (!_MyModel.IsUsb
+                            && !_MyModel.IsWiFi)
                         {
                             // SessionRemoved is raised while the session is still in the
                             // dictionary and not yet released, so handlers can still read its
@@ -370,8 +372,8 @@ namespace App
             {
                 try
                 {
-                    hasPrimaryConnection = _Model.HasPrimaryConnection;
-                    hasSecondaryConnection = _Model.HasSecondaryConnection;
+                    hasPrimaryConnection = _Model.IsUsb;
+                    hasSecondaryConnection = _Model.IsWiFi;
                 }
                 catch
                 {
@@ -398,7 +400,7 @@ namespace App
             {
                 try
                 {
-                    return _Model.IsTrusted ?? false;
+                    return _Model.IsWiFi;
                 }
                 catch
                 {
@@ -672,23 +674,23 @@ namespace App
         /// needs its directory to be created or to already exist. A tracking event is sent only
         /// after TryAddMount succeeds.
         /// </summary>
-        public bool TryProcessMountRequest(MountPoint mountPoint, string volumeName)
+        public bool TryProcessMountRequest(MountPointInfo mountPoint, string volumeName)
         {
             try
             {
                 DeviceConnection _Model;
-                if (this.sessions.TryGetValue(mountPoint.SerialNumber, out _Model))
+                if (this.sessions.TryGetValue(mountPoint.Udid, out _Model))
                 {
                     var _PhysicalPath = this.GetPhysicalPath(mountPoint);
                     var _Mount = this.GetCacheKey(mountPoint);
-                    FileSystemProvider _FileSystem;
+                    ArchiveReader _FileSystem;
                     if (((_FileSystem
                              = _Model.GetFileSystem(_PhysicalPath)) != null
                             || (_FileSystem = _Model.CreateFileSystem(_PhysicalPath)) != null)
                         && (_Mount == null
                             || string.IsNullOrEmpty(_Mount.Name)
-                            || FileSystemProvider.IsSuccess(_FileSystem.CreateDirectory(FileNameFormatter.Format(_Mount.Name)))
-                            || _FileSystem.DirectoryExists(FileNameFormatter.Format(_Mount.Name))))
+                            || _FileSystem.CreateDirectory(ArchiveFileSystem.ReplaceInvalidFileNameChars(_Mount.Name))
+                            || _FileSystem.DirectoryExists(ArchiveFileSystem.ReplaceInvalidFileNameChars(_Mount.Name))))
                     {
                         char _DriveLetter;
                         bool _Result;
@@ -696,19 +698,19 @@ namespace App
                             _Model,
                             _PhysicalPath,
                             _Mount,
-                            mountPoint.IsReadOnly,
+                            !mountPoint.Writable,
                             this.GetVolumeLabel(mountPoint, volumeName ?? _Model.DeviceName),
-                            this.GetIconFilePath(mountPoint.SerialNumber, _Model.ModelType, mountPoint.MountType, _PhysicalPath),
+                            this.GetIconFilePath(mountPoint.Udid, _Model.ModelType, mountPoint.Type, _PhysicalPath),
                             out _DriveLetter);
                         if (_Result)
                         {
                             TrackReporter.Instance.SendTrack(
                                 TrackTypes.PointMounted,
                                 _Model.ModelType.ToString(),
-                                mountPoint.MountType.ToString(),
-                                (mountPoint is ApplicationMountPoint
-                                 && ((ApplicationMountPoint)mountPoint).Application != null)
-                                    ? ((ApplicationMountPoint)mountPoint).Application.Identifier : StringResources.ReadString(1447));
+                                mountPoint.Type.ToString(),
+                                (mountPoint is MountPointDetails
+                                 && ((MountPointDetails)mountPoint).Application != null)
+                                    ? ((MountPointDetails)mountPoint).Application.BundleId : StringResources.ReadString(1447));
                         }
                         return _Result;
                     }
@@ -722,14 +724,14 @@ namespace App
             }
         }
 
-        public bool TryValidateRequest(MountPoint mountPoint)
+        public bool TryValidateRequest(MountPointInfo mountPoint)
         {
             try
             {
                 var _PhysicalPath = this.GetPhysicalPath(mountPoint);
                 var _Mount = this.GetCacheKey(mountPoint);
                 return MountRegistry.Instance.TryRemoveMount(
-                    mountPoint.SerialNumber,
+                    mountPoint.Udid,
                     _PhysicalPath,
                     _Mount);
             }
@@ -740,48 +742,48 @@ namespace App
         }
 
         /// <summary>
-        /// Only the other and applicationTask types get a distinct path. Every other type shares
+        /// Only the Containers_Data and App types get a distinct path. Every other type shares
         /// "&lt;Null&gt;" and is told apart by its CacheKey. OnTransferProgress and OnSizeReported
         /// compare against these literals.
         /// </summary>
-        string GetPhysicalPath(MountPoint mountPoint)
+        string GetPhysicalPath(MountPointInfo mountPoint)
         {
-            if (mountPoint.MountType == MelreDex.Model.MountPointType.other)
+            if (mountPoint.Type == MelreDex.Model.MountPointType.Containers_Data)
             {
                 return "<Other>";
             }
             else
             {
-                if (mountPoint.MountType == MountPointType.applicationTask)
+                if (mountPoint.Type == MountPointType.App)
                 {
-                    // This cast assumes applicationTask mount points are always
-                    // ApplicationMountPoint instances. If they are not, it throws, and callers
+                    // This cast assumes App mount points are always
+                    // MountPointDetails instances. If they are not, it throws, and callers
                     // catch that as a failure.
-                    return ((ApplicationMountPoint)mountPoint).Application.Identifier;
+                    return ((MountPointDetails)mountPoint).Application.BundleId;
                 }
                 return "<Null>";
             }
         }
 
         /// <summary>
-        /// Documents map to Secondary and mediaRecording to Tertiary. Every other type maps to
-        /// Primary. Only exactPath gets a name, which is read from the string resources.
+        /// Docs map to Secondary and Media to Tertiary. Every other type maps to
+        /// Primary. Only AFC6 gets a name, which is read from the string resources.
         /// </summary>
-        CacheKey GetCacheKey(MountPoint mountPoint)
+        CacheKey GetCacheKey(MountPointInfo mountPoint)
         {
             string _UIPath = null;
-            if (mountPoint.MountType == MelreDex.Model.MountPointType.exactPath)
+            if (mountPoint.Type == MelreDex.Model.MountPointType.AFC6)
             {
                 _UIPath = StringResources.ReadString(1512);
             }
             var _UIName = CacheKey.KeyKind.Primary;
-            if (mountPoint.MountType == MountPointType.documents)
+            if (mountPoint.Type == MountPointType.Docs)
             {
                 _UIName = CacheKey.KeyKind.Secondary;
             }
             else
             {
-                if (mountPoint.MountType == MountPointType.mediaRecording)
+                if (mountPoint.Type == MountPointType.Media)
                 {
                     _UIName = CacheKey.KeyKind.Tertiary;
                 }
@@ -791,38 +793,38 @@ namespace App
 
         /// <summary>
         /// Example: a documents mount on a device named Pad gives "_Doc__Pad". Types that are not
-        /// listed keep the "\PS_" prefix.
+        /// listed keep the "_PS_" prefix.
         /// </summary>
-        string GetVolumeLabel(MountPoint mountPoint, string volumeName)
+        string GetVolumeLabel(MountPointInfo mountPoint, string volumeName)
         {
-            string _Temp = "\\PS_";
-            if (mountPoint.MountType == MelreDex.Model.MountPointType.exactPath)
+            string _Temp = "_PS_";
+            if (mountPoint.Type == MelreDex.Model.MountPointType.AFC6)
             {
                 _Temp = "_ExactPath_";
             }
             else
             {
-                if (mountPoint.MountType == MelreDex.Model.MountPointType.documents)
+                if (mountPoint.Type == MelreDex.Model.MountPointType.Docs)
                 {
                     _Temp = "_Doc_";
                 }
                 else
                 {
-                    if (mountPoint.MountType == MelreDex.Model.MountPointType.mediaRecording)
+                    if (mountPoint.Type == MelreDex.Model.MountPointType.Media)
                     {
                         _Temp = "_Pic_";
                     }
                     else
                     {
-                        if (mountPoint.MountType == MountPointType.other)
+                        if (mountPoint.Type == MountPointType.Containers_Data)
                         {
                             _Temp = "_Other_";
                         }
                         else
                         {
-                            if (mountPoint.MountType == MountPointType.applicationTask)
+                            if (mountPoint.Type == MountPointType.App)
                             {
-                                _Temp = ((ApplicationMountPoint)mountPoint).Application.DisplayName;
+                                _Temp = ((MountPointDetails)mountPoint).Application.Name;
                             }
                         }
                     }
@@ -841,95 +843,95 @@ namespace App
             string _Image = string.Empty;
             switch (modelType)
             {
-                case DeviceModelType.IPhone:
+                case DeviceModelType.iPhone1:
                     {
                         _Image = "0,0";
                         break;
                     }
-                case DeviceModelType.IPhone3G:
+                case DeviceModelType.iPhone3G:
                     {
                         _Image = "-16,0";
                         break;
                     }
-                case DeviceModelType.IPhone4Black:
-                case DeviceModelType.IPhone4SBlack:
-                case DeviceModelType.IPhone5Black:
+                case DeviceModelType.iPhone4Black:
+                case DeviceModelType.iPhone4SBlack:
+                case DeviceModelType.iPhone5Black:
                     {
                         _Image = "-32,0";
                         break;
                     }
-                case DeviceModelType.IPhone4White:
-                case DeviceModelType.IPhone4SWhite:
-                case DeviceModelType.IPhone5White:
+                case DeviceModelType.iPhone4White:
+                case DeviceModelType.iPhone4SWhite:
+                case DeviceModelType.iPhone5White:
                     {
                         _Image = "-48,0";
                         break;
                     }
-                case DeviceModelType.IPhone5C:
+                case DeviceModelType.iPhone5C:
                     {
                         _Image = "-64,0";
                         break;
                     }
-                case DeviceModelType.IPhone5S:
+                case DeviceModelType.iPhone5S:
                     {
                         _Image = "-80,0";
                         break;
                     }
-                case DeviceModelType.IPodTouch:
+                case DeviceModelType.iPod1:
                     {
                         _Image = "-96,0";
                         break;
                     }
-                case DeviceModelType.IPodTouch2G:
-                case DeviceModelType.IPodTouch3G:
+                case DeviceModelType.iPod2:
+                case DeviceModelType.iPod3:
                     {
                         _Image = "-112,0";
                         break;
                     }
-                case DeviceModelType.IPodTouch4G:
-                case DeviceModelType.IPodTouch5G:
+                case DeviceModelType.iPod4Black:
+                case DeviceModelType.iPod5Black:
                     {
                         _Image = "0,0";
                         break;
                     }
-                case DeviceModelType.IPodTouch4GWhite:
-                case DeviceModelType.IPodTouch5GWhite:
+                case DeviceModelType.iPod4White:
+                case DeviceModelType.iPod5Silver:
                     {
                         _Image = "-128,0";
                         break;
                     }
-                case DeviceModelType.IPad:
+                case DeviceModelType.iPad:
                     {
                         _Image = "-144,0";
                         break;
                     }
-                case DeviceModelType.IPad2:
+                case DeviceModelType.iPad2Black:
                     {
                         _Image = "-160,0";
                         break;
                     }
-                case DeviceModelType.IPad3:
+                case DeviceModelType.iPad3Black:
                     {
                         _Image = "-176,0";
                         break;
                     }
-                case DeviceModelType.IPad4:
+                case DeviceModelType.iPad4Black:
                     {
                         _Image = "-192,0";
                         break;
                     }
-                case DeviceModelType.IPadMini:
-                case DeviceModelType.IPadMiniWhite:
+                case DeviceModelType.iPadMiniBlack:
+                case DeviceModelType.iPadMiniWhite:
                     {
                         _Image = "-208,0";
                         break;
                     }
-                case DeviceModelType.IPadAir:
+                case DeviceModelType.iPadAir:
                     {
                         _Image = "-224,0";
                         break;
                     }
-                case DeviceModelType.IPadMiniRetina:
+                case DeviceModelType.iPadMiniRetina:
                     {
                         _Image = "-240,0";
                         break;
@@ -940,17 +942,17 @@ namespace App
                         _Image = "-256,0";
                         break;
                     }
-                case DeviceModelType.IPhone3GS:
+                case DeviceModelType.iPhone3GS:
                     {
                         _Image = "-272,0";
                         break;
                     }
-                case DeviceModelType.IPhone4Cdma:
+                case DeviceModelType.iPhone4Cdma:
                     {
                         _Image = "-288,0";
                         break;
                     }
-                case DeviceModelType.IPadAirWhite:
+                case DeviceModelType.iPadAirWhite:
                     {
                         _Image = "-304,0";
                         break;
@@ -964,17 +966,17 @@ namespace App
             string _FileName;
             switch (mountType)
             {
-                case MelreDex.Model.MountPointType.applicationTask:
+                case MelreDex.Model.MountPointType.App:
                     {
                         _FileName = string.Format(StringResources.ReadString(2041), physicalPath);
                         break;
                     }
-                case MelreDex.Model.MountPointType.documents:
+                case MelreDex.Model.MountPointType.Docs:
                     {
                         _FileName = StringResources.ReadString(2056);
                         break;
                     }
-                case MelreDex.Model.MountPointType.mediaRecording:
+                case MelreDex.Model.MountPointType.Media:
                     {
                         _FileName = StringResources.ReadString(2075);
                         break;
@@ -1004,7 +1006,7 @@ namespace App
                         Stream _TempStream = null;
                         try
                         {
-                            if (mountType == MountPointType.applicationTask)
+                            if (mountType == MountPointType.App)
                             {
                                 _TempStream = this.CreateApplicationIconStream(serialNumber, physicalPath);
                             }
@@ -1038,14 +1040,14 @@ namespace App
         /// <summary>
         /// '\0' means no drive letter or a failure.
         /// </summary>
-        public char GetMountDriveLetter(MountPoint mountPoint)
+        public char GetMountDriveLetter(MountPointInfo mountPoint)
         {
             try
             {
                 var _PhysicalPath = this.GetPhysicalPath(mountPoint);
                 var _Mount = this.GetCacheKey(mountPoint);
                 return MountRegistry.Instance.GetDriveLetter(
-                    mountPoint.SerialNumber,
+                    mountPoint.Udid,
                     _PhysicalPath,
                     _Mount);
             }
@@ -1055,14 +1057,14 @@ namespace App
             }
         }
 
-        public long GetTransferSize(MountPoint mountPoint)
+        public long GetTransferSize(MountPointInfo mountPoint)
         {
             try
             {
                 var _PhysicalPath = this.GetPhysicalPath(mountPoint);
                 var _Mount = this.GetCacheKey(mountPoint);
                 return MountRegistry.Instance.GetMountSize(
-                    mountPoint.SerialNumber,
+                    mountPoint.Udid,
                     _PhysicalPath,
                     _Mount);
             }
@@ -1106,7 +1108,7 @@ namespace App
 
         /// <summary>
         /// Only a named Primary key on the "&lt;Null&gt;" path gets through, which in practice
-        /// means an exactPath mount.
+        /// means an AFC6 mount.
         /// </summary>
         void OnSizeReported(string serialNumber, string physicalPath, CacheKey cacheKey, ulong value)
         {
@@ -1196,7 +1198,7 @@ namespace App
 
         private void OnApplicationIconChanged(DeviceConnection session, ApplicationRecord application)
         {
-            this.RaiseIconChanged(session.SerialNumber, application.Identifier);
+            this.RaiseIconChanged(session.Udid, application.Identifier);
         }
 
         public event Common.Core.Action<string, string> IconChanged;
@@ -1212,7 +1214,7 @@ namespace App
 
         private void OnApplicationDataChanged(DeviceConnection session, ApplicationRecord application)
         {
-            this.RaiseAppDataChanged(session.SerialNumber, application.Identifier);
+            this.RaiseAppDataChanged(session.Udid, application.Identifier);
         }
 
         public event Common.Core.Action<string, string> AppDataChanged;

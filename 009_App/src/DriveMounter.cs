@@ -5,6 +5,7 @@ namespace App
     using System.IO;
     using System.Threading;
     using Common.Core.Filtration;
+    using App.FileSystem;
     using Common.WinInterop.Helpers;
     using Dokan;
     using Microsoft.Win32;
@@ -20,28 +21,28 @@ namespace App
         private string deviceId;
         private string mountPath;
         private CacheKey device;
-        private bool isSimpleMode;
+        private bool isReadOnly;
         private string volumeLabel;
         private char driveLetter;
         private string registryValue;
         private Thread mountThread;
         private AutoResetEvent unmountedEvent = new AutoResetEvent(false);
 
-        private FileNameFormatter operations;
+        private ArchiveFileSystem operations;
 
         public DriveMounter(
             DeviceConnection connection,
             string mountPath,
             CacheKey device,
-            bool isSimpleMode,
+            bool readOnly,
             string volumeLabel,
             string registryValue)
         {
             this.connection = connection;
-            this.deviceId = connection.DeviceId;
+            this.deviceId = connection.Udid;
             this.device = device;
             this.mountPath = mountPath;
-            this.isSimpleMode = isSimpleMode;
+            this.isReadOnly = readOnly;
             this.volumeLabel = volumeLabel;
             this.registryValue = registryValue;
         }
@@ -96,11 +97,11 @@ namespace App
                 this.device = value;
             }
         }
-        public bool IsSimpleMode
+        public bool IsReadOnly
         {
             get
             {
-                return this.isSimpleMode;
+                return this.isReadOnly;
             }
         }
         public string VolumeLabel
@@ -187,12 +188,11 @@ namespace App
             options.RemovableDrive = true;
             options.VolumeLabel = this.volumeLabel;
 
-            List<StreamHandler> handlers = new List<StreamHandler>();
-            // LegacyFeature is added only outside simple mode, and it comes before
-            // BufferStreamHandler in the handler list.
-            if (!this.isSimpleMode)
+            List<FileOperationFactory> handlers = new List<FileOperationFactory>();
+            // A read-only mount refuses every change, before BufferStreamHandler counts the bytes.
+            if (this.isReadOnly)
             {
-                handlers.Add(new LegacyFeature());
+                handlers.Add(new ReadOnlyOpenGuard());
             }
 
             handlers.Add(new BufferStreamHandler());
@@ -202,31 +202,32 @@ namespace App
             switch (kind)
             {
                 case CacheKey.KeyKind.Secondary:
-                    this.operations = new FullAccessOperations(this.connection, this.mountPath, handlers);
+                    this.operations = new ArchiveFileSystem(this.connection, this.mountPath, handlers);
                     break;
                 case CacheKey.KeyKind.Tertiary:
-                    this.operations = new ReadOnlyOperations(this.connection, this.mountPath, handlers);
+                    handlers.Insert(0, new ReadOnlyOpenGuard());
+                    this.operations = new ArchiveFileSystem(this.connection, this.mountPath, handlers);
                     break;
                 default:
-                    this.operations = new FileNameFormatter(this.connection, this.mountPath, handlers);
+                    this.operations = new ArchiveFileSystem(this.connection, this.mountPath, handlers);
                     break;
             }
 
             if ((this.device != null) && (!(string.IsNullOrEmpty(this.device.Name))))
             {
-                ((DokanEventSource)this.operations).DeviceName = this.device.Name;
+                this.operations.PathPrefix = this.device.Name;
             }
 
-            ((DokanEventSource)this.operations).Timeout = 80000;
+            this.operations.Timeout = 80000;
 
-            ((DokanEventSource)this.operations).ProgressChanged += this.OnProgressChanged;
-            ((DokanEventSource)this.operations).BytesTransferred += this.OnBytesTransferred;
+            this.operations.DiskSpaceChanged += this.OnProgressChanged;
+            this.operations.CapacityChanged += this.OnBytesTransferred;
 
-            ((DokanEventSource)this.operations).LogMessage += this.OnLogMessage;
-            ((DokanEventSource)this.operations).LogDetailedMessage += this.OnLogDetailedMessage;
-            ((DokanEventSource)this.operations).LogWarning += this.OnLogWarning;
-            ((DokanEventSource)this.operations).LogWarningDetailed += this.OnLogWarningDetailed;
-            ((DokanEventSource)this.operations).FileOperationProgress += this.OnFileOperationProgress;
+            this.operations.MessageLogged += this.OnLogMessage;
+            this.operations.DetailedLogged += this.OnLogDetailedMessage;
+            this.operations.StatusReported += this.OnLogWarning;
+            this.operations.StatusDetailReported += this.OnLogWarningDetailed;
+            this.operations.ProgressReported += this.OnFileOperationProgress;
 
             // DokanMain blocks this thread for as long as the drive is mounted. It returns 0 after
             // a normal unmount, which releases Unmount. Any other value means the mount failed,
@@ -274,14 +275,14 @@ namespace App
                     // failed unmount leaves it in place.
                     this.ClearRegistryValue();
 
-                    ((DokanEventSource)this.operations).ProgressChanged -= this.OnProgressChanged;
-                    ((DokanEventSource)this.operations).BytesTransferred -= this.OnBytesTransferred;
+                    this.operations.DiskSpaceChanged -= this.OnProgressChanged;
+                    this.operations.CapacityChanged -= this.OnBytesTransferred;
 
-                    ((DokanEventSource)this.operations).LogMessage -= this.OnLogMessage;
-                    ((DokanEventSource)this.operations).LogDetailedMessage -= this.OnLogDetailedMessage;
-                    ((DokanEventSource)this.operations).LogWarning -= this.OnLogWarning;
-                    ((DokanEventSource)this.operations).LogWarningDetailed -= this.OnLogWarningDetailed;
-                    ((DokanEventSource)this.operations).FileOperationProgress -= this.OnFileOperationProgress;
+                    this.operations.MessageLogged -= this.OnLogMessage;
+                    this.operations.DetailedLogged -= this.OnLogDetailedMessage;
+                    this.operations.StatusReported -= this.OnLogWarning;
+                    this.operations.StatusDetailReported -= this.OnLogWarningDetailed;
+                    this.operations.ProgressReported -= this.OnFileOperationProgress;
 
                     return unmounted;
                 }
@@ -408,7 +409,7 @@ namespace App
         /// </summary>
         public ulong GetBytesPending()
         {
-            return ((DokanEventSource)this.operations).BytesPending;
+            return this.operations.Capacity;
         }
 
         private void OnLogMessage(string path, object data)
