@@ -7,6 +7,8 @@ using Common.Core.Logging;
 using MelreDex.WCFServices.PSDataService;
 using Common.WinInterop.Win32;
 using Common.WinInterop.Helpers;
+using ActivationClient;
+using DriversInstaller;
 
 namespace App
 {
@@ -24,6 +26,8 @@ namespace App
         private List<String> mAutomaticWakeupUdid = new List<string>();
 
         private Timer mSaveModelNeededCheckTimer;
+        private readonly object mDriversInstallationLock = new object();
+        private DriversInstallationManager mDriversInstallationManager;
         private int mSaveModelNeeded = 0;
 
         private static DeviceDataService sInstance = new DeviceDataService();
@@ -409,7 +413,7 @@ namespace App
                     {
                         for (int i = 0; i < existingEntries.Count; i++)
                         {
-                            MountPoint mountPoint = ToMountPoint(modelDevice.Udid, existingEntries[i]);
+                            MountPointInfo mountPoint = ToMountPoint(modelDevice.Udid, existingEntries[i]);
                             mountPoint.IsAutoRemount = true;
                             ChangeMountPoint(mountPoint);
                         }
@@ -464,7 +468,7 @@ namespace App
                 mrwModel.EnterWriteLock();
                 fLockTaken = true;
 
-                ApplicationMountPoint applicationMountPoint = GetMountPoint(udid, MelreDex.Model.MountPointType.App) as ApplicationMountPoint;
+                MountPointDetails applicationMountPoint = GetMountPoint(udid, MelreDex.Model.MountPointType.App) as MountPointDetails;
                 if (applicationMountPoint != null &&
                     applicationMountPoint.Application != null &&
                     applicationMountPoint.Application.BundleId == bundleId &&
@@ -533,7 +537,7 @@ namespace App
             );
         }
 
-        private void OnDeviceConnectionStateChanged(String udid, MountFlags flags)
+        private void OnDeviceConnectionStateChanged(String udid, DriveFlags flags)
         {
             EnumerateSubscribers(delegate(string key, IPSDataServiceUpdatesSubscriber subscriber)
             {
@@ -587,7 +591,7 @@ namespace App
             );
         }
 
-        private void OnMountPointChanging(MountPoint mountPoint)
+        private void OnMountPointChanging(MountPointInfo mountPoint)
         {
             EnumerateSubscribers(delegate(string key, IPSDataServiceUpdatesSubscriber subscriber)
             {
@@ -596,7 +600,7 @@ namespace App
             );
         }
 
-        private void OnMountPointChanged(MountPoint mountPoint)
+        private void OnMountPointChanged(MountPointInfo mountPoint)
         {
             EnumerateSubscribers(delegate(string key, IPSDataServiceUpdatesSubscriber subscriber)
             {
@@ -773,7 +777,7 @@ namespace App
         /// Builds one DeviceInfo per stored device in list order. With no devices, Devices stays
         /// null rather than an empty array. A missing model returns null.
         /// </summary>
-        public DevicesResult GetDevices()
+        public DeviceList GetDevices()
         {
             bool fLockTaken = false;
             try
@@ -785,7 +789,7 @@ namespace App
 
                 if (model != null && model.Data != null)
                 {
-                    DevicesResult retModel = new DevicesResult();
+                    DeviceList retModel = new DeviceList();
                     DeviceRecordList devices = model.Data.Devices;
                     if (devices != null && devices.Count > 0)
                     {
@@ -852,7 +856,7 @@ namespace App
             return null;
         }
 
-        private MountFlags GetMountFlags(String udid, bool isUsb, bool isWiFi)
+        private DriveFlags GetMountFlags(String udid, bool isUsb, bool isWiFi)
         {
             bool fLockTaken = false;
             try
@@ -870,7 +874,7 @@ namespace App
                     }
                 }
 
-                return MountFlags.None;
+                return DriveFlags.None;
             }
             finally
             {
@@ -881,7 +885,7 @@ namespace App
             }
         }
 
-        private MountFlags GetMountFlags(String udid)
+        private DriveFlags GetMountFlags(String udid)
         {
             bool fLockTaken = false;
             try
@@ -899,7 +903,7 @@ namespace App
                     }
                 }
 
-                return MountFlags.None;
+                return DriveFlags.None;
             }
             finally
             {
@@ -910,7 +914,7 @@ namespace App
             }
         }
 
-        private MountFlags GetMountFlags(String udid, bool isPaired)
+        private DriveFlags GetMountFlags(String udid, bool isPaired)
         {
             bool isUsb;
             bool isWiFi;
@@ -918,20 +922,20 @@ namespace App
             return GetMountFlags(isUsb, isWiFi, isPaired);
         }
 
-        private MountFlags GetMountFlags(bool isUsb, bool isWiFi, bool isPaired)
+        private DriveFlags GetMountFlags(bool isUsb, bool isWiFi, bool isPaired)
         {
-            MountFlags flags = MountFlags.None;
+            DriveFlags flags = DriveFlags.None;
             if (isPaired)
             {
-                flags |= MountFlags.Paired;
+                flags |= DriveFlags.Paired;
             }
             if (isUsb)
             {
-                flags |= MountFlags.Usb;
+                flags |= DriveFlags.Usb;
             }
             if (isWiFi)
             {
-                flags |= MountFlags.WiFi;
+                flags |= DriveFlags.WiFi;
             }
             return flags;
         }
@@ -940,7 +944,7 @@ namespace App
         /// Returns 6 entries when the session flag is true, adding Containers_Bundle before App,
         /// otherwise 5 entries with App last. So App's index is 5 or 4, depending on that flag.
         /// </summary>
-        public MountPointsResult GetMountPoints(String udid)
+        public MountPointList GetMountPoints(String udid)
         {
             bool fLockTaken = false;
             try
@@ -954,11 +958,11 @@ namespace App
                     DeviceRecord modelDevice = model.Data.Devices.Find(device => device.Udid == udid);
                     if (modelDevice != null && modelDevice.MountPoints != null)
                     {
-                        MountPointsResult result = new MountPointsResult();
+                        MountPointList result = new MountPointList();
                         result.Udid = udid;
 
                         bool extended = DeviceFileCache.Instance.GetSessionNullableFlag(udid) == true;
-                        result.MountPoints = new MountPoint[extended ? 6 : 5];
+                        result.MountPoints = new MountPointInfo[extended ? 6 : 5];
                         result.MountPoints[0] = GetMountPoint(udid, MelreDex.Model.MountPointType.AFC6);
                         result.MountPoints[1] = GetMountPoint(udid, MelreDex.Model.MountPointType.Media);
                         result.MountPoints[2] = GetMountPoint(udid, MelreDex.Model.MountPointType.Docs);
@@ -988,7 +992,7 @@ namespace App
             return null;
         }
 
-        public MountPoint GetMountPoint(String udid, MelreDex.Model.MountPointType type)
+        public MountPointInfo GetMountPoint(String udid, MelreDex.Model.MountPointType type)
         {
             bool fLockTaken = false;
             try
@@ -1022,7 +1026,7 @@ namespace App
             return null;
         }
 
-        private MountPoint ToMountPoint(String udid, MountPointEntry psModelMountPoint)
+        private MountPointInfo ToMountPoint(String udid, MountPointEntry psModelMountPoint)
         {
             bool fLockTaken = false;
 
@@ -1031,15 +1035,15 @@ namespace App
                 mrwModel.EnterReadLock();
                 fLockTaken = true;
 
-                MountPoint mountPoint;
+                MountPointInfo mountPoint;
 
                 if (psModelMountPoint.Type != MelreDex.Model.MountPointType.App)
                 {
-                    mountPoint = new MountPoint();
+                    mountPoint = new MountPointInfo();
                 }
                 else
                 {
-                    mountPoint = new ApplicationMountPoint();
+                    mountPoint = new MountPointDetails();
                 }
 
                 mountPoint.Udid = udid;
@@ -1054,7 +1058,7 @@ namespace App
                     ApplicationMountPointEntry psModelApplicationMountPoint = psModelMountPoint as ApplicationMountPointEntry;
                     if (psModelApplicationMountPoint != null)
                     {
-                        ApplicationMountPoint modelApplicationMountPoint = (ApplicationMountPoint)mountPoint;
+                        MountPointDetails modelApplicationMountPoint = (MountPointDetails)mountPoint;
                         modelApplicationMountPoint.Application = GetApplication(udid, psModelApplicationMountPoint.BundleId, true, true);
                     }
                 }
@@ -1072,7 +1076,7 @@ namespace App
             }
         }
 
-        private MountPointEntry ToMountPointEntry(MountPoint mountPoint)
+        private MountPointEntry ToMountPointEntry(MountPointInfo mountPoint)
         {
             MelreDex.Model.MountPointType type = mountPoint.Type;
             MountPointEntry entry;
@@ -1092,7 +1096,7 @@ namespace App
 
             if (type == MelreDex.Model.MountPointType.App)
             {
-                ApplicationMountPoint applicationMountPoint = mountPoint as ApplicationMountPoint;
+                MountPointDetails applicationMountPoint = mountPoint as MountPointDetails;
                 if (applicationMountPoint != null)
                 {
                     ((ApplicationMountPointEntry)entry).BundleId = applicationMountPoint.Application == null ? null : applicationMountPoint.Application.BundleId;
@@ -1102,7 +1106,7 @@ namespace App
             return entry;
         }
 
-        public ApplicationsResult GetApplications(string udid)
+        public ApplicationList GetApplications(string udid)
         {
             bool fLockTaken = false;
 
@@ -1118,7 +1122,7 @@ namespace App
                     DeviceRecord modelDevice = model.Data.Devices.Find(device => device.Udid == udid);
                     if (modelDevice != null)
                     {
-                        ApplicationsResult result = new ApplicationsResult();
+                        ApplicationList result = new ApplicationList();
 
                         // Hidden apps are left out. The result has a null Applications array when
                         // the session has no apps, and the method returns null for an unknown
@@ -1459,6 +1463,45 @@ namespace App
             }
         }
 
+        /// <summary>
+        /// Downloads, unpacks and installs the device drivers from the DriversDownloadAddress
+        /// setting; the outcome comes back through InstallDriversFinished. A call while an
+        /// installation runs does nothing.
+        /// </summary>
+        public void InstallDrivers()
+        {
+            lock (mDriversInstallationLock)
+            {
+                if (mDriversInstallationManager == null)
+                {
+                    mDriversInstallationManager = new DriversInstallationManager(ComponentNames.MainComponentName, ComponentNames.VendorName);
+                    mDriversInstallationManager.DriversInstallationProcessFinished += result => InstallDriversFinished(result == DriversInstallationProcessResult.Successful);
+                    mDriversInstallationManager.ExceptionOccurs += (errors, exception, showSendReport, showTryAgain) =>
+                        Logger.Log("Drivers installation error " + (errors != null && errors.Count > 0 ? errors[0].Code : -1) + ": " + exception, LogMessageLevel.Warning);
+                }
+                else if (mDriversInstallationManager.NeedShowAsterisk())
+                {
+                    return;
+                }
+
+                string address = System.Configuration.ConfigurationManager.AppSettings["DriversDownloadAddress"];
+                mDriversInstallationManager.StartDriverInstallationProcess(InstallOption.Advanced, string.IsNullOrEmpty(address) ? null : new Uri(address));
+            }
+        }
+
+        /// <summary>
+        /// After a successful installation the device library is looked for again, and the device
+        /// cache starts once it is there.
+        /// </summary>
+        public void InstallDriversFinished(bool result)
+        {
+            Logger.Log("Drivers installation finished: " + result, LogMessageLevel.Info);
+            if (result)
+            {
+                OnAvailabilityChanged(IsAMDeviceExternalAPIAvailable());
+            }
+        }
+
         #endregion
         
 
@@ -1544,7 +1587,7 @@ namespace App
         /// upgrades to a write lock only for the entry swap; only one thread at a time can hold the
         /// upgradeable mode, so concurrent mount changes are serialized here.
         /// </summary>
-        public void ChangeMountPoint(MountPoint mountPoint)
+        public void ChangeMountPoint(MountPointInfo mountPoint)
         {
             bool fLockTakenUpgradeable = false;
 
@@ -1557,7 +1600,7 @@ namespace App
 
                 OnMountPointChanging(mountPoint);
 
-                MountPoint modelMountPoint = GetMountPoint(mountPoint.Udid, mountPoint.Type);
+                MountPointInfo modelMountPoint = GetMountPoint(mountPoint.Udid, mountPoint.Type);
 
                 DeviceInfo modelDevice = GetDevice(mountPoint.Udid);
 
@@ -1578,15 +1621,15 @@ namespace App
                         (!mountPoint.Mounted ||
                          modelMountPoint.Writable != mountPoint.Writable ||
                          (modelMountPoint.Type == MelreDex.Model.MountPointType.App &&
-                          ((ApplicationMountPoint)modelMountPoint).Application != ((ApplicationMountPoint)mountPoint).Application &&
-                          ((ApplicationMountPoint)modelMountPoint).Application != null));
+                          ((MountPointDetails)modelMountPoint).Application != ((MountPointDetails)mountPoint).Application &&
+                          ((MountPointDetails)modelMountPoint).Application != null));
 
                     // A mount is needed when the request wants it mounted and it is either not
                     // mounted yet or about to be unmounted for a change. An App mount also needs
                     // an application, and Containers_Bundle needs the session flag to be true.
                     bool mountNeeded = mountPoint.Mounted &&
                         (unmountNeeded || !modelMountPoint.Mounted) &&
-                        (modelMountPoint.Type != MelreDex.Model.MountPointType.App || ((ApplicationMountPoint)mountPoint).Application != null) &&
+                        (modelMountPoint.Type != MelreDex.Model.MountPointType.App || ((MountPointDetails)mountPoint).Application != null) &&
                         (mountPoint.Type != MelreDex.Model.MountPointType.Containers_Bundle || DeviceFileCache.Instance.GetSessionNullableFlag(udid) == true);
 
                     // If the unmount fails, the request is rolled back to the stored state: still
@@ -1613,7 +1656,7 @@ namespace App
                             mountPoint.Writable = modelMountPoint.Writable;
                             if (mountPoint.Type == MelreDex.Model.MountPointType.App)
                             {
-                                ((ApplicationMountPoint)mountPoint).Application = ((ApplicationMountPoint)modelMountPoint).Application;
+                                ((MountPointDetails)mountPoint).Application = ((MountPointDetails)modelMountPoint).Application;
                             }
                         }
                     }
@@ -1622,9 +1665,7 @@ namespace App
                     {
                         // Mounting asks for confirmation only when nothing at all is mounted yet;
                         // a handler of RemountConfirmation can veto by setting the box to false.
-                        // modelDevice is dereferenced here before the null check in the mount
-                        // request arguments, so the null check only guards the name.
-                        if (modelDevice.IsConnected &&
+                        if (modelDevice != null && modelDevice.IsConnected &&
                             (MountRegistry.Instance.CountMounts() != 0 || ConfirmRemount()) &&
                             DeviceFileCache.Instance.IsSessionActive(udid) &&
                             DeviceFileCache.Instance.TryProcessMountRequest(mountPoint, modelDevice != null ? modelDevice.Name : null))
@@ -1643,7 +1684,7 @@ namespace App
                             mountPoint.Writable = modelMountPoint.Writable;
                             if (mountPoint.Type == MelreDex.Model.MountPointType.App)
                             {
-                                ((ApplicationMountPoint)mountPoint).Application = ((ApplicationMountPoint)modelMountPoint).Application;
+                                ((MountPointDetails)mountPoint).Application = ((MountPointDetails)modelMountPoint).Application;
                             }
                         }
                     }

@@ -5,6 +5,7 @@ using System.ServiceModel;
 using System.Threading;
 using MelreDex.WCFServices.DataSizesService;
 using Common.WinInterop.Helpers;
+using ActivationClient;
 
 namespace App
 {
@@ -54,7 +55,7 @@ namespace App
         {
             // Activation and licence changes notify subscribers directly on the raising thread,
             // without ensuring the helper process first.
-            var data = new SpaceUsage
+            var data = new DataSize
             {
                 TransferredBytesOfSpaceReservation = SettingsStore.Instance.GetUsage(),
                 BytesReservedForTransfer = (ulong)RateLimiter.Instance.GetNextTick()
@@ -68,7 +69,7 @@ namespace App
         /// </summary>
         private void OnLicenseChanged()
         {
-            var data = new SpaceUsage
+            var data = new DataSize
             {
                 TransferredBytesOfSpaceReservation = SettingsStore.Instance.GetUsage(),
                 BytesReservedForTransfer = (ulong)RateLimiter.Instance.GetNextTick()
@@ -97,7 +98,7 @@ namespace App
             RunWithSessionProcess(
                 delegate
                 {
-                    var data = new SpaceUsage
+                    var data = new DataSize
                     {
                         TransferredBytesOfSpaceReservation = bytesCount,
                         BytesReservedForTransfer = (ulong)RateLimiter.Instance.GetNextTick()
@@ -116,12 +117,12 @@ namespace App
         /// <param name="used">The used.</param>
         private void OnUsedSpaceToChangeSpecified(string udid, long available, long used)
         {
-            SpaceUsage data = null;
-            // Zero or negative sizes are reported as a null SpaceUsage, not as zero counts, so
+            DataSize data = null;
+            // Zero or negative sizes are reported as a null DataSize, not as zero counts, so
             // subscribers must handle null.
             if (available > 0L && used > 0L)
             {
-                data = new SpaceUsage
+                data = new DataSize
                 {
                     BytesReservedForTransfer = (ulong)available,
                     TransferredBytesOfSpaceReservation = (ulong)used
@@ -172,7 +173,7 @@ namespace App
                     (!((LicenseManager)LicenseContext.Instance).IsLicenseExpired(false) || LicenseContext.Instance.IsActivated(false)))
                 {
                     long processId = ProcessHelper.CreateProcessAsUser(
-                        ProcessPaths.GetFullPath(StringResources.ReadString(7292)),
+                        PathResolver.GetFullPath(StringResources.ReadString(7292)),
                         null,
                         null,
                         StringResources.ReadString(5530),
@@ -254,7 +255,7 @@ namespace App
         /// Called when on transferred bytes count changed.
         /// </summary>
         /// <param name="change">The change.</param>
-        private void OnTransferredBytesCountChangedInternal(SpaceUsage change)
+        private void OnTransferredBytesCountChangedInternal(DataSize change)
         {
             lock (this)
             {
@@ -281,7 +282,7 @@ namespace App
         /// </summary>
         /// <param name="udid">The udid.</param>
         /// <param name="change">The change.</param>
-        private void OnUsedSpaceChanged(string udid, SpaceUsage change)
+        private void OnUsedSpaceChanged(string udid, DataSize change)
         {
             lock (this)
             {
@@ -350,13 +351,13 @@ namespace App
         /// <returns>
         /// Phone data
         /// </returns>
-        public SpaceUsage GetTransferredBytesCount()
+        public DataSize GetTransferredBytesCount()
         {
             // Any failure reading the counters is reported to the client as null rather than as a
             // fault.
             try
             {
-                var data = new SpaceUsage
+                var data = new DataSize
                 {
                     TransferredBytesOfSpaceReservation = SettingsStore.Instance.GetUsage(),
                     BytesReservedForTransfer = (ulong)RateLimiter.Instance.GetNextTick()
@@ -375,7 +376,7 @@ namespace App
         /// </summary>
         /// <param name="udid">The udid.</param>
         /// <returns>SpaceUsage</returns>
-        public SpaceUsage GetSpaceUsage(string udid)
+        public DataSize GetSpaceUsage(string udid)
         {
             long available;
             long used;
@@ -387,7 +388,7 @@ namespace App
             if (!result || available < 0 || used < 0)
                 return null;
 
-            var data = new SpaceUsage
+            var data = new DataSize
             {
                 TransferredBytesOfSpaceReservation = (ulong)used,
                 BytesReservedForTransfer = (ulong)available

@@ -6,6 +6,7 @@ using System.ServiceModel;
 using System.Diagnostics;
 using WelvoLin;
 using Common.WinInterop.Helpers;
+using ActivationClient;
 
 namespace App
 {
@@ -23,7 +24,7 @@ namespace App
         /// <summary>
         /// The post processing list.
         /// </summary>
-        List<PostProcessingFile> lPP = new List<PostProcessingFile>();
+        List<PostProcessedFile> lPP = new List<PostProcessedFile>();
 
         /// <summary>
         /// The user infos for backup process.
@@ -55,16 +56,16 @@ namespace App
         }
 
         /// <summary>
-        /// For a File System event, creates a PostProcessingFile that describes the event.
+        /// For a File System event, creates a PostProcessedFile that describes the event.
         /// </summary>
         /// <param name="driveFileSystemPath">The drive file system path.</param>
         /// <param name="context">The context of the event.</param>
-        private PostProcessingFile CreatePostProcessingEvent(string driveFileSystemPath, object context)
+        private PostProcessedFile CreatePostProcessingEvent(string driveFileSystemPath, object context)
         {
             // Events are matched only by the hash of their context. A null context becomes 0, so
             // every null-context event shares one key, and a finish removes the first pending
             // entry with that key.
-            return new PostProcessingFile()
+            return new PostProcessedFile()
             {
                 DriveFileSystemPath = driveFileSystemPath,
                 Context = context == null ? 0 : context.GetHashCode()
@@ -85,7 +86,7 @@ namespace App
             bool gotLock = lockObject.WaitOne();
 
             // tracking the event
-            PostProcessingFile postProcessingEvent = CreatePostProcessingEvent(driveFileSystemPath, context);
+            PostProcessedFile postProcessingEvent = CreatePostProcessingEvent(driveFileSystemPath, context);
             // The event is tracked before the helper is launched, so GetPostProcessingFiles and
             // ReportSubscriberExiting already see it as pending while the launch thread runs.
             lPP.Add(postProcessingEvent);
@@ -113,7 +114,7 @@ namespace App
             // thread.
             try
             {
-                PostProcessingFile postProcessingEvent = CreatePostProcessingEvent(driveFileSystemPath, context);
+                PostProcessedFile postProcessingEvent = CreatePostProcessingEvent(driveFileSystemPath, context);
                 // FindIndex returns -1 when nothing matches, so a finish with no recorded start
                 // removes nothing but is still sent to subscribers.
                 int index = postProcessingEvent.Context != null
@@ -145,7 +146,7 @@ namespace App
         {
             // Uploads only collect names. The launch waits for a drop message, so a batch of
             // uploads leads to one helper start.
-            if (fileOperationMessage == AMDeviceFileOperationMessage.codeFileUploaded)
+            if (fileOperationMessage == AMDeviceFileOperationMessage.FakeFileCreated)
             {
                 // Each path is wrapped in the same resource string on both sides before the names
                 // are joined into one argument.
@@ -153,7 +154,7 @@ namespace App
             }
 
             // This is a separate if, not an else, but one message value cannot match both codes.
-            if (fileOperationMessage == AMDeviceFileOperationMessage.codeFileDropped)
+            if (fileOperationMessage == AMDeviceFileOperationMessage.FakeFileDeleted)
             {
                 // notify service that the application has to be launched into the user's session
 
@@ -191,7 +192,7 @@ namespace App
                             && !sessionsUserInfos.ContainsKey(currentUserloggedSessionId))
                         {
                             // launch the client process in the user session
-                            long processId = ProcessHelper.CreateProcessAsUser(PathResolver.GetWorkerPath(StringResources.ReadString(5448)),
+                            long processId = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
                                                                  arguments,
                                                                  null, StringResources.ReadString(5530),
                                                                  currentUserloggedSessionId, 10u);
@@ -266,7 +267,7 @@ namespace App
                 int currentUserloggedSessionId = SessionWatcherService.Instance.ActiveSessionId;
                 // The session id is not checked here. A negative id is passed straight to
                 // CreateProcessAsUser.
-                long processid = ProcessHelper.CreateProcessAsUser(PathResolver.GetWorkerPath(StringResources.ReadString(5448)),
+                long processid = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
                                                      StringResources.ReadString(5495) + argToPass,
                                                      null, StringResources.ReadString(5530),
                                                      currentUserloggedSessionId, 10u);
@@ -359,7 +360,7 @@ namespace App
         /// Gets the post processing files.
         /// </summary>
         /// <returns>List of Post Processing files.</returns>
-        public PostProcessingFile[] GetPostProcessingFiles()
+        public PostProcessedFile[] GetPostProcessingFiles()
         {
             // get exclusive access
             bool gotLock = lockObject.WaitOne();
@@ -452,7 +453,7 @@ namespace App
         /// Notifies events to the concerned, subscribed clients.
         /// </summary>
         /// <param name="postprocessingEvent">The event.</param>
-        void NotifyEvents(PostProcessingFile postprocessingEvent)
+        void NotifyEvents(PostProcessedFile postprocessingEvent)
         {
             // we need exclusive access
             lock (this)
@@ -484,7 +485,7 @@ namespace App
         /// This mirrors the one-argument overload. The same removal rule applies to failed
         /// callbacks.
         /// </summary>
-        void NotifyEvents(PostProcessingFile postprocessingEvent, bool success)
+        void NotifyEvents(PostProcessedFile postprocessingEvent, bool success)
         {
             // we need exclusive access
             lock (this)

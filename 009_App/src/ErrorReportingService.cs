@@ -24,8 +24,8 @@ namespace App
 
             // notify the user
             // report in the interactive user session as a ProcessInfo window
-            long ret = ProcessHelper.CreateProcessAsUser(PathResolver.GetWorkerPath(StringResources.ReadString(5547)),
-                                                         null,
+            long ret = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5547)),
+                                                         errorFile == null ? null : "-errorfile \"" + errorFile + "\"",
                                                          null, StringResources.ReadString(5530),
                                                          SessionWatcherService.Instance.ActiveSessionId, 10u);
         }

@@ -67,7 +67,7 @@ namespace App
 				if (this.GetIsUpdateAvailable())
 				{
 					handled.Value = false;
-					long processId = ProcessHelper.CreateProcessAsUser(PathResolver.GetProcessPath(StringResources.ReadString(5672)), StringResources.ReadString(6910), null, StringResources.ReadString(5530), SessionWatcherService.Instance.ActiveSessionId, 10);
+					long processId = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5672)), StringResources.ReadString(6910), null, StringResources.ReadString(5530), SessionWatcherService.Instance.ActiveSessionId, 10);
 				}
 			}
 		}

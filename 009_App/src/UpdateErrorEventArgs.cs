@@ -1,0 +1,9 @@
+using System;
+
+namespace App
+{
+    public class UpdateErrorEventArgs : EventArgs
+    {
+        public Exception Error { get; set; }
+    }
+}
