@@ -6,6 +6,7 @@ using System.Threading;
 using MelreDex.WCFServices.DataSizesService;
 using Common.WinInterop.Helpers;
 using ActivationClient;
+using Common.Licensing;
 
 namespace App
 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Xml.Linq;
 using Common.Core.Logging;
 
@@ -19,7 +20,8 @@ namespace App
         private readonly IUpdateLocation location;
         private readonly ILogger logger;
         private readonly object sync = new object();
-        private WebClient download;
+        private bool downloading;
+        private volatile bool aborted;
         private XElement finalUpdate;
 
         public UpdateManager(UpdateVersionGate versionGate, IUpdateLocation location, ILogger logger)
@@ -116,28 +118,19 @@ namespace App
         /// </summary>
         public void Abort()
         {
-            lock (sync)
-            {
-                if (download != null)
-                {
-                    download.CancelAsync();
-                }
-            }
+            aborted = true;
         }
 
         private bool StartDownload(XElement item, bool wait)
         {
-            Version version = GetVersion(item);
-            string target = Path.Combine(location.TempDirectory, location.UpdatePackageFilename);
-            WebClient client = new WebClient();
             lock (sync)
             {
-                if (download != null)
+                if (downloading)
                 {
-                    client.Dispose();
                     return false;
                 }
-                download = client;
+                downloading = true;
+                aborted = false;
             }
 
             EventHandler started = UpdateDownloadStarted;
@@ -146,44 +139,74 @@ namespace App
                 started(this, EventArgs.Empty);
             }
 
-            client.DownloadFileCompleted += (sender, e) =>
+            Version version = GetVersion(item);
+            string address = GetPackageAddress(item);
+            Thread thread = new Thread(() => Download(address, version)) { IsBackground = true };
+            thread.Start();
+            if (wait)
             {
-                lock (sync)
-                {
-                    download = null;
-                }
-                client.Dispose();
-
-                if (e.Error != null || e.Cancelled)
-                {
-                    Log("Update download failed: " + (e.Error != null ? e.Error.Message : "aborted"));
-                    EventHandler<UpdateErrorEventArgs> failed = UpdateDownloadFailed;
-                    if (failed != null)
-                    {
-                        failed(this, new UpdateErrorEventArgs { Error = e.Error ?? new OperationCanceledException() });
-                    }
-                }
-                else
-                {
-                    EventHandler<UpdateReadyEventArgs> succeeded = UpdateDownloadSucceeded;
-                    if (succeeded != null)
-                    {
-                        succeeded(this, new UpdateReadyEventArgs { IsReady = File.Exists(target), Version = version });
-                    }
-                }
-            };
-
-            using (System.Threading.ManualResetEvent done = new System.Threading.ManualResetEvent(false))
-            {
-                client.DownloadFileCompleted += (sender, e) => { if (wait) done.Set(); };
-                client.DownloadFileAsync(new Uri(GetPackageAddress(item)), target);
-                if (wait)
-                {
-                    done.WaitOne();
-                }
+                thread.Join();
             }
 
             return true;
+        }
+
+        private void Download(string address, Version version)
+        {
+            string target = Path.Combine(location.TempDirectory, location.UpdatePackageFilename);
+            Exception error = null;
+            try
+            {
+                using (WebResponse response = WebRequest.Create(address).GetResponse())
+                using (Stream input = response.GetResponseStream())
+                using (FileStream output = File.Create(target))
+                {
+                    byte[] buffer = new byte[65536];
+                    int read;
+                    while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        if (aborted)
+                        {
+                            throw new OperationCanceledException();
+                        }
+                        output.Write(buffer, 0, read);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                error = e;
+                try
+                {
+                    File.Delete(target);
+                }
+                catch
+                {
+                }
+            }
+
+            lock (sync)
+            {
+                downloading = false;
+            }
+
+            if (error != null)
+            {
+                Log("Update download failed: " + error.Message);
+                EventHandler<UpdateErrorEventArgs> failed = UpdateDownloadFailed;
+                if (failed != null)
+                {
+                    failed(this, new UpdateErrorEventArgs { Error = error });
+                }
+            }
+            else
+            {
+                EventHandler<UpdateReadyEventArgs> succeeded = UpdateDownloadSucceeded;
+                if (succeeded != null)
+                {
+                    succeeded(this, new UpdateReadyEventArgs { IsReady = true, Version = version });
+                }
+            }
         }
 
         private static Version GetVersion(XElement item)

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using App;
+using Common.WinInterop.Serialization;
+using DriversInstaller;
+using MelreDex.Model;
+using Xunit;
+
+namespace PhoneStick.Tests
+{
+    /// <summary>
+    /// The service's device data, drivers installation and update jobs, in the parts that run
+    /// without the hidden string table.
+    /// </summary>
+    public class ServiceDataTests
+    {
+        [Fact]
+        public void DeviceStateIsSavedAndReloadedWithItsAppMountPoint()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "PhoneStickModel_" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                var state = new PersistedState { Data = new DeviceStateData { Devices = new DeviceRecordList() } };
+                state.Data.Devices.Add(new DeviceRecord
+                {
+                    Udid = "udid-1",
+                    Name = "Phone",
+                    PairingRecord = new byte[] { 1, 2, 3 },
+                    WiFiEnabled = true,
+                    TransferredBytes = 42,
+                    MountPoints = new MountPointCollection
+                    {
+                        Entries = new MountPointEntryList
+                        {
+                            new MountPointEntry { Type = MountPointType.Media, Writable = true, Mounted = true },
+                            new ApplicationMountPointEntry { Type = MountPointType.App, BundleId = "com.example.app" },
+                        }
+                    }
+                });
+                Assert.True(state.Save(new XmlFileSettingsSaver(file)));
+
+                PersistedState loaded = PersistedState.Load(new XmlFileSettingsSaver(file));
+
+                Assert.NotSame(state, loaded);
+                DeviceRecord device = loaded.Data.Devices.Find(x => x.Udid == "udid-1");
+                Assert.Equal(new byte[] { 1, 2, 3 }, device.PairingRecord);
+                Assert.True(device.WiFiEnabled);
+                Assert.Equal(42UL, device.TransferredBytes);
+                Assert.True(device.MountPoints.Entries.Find(x => x.Type == MountPointType.Media).Mounted);
+                var app = Assert.IsType<ApplicationMountPointEntry>(device.MountPoints.Entries.Find(x => x.Type == MountPointType.App));
+                Assert.Equal("com.example.app", app.BundleId);
+                Assert.Same(loaded, PersistedState.Load(null));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void WakeupIsReportedAsSuccessOnReconnectAndAsFailureWhenWiFiIsTurnedOff()
+        {
+            // A reconnect sets the event (UpdateDeviceRecord), turning Wi-Fi off signals the
+            // handle (SetIsWiFiEnabled); WakeupDevice reports !IsSignaled once the event is set.
+            var reconnected = new SignalHandle("udid-1");
+            reconnected.SignalEvent.Set();
+            Assert.True(reconnected.SignalEvent.WaitOne(0));
+            Assert.False(reconnected.IsSignaled);
+
+            var canceled = new SignalHandle("udid-1");
+            canceled.Signal();
+            Assert.True(canceled.SignalEvent.WaitOne(0));
+            Assert.True(canceled.IsSignaled);
+        }
+
+        [Fact]
+        public void DriversAreDownloadedIntoTheCacheAndHandedToTheInstaller()
+        {
+            byte[] package = Encoding.ASCII.GetBytes("driver package");
+            string cache = NewDirectory();
+            using (var server = new LocalWebServer(new Dictionary<string, byte[]> { { "/drivers.zip", package } }))
+            {
+                var data = NewCommonData(cache);
+                var downloader = new DriversDownloader(data) { DownloadUri = new Uri(server.Prefix + "drivers.zip") };
+                var installRequired = new ManualResetEvent(false);
+                downloader.InstallRequired += (sender, e) => installRequired.Set();
+
+                downloader.DownloadDriversAsync();
+
+                Assert.True(installRequired.WaitOne(20000));
+                Assert.Equal(package, File.ReadAllBytes(data.LoadedDriverName));
+                Assert.False(File.Exists(data.TempDriverName));
+            }
+            Directory.Delete(cache, true);
+        }
+
+        [Fact]
+        public void AFailedUnpackEndsTheInstallationAsFailedInsteadOfWaitingForever()
+        {
+            string cache = NewDirectory();
+            var data = NewCommonData(cache);
+            data.InstallOption = InstallOption.Advanced;
+            var installer = new Installer(data);
+            List<Error> errors = null;
+            DriversInstallationProcessResult? result = null;
+            installer.ExceptionOccurs += (list, exception, showSendReport, showTryAgain) => errors = errors ?? list;
+            installer.DriversInstallationProcessFinished += r => result = r;
+
+            // No unpacker can be started here, so the first step fails.
+            Assert.True(Task.Run(() => installer.InstallDownloadedDriver()).Wait(20000));
+
+            Assert.Equal(DriversInstallationProcessResult.Failed, result);
+            Assert.Equal(3, errors[0].Code);
+            Directory.Delete(cache, true);
+        }
+
+        [Fact]
+        public void UpdateCheckDownloadsTheNewestPackageOfTheFeed()
+        {
+            byte[] package = Encoding.ASCII.GetBytes("update package");
+            string feed = "<rss version=\"2.0\"><channel>" +
+                "<item><version>98.0</version><enclosure url=\"{0}old.exe\" /></item>" +
+                "<item><version>99.1.0.0</version><enclosure url=\"{0}new.exe\" /></item>" +
+                "</channel></rss>";
+            using (var server = new LocalWebServer(new Dictionary<string, byte[]> { { "/new.exe", package } }))
+            {
+                server.Files["/feed.xml"] = Encoding.UTF8.GetBytes(string.Format(feed, server.Prefix));
+                var location = new UpdateLocation { FeedAddress = server.Prefix + "feed.xml" };
+                var manager = new UpdateManager(new UpdateVersionGate(), location, null);
+                UpdateReadyEventArgs ready = null;
+                manager.UpdateDownloadSucceeded += (sender, e) => ready = e;
+
+                Assert.True(manager.CheckForNewUpdates(false, true));
+
+                Assert.True(ready.IsReady);
+                Assert.Equal(new Version(99, 1, 0, 0), ready.Version);
+                IUpdateLocation paths = location;
+                Assert.Equal(package, File.ReadAllBytes(Path.Combine(paths.TempDirectory, paths.UpdatePackageFilename)));
+            }
+        }
+
+        [Fact]
+        public void UpdateCheckReportsNoUpdateFinalUpdateAndFailureWithoutDownloading()
+        {
+            using (var server = new LocalWebServer(new Dictionary<string, byte[]>
+            {
+                { "/old.xml", Encoding.UTF8.GetBytes("<rss><channel><item><version>0.0.1</version><enclosure url=\"http://127.0.0.1:1/x.exe\" /></item></channel></rss>") },
+                { "/final.xml", Encoding.UTF8.GetBytes("<rss><channel><item final=\"true\"><version>99.0</version><enclosure url=\"http://127.0.0.1:1/x.exe\" /></item></channel></rss>") },
+            }))
+            {
+                var location = new UpdateLocation();
+                var manager = new UpdateManager(new UpdateVersionGate(), location, null);
+                var reasons = new List<UpdateDownloadResultEventArgs>();
+                bool started = false;
+                manager.RSSCheckFailed += (sender, e) => reasons.Add(e);
+                manager.UpdateDownloadStarted += (sender, e) => started = true;
+
+                location.FeedAddress = server.Prefix + "old.xml";
+                Assert.False(manager.CheckForNewUpdates(false, true));
+                location.FeedAddress = server.Prefix + "final.xml";
+                Assert.False(manager.CheckForNewUpdates(false, true));
+                location.FeedAddress = server.Prefix + "missing.xml";
+                Assert.False(manager.CheckForNewUpdates(false, true));
+
+                Assert.Equal(UpdateDownloadResultEventArgs.UpdateResultReason.NoUpdate, reasons[0].Reason);
+                Assert.Equal(UpdateDownloadResultEventArgs.UpdateResultReason.FinalUpdate, reasons[1].Reason);
+                Assert.Contains("99.0", reasons[1].FinalUpdateRss);
+                Assert.Equal(UpdateDownloadResultEventArgs.UpdateResultReason.Failed, reasons[2].Reason);
+                Assert.NotNull(reasons[2].Error);
+                Assert.False(started);
+            }
+        }
+
+        private static CommonData NewCommonData(string cache)
+        {
+            return new CommonData
+            {
+                ErrorsHolder = new DriverInstallationErrors(),
+                DriversInstallCacheDir = cache,
+                TempDriverName = Path.Combine(cache, "drivers.tmp"),
+                LoadedDriverName = Path.Combine(cache, "drivers.zip"),
+            };
+        }
+
+        private static string NewDirectory()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "PhoneStickTest_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>
+        /// Serves fixed files on a loopback port while the test runs.
+        /// </summary>
+        private sealed class LocalWebServer : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+
+            public LocalWebServer(Dictionary<string, byte[]> files)
+            {
+                Files = files;
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Prefix = "http://127.0.0.1:" + port + "/";
+                listener.Prefixes.Add(Prefix);
+                listener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            public string Prefix { get; private set; }
+
+            public Dictionary<string, byte[]> Files { get; private set; }
+
+            private void Serve()
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = listener.GetContext();
+                    }
+                    catch
+                    {
+                        return;
+                    }
+
+                    byte[] body;
+                    if (Files.TryGetValue(context.Request.Url.AbsolutePath, out body))
+                    {
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 404;
+                    }
+                    context.Response.Close();
+                }
+            }
+
+            public void Dispose()
+            {
+                listener.Close();
+            }
+        }
+    }
+}
