@@ -1,6 +1,7 @@
 using System;
 using System.ServiceModel;
 using Common.Core.WCFHelpers;
+using MelreDex.WCFServices;
 
 namespace App
 {

@@ -14,6 +14,7 @@ namespace App {
         public ServiceProgram() {}
 
         static public int Main(string[] args) {
+            Common.Licensing.LicenseContext.Instance = ActivationClient.LicenseService.Instance;
             return new ServiceProgram() { CurrentLogger = CreateLogger() }.Run(args);
         }
 
@@ -23,7 +24,7 @@ namespace App {
         /// </summary>
         static private Common.Core.Logging.ILogger CreateLogger() {
             try {
-                var logDirectory = DirectoryHelper.c47a1988fe65aaca138bd07a75088b241(StringResources.ReadString(4663), true);
+                var logDirectory = DirectoryHelper.GetDirectory(StringResources.ReadString(4663), true);
                 if (logDirectory == null) return null;
                 long maxNumber = 0;
                 try {
@@ -107,20 +108,18 @@ namespace App {
         public override bool OnUnhandledException(Exception ex) {
             OnCleanup();
             // Returns true only when the reporter returns null.
-            return ExceptionReporter.c45cf26d07c25234776edb1b856bab1c6.cee679bcf9d0fed6409cc02bf9fa8a533(ex, false) == null;
+            return ExceptionReporter.Instance.cee679bcf9d0fed6409cc02bf9fa8a533(ex, false) == null;
         }
 
         /// <summary>
-        /// Mounts are removed before data is saved. The logger is closed last, so the earlier steps
-        /// can still log.
+        /// Mounts are removed before data is saved. The logger stays open: this also runs before the
+        /// service starts, and the running service keeps logging.
         /// </summary>
         protected override void OnCleanup() {
             base.OnCleanup();
             MountRegistry.Instance.TryRemoveAllMounts();
             DeviceDataService.Instance.SaveStateIfDirty();
             SettingsStore.Instance.SaveIfQueued();
-            var logger = this.CurrentLogger as DispatchedFileLogger;
-            if (logger != null) logger.Close();
         }
     }
 }
