@@ -165,7 +165,6 @@ namespace AMDeviceLib
         IPhone5CDMA,
         IPhone5CGSM,
         IPhone5CCDMA,
-        iPhone4Cdma,
         iPhone5C,
         iPhone5S,
         iPadAir,

@@ -947,7 +947,7 @@ namespace App
                         _Image = "-272,0";
                         break;
                     }
-                case DeviceModelType.iPhone4Cdma:
+                case DeviceModelType.IPhone4CDMA:
                     {
                         _Image = "-288,0";
                         break;
