@@ -72,12 +72,7 @@ namespace ActivationClient
 
 				try
 				{
-					var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
-					binding.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.None;
-					binding.ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max;
-					binding.ReceiveTimeout = TimeSpan.MaxValue;
-
-					proxy = new ActivationServiceProxy(this, binding, new EndpointAddress(WcfUriProvider.GetActivationServiceUri()));
+					proxy = new ActivationServiceProxy(this, PipeBindingFactory.Create(), new EndpointAddress(WcfUriProvider.GetActivationServiceUri()));
 					proxy.Open();
 					proxy.InnerChannel.Faulted += (s, e) => isInitialized = false;
 					proxy.InnerChannel.Closed += (s, e) => isInitialized = false;

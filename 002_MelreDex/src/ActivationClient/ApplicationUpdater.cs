@@ -61,12 +61,7 @@ namespace ActivationClient
 
 				try
 				{
-					var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
-					binding.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.None;
-					binding.ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max;
-					binding.ReceiveTimeout = TimeSpan.MaxValue;
-
-					proxy = new UpdateServiceDuplexClient(this, binding, new EndpointAddress(WcfUriProvider.GetUpdateServiceUri()));
+					proxy = new UpdateServiceDuplexClient(this, PipeBindingFactory.Create(), new EndpointAddress(WcfUriProvider.GetUpdateServiceUri()));
 					proxy.Open();
 					proxy.InnerChannel.Faulted += (s, e) => isInitialized = false;
 					proxy.InnerChannel.Closed += (s, e) => isInitialized = false;

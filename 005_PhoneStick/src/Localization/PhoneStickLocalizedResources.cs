@@ -1,10 +1,12 @@
+using Common.Core.ConverterPrimitives;
+
 namespace PhoneStick.Localization
 {
 	/// <summary>
 	/// Fixed English size unit texts exposed through one shared Current instance, so bindings can
 	/// reach them through a static path.
 	/// </summary>
-	public sealed partial class PhoneStickLocalizedResources
+	public sealed partial class PhoneStickLocalizedResources : IBytesCountUnits
 	{
 		private static PhoneStickLocalizedResources current = new PhoneStickLocalizedResources();
 		public static PhoneStickLocalizedResources Current
@@ -58,6 +60,26 @@ namespace PhoneStick.Localization
 		public string ZeroBytesCountFull
 		{
 			get { return "0 Kilobyte"; }
+		}
+
+		/// <summary>
+		/// The Activation tab's trial texts: {0} is what is left to transfer, {1} the trial's total.
+		/// </summary>
+		public string actvtn_block1_lblFormat
+		{
+			get { return "Your free trial lets you transfer {0} more of {1}."; }
+		}
+		public string actvtn_block1_lblFormat_NoTrial
+		{
+			get { return "Your free trial transfers are used up."; }
+		}
+		public string actvtn_likePhoneStick_LblFormat
+		{
+			get { return "Like PhoneStick? Buy a licence to transfer without a limit."; }
+		}
+		public string actvtn_likePhoneStick_LblFormat_NoTrial
+		{
+			get { return "Buy a licence to keep transferring files."; }
 		}
 	}
 }

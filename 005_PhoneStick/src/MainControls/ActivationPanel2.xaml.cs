@@ -2,9 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using System.WebUtilities;
-using PhoneStick.Devices;
-using PhoneStick.ViewModel;
+using ActivationClient;
+using MelreDex.Activation;
+using MelreDex.Mount.Service;
 using PhoneStick.Windows;
 using Common.Core.ConverterPrimitives;
 using Common.UI.Controls;
@@ -12,7 +12,6 @@ using Common.UI.ControlExtenders;
 using Common.Core.Utilities;
 using PhoneStick.Localization;
 using Common.WinInterop.Helpers;
-using Common.Core.CrossPlatformUtilities;
 
 
 namespace PhoneStick.MainControls
@@ -37,27 +36,29 @@ namespace PhoneStick.MainControls
         public void InitializeConnection()
         {
             #region 加载许可证信息
-            if (!ApplicationConfigurationInformation2.Current.IsLicenseInfoReady)
+            // The service gives no counts (null) when it is not reachable or cannot read them.
+            DataSize licensedTrial = MountServiceClient.Current.GetTransferredBytesCount();
+            if (licensedTrial == null)
             {
                 return;
             }
 
-            ulong TotalBytesCount = ApplicationConfigurationInformation2.Current.LicensedTrial.TotalBytesCount;
-            ulong PartBytesCount = ApplicationConfigurationInformation2.Current.LicensedTrial.PartBytesCount;
+            ulong TotalBytesCount = licensedTrial.BytesReservedForTransfer;
+            ulong PartBytesCount = licensedTrial.TransferredBytesOfSpaceReservation;
             ChangeData(PartBytesCount, TotalBytesCount);
 
             // The event can arrive off the UI thread, so the label update is marshalled through
             // the Dispatcher. The handler is never detached, so the singleton keeps this control
             // alive.
-            ApplicationConfigurationInformation2.Current.partAndTotalChanged += new System.Action<PBT>(
-                delegate(PBT partAndTotal)
+            MountServiceClient.Current.TransferredBytesCountChanged += new System.Action<DataSize>(
+                delegate(DataSize partAndTotal)
                 {
                     this.Dispatcher.Invoke(
                           System.Windows.Threading.DispatcherPriority.Normal
                         , new Common.Core.Action(
                               delegate()
                               {
-                                  ChangeData(partAndTotal.PartBytesCount, partAndTotal.TotalBytesCount);
+                                  ChangeData(partAndTotal.TransferredBytesOfSpaceReservation, partAndTotal.BytesReservedForTransfer);
                               }
                           )
                     );
@@ -66,19 +67,18 @@ namespace PhoneStick.MainControls
 
             // Counters are shown even when license info is not ready; only the trial view and the
             // license-change subscription wait for it.
-            if (!LicenseHelper.Current.IsLicenseInfoReady)
+            if (!ActivationManager.Current.IsInitialized)
             {
                 return;
             }
 
-            if (!LicenseHelper.Current.LicenseType.EqualsOrNullOrEmpty(""))
+            if (!ActivationManager.Current.LicenseType.EqualsOrNullOrEmpty(""))
             {
-                PBT partAndTotal = ApplicationConfigurationInformation2.Current.LicensedTrial;
-                ChangeViewForTrial(partAndTotal);
+                ChangeViewForTrial(licensedTrial);
             }
             // Attached after the initial check, so a change raised between the check and this line
             // is not seen.
-            LicenseHelper.Current.LicenseInfoChanged += new Common.Core.Action<bool, string, string, string>(Current_LicenseInfoChanged);
+            ActivationManager.Current.LicenseInfoChanged += new Common.Core.Action<bool, string, string, string>(Current_LicenseInfoChanged);
         }
 
         void Current_LicenseInfoChanged(bool isActivated, string licenseType, string licenseExpirationVersion, string licenseExpirationDate)
@@ -87,14 +87,15 @@ namespace PhoneStick.MainControls
             // deactivation leaves the panel as it is.
             if (isActivated && !licenseType.EqualsOrNullOrEmpty(""))
             {
-                PBT partAndTotal = ApplicationConfigurationInformation2.Current.LicensedTrial;
-                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<PBT>(ChangeViewForTrial), partAndTotal);
+                DataSize partAndTotal = MountServiceClient.Current.GetTransferredBytesCount();
+                if (partAndTotal != null)
+                    this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<DataSize>(ChangeViewForTrial), partAndTotal);
             }
         }
 
-        private void ChangeViewForTrial(PBT partAndTotalBytesCount)
+        private void ChangeViewForTrial(DataSize partAndTotalBytesCount)
         {
-            ChangeData(partAndTotalBytesCount.PartBytesCount, partAndTotalBytesCount.TotalBytesCount);
+            ChangeData(partAndTotalBytesCount.TransferredBytesOfSpaceReservation, partAndTotalBytesCount.BytesReservedForTransfer);
             block3.Visibility = Visibility.Visible;
         }
 
@@ -145,7 +146,7 @@ namespace PhoneStick.MainControls
             // The redeem link carries the short user name as a query value without escaping.
             bool ret = ProcessHelper.SafeStartBrowserLink(
                 "http://shop.example/buy.php?type=activation&translation=1&uname="
-                + CommonWin32Helper.Current.ShorUserName
+                + ActivationPresenter.Current.ShorUserName
                 );
         }
     }

@@ -1,12 +1,12 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Common.Core.Windows;
 using Common.WinInterop.ManagedProgram;
-using PhoneStick.Logic;
+using ActivationClient;
+using MelreDex.Mount.Service;
+using Common.WinInterop.Logging;
 using Logger = Common.Core.Logging.Logger;
 using System.Collections.Generic;
-using Common.ApplicationTasks;
 using Brushes = System.Windows.Media.Brushes;
 using MessageBox = System.Windows.MessageBox;
 using System.Globalization;
@@ -61,23 +61,23 @@ namespace PhoneStick.MainControls
         public void InitializeConnection() {
             // Returning here leaves every checkbox at its XAML default and subscribes to no
             // events.
-            if (SettingsWrapper.Current.IsInitialized == false)
+            if (SettingsServiceClient.Current.Connect() == false)
                 return;
 
-            askAboutNewDevice.IsChecked = SettingsWrapper.Current.WarnOnDetectedDevices;
+            askAboutNewDevice.IsChecked = SettingsServiceClient.Current.GetShowAutoPlay();
             // Set only after IsChecked so that loading the stored value does not trigger a save.
             isUserChangeAsk = true;
 
-            showTray.IsChecked = SettingsWrapper.Current.ShowTrayApp;
+            showTray.IsChecked = SettingsServiceClient.Current.GetShowTrayApp();
             isUserChangeTray = true;
 
             // This box has no guard flag, so loading a true value here runs extendLogs_Checked,
             // which sets the logger level and writes the setting again.
-            extendLogs.IsChecked = SettingsWrapper.Current.ExtendedLogging;
+            extendLogs.IsChecked = SettingsServiceClient.Current.GetEnableExtendedLogs();
             isUserChangeLogs = true;
 
-            SettingsWrapper.Current.ShowAutoPlayChanged += Current_ShowAutoPlayChanged;
-            SettingsWrapper.Current.ShowTrayAppChanged += Current_ShowTrayAppChanged;
+            SettingsServiceClient.Current.ShowAutoPlayChanged += Current_ShowAutoPlayChanged;
+            SettingsServiceClient.Current.ShowTrayAppChanged += Current_ShowTrayAppChanged;
 
             // Without an initialized updater, LastUpdateCheckDate stays null and the text reads
             // "Never".
@@ -126,25 +126,25 @@ namespace PhoneStick.MainControls
         void askAboutNewDevice_Checked(object sender, RoutedEventArgs e)
         {
             if (isUserChangeAsk == false) return;
-            SettingsWrapper.Current.WarnOnDetectedDevices = true;
+            SettingsServiceClient.Current.SetShowAutoPlay(true);
         }
 
         void askAboutNewDevice_Unchecked(object sender, RoutedEventArgs e)
         {
             if (isUserChangeAsk == false) return;
-            SettingsWrapper.Current.WarnOnDetectedDevices = false;
+            SettingsServiceClient.Current.SetShowAutoPlay(false);
         }
 
         void showTray_Checked(object sender, RoutedEventArgs e)
         {
             if (isUserChangeTray == false) return;
-            SettingsWrapper.Current.ShowTrayApp = true;
+            SettingsServiceClient.Current.SetShowTrayApp(true);
         }
 
         void showTray_Unchecked(object sender, RoutedEventArgs e)
         {
             if (isUserChangeTray == false) return;
-            SettingsWrapper.Current.ShowTrayApp = false;
+            SettingsServiceClient.Current.SetShowTrayApp(false);
         }
 
         private void saveBtn_Click(object sender, RoutedEventArgs e)
@@ -169,22 +169,22 @@ namespace PhoneStick.MainControls
 
         void extendLogs_Checked(object sender, RoutedEventArgs e)
         {
-            // The level is changed only when the current logger is a ProgramLogger, but the
+            // The level is changed only when the current logger is a file logger, but the
             // setting is stored either way.
-            var logger = ProgramBase.Current.CurrentLogger as ProgramLogger;
+            var logger = Logger.CurrentLogger as LoggerToTextFile;
             if (logger != null)
-                logger.Level = Common.Core.Logging.LogMessageLevel.Extended;
+                logger.LoggerTreshold = Common.Core.Logging.LogMessageLevel.Extended;
 
-            SettingsWrapper.Current.ExtendedLogging = true;
+            SettingsServiceClient.Current.SetEnableExtendedLogs(true);
         }
 
         void extendLogs_Unchecked(object sender, RoutedEventArgs e)
         {
-            var logger = ProgramBase.Current.CurrentLogger as ProgramLogger;
+            var logger = Logger.CurrentLogger as LoggerToTextFile;
             if (logger != null)
-                logger.Level = Common.Core.Logging.LogMessageLevel.Normal;
+                logger.LoggerTreshold = Common.Core.Logging.LogMessageLevel.Normal;
 
-            SettingsWrapper.Current.ExtendedLogging = false;
+            SettingsServiceClient.Current.SetEnableExtendedLogs(false);
         }
     }
 

@@ -3,9 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 
-using System.WebUtilities;
-using PhoneStick.Devices;
-using PhoneStick.ViewModel;
 using PhoneStick.Windows;
 using Common.Core.ConverterPrimitives;
 using Common.UI.Controls;

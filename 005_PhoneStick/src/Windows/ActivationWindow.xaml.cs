@@ -11,6 +11,7 @@ using Common.UI.Helpers;
 using PhoneStick.Services;
 using ActivationClient;
 using MelreDex.Activation;
+using MelreDex.Mount.Service;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -114,7 +115,7 @@ public sealed partial class ActivationWindow : AdvancedWindow
                 ActivationManager.Current.ActivationErrorOccurred += new System.Action<int>(this.Current_ActivationErrorOccurred);
             }
         }
-        isConnectTSettings = TSettingsService.Instance.IsActive();
+        isConnectTSettings = SettingsServiceClient.Current.Connect();
     }
 
     public void DoActivate()
@@ -124,9 +125,9 @@ public sealed partial class ActivationWindow : AdvancedWindow
         string key = activationKey.RealText.ToLower().Trim();
         key = ActivationKeyHelper.RemoveSymbols(key, false);
 
-        if (isConnectTSettings && (key == TSettingsService.Instance.GetActivationKey()))
+        if (isConnectTSettings && (key == SettingsServiceClient.Current.GetLastActivationNumber()))
         {
-            // Reusing the key the TSettings service already reports counts as an error without
+            // Reusing the key the settings service already reports counts as an error without
             // calling the activation service. The fixed code is resolved to text by
             // ErrorMessages.
             errorCode = 335544320;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using MelreDex.Controls;
 using Common.UI.Controls;
-using Common.ApplicationTasks.Data;
 using Common.WinInterop.Helpers;
 using WebBrowser = System.Windows.Forms.WebBrowser;
 
@@ -21,7 +20,7 @@ namespace PhoneStick.Windows
         {
             this.InitializeComponent();
 
-            if (SystemInfo.OsVersion >= OsType.win7p)
+            if (SystemInfo.OsVersion >= OSVersion.Windows7)
             {
                 try
                 {

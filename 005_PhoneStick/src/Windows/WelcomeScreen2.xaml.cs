@@ -12,7 +12,8 @@ using Common.WinInterop.Helpers;
 using Common.UI.Animations;
 using Common.UI.Animations.Easing;
 using Common.Core;
-using Common.Licensing.Constants;
+using MelreDex.Activation;
+using ActivationClient;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
 
@@ -31,11 +32,11 @@ namespace PhoneStick.Windows
 
             // Before Windows 8.1 the window gets a separate icon. A failure to load it is
             // swallowed so the window still opens with its default icon.
-            if (SystemInfo.OsVersion < OperatingSystemInfo.Win8Point1)
+            if (SystemInfo.OsVersion < OSVersion.Windows8_1)
             {
                 try
                 {
-                    var bmpUrl = new Uri(Constants.ApplicationWin81IconUri, UriKind.RelativeOrAbsolute);
+                    var bmpUrl = IconsAndImagesHelper.GetApplicationIconUri();
                     Icon = BitmapFrame.Create(bmpUrl);
                 }
                 catch
@@ -56,14 +57,14 @@ namespace PhoneStick.Windows
         {
             if (DemoHelper.ShellActivation.IsInsideOperationWorkspace)
             {
-                DemoHelper.ShellActivation.OnApplicationActiovationChanged += OnApplicationActivationChanged;
+                ActivationManager.Current.LicenseInfoChanged += OnApplicationActivationChanged;
             }
         }
 
         private void OnApplicationActivationChanged(bool activated, string licenseType, string detail1, string detail2)
         {
             // Trial activations leave the welcome window open. Only a non-trial licence closes it.
-            if (activated && !LicenseTypes.IsTrial(licenseType))
+            if (activated && !ActivationPresenter.IsLicenseTrial(licenseType))
             {
                 // The activation callback can arrive on any thread, so Close is posted to the UI
                 // dispatcher instead of being called directly.
@@ -102,7 +103,7 @@ namespace PhoneStick.Windows
         {
             // The activation window opens whether or not the browser started, so the user can
             // enter a key after buying.
-            bool toBrowse = ProcessHelper.SafeStartBrowserLink(Constants.ProductPurchaseUri);
+            bool toBrowse = ProcessHelper.SafeStartBrowserLink(AppModeHelper.Current.BuyLink);
             ActivationWindow.Current.Show();
             ActivationWindow.Current.Activate();
         }

@@ -88,6 +88,12 @@ namespace Common.UI.Animations
 			return this;
 		}
 
+		public TimelineList EasingRenderTranslationSlideTo(AnimationDuration duration, double? horizontalDest, double? verticalDest,
+			System.Windows.Media.Animation.IEasingFunction easingFunction, FillBehavior fillBehavior)
+		{
+			return EasingRenderTranslationSlideTo(duration, horizontalDest, verticalDest, easingFunction, null, fillBehavior);
+		}
+
 		public TimelineList EasingRenderScaleTo(AnimationDuration duration, double scaleX, double scaleY,
 			System.Windows.Media.Animation.IEasingFunction easingFunction = null, FillBehavior fillBehavior = FillBehavior.HoldEnd)
 		{

@@ -11,28 +11,21 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using Common.Core.Helpers;
-using Common.Core.Shared;
-using Common.Core.Transferring;
 using MelreDex.Controls;
-using Common.UI.Base;
 using Common.UI.Controls;
 using Common.UI.Helpers;
 using MelreDex.Model;
 using MelreDex.ViewModels;
 using Common.WinInterop.Helpers;
 using Microsoft.Win32;
-using MelreDex.Helpers;
 using MelreDex.Data;
 using System.Collections.Generic;
 using System.Windows.Markup;
-using Common.ApplicationTasks.Helpers;
-using Common.ApplicationTasks.Base;
 using System.Xml.Serialization;
-using Common.UI.Dialogs;
-using Common.Core.Extensions;
 using System.Windows.Interop;
 using System.Security.Cryptography;
 using ActivationClient;
+using MelreDex.Mount.Service;
 
 #endregion
 
@@ -68,7 +61,7 @@ namespace MelreDex.Windows
 			{
 				try
 				{
-					var iconUri = new Uri(Resources.IconResource, UriKind.RelativeOrAbsolute);
+					var iconUri = IconsAndImagesHelper.GetApplicationIconUri();
 					this.Icon = BitmapFrame.Create(iconUri);
 				}
 				catch { }
@@ -110,7 +103,7 @@ namespace MelreDex.Windows
 			this.DialogResult = true;
 
 			if (_attentionType == AttentionKind.None)
-				DrmSettingsStore.Default.ShowReadOnlyAttention(Environment.UserName, dontShowChb.IsChecked == true);
+				SettingsServiceClient.Current.SetShowReadWriteAttention(Environment.UserName, dontShowChb.IsChecked != true);
 
 			this.Close();
 		}
@@ -122,14 +115,14 @@ namespace MelreDex.Windows
 			if (_attentionType != AttentionKind.DrmWarning)
 				return;
 
-			DrmSettingsStore.Default.SetReadOnlyAttentionStatus(Environment.UserName, true);
+			SettingsServiceClient.Current.SetShowDRMAttention(Environment.UserName, false);
 		}
 		private void dontShowChb_Unchecked(object sender, RoutedEventArgs e)
 		{
 			if (_attentionType != AttentionKind.DrmWarning)
 				return;
 
-			DrmSettingsStore.Default.SetReadOnlyAttentionStatus(Environment.UserName, false);
+			SettingsServiceClient.Current.SetShowDRMAttention(Environment.UserName, true);
 		}
 		#endregion
 	}

@@ -11,7 +11,6 @@ using System.Web;
 using Microsoft.Win32;
 using System.Windows.Media.Imaging;
 using Common.UI.Helpers;
-using Common.Core.Shared;
 using MelreDex.ViewModels;
 
 #endregion
@@ -49,7 +48,7 @@ namespace MelreDex.Windows
 			{
 				try
 				{
-					var iconUri = new Uri(Resources.IconResource, UriKind.RelativeOrAbsolute);
+					var iconUri = IconsAndImagesHelper.GetApplicationIconUri();
 					this.Icon = BitmapFrame.Create(iconUri);
 				}
 				catch { }

@@ -5,8 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MelreDex.Controls;
 using Common.UI.Controls;
-using Common.ApplicationTasks.Data;
 using Common.WinInterop.Helpers;
+using ActivationClient;
 
 namespace MelreDex.Windows
 {
@@ -19,7 +19,7 @@ namespace MelreDex.Windows
             this.InitializeComponent();
 
             // The icon is only set on win7p or later; older systems keep the default window icon.
-            if (SystemInfo.OsVersion >= OsType.win7p)
+            if (SystemInfo.OsVersion >= OSVersion.Windows7)
             {
                 try
                 {
@@ -67,11 +67,11 @@ namespace MelreDex.Windows
         {
             try
             {
-                // Install runs only when the download reports success. Any exception from either
-                // step is swallowed and the window stays open.
-                if (InstallUpdateResources.DownloadUpdate())
+                // The service downloads the update; install runs only when it reports one
+                // downloaded. Any exception is swallowed and the window stays open.
+                if (ApplicationUpdater.Current.UpdateAvailable)
                 {
-                    InstallUpdateResources.InstallDownloadedUpdate();
+                    ApplicationUpdater.Current.InstallUpdate();
                 }
             }
             catch { }
