@@ -32,7 +32,7 @@ namespace PhoneStickDriveMessages
             base.OnStartup(e);
             window = new DriveMessagesWindow();
             client = new DriveMessagesServiceClient(this,
-                new NetNamedPipeBinding(NetNamedPipeSecurityMode.None),
+                PipeBindingFactory.Create(),
                 new EndpointAddress(WcfUriProvider.GetDriveMessagesServiceUri()));
             client.SubscribeToDriveMessagesEvents(subscriberId);
 

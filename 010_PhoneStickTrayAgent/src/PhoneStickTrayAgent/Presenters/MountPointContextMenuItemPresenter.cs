@@ -388,10 +388,10 @@ namespace PhoneStickTrayAgent.Presenters
                 if (this.AssociatedMountPoint.Mounted != value)
                 {
                     // The warning appears only when mounting, only for area types in the attention
-                    // list, and only for users who are not exempt. Unmounting never shows it.
-                    if (MelreDex.Windows.ReadWriteAttention.typesWithDRMAttention.Contains(this.MountType) && value && !Security2.UserRestrictions.IsExempt(System.Environment.UserName))
+                    // list, and only for users the service still shows it to. Unmounting never shows it.
+                    if (MelreDex.Windows.ReadWriteAttention.typesWithDRMAttention.Contains(this.MountType) && value && MelreDex.Mount.Service.SettingsServiceClient.Current.GetShowDRMAttention(System.Environment.UserName))
                     {
-                        var rw = new MelreDex.Windows.ReadWriteAttention(AttentionLevel.ReadWriteManufacturerLocation);
+                        var rw = new MelreDex.Windows.ReadWriteAttention(AttentionKind.DrmWarning);
                         // ShowDialog blocks until the warning is closed, so the mount only happens
                         // after the user has seen it. Its result is not checked, so closing the
                         // dialog does not cancel the mount.
