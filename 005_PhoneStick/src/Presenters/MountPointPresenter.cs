@@ -207,7 +207,7 @@ namespace PhoneStick.Presenters
                     OnPropertyChanged(StringTable.Get(3052));
                     // The warning appears only when turning read-write on, for the listed types,
                     // and while the current user has not dismissed it.
-                    if (typesWithReadWriteAttention.Contains(this.MountType) && value && SettingsServiceClient.Current.GetShowReadWriteAttention(System.Environment.UserName))
+                    if (typesWithReadWriteAttention.Contains(this.MountType) && value && !SettingsServiceClient.Current.GetShowReadWriteAttention(System.Environment.UserName))
                     {
                         var changeResult = new ReadWriteAttention(AttentionKind.None) { Owner = MainWindow.Current, ShowInTaskbar = false }.ShowDialog();
                         // A closed or cancelled dialog returns null or false; both count as a
@@ -388,7 +388,7 @@ namespace PhoneStick.Presenters
                 {
                     // The DRM dialog is informational only: its result is ignored and mounting
                     // always continues.
-                    if (ReadWriteAttention.typesWithDRMAttention.Contains(this.MountType) && value && SettingsServiceClient.Current.GetShowDRMAttention(System.Environment.UserName))
+                    if (ReadWriteAttention.typesWithDRMAttention.Contains(this.MountType) && value && !SettingsServiceClient.Current.GetShowDRMAttention(System.Environment.UserName))
                     {
                         var changeResult = new ReadWriteAttention(AttentionKind.DrmWarning) { Owner = MainWindow.Current, ShowInTaskbar = false }.ShowDialog();
                     }

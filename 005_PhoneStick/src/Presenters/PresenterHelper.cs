@@ -858,9 +858,9 @@ namespace PhoneStick.Presenters
 
 						if (SettingsServiceClient.Current.Connect())
 						{
-							autoMusicImport     = SettingsServiceClient.Current.GetIsShownMountTutorialTracks(Environment.UserName);
-							autoDocumentsImport = SettingsServiceClient.Current.GetIsShownMountTutorialBooks(Environment.UserName);
-							autoPicturesImport  = SettingsServiceClient.Current.GetIsShownMountTutorialUSB(Environment.UserName);
+							autoMusicImport     = !SettingsServiceClient.Current.GetIsShownMountTutorialTracks(Environment.UserName);
+							autoDocumentsImport = !SettingsServiceClient.Current.GetIsShownMountTutorialBooks(Environment.UserName);
+							autoPicturesImport  = !SettingsServiceClient.Current.GetIsShownMountTutorialUSB(Environment.UserName);
 						}
 
 						switch (mountPointPresenter.MountType)
@@ -871,9 +871,9 @@ namespace PhoneStick.Presenters
 									{
 										// The background thread waits 1000 ms and then shows the
 										// modal tutorial on the GUI thread. RaiseMountPointMounted
-										// fires only after the dialog closes. The setting is
-										// written back as true, so the tutorial keeps being
-										// offered on later mounts.
+										// fires only after the dialog closes. The tutorial is
+										// then stored as shown for this user, so later mounts
+										// do not offer it again.
 										new Thread(() =>
 										               	{
 										               		Thread.Sleep(1000);

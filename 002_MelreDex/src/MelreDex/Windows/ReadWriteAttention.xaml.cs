@@ -103,7 +103,7 @@ namespace MelreDex.Windows
 			this.DialogResult = true;
 
 			if (_attentionType == AttentionKind.None)
-				SettingsServiceClient.Current.SetShowReadWriteAttention(Environment.UserName, dontShowChb.IsChecked != true);
+				SettingsServiceClient.Current.SetShowReadWriteAttention(Environment.UserName, dontShowChb.IsChecked == true);
 
 			this.Close();
 		}
@@ -115,14 +115,14 @@ namespace MelreDex.Windows
 			if (_attentionType != AttentionKind.DrmWarning)
 				return;
 
-			SettingsServiceClient.Current.SetShowDRMAttention(Environment.UserName, false);
+			SettingsServiceClient.Current.SetShowDRMAttention(Environment.UserName, true);
 		}
 		private void dontShowChb_Unchecked(object sender, RoutedEventArgs e)
 		{
 			if (_attentionType != AttentionKind.DrmWarning)
 				return;
 
-			SettingsServiceClient.Current.SetShowDRMAttention(Environment.UserName, true);
+			SettingsServiceClient.Current.SetShowDRMAttention(Environment.UserName, false);
 		}
 		#endregion
 	}

@@ -14,6 +14,11 @@ namespace Common.Core.Synchronization
             get { return this.cancelationRequested; }
         }
 
+        public bool IsFinished
+        {
+            get { return this.finished.WaitOne(0); }
+        }
+
         public void RequestCancelation()
         {
             this.cancelationRequested = true;

@@ -1,0 +1,58 @@
+using System;
+using ActivationClient;
+using MelreDex.Model;
+using MelreDex.Mount.Service;
+using MelreDex.WCFServices.PSDataService;
+using Xunit;
+
+namespace PhoneStick.Tests
+{
+    /// <summary>
+    /// The main app's Devices tab as far as it runs without WPF: the device data client the
+    /// presenters use, and the rules they read device state, apps and names by.
+    /// </summary>
+    public class MainAppTests
+    {
+        [Fact]
+        public void ServiceCallbacksReachTheDeviceManagerEventsWithTheirValues()
+        {
+            var manager = ServiceUsbDeviceManager.Current;
+            string stateUdid = null;
+            DriveFlags state = DriveFlags.None;
+            MountPointInfo changed = null;
+            Action<string, DriveFlags> onState = (udid, flags) => { stateUdid = udid; state = flags; };
+            Action<MountPointInfo> onChanged = mountPoint => changed = mountPoint;
+            manager.DeviceConnectionStateChanged += onState;
+            manager.MountPointChanged += onChanged;
+            var sent = new MountPointDetails { Udid = "u1", Type = MountPointType.App, Mounted = true, Application = new ApplicationInfo { Udid = "u1", BundleId = "b" } };
+            try
+            {
+                ((IPSDataServiceUpdatesSubscriber)manager).OnDeviceConnectionStateChanged("u1", DriveFlags.Usb | DriveFlags.Paired);
+                ((IPSDataServiceUpdatesSubscriber)manager).OnMountPointChanged(sent);
+            }
+            finally
+            {
+                manager.DeviceConnectionStateChanged -= onState;
+                manager.MountPointChanged -= onChanged;
+            }
+
+            Assert.Equal("u1", stateUdid);
+            Assert.True(DeviceInfo.IsConnectedState(state));
+            Assert.True(DeviceInfo.HasConnectionFlag(state, DriveFlags.Paired));
+            Assert.False(DeviceInfo.HasConnectionFlag(state, DriveFlags.WiFi));
+            Assert.Same(sent, changed);
+        }
+
+        [Fact]
+        public void WithoutTheServiceTheDeviceManagerReportsItDownAndCallsGiveNothing()
+        {
+            var manager = ServiceUsbDeviceManager.Current;
+            Assert.False(manager.Connect());
+            Assert.False(manager.IsConnected);
+            Assert.Null(manager.WmdcDeviceList());
+            Assert.False(manager.IsExternalAPIAvailable());
+            manager.ChangeMountPoint(new MountPointInfo { Udid = "u1", Type = MountPointType.Tracks, Mounted = true });
+            Assert.Equal(0, MelreDex.Presenters.PresenterHelper.Current.GetValueByName("NumberOfAppLaunches"));
+        }
+    }
+}
