@@ -48,7 +48,7 @@ namespace App
 
                 if (isLimited)
                 {
-                    remaining = limit - (long)SettingsStore.Instance.GetUsage();
+                    remaining = limit - (long)(SettingsStore.Instance.GetUsage() + reserved);
 
                     ulong u = SettingsStore.Instance.GetUsage() + reserved +
                         size;
