@@ -333,7 +333,7 @@ namespace App
 
                 if (!modelDevice.NameConfirmed)
                 {
-                    string name = connection.Name;
+                    string name = connection.DeviceName;
                     if (name != null)
                     {
                         modelDevice.Name = name;
@@ -343,6 +343,11 @@ namespace App
                 if (string.IsNullOrEmpty(modelDevice.HardwareModel))
                 {
                     modelDevice.HardwareModel = connection.HardwareModel;
+                }
+
+                if (connection.ProductVersion != null)
+                {
+                    modelDevice.ProductVersion = connection.ProductVersion;
                 }
 
                 // The rebuilt list always holds the five fixed types plus App, in this order, all
@@ -725,6 +730,39 @@ namespace App
             MountRegistry.Instance.RefreshLibsState();
 
             return MountRegistry.Instance.LibsAvailable;
+        }
+
+        /// <summary>
+        /// The iOS version the device reported when it last connected; null for an unknown device.
+        /// </summary>
+        public Version GetIosVersion(string udid)
+        {
+            bool fLockTaken = false;
+            try
+            {
+                mrwModel.EnterReadLock();
+                fLockTaken = true;
+
+                PersistedState model = PersistedState.Load(null);
+                if (model != null && model.Data != null && model.Data.Devices != null)
+                {
+                    DeviceRecord modelDevice = model.Data.Devices.Find(device => device.Udid == udid);
+                    Version version;
+                    if (modelDevice != null && Version.TryParse(modelDevice.ProductVersion, out version))
+                    {
+                        return version;
+                    }
+                }
+            }
+            finally
+            {
+                if (fLockTaken)
+                {
+                    mrwModel.ExitReadLock();
+                }
+            }
+
+            return null;
         }
 
         public Boolean SubscribeToDataUpdates(String subscriberId)

@@ -41,6 +41,9 @@ namespace App
 
         public string ModelNumber { get; private set; }
 
+        /// <summary>The iOS version the device reports, e.g. "7.0.4".</summary>
+        public string ProductVersion { get; private set; }
+
         public DeviceModelType ModelType
         {
             get { return (DeviceModelType)DeviceModelResolver.Resolve(this.ProductType, this.HardwareModel, this.ModelNumber); }
@@ -196,6 +199,7 @@ namespace App
             this.ProductType = handle.CopyValue("ProductType");
             this.HardwareModel = handle.CopyValue("HardwareModel");
             this.ModelNumber = handle.CopyValue("ModelNumber");
+            this.ProductVersion = handle.CopyValue("ProductVersion");
 
             var previous = this.applications;
             var current = new Dictionary<string, ApplicationRecord>();

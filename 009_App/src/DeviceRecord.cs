@@ -17,6 +17,9 @@ namespace App
 
         public string ModelNumber { get; set; }
 
+        /// <summary>The iOS version last reported by the device.</summary>
+        public string ProductVersion { get; set; }
+
         public byte[] PairingRecord { get; set; }
 
         public bool IsTrusted { get; set; }
