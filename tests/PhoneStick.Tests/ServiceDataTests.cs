@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.ServiceModel;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -10,6 +11,7 @@ using App;
 using Common.WinInterop.Serialization;
 using DriversInstaller;
 using MelreDex.Model;
+using MelreDex.WCFServices.LifetimeService;
 using Xunit;
 
 namespace PhoneStick.Tests
@@ -177,6 +179,86 @@ namespace PhoneStick.Tests
             }
         }
 
+        [Fact]
+        public void TerminationAndStartRequestsReachSubscribers()
+        {
+            var service = new LifetimeService2();
+            var subscriber = new LifetimeSubscriber();
+            using (var host = new LoopbackHost<ILifetimeService>(service))
+            {
+                var channel = host.Connect(subscriber);
+                Assert.True(channel.SubscribeToLifetimeEvents("tray"));
+
+                service.RequestTermination();
+                service.RequestStart("PhoneStickTrayAgent", new[] { "/DriveMessages" });
+
+                Assert.True(subscriber.Received.Wait(20000));
+                Assert.Equal(new[] { "stop AllProcesses", "start PhoneStickTrayAgent /DriveMessages" }, subscriber.Requests.ToArray());
+            }
+        }
+
+        private sealed class LifetimeSubscriber : ILifetimeEventsSubscriber
+        {
+            public readonly List<string> Requests = new List<string>();
+            public readonly CountdownEvent Received = new CountdownEvent(2);
+
+            public void OnTerminationRequired(string processName, string[] args)
+            {
+                Add("stop " + processName + (args == null ? "" : " " + string.Join(" ", args)));
+            }
+
+            public void OnStartRequired(string processName, string[] args)
+            {
+                Add("start " + processName + (args == null ? "" : " " + string.Join(" ", args)));
+            }
+
+            private void Add(string request)
+            {
+                lock (Requests)
+                {
+                    Requests.Add(request);
+                }
+                Received.Signal();
+            }
+        }
+
+        /// <summary>
+        /// Hosts a service object on a loopback TCP endpoint (named pipes do not run under Mono)
+        /// and connects duplex clients to it, as WCF calls the service.
+        /// </summary>
+        private sealed class LoopbackHost<TContract> : IDisposable
+        {
+            private readonly ServiceHost host;
+            private readonly Uri address;
+
+            public LoopbackHost(object service)
+            {
+                address = new Uri("net.tcp://127.0.0.1:" + FreePort() + "/" + typeof(TContract).Name);
+                host = new ServiceHost(service, address);
+                host.AddServiceEndpoint(typeof(TContract), new NetTcpBinding(SecurityMode.None), "");
+                host.Open();
+            }
+
+            public TContract Connect(object callback)
+            {
+                return new DuplexChannelFactory<TContract>(new InstanceContext(callback), new NetTcpBinding(SecurityMode.None), new EndpointAddress(address)).CreateChannel();
+            }
+
+            public void Dispose()
+            {
+                host.Abort();
+            }
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         private static CommonData NewCommonData(string cache)
         {
             return new CommonData
@@ -205,11 +287,7 @@ namespace PhoneStick.Tests
             public LocalWebServer(Dictionary<string, byte[]> files)
             {
                 Files = files;
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Prefix = "http://127.0.0.1:" + port + "/";
+                Prefix = "http://127.0.0.1:" + FreePort() + "/";
                 listener.Prefixes.Add(Prefix);
                 listener.Start();
                 new Thread(Serve) { IsBackground = true }.Start();
