@@ -6,6 +6,7 @@ using System.ServiceProcess;
 using System.IO;
 using Common.WinInterop.Logging;
 using Common.WinInterop.ManagedProgram;
+using Common.WinInterop.Helpers;
 using System.Text.RegularExpressions;
 
 namespace App {
