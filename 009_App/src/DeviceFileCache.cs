@@ -627,9 +627,10 @@ namespace App
         }
 
         /// <summary>
-        /// Both sizes are -1 whenever the call returns false.
+        /// Both sizes are -1 whenever the call returns false. The free bytes come first, then the
+        /// used bytes, in the order the data-sizes service hands them on.
         /// </summary>
-        public bool TryGetSessionSizes(string serialNumber, out long totalSize, out long freeSize)
+        public bool TryGetSessionSizes(string serialNumber, out long freeSize, out long usedSize)
         {
             DeviceConnection _Model;
             if (this.sessions.TryGetValue(serialNumber, out _Model))
@@ -637,18 +638,18 @@ namespace App
                 try
                 {
                     var _Usage = _Model.GetDiskUsage();
-                    totalSize = DeviceConnection.GetTotalSize(_Usage);
                     freeSize = DeviceConnection.GetFreeSize(_Usage);
+                    usedSize = DeviceConnection.GetTotalSize(_Usage) - freeSize;
                     return true;
                 }
                 catch
                 {
-                    totalSize = -1;
+                    usedSize = -1;
                     freeSize = -1;
                     return false;
                 }
             }
-            totalSize = -1;
+            usedSize = -1;
             freeSize = -1;
             return false;
         }
@@ -1097,12 +1098,12 @@ namespace App
 
         public event Common.Core.Action<string, long, long> TransferProgress;
 
-        void RaiseTransferProgress(string serialNumber, long totalSize, long freeSize)
+        void RaiseTransferProgress(string serialNumber, long freeSize, long usedSize)
         {
             Common.Core.Action<string, long, long> handler = this.TransferProgress;
             if (handler != null)
             {
-                handler(serialNumber, totalSize, freeSize);
+                handler(serialNumber, freeSize, usedSize);
             }
         }
 
