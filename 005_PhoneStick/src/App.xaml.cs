@@ -91,10 +91,10 @@ namespace PhoneStick
 
 
         /// <summary>
-        /// Copies every entry of the assembly's ".g" resources whose lower-cased key contains
-        /// folder. Each file keeps only the part of its key after the last backslash and is written
-        /// under pathToSave, overwriting existing files. For example, "data\\x.bin" becomes
-        /// pathToSave + "/x.bin".
+        /// Copies every entry of the assembly's ".g" resources whose key (lower-cased, '/'-separated)
+        /// contains folder, compared lower-cased. Each file keeps only the part of its key after the
+        /// last slash and is written under pathToSave, overwriting existing files. For example,
+        /// "data/x.bin" becomes pathToSave + "/x.bin".
         /// </summary>
         public static void SaveResourceFolder(string folder, string pathToSave)
         {
@@ -117,14 +117,14 @@ namespace PhoneStick
                 foreach (DictionaryEntry resourceElement in resourceSet)
                 {
                     
-                    if (resourceElement.Key.ToString().ToLower().IndexOf(folder) >= 0)
+                    if (resourceElement.Key.ToString().ToLower().IndexOf(folder.ToLower()) >= 0)
                     {
 
                         unmanagedMemory = resourceElement.Value as UnmanagedMemoryStream;
                         var data = new byte[unmanagedMemory.Length];
                         int result = unmanagedMemory.Read(data, 0, data.Length);
                         var path = resourceElement.Key.ToString();
-                        int start = path.LastIndexOf("\\") + 1;
+                        int start = path.LastIndexOf("/") + 1;
                         int end = path.Length - start;
                         var newPath = resourceElement.Key.ToString().Substring(start, end);
 
