@@ -25,6 +25,7 @@ namespace MobileDevice
         internal const string PairingRecordFile = "pairing.record";
 
         private static readonly List<AMDeviceHandle> attached = new List<AMDeviceHandle>();
+        private static readonly object scanning = new object();
         private static Timer pollTimer;
         private static long lastHandle;
 
@@ -68,6 +69,7 @@ namespace MobileDevice
         /// <summary>Stops the notifications; the devices attached so far are reported as detached.</summary>
         public static void Unsubscribe()
         {
+            AMDeviceHandle[] detached;
             lock (attached)
             {
                 if (pollTimer != null)
@@ -76,59 +78,85 @@ namespace MobileDevice
                     pollTimer = null;
                 }
 
-                foreach (AMDeviceHandle device in attached.ToArray())
+                detached = attached.ToArray();
+                attached.Clear();
+                foreach (AMDeviceHandle device in detached)
                 {
-                    Detach(device);
+                    device.IsConnected = false;
                 }
             }
+
+            Raise(DeviceDetached, detached);
         }
 
+        /// <summary>Compares the folder with the attached devices; the notifications are raised outside the lock,
+        /// so a handler may call back into the library.</summary>
         private static void Scan()
         {
-            lock (attached)
+            if (!Monitor.TryEnter(scanning))
             {
-                if (pollTimer == null)
-                {
-                    return;
-                }
+                return;
+            }
 
-                var present = new List<KeyValuePair<string, AMDeviceInterface>>();
-                if (IsInstalled())
+            try
+            {
+                var arrived = new List<AMDeviceHandle>();
+                var removed = new List<AMDeviceHandle>();
+                lock (attached)
                 {
-                    foreach (string folder in Directory.GetDirectories(DevicesFolder))
+                    if (pollTimer == null)
                     {
-                        if (File.Exists(Path.Combine(folder, PropertiesFile)))
+                        return;
+                    }
+
+                    var present = new List<KeyValuePair<string, AMDeviceInterface>>();
+                    if (IsInstalled())
+                    {
+                        foreach (string folder in Directory.GetDirectories(DevicesFolder))
                         {
-                            foreach (AMDeviceInterface connection in AMDeviceHandle.ReadConnections(folder))
+                            if (File.Exists(Path.Combine(folder, PropertiesFile)))
                             {
-                                present.Add(new KeyValuePair<string, AMDeviceInterface>(folder, connection));
+                                foreach (AMDeviceInterface connection in AMDeviceHandle.ReadConnections(folder))
+                                {
+                                    present.Add(new KeyValuePair<string, AMDeviceInterface>(folder, connection));
+                                }
                             }
                         }
                     }
-                }
 
-                foreach (AMDeviceHandle device in attached.ToArray())
-                {
-                    if (!present.Remove(new KeyValuePair<string, AMDeviceInterface>(device.Folder, device.InterfaceType)))
+                    foreach (AMDeviceHandle device in attached.ToArray())
                     {
-                        Detach(device);
+                        if (!present.Remove(new KeyValuePair<string, AMDeviceInterface>(device.Folder, device.InterfaceType)))
+                        {
+                            attached.Remove(device);
+                            device.IsConnected = false;
+                            removed.Add(device);
+                        }
+                    }
+
+                    foreach (var device in present)
+                    {
+                        var handle = new AMDeviceHandle(new IntPtr(Interlocked.Increment(ref lastHandle)), device.Key, device.Value);
+                        attached.Add(handle);
+                        arrived.Add(handle);
                     }
                 }
 
-                foreach (var device in present)
-                {
-                    var handle = new AMDeviceHandle(new IntPtr(Interlocked.Increment(ref lastHandle)), device.Key, device.Value);
-                    attached.Add(handle);
-                    DeviceAttached?.Invoke(handle);
-                }
+                Raise(DeviceDetached, removed);
+                Raise(DeviceAttached, arrived);
+            }
+            finally
+            {
+                Monitor.Exit(scanning);
             }
         }
 
-        private static void Detach(AMDeviceHandle device)
+        private static void Raise(Action<AMDeviceHandle> handler, IEnumerable<AMDeviceHandle> devices)
         {
-            attached.Remove(device);
-            device.IsConnected = false;
-            DeviceDetached?.Invoke(device);
+            foreach (AMDeviceHandle device in devices)
+            {
+                handler?.Invoke(device);
+            }
         }
 
         /// <summary>The pairing records this host holds, by device UDID.</summary>
