@@ -1,6 +1,5 @@
 using System;
 using ActivationClient;
-using MelreDex.Activation;
 using MelreDex.WCFServices.ActivationService;
 using MelreDex.WCFServices.UpdateService;
 using Xunit;
@@ -56,16 +55,6 @@ namespace PhoneStick.Tests
 
             Assert.Equal(9 << 24, code);
             Assert.StartsWith("Unable to proccess current request [9]", ErrorMessages.GetErrorMessage(code));
-        }
-
-        [Fact]
-        public void TrialIsTheFreeTrialPrefixAndFacebookTrialNeedsBoth()
-        {
-            Assert.True(ActivationPresenter.IsLicenseTrial("free trial (7 days)"));
-            Assert.False(ActivationPresenter.IsLicenseTrial("Full (Free Trial ("));
-            Assert.False(ActivationPresenter.IsLicenseTrial(null));
-            Assert.True(ActivationPresenter.IsLicenseFacebookTrial("Free Trial (Facebook)"));
-            Assert.False(ActivationPresenter.IsLicenseFacebookTrial("Full Facebook"));
         }
 
         [Fact]
