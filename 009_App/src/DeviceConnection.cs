@@ -44,6 +44,7 @@ namespace App
         /// <summary>The iOS version the device reports, e.g. "7.0.4".</summary>
         public string ProductVersion { get; private set; }
 
+        /// <summary>The resolver's models stand under the same names and values in this enum.</summary>
         public DeviceModelType ModelType
         {
             get { return (DeviceModelType)DeviceModelResolver.Resolve(this.ProductType, this.HardwareModel, this.ModelNumber); }
