@@ -110,18 +110,26 @@ namespace MobileDevice
                     }
 
                     var present = new List<KeyValuePair<string, AMDeviceInterface>>();
-                    if (IsInstalled())
+                    try
                     {
-                        foreach (string folder in Directory.GetDirectories(DevicesFolder))
+                        if (IsInstalled())
                         {
-                            if (File.Exists(Path.Combine(folder, PropertiesFile)))
+                            foreach (string folder in Directory.GetDirectories(DevicesFolder))
                             {
-                                foreach (AMDeviceInterface connection in AMDeviceHandle.ReadConnections(folder))
+                                if (File.Exists(Path.Combine(folder, PropertiesFile)))
                                 {
-                                    present.Add(new KeyValuePair<string, AMDeviceInterface>(folder, connection));
+                                    foreach (AMDeviceInterface connection in AMDeviceHandle.ReadConnections(folder))
+                                    {
+                                        present.Add(new KeyValuePair<string, AMDeviceInterface>(folder, connection));
+                                    }
                                 }
                             }
                         }
+                    }
+                    catch (IOException)
+                    {
+                        // A folder that changes while it is read is read again at the next scan.
+                        return;
                     }
 
                     foreach (AMDeviceHandle device in attached.ToArray())
