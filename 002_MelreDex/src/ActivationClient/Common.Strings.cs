@@ -13,7 +13,7 @@ namespace ActivationClient
 			get
 			{
 				if (license == null)
-					license = DrmSettingsStore.Instance.GetLicenseUserName();
+					license = ActivationManager.Current.ShorUserName;
 
 				return license;
 			}
@@ -25,7 +25,7 @@ namespace ActivationClient
 		/// </summary>
 		public static string GetLicenseSummary()
 		{
-			string userName = DrmSettingsStore.Instance.GetLicenseUserName();
+			string userName = ActivationManager.Current.ShorUserName;
 			string license = StringResources.DecodeString(3906);
 			string license2 = string.Empty;
             if (userName != string.Empty)
@@ -39,7 +39,7 @@ namespace ActivationClient
 
 		public static string GetLicenseDetails()
 		{
-			string userName = DrmSettingsStore.Instance.GetLicenseUserName();
+			string userName = ActivationManager.Current.ShorUserName;
 			string license = StringResources.DecodeString(3906);
 			string license2 = string.Empty;
             if (userName != string.Empty)
@@ -58,8 +58,8 @@ namespace ActivationClient
 		public static string FormatLicenseStatus(string status)
 		{
 			string userName = string.Empty;
-			if (DrmSettingsStore.Instance.IsInitialized())
-				userName = DrmSettingsStore.Instance.GetLicenseUserName();
+			if (ActivationManager.Current.IsInitialized)
+				userName = ActivationManager.Current.ShorUserName;
 
 			string license = StringResources.DecodeString(3906);
 			string license2 = string.Empty;
