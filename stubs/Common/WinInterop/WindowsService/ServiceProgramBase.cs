@@ -1,7 +1,7 @@
 // Stand-in for the maker's framework: the entry class of a Windows service program. "/install" and
 // "/uninstall" register or remove the service with the Windows service manager (sc.exe); any other
 // arguments, or a start from a console without arguments, run it in interactive mode; otherwise it
-// runs as a service.
+// runs as a service. OnCleanup runs when either mode ends.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -28,9 +28,9 @@ namespace Common.WinInterop.WindowsService
                 return Install();
             if (argsList.Count == 1 && argsList[0] == UninstallArgument)
                 return RunServiceManager("delete \"" + ServiceName + "\"");
-            if (argsList.Count > 0 || Environment.UserInteractive)
-                return RunInInteractiveMode(argsList);
-            return RunService(argsList);
+            int exitCode = argsList.Count > 0 || Environment.UserInteractive ? RunInInteractiveMode(argsList) : RunService(argsList);
+            OnCleanup();
+            return exitCode;
         }
 
         private int Install()
