@@ -114,19 +114,19 @@ namespace App
         /// Called when on used space change specified.
         /// </summary>
         /// <param name="udid">The UDID.</param>
-        /// <param name="available">The available.</param>
-        /// <param name="used">The used.</param>
-        private void OnUsedSpaceToChangeSpecified(string udid, long available, long used)
+        /// <param name="totalSize">The device's storage size.</param>
+        /// <param name="freeSize">Its free space.</param>
+        private void OnUsedSpaceToChangeSpecified(string udid, long totalSize, long freeSize)
         {
             DataSize data = null;
             // Zero or negative sizes are reported as a null DataSize, not as zero counts, so
-            // subscribers must handle null.
-            if (available > 0L && used > 0L)
+            // subscribers must handle null. The used space goes first, then the free space.
+            if (totalSize > 0L && freeSize > 0L)
             {
                 data = new DataSize
                 {
-                    BytesReservedForTransfer = (ulong)available,
-                    TransferredBytesOfSpaceReservation = (ulong)used
+                    BytesReservedForTransfer = (ulong)freeSize,
+                    TransferredBytesOfSpaceReservation = (ulong)(totalSize - freeSize)
                 };
             }
 
@@ -376,23 +376,23 @@ namespace App
         /// Gets the space usage.
         /// </summary>
         /// <param name="udid">The udid.</param>
-        /// <returns>SpaceUsage</returns>
+        /// <returns>The used space, then the free space.</returns>
         public DataSize GetSpaceUsage(string udid)
         {
-            long available;
-            long used;
+            long totalSize;
+            long freeSize;
 
-            bool result = DeviceFileCache.Instance.TryGetSessionSizes(udid, out available, out used);
+            bool result = DeviceFileCache.Instance.TryGetSessionSizes(udid, out totalSize, out freeSize);
 
             // Negative sizes are rejected before the cast to ulong, which would otherwise turn,
             // for example, -1 into 18446744073709551615.
-            if (!result || available < 0 || used < 0)
+            if (!result || totalSize < 0 || freeSize < 0)
                 return null;
 
             var data = new DataSize
             {
-                TransferredBytesOfSpaceReservation = (ulong)used,
-                BytesReservedForTransfer = (ulong)available
+                TransferredBytesOfSpaceReservation = (ulong)(totalSize - freeSize),
+                BytesReservedForTransfer = (ulong)freeSize
             };
 
             return data;

@@ -8,9 +8,11 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using App;
+using Common.WinInterop.ManagedProgram;
 using Common.WinInterop.Serialization;
 using DriversInstaller;
 using MelreDex.Model;
+using MelreDex.WCFServices.ErrorReporting;
 using MelreDex.WCFServices.LifetimeService;
 using Xunit;
 
@@ -197,6 +199,32 @@ namespace PhoneStick.Tests
             }
         }
 
+        [Fact]
+        public void AnErrorReportWritesItsDetailsFile()
+        {
+            // The reporter's start reads a hidden string and stops there; the file comes first.
+            string details = "details " + Guid.NewGuid().ToString("N");
+            using (var host = new LoopbackHost<IErrorReportingService>(new ErrorReportingService()))
+            {
+                var channel = host.Connect(null);
+                channel.ReportError("PhoneStick", "1.2.3", details);
+                ((IClientChannel)channel).Close();
+
+                string file = null;
+                for (int i = 0; i < 100 && file == null; i++)
+                {
+                    Thread.Sleep(100);
+                    DirectoryInfo reports = DirectoryHelper.GetDirectory("ErrorReports", false);
+                    file = reports == null ? null : Array.Find(reports.GetFiles("PhoneStick_*.txt"), f => File.ReadAllText(f.FullName).Contains(details))?.FullName;
+                }
+
+                Assert.NotNull(file);
+                string text = File.ReadAllText(file);
+                File.Delete(file);
+                Assert.Contains("Version: 1.2.3", text);
+            }
+        }
+
         private sealed class LifetimeSubscriber : ILifetimeEventsSubscriber
         {
             public readonly List<string> Requests = new List<string>();
@@ -241,6 +269,10 @@ namespace PhoneStick.Tests
 
             public TContract Connect(object callback)
             {
+                if (callback == null)
+                {
+                    return new ChannelFactory<TContract>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(address)).CreateChannel();
+                }
                 return new DuplexChannelFactory<TContract>(new InstanceContext(callback), new NetTcpBinding(SecurityMode.None), new EndpointAddress(address)).CreateChannel();
             }
 
