@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework: the running program's icon, which each program keeps as
-// the resource Images/Icons/<assembly name>.ico.
+// the resource Images/Icons/<assembly name>.png.
 using System;
 using System.Reflection;
 
@@ -10,7 +10,7 @@ namespace Common.UI.Helpers
         public static Uri GetApplicationIconUri()
         {
             string name = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name;
-            return new Uri("pack://application:,,,/" + name + ";component/Images/Icons/" + name + ".ico");
+            return new Uri("pack://application:,,,/" + name + ";component/Images/Icons/" + name + ".png");
         }
     }
 }
