@@ -31,9 +31,9 @@ namespace App
 );
 
         /// <summary>
-        /// The API URL where tracks will be sent
+        /// The API URL where tracks will be sent: the TrackAddress setting of the service's config
         /// </summary>
-        private string trackUrl = "http://www.tracking-host.example/tracks/";
+        private string trackUrl = System.Configuration.ConfigurationManager.AppSettings["TrackAddress"];
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TrackReporter"/> class.
