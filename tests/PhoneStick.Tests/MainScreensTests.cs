@@ -58,6 +58,27 @@ namespace PhoneStick.Tests
         }
 
         [Fact]
+        public void ActivationWithoutTheServicePassesTheLicenceInfoOnSoTheWindowLeavesActivating()
+        {
+            var manager = ActivationManager.Current;
+            Assert.False(manager.IsInitialized);
+            object[] raised = null;
+            Common.Core.Action<bool, string, string, string> handler = (a, t, v, d) => raised = new object[] { a, t, v, d };
+            manager.LicenseInfoChanged += handler;
+            try
+            {
+                manager.Activate("abcde-fghij-klmno-pqrst", null);
+            }
+            finally
+            {
+                manager.LicenseInfoChanged -= handler;
+            }
+
+            Assert.NotNull(raised);
+            Assert.Equal(manager.IsActivated, raised[0]);
+        }
+
+        [Fact]
         public void LastUpdateCheckTimeTravelsAsTextAndIsShownAsADate()
         {
             var updater = ApplicationUpdater.Current;

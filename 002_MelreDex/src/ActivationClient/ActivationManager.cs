@@ -20,6 +20,7 @@ namespace ActivationClient
 		private readonly string subscriberId = Guid.NewGuid().ToString();
 		private ActivationServiceProxy proxy;
 		private bool isInitialized;
+		private string licenseExpirationDateText;
 
 		/// <summary>
 		/// The shared instance; while it is not connected, each access tries to connect again, so a
@@ -106,10 +107,22 @@ namespace ActivationClient
 
 		/// <summary>
 		/// One-way: the outcome comes back through LicenseInfoChanged or ActivationErrorOccurred.
+		/// When the service cannot be reached, the licence info is passed on again unchanged, as
+		/// the service does for a network failure.
 		/// </summary>
 		public void Activate(string actNumber, string email)
 		{
-			proxy.Activate(actNumber, email);
+			try
+			{
+				proxy.Activate(actNumber, email);
+			}
+			catch (Exception)
+			{
+				isInitialized = false;
+				var handler = LicenseInfoChanged;
+				if (handler != null)
+					handler(IsActivated, LicenseType, LicenseExpirationVersion, licenseExpirationDateText);
+			}
 		}
 
 		private void SetLicenseInfo(bool isActivated, string licenseType, string licenseExpirationVersion, string licenseExpirationDate)
@@ -118,6 +131,7 @@ namespace ActivationClient
 			IsActivated = isActivated;
 			LicenseType = licenseType;
 			LicenseExpirationVersion = licenseExpirationVersion;
+			licenseExpirationDateText = licenseExpirationDate;
 			LicenseExpirationDate = DateTime.TryParseExact(licenseExpirationDate, "dd.MM.yy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
 				? date : (DateTime?)null;
 		}

@@ -98,7 +98,14 @@ namespace ActivationClient
 		/// </summary>
 		public void InstallUpdate()
 		{
-			proxy.InstallUpdate();
+			try
+			{
+				proxy.InstallUpdate();
+			}
+			catch (Exception)
+			{
+				isInitialized = false;
+			}
 		}
 
 		/// <summary>
