@@ -25,22 +25,36 @@ namespace Common.UI.Controls
 			set { SetValue(ShowImageProperty, value); }
 		}
 
+		private StackPanel imagePanel;
 		private object text;
 
 		private static void OnImageChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var button = (MetroButton)d;
-			if (button.text == null)
-				button.text = button.Content;
-			if (!button.ShowImage || button.ImageSource == null)
-			{
-				button.Content = button.text;
+			((MetroButton)d).Arrange();
+		}
+
+		protected override void OnContentChanged(object oldContent, object newContent)
+		{
+			base.OnContentChanged(oldContent, newContent);
+			if (newContent != null && newContent == imagePanel)
 				return;
+			text = newContent;
+			Arrange();
+		}
+
+		/// <summary>Shows the image and the content side by side while ShowImage is set and an image is given.</summary>
+		private void Arrange()
+		{
+			object content = text;
+			if (ShowImage && ImageSource != null)
+			{
+				imagePanel = new StackPanel { Orientation = Orientation.Horizontal };
+				imagePanel.Children.Add(new Image { Source = ImageSource, Stretch = Stretch.None, Margin = new Thickness(0, 0, 6, 0) });
+				imagePanel.Children.Add(new ContentPresenter { Content = text, VerticalAlignment = VerticalAlignment.Center });
+				content = imagePanel;
 			}
-			var panel = new StackPanel { Orientation = Orientation.Horizontal };
-			panel.Children.Add(new Image { Source = button.ImageSource, Stretch = Stretch.None, Margin = new Thickness(0, 0, 6, 0) });
-			panel.Children.Add(new ContentPresenter { Content = button.text, VerticalAlignment = VerticalAlignment.Center });
-			button.Content = panel;
+			if (Content != content)
+				Content = content;
 		}
 	}
 }

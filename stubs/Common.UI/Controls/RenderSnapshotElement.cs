@@ -1,44 +1,20 @@
-// Stand-in for the maker's Common.UI RenderSnapshotElement: while IsSnapshotShown is set, the content is
-// drawn from a bitmap snapshot so that animating it does not re-render the live controls.
+// Stand-in for the maker's Common.UI RenderSnapshotElement: a content host whose IsSnapshotShown marks the time its
+// content is being animated. The maker's control then draws a bitmap of the content; this one keeps drawing the live
+// content, which looks the same and keeps the content in the visual tree (no Loaded/Unloaded during a transition).
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
-using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
 
 namespace Common.UI.Controls
 {
 	public class RenderSnapshotElement : ContentControl
 	{
 		public static readonly DependencyProperty IsSnapshotShownProperty = DependencyProperty.Register(
-			"IsSnapshotShown", typeof(bool), typeof(RenderSnapshotElement), new PropertyMetadata(false, OnIsSnapshotShownChanged));
+			"IsSnapshotShown", typeof(bool), typeof(RenderSnapshotElement), new PropertyMetadata(false));
 
 		public bool IsSnapshotShown
 		{
 			get { return (bool)GetValue(IsSnapshotShownProperty); }
 			set { SetValue(IsSnapshotShownProperty, value); }
-		}
-
-		private object liveContent;
-
-		private static void OnIsSnapshotShownChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-		{
-			var element = (RenderSnapshotElement)d;
-			if ((bool)e.NewValue)
-			{
-				var visual = element.Content as FrameworkElement;
-				if (visual == null || visual.ActualWidth < 1 || visual.ActualHeight < 1)
-					return;
-				var bitmap = new RenderTargetBitmap((int)visual.ActualWidth, (int)visual.ActualHeight, 96, 96, PixelFormats.Pbgra32);
-				bitmap.Render(visual);
-				element.liveContent = visual;
-				element.Content = new Rectangle { Width = visual.ActualWidth, Height = visual.ActualHeight, Fill = new ImageBrush(bitmap) };
-			}
-			else if (element.liveContent != null)
-			{
-				element.Content = element.liveContent;
-				element.liveContent = null;
-			}
 		}
 	}
 }
