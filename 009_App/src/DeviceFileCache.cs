@@ -627,10 +627,9 @@ namespace App
         }
 
         /// <summary>
-        /// Both sizes are -1 whenever the call returns false. The free bytes come first, then the
-        /// used bytes, in the order the data-sizes service hands them on.
+        /// Both sizes are -1 whenever the call returns false.
         /// </summary>
-        public bool TryGetSessionSizes(string serialNumber, out long freeSize, out long usedSize)
+        public bool TryGetSessionSizes(string serialNumber, out long totalSize, out long freeSize)
         {
             DeviceConnection _Model;
             if (this.sessions.TryGetValue(serialNumber, out _Model))
@@ -638,18 +637,18 @@ namespace App
                 try
                 {
                     var _Usage = _Model.GetDiskUsage();
+                    totalSize = DeviceConnection.GetTotalSize(_Usage);
                     freeSize = DeviceConnection.GetFreeSize(_Usage);
-                    usedSize = DeviceConnection.GetTotalSize(_Usage) - freeSize;
                     return true;
                 }
                 catch
                 {
-                    usedSize = -1;
+                    totalSize = -1;
                     freeSize = -1;
                     return false;
                 }
             }
-            usedSize = -1;
+            totalSize = -1;
             freeSize = -1;
             return false;
         }
@@ -1098,12 +1097,12 @@ namespace App
 
         public event Common.Core.Action<string, long, long> TransferProgress;
 
-        void RaiseTransferProgress(string serialNumber, long freeSize, long usedSize)
+        void RaiseTransferProgress(string serialNumber, long totalSize, long freeSize)
         {
             Common.Core.Action<string, long, long> handler = this.TransferProgress;
             if (handler != null)
             {
-                handler(serialNumber, freeSize, usedSize);
+                handler(serialNumber, totalSize, freeSize);
             }
         }
 

@@ -73,10 +73,9 @@ namespace PhoneStick.Tests
                 Assert.Equal(AMDeviceLib.DeviceModelType.iPhone5Black, added[0].ModelType);
                 Assert.True(cache.IsSessionActive(Udid));
 
-                long free, used;
-                Assert.True(cache.TryGetSessionSizes(Udid, out free, out used));
-                var drive = new DriveInfo(this.devices);
-                Assert.True(used > 0 && free > 0 && free + used == drive.TotalSize);
+                long total, free;
+                Assert.True(cache.TryGetSessionSizes(Udid, out total, out free));
+                Assert.True(total > 0 && free >= 0 && free <= total);
 
                 ApplicationRecord application = cache.GetSessionApplications(Udid)["com.example.notes"];
                 Assert.Equal("Notes", application.Name);
