@@ -19,7 +19,7 @@ namespace PhoneStickAutoPlay {
             Bootstrap.Initialize();
 
             Program program = new Program() {
-                CurrentLogger = new LogWriter("autoplay")
+                CurrentLogger = new FileLogger("autoplay")
             };
 
             return program.Run(args);
@@ -39,15 +39,15 @@ namespace PhoneStickAutoPlay {
         /// exceptions return false.
         /// </summary>
         public override bool OnUnhandledException(Exception ex) {
-            if (ExceptionReporter.Checks.IsCritical(ex)) {
-                string reportFileName = ExceptionReporter.Checks.CreateReport(ex, true);
+            if (!ExceptionReporter.IsClosedByUnhandledException(ex)) {
+                string reportFileName = ExceptionReporter.GetExceptionDetails(ex, true);
 
                 if (reportFileName != null) {
                     // With a report at C:\r.txt the arguments become -errorfile "C:\r.txt". The
                     // quotes keep a path with spaces as one argument.
                     const string SEND_REPORT_FORMAT = "-errorfile \"{0}\"";
 
-                    bool result = ProcessHelper.SafeStartProcess(new System.Diagnostics.Process() { StartInfo = new System.Diagnostics.ProcessStartInfo(PathHelper.GetAppFilePath("PhoneStickCrashReporter.exe"), string.Format(SEND_REPORT_FORMAT, reportFileName)) });
+                    bool result = ProcessHelper.SafeStartProcess(new System.Diagnostics.Process() { StartInfo = new System.Diagnostics.ProcessStartInfo(PathResolver.GetFullPath("PhoneStickCrashReporter.exe"), string.Format(SEND_REPORT_FORMAT, reportFileName)) });
                     return !result;
                 }
                 else {

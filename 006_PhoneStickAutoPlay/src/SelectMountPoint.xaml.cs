@@ -7,6 +7,8 @@ using System.Diagnostics;
 using Common.WinInterop.Helpers;
 using MelreDex.Data;
 using MelreDex.Model;
+using MelreDex.Mount.Service;
+using ActivationClient;
 using Support;
 
 namespace PhoneStickAutoPlay {
@@ -22,14 +24,14 @@ namespace PhoneStickAutoPlay {
 
             // Any current-devices event shuts the helper down.
             if (SessionHub.Checks.IsAvailable()) {
-                SessionHub.Checks.CurrentDevicesEvent += OnCurrentDevices;
+                SessionHub.Checks.UICallbackRequested += OnCurrentDevices;
             }
 
-            DeviceService.Checks.IsAvailable();
+            ServiceUsbDeviceManager.Current.Connect();
 
             // The icon is set only on Vista or later. A failed load is ignored and the default
             // icon is kept.
-            if (SystemInfo.OsVersion >= OsVersionType.WindowsVista) {
+            if (SystemInfo.OsVersion >= OSVersion.WindowsVista) {
                 try {
                     var uri = new Uri("/icon.png", UriKind.RelativeOrAbsolute);
                     Icon = BitmapFrame.Create(uri);
@@ -44,18 +46,18 @@ namespace PhoneStickAutoPlay {
             UDID = udid;
 
             // Without the device service nothing can be mounted, so the helper shuts down.
-            if (!DeviceService.Checks.IsAvailable()) {
+            if (!ServiceUsbDeviceManager.Current.Connect()) {
                 App.Current.Shutdown();
             }
             else {
-                var dev = DeviceService.Checks.GetDeviceInfo(udid);
+                var dev = ServiceUsbDeviceManager.Current.WmdcDevice(udid);
                 DeviceIcon = new BitmapImage(new Uri(GetIconNameForDevice(dev.ModelType), UriKind.RelativeOrAbsolute));
-                DeviceName = dev.Product;
+                DeviceName = dev.Name;
 
-                var points = DeviceService.Checks.GetMountInfo(udid);
+                var points = ServiceUsbDeviceManager.Current.GetListOfMountPoints(udid);
                 // One Jailbroken mount point is enough, so the loop stops at the first match.
                 foreach(var point in points.MountPoints) {
-                    if (point.MountPointType == MountPointType.Jailbroken) {
+                    if (point.Type == MountPointType.Jailbroken) {
                         isJailbroken = true;
                         break;
                     }
@@ -68,7 +70,7 @@ namespace PhoneStickAutoPlay {
             }
 
             // Get Mounting Events
-            DeviceService.Checks.MountingEvent += OnMounting;
+            ServiceUsbDeviceManager.Current.MountPointChanged += OnMounting;
         }
 
         public static readonly DependencyProperty DeviceIconProperty = DependencyProperty.Register("DeviceIcon", typeof(ImageSource), typeof(SelectMountPoint), new UIPropertyMetadata(null));
@@ -94,7 +96,7 @@ namespace PhoneStickAutoPlay {
         }
 
         public static string GetIconNameForDevice(MelreDex.Data.DeviceModelType modelType) {
-            string modelNumber = DeviceIconResolver.GetModelNumberFamily(modelType);
+            string modelNumber = DeviceIconResolver.GetModelPrefix(modelType);
             return string.Format(@"/Images/Icons/{0}.ico", modelNumber);
         }
 
@@ -129,23 +131,21 @@ namespace PhoneStickAutoPlay {
             // The window is hidden before the preference is saved and closed after it.
             Hide();
             // An unchecked or indeterminate checkbox (null) counts as not remembering.
-            DeviceService.Checks.SaveISODefaultPoint(UDID, rememberChb.IsChecked == true ? true : false);
+            ServiceUsbDeviceManager.Current.SetRemountOnConnect(UDID, rememberChb.IsChecked == true ? true : false);
             Close();
         }
 
         private void MountPoint(MountPointType mountPointType) {
-            // Only the AppleNormal point is sent as primary.
-            var args = new MountPointRequest() {
-                UDID = UDID,
-                IsMount = true,
-                IsPrimary = mountPointType == MountPointType.AppleNormal,
-                MountPointType = mountPointType
+            var args = new MountPointInfo() {
+                Udid = UDID,
+                Mounted = true,
+                Type = mountPointType
             };
-            DeviceService.Checks.MountPoint(args);
+            ServiceUsbDeviceManager.Current.ChangeMountPoint(args);
         }
         private void StartMainApp() {
-            // The UDID is quoted so it stays a single argument after --device.
-            var app = new ProcessStartInfo("PhoneStick.exe", "--device \"" + UDID + "\"");
+            // The UDID is quoted so it stays a single argument after /SelectDevice.
+            var app = new ProcessStartInfo("PhoneStick.exe", "/SelectDevice \"" + UDID + "\"");
             Process process = Process.Start(app);
         }
 
@@ -154,10 +154,10 @@ namespace PhoneStickAutoPlay {
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)(() => Application.Current.Shutdown()));
         }
 
-        private void OnMounting(MountPointRequest mountPoint) {
+        private void OnMounting(MountPointInfo mountPoint) {
             // Only mount events for this window's device end the helper. Unmounts and other
             // devices are ignored.
-            if (mountPoint.IsMount && UDID == mountPoint.UDID) {
+            if (mountPoint.Mounted && UDID == mountPoint.Udid) {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)(() => Application.Current.Shutdown()));
             }
         }

@@ -15,6 +15,9 @@ using MelreDex.Activation;
 using MelreDex.Controls;
 using MelreDex.Data;
 using MelreDex.Model;
+using MelreDex.Mount.Service;
+using MelreDex.Presenters;
+using ActivationClient;
 using MelreDex.Windows;
 using Common.UI.Animations;
 using Common.UI.Animations.Easing;
@@ -57,7 +60,7 @@ namespace PhoneStickAutoPlay
                 SessionHub.Checks.UICallbackRequested += App_UICallbackRequested;
             }
 
-            if (SystemInfo.OsVersion >= WindowsOSVersion.Seven)
+            if (SystemInfo.OsVersion >= OSVersion.Windows7)
             {
                 try
                 {
@@ -103,16 +106,16 @@ namespace PhoneStickAutoPlay
 
             // Shutdown is asynchronous, so execution continues past this branch and still
             // subscribes to DeviceService events.
-            if (!DeviceService.Checks.IsAvailable())
+            if (!ServiceUsbDeviceManager.Current.Connect())
             {
                 App.Current.Shutdown();
             }
             else
             {
-                var deviceInfo = DeviceService.Checks.GetDeviceInfo(udid);
+                var deviceInfo = ServiceUsbDeviceManager.Current.WmdcDevice(udid);
                 // Versions such as 7.0.0 and later select the alternate selector images; older
                 // devices keep the images set in XAML.
-                this.IsIos7 = DeviceService.Checks.DeviceIosVersion(udid) >= new Version(7, 0, 0);
+                this.IsIos7 = ServiceUsbDeviceManager.Current.GetIosVersion(udid) >= new Version(7, 0, 0);
                 if (IsIos7)
                 {
 
@@ -121,44 +124,44 @@ namespace PhoneStickAutoPlay
                     this.img3.PointImage = BitmapFrame.Create(new Uri("/PhoneStickAutoPlay;component/resources/white_screen_place_tip-ios7-3.png", UriKind.Relative));
                 }
 
-                this.DeviceIcon = new BitmapImage(new Uri(GetIconNameForDevice(deviceInfo.DeviceModel), UriKind.RelativeOrAbsolute));
+                this.DeviceIcon = new BitmapImage(new Uri(GetIconNameForDevice(deviceInfo.ModelType), UriKind.RelativeOrAbsolute));
 
-                var appName = Const.AppName;
-                this.DeviceName = String.Format(PhoneStickLocalizedResources.Current.SelectMountPoint_DiscTitle, deviceInfo.DeviceName, appName);
+                var appName = ComponentNames.MainComponentName;
+                this.DeviceName = String.Format(PhoneStickLocalizedResources.Current.SelectMountPoint_DiscTitle, deviceInfo.Name, appName);
                 TextBlockExtender.SetTextForInlines(devName, DeviceName);
 
-                Title = String.Format(PhoneStickLocalizedResources.Current.SelectMountPoint_Title, deviceInfo.DeviceName, appName);
+                Title = String.Format(PhoneStickLocalizedResources.Current.SelectMountPoint_Title, deviceInfo.Name, appName);
             }
 
-            if (SettingsStore.Checks.IsAvailable())
+            if (SettingsServiceClient.Current.Connect())
             {
                 // After an upgrade both tutorials are marked as shown so existing users are not
                 // given first-use tutorials again.
-                if (SettingsStore.Checks.IsFirstLaunchAfterUpgrade())
+                if (SettingsServiceClient.Current.IsUpdated())
                 {
-                    SettingsStore.Checks.SetNetworkTutorialShown(Environment.UserName, true);
-                    SettingsStore.Checks.SetDiskTutorialShown(Environment.UserName, true);
+                    PresenterHelper.Current.SetNetworkTutorialShown(Environment.UserName, true);
+                    PresenterHelper.Current.SetDiskTutorialShown(Environment.UserName, true);
                 }
             }
 
             // These subscriptions are never removed, so the service keeps this window reachable
             // after it closes.
-            DeviceService.Checks.DeviceDisconnected += DeviceService_DeviceDisconnected;
+            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged += DeviceService_DeviceDisconnected;
             // Mount notifications can arrive off the UI thread; TryRunOpenExplorer blocks its
             // caller while a tutorial thread runs.
-            DeviceService.Checks.DeviceMounted += mountPoint => TryRunOpenExplorer(mountPoint);
+            ServiceUsbDeviceManager.Current.MountPointChanged += mountPoint => TryRunOpenExplorer(mountPoint);
 
-            if (StorageService.Checks.IsAvailable())
+            if (MountServiceClient.Current.Connect())
             {
-                var diskSpace = StorageService.Checks.GetDiskSpace();
+                var diskSpace = MountServiceClient.Current.GetTransferredBytesCount();
                 // Clamped to zero when used exceeds total so the unsigned difference cannot wrap
                 // to a huge value before the cast to long.
-                long freeBytes = diskSpace.TotalBytes < diskSpace.UsedBytes ? 0L : (long)(diskSpace.TotalBytes - diskSpace.UsedBytes);
+                long freeBytes = diskSpace.BytesReservedForTransfer < diskSpace.TransferredBytesOfSpaceReservation ? 0L : (long)(diskSpace.BytesReservedForTransfer - diskSpace.TransferredBytesOfSpaceReservation);
                 oneGBLbl.Text = BytesCountToStringConverterPrimitive.SafeConvert(freeBytes, PhoneStickLocalizedResources.Current, true, true);
             }
         }
 
-        private void DeviceService_DeviceDisconnected(string deviceUdid, DeviceState state)
+        private void DeviceService_DeviceDisconnected(string deviceUdid, DriveFlags state)
         {
             // Only this window's device counts, and only when the new state is not a connected
             // one; other devices' events are ignored.
@@ -181,10 +184,9 @@ namespace PhoneStickAutoPlay
         #region dependency properties
 
         /// <summary>
-        /// The default metadata value is null for a bool property, while the constructor always
-        /// assigns IsIos7 explicitly.
+        /// Defaults to false; the udid constructor assigns IsIos7 from the device's iOS version.
         /// </summary>
-        public static readonly DependencyProperty IsIos7Property = DependencyProperty.Register("IsIos7", typeof(bool), typeof(SelectMountPointAdvanced), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty IsIos7Property = DependencyProperty.Register("IsIos7", typeof(bool), typeof(SelectMountPointAdvanced), new UIPropertyMetadata(false));
         public static readonly DependencyProperty DeviceIconProperty = DependencyProperty.Register("DeviceIcon", typeof(ImageSource), typeof(SelectMountPointAdvanced), new UIPropertyMetadata(null));
         public static readonly DependencyProperty DeviceNameProperty = DependencyProperty.Register("DeviceName", typeof(string), typeof(SelectMountPointAdvanced), new UIPropertyMetadata(String.Empty));
         public static readonly DependencyProperty IsMountingProperty = DependencyProperty.Register("IsMounting", typeof(bool), typeof(SelectMountPointAdvanced), new UIPropertyMetadata(false));
@@ -306,9 +308,9 @@ namespace PhoneStickAutoPlay
         {
             // The read/write warning is shown at most once per window, even when several selected
             // types need it, and never when the user has hidden it for this account.
-            if (ReadWriteAttention.typesWithDRMAttention.Contains(mountPointType) && !isDRMMessageShown && !SettingsStore.Checks.IsDrmWarningHidden(Environment.UserName))
+            if (ReadWriteAttention.typesWithDRMAttention.Contains(mountPointType) && !isDRMMessageShown && !SettingsServiceClient.Current.GetShowDRMAttention(Environment.UserName))
             {
-                var warning = new ReadWriteAttention(AttentionKind.ReadWrite)
+                var warning = new ReadWriteAttention(AttentionKind.DrmWarning)
                 {
                     Owner = this,
                     ShowInTaskbar = false,
@@ -318,24 +320,23 @@ namespace PhoneStickAutoPlay
                 isDRMMessageShown = true;
             }
 
-            var option = new MountPointRequest
+            var option = new MountPointInfo
             {
-                UDID = this.UDID,
-                IsAccessOn = true,
-                IsPhoneStickOn = true,
-                MountPointType = mountPointType,
+                Udid = this.UDID,
+                Mounted = true,
+                Type = mountPointType,
             };
 
             // The type must be recorded before MountDevice so a fast DeviceMounted notification
             // finds it and opens Explorer.
             AddMountPointToOpenExplorerList(option);
-            DeviceService.Checks.MountDevice(option);
+            ServiceUsbDeviceManager.Current.ChangeMountPoint(option);
         }
 
         private void StartMainApp()
         {
-            string processArgs = "-i " + this.UDID;
-            var startInfo = new ProcessStartInfo(Const.PhoneStickUIProcessName, processArgs);
+            string processArgs = "/SelectDevice " + this.UDID;
+            var startInfo = new ProcessStartInfo(PathResolver.GetFullPath(ComponentNames.MainProcessName + ".exe"), processArgs);
             Process.Start(startInfo);
         }
 
@@ -356,7 +357,7 @@ namespace PhoneStickAutoPlay
         {
             // Saves the toggle state for this UDID; it is called before mounting so the choice is
             // stored even if mounting fails.
-            DeviceService.Checks.SetRemountOnConnect(this.UDID, rememberMyChoiceToggle.IsToggled);
+            ServiceUsbDeviceManager.Current.SetRemountOnConnect(this.UDID, rememberMyChoiceToggle.IsToggled);
         }
 
         private void MountPointSelector_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -385,30 +386,30 @@ namespace PhoneStickAutoPlay
         /// </summary>
         private Dictionary<string, List<MountPointType>> udidToOpenExplorer = new Dictionary<string, List<MountPointType>>();
 
-        private void AddMountPointToOpenExplorerList(MountPointRequest mountPoint)
+        private void AddMountPointToOpenExplorerList(MountPointInfo mountPoint)
         {
             // Duplicates are allowed; each Remove later takes out only one occurrence.
-            if (udidToOpenExplorer.ContainsKey(mountPoint.UDID))
+            if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
             {
-                var mountlist = udidToOpenExplorer[mountPoint.UDID];
-                mountlist.Add(mountPoint.MountPointType);
+                var mountlist = udidToOpenExplorer[mountPoint.Udid];
+                mountlist.Add(mountPoint.Type);
             }
             else
             {
-                udidToOpenExplorer.Add(mountPoint.UDID, new List<MountPointType>() { mountPoint.MountPointType });
+                udidToOpenExplorer.Add(mountPoint.Udid, new List<MountPointType>() { mountPoint.Type });
             }
         }
 
-        private void RemoveMountPointFromOpenExplorerList(MountPointRequest mountPoint)
+        private void RemoveMountPointFromOpenExplorerList(MountPointInfo mountPoint)
         {
-            if (udidToOpenExplorer.ContainsKey(mountPoint.UDID))
+            if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
             {
-                var mountlist = udidToOpenExplorer[mountPoint.UDID];
-                var isRemoved = mountlist.Remove(mountPoint.MountPointType);
+                var mountlist = udidToOpenExplorer[mountPoint.Udid];
+                var isRemoved = mountlist.Remove(mountPoint.Type);
 
                 if (mountlist.Count == 0)
                 {
-                    var isKeyRemoved = udidToOpenExplorer.Remove(mountPoint.UDID);
+                    var isKeyRemoved = udidToOpenExplorer.Remove(mountPoint.Udid);
                 }
 
                 // The window closes only once every pending mount of every device has been
@@ -421,31 +422,31 @@ namespace PhoneStickAutoPlay
             }
         }
 
-        private void TryRunOpenExplorer(MountPointRequest mountPoint)
+        private void TryRunOpenExplorer(MountPointInfo mountPoint)
         {
             // Mounts the user did not request here are not in the list and are ignored, so they
             // neither open Explorer nor close the window.
-            if (mountPoint.IsAccessOn)
+            if (mountPoint.Mounted)
             {
-                if (udidToOpenExplorer.ContainsKey(mountPoint.UDID))
+                if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
                 {
-                    var mountlist = udidToOpenExplorer[mountPoint.UDID];
-                    if (mountlist.Contains(mountPoint.MountPointType))
+                    var mountlist = udidToOpenExplorer[mountPoint.Udid];
+                    if (mountlist.Contains(mountPoint.Type))
                     {
                         bool diskTutorialShown = true;
                         bool networkTutorialShown = true;
 
-                        if (SettingsStore.Checks.IsAvailable())
+                        if (SettingsServiceClient.Current.Connect())
                         {
-                            diskTutorialShown = SettingsStore.Checks.IsDiskTutorialShown(Environment.UserName);
-                            networkTutorialShown = SettingsStore.Checks.IsNetworkTutorialShown(Environment.UserName);
+                            diskTutorialShown = PresenterHelper.Current.IsDiskTutorialShown(Environment.UserName);
+                            networkTutorialShown = PresenterHelper.Current.IsNetworkTutorialShown(Environment.UserName);
                         }
 
                         // A null character means no drive letter was assigned, so Explorer is not
                         // opened, but the entry is still removed below.
                         if (mountPoint.DriveLetter != '\0')
                         {
-                            var mountedPath = mountPoint.DriveLetter + "\\";
+                            var mountedPath = mountPoint.DriveLetter + ":\\";
 
                             var isSafeStart = ProcessHelper.SafeStartProcess(new Process
                             {
@@ -457,7 +458,7 @@ namespace PhoneStickAutoPlay
                         // notification thread until the tutorial dialog closes, so the window
                         // stays open until then.
                         Thread th = null;
-                        if (mountPoint.MountPointType == MountPointType.RemovableDisk && !diskTutorialShown)
+                        if (mountPoint.Type == MountPointType.RemovableDisk && !diskTutorialShown)
                         {
                             th = new Thread(new ThreadStart(DiskTutorialThread));
 
@@ -465,7 +466,7 @@ namespace PhoneStickAutoPlay
 
                         }
 
-                        if (mountPoint.MountPointType == MountPointType.NetworkDrive && !networkTutorialShown)
+                        if (mountPoint.Type == MountPointType.NetworkDrive && !networkTutorialShown)
                         {
                             th = new Thread(new ThreadStart(NetworkTutorialThread));
 
@@ -494,17 +495,17 @@ namespace PhoneStickAutoPlay
         /// </summary>
         private void autoPlayElement_ContentRendered(object sender, EventArgs e)
         {
-            currentProgramRunNumber = SettingsStore.Checks.GetInt("AppsStart");
+            currentProgramRunNumber = PresenterHelper.Current.GetValueByName("AppsStart");
             currentProgramRunNumber++;
-            SettingsStore.Checks.SetInt("AppsStart", currentProgramRunNumber);
+            PresenterHelper.Current.SetValueByName("AppsStart", currentProgramRunNumber);
 
             bool diskTutorialShown = true;
             bool networkTutorialShown = true;
 
-            if (SettingsStore.Checks.IsAvailable())
+            if (SettingsServiceClient.Current.Connect())
             {
-                diskTutorialShown = SettingsStore.Checks.IsDiskTutorialShown(Environment.UserName);
-                networkTutorialShown = SettingsStore.Checks.IsNetworkTutorialShown(Environment.UserName);
+                diskTutorialShown = PresenterHelper.Current.IsDiskTutorialShown(Environment.UserName);
+                networkTutorialShown = PresenterHelper.Current.IsNetworkTutorialShown(Environment.UserName);
             }
 
             // Popups wait until both tutorials have been seen, so they never compete with a
@@ -521,7 +522,7 @@ namespace PhoneStickAutoPlay
                     this.ShowFacebookPopup();
                 }
             }
-            else if (canShowRateUs && SystemInfo.OsVersion >= WindowsOSVersion.Eight && !this.IsAlreadyRated())
+            else if (canShowRateUs && SystemInfo.OsVersion >= OSVersion.Windows8 && !this.IsAlreadyRated())
             {
                 this.ShowRateUsPopup();
             }
@@ -564,31 +565,31 @@ namespace PhoneStickAutoPlay
             {
                 // Each child starts 20 px to the right and at zero opacity, then slides to 0 while
                 // fading in over 300 ms.
-                ControlsHelper.FindOrAddRenderTransform<TranslateTransform>(lbl1).X = 20;
+                RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(lbl1).X = 20;
                 var animList1 = new TimelineList().Wait(200)
                     .CombineSequantial(lbl1.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList1.ContainingObject = this;
                 var sb1 = animList1.Begin();
 
-                ControlsHelper.FindOrAddRenderTransform<TranslateTransform>(lbl2).X = 20;
+                RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(lbl2).X = 20;
                 var animList2 = new TimelineList().Wait(400)
                     .CombineSequantial(lbl2.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList2.ContainingObject = this;
                 var sb2 = animList2.Begin();
 
-                ControlsHelper.FindOrAddRenderTransform<TranslateTransform>(imgBlock).X = 20;
+                RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(imgBlock).X = 20;
                 var animList3 = new TimelineList().Wait(600)
                     .CombineSequantial(imgBlock.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList3.ContainingObject = this;
                 var sb3 = animList3.Begin();
 
-                ControlsHelper.FindOrAddRenderTransform<TranslateTransform>(remindBlock).X = 20;
+                RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(remindBlock).X = 20;
                 var animList4 = new TimelineList().Wait(1000)
                     .CombineSequantial(remindBlock.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList4.ContainingObject = this;
                 var sb4 = animList4.Begin();
 
-                ControlsHelper.FindOrAddRenderTransform<TranslateTransform>(doNotShowBlock).X = 20;
+                RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(doNotShowBlock).X = 20;
                 var animList5 = new TimelineList().Wait(1200)
                     .CombineSequantial(doNotShowBlock.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList5.ContainingObject = this;
@@ -825,7 +826,7 @@ namespace PhoneStickAutoPlay
                    var res = mv.ShowDialog();
                    // Set only after the dialog closes; if the process ends during the tutorial it
                    // will show again next time.
-                   SettingsStore.Checks.SetDiskTutorialShown(Environment.UserName, true);
+                   PresenterHelper.Current.SetDiskTutorialShown(Environment.UserName, true);
                }));
         }
 
@@ -840,7 +841,7 @@ namespace PhoneStickAutoPlay
                        Topmost = true,
                    };
                    var res = mv.ShowDialog();
-                   SettingsStore.Checks.SetNetworkTutorialShown(Environment.UserName, true);
+                   PresenterHelper.Current.SetNetworkTutorialShown(Environment.UserName, true);
                }));
         }
 

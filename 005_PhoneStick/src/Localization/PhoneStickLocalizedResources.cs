@@ -81,5 +81,21 @@ namespace PhoneStick.Localization
 		{
 			get { return "Buy a licence to keep transferring files."; }
 		}
+
+		/// <summary>
+		/// The autoplay selector's texts: {0} is the device name, {1} the program name.
+		/// </summary>
+		public string SelectMountPoint_DiscTitle
+		{
+			get { return "How should {1} show {0}?"; }
+		}
+		public string SelectMountPoint_Title
+		{
+			get { return "{0} - {1}"; }
+		}
+		public string SelectMountPoint_MountButton
+		{
+			get { return "Mount"; }
+		}
 	}
 }

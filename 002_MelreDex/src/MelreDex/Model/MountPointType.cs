@@ -34,5 +34,12 @@ namespace MelreDex.Model
 		ApplicationsData = 25,
 		DeviceData = 26,
 		Device = 27,
+		RemovableDisk = 28,
+		NetworkDrive = 29,
+		USBDevice = 30,
+		Mounting = 31,
+		AppleNormal = 32,
+		Jailbroken = 33,
+		AppleInsecure = 34,
 	}
 }

@@ -56,6 +56,14 @@ namespace MelreDex.Presenters
 
 		public void Configured_iPod(string user, bool value) { SetFlag("Configured_iPod", user, value); }
 
+		public bool IsDiskTutorialShown(string user) { return GetFlag("DiskTutorialShown", user); }
+
+		public bool IsNetworkTutorialShown(string user) { return GetFlag("NetworkTutorialShown", user); }
+
+		public void SetDiskTutorialShown(string user, bool value) { SetFlag("DiskTutorialShown", user, value); }
+
+		public void SetNetworkTutorialShown(string user, bool value) { SetFlag("NetworkTutorialShown", user, value); }
+
 		/// <summary>
 		/// Sends the track one-way; a missing service loses it.
 		/// </summary>
