@@ -398,9 +398,17 @@ namespace App
             // told to stay alive by getting false.
             if (ret)
             {
-                // This throws ArgumentException if the process is not running. Nothing here
-                // catches it, so the lock would stay taken.
-                Process p = Process.GetProcessById(processId);
+                // A process that is no longer running has nothing to wait for; the lock is released.
+                Process p;
+                try
+                {
+                    p = Process.GetProcessById(processId);
+                }
+                catch (ArgumentException)
+                {
+                    lockObject.Set();
+                    return ret;
+                }
                 Process temp;
                 // The helper counts as tracked only when the entry for its session is this same
                 // process. A helper from an older session does not match.

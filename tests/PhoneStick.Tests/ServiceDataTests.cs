@@ -12,6 +12,7 @@ using Common.WinInterop.ManagedProgram;
 using Common.WinInterop.Serialization;
 using DriversInstaller;
 using MelreDex.Model;
+using MelreDex.WCFServices.DriveMessagesService;
 using MelreDex.WCFServices.ErrorReporting;
 using MelreDex.WCFServices.LifetimeService;
 using Xunit;
@@ -222,6 +223,32 @@ namespace PhoneStick.Tests
                 string text = File.ReadAllText(file);
                 File.Delete(file);
                 Assert.Contains("Version: 1.2.3", text);
+            }
+        }
+
+        [Fact]
+        public void ASubscriberThatIsGoneAlreadyLeavesTheDriveMessagesServiceAnswering()
+        {
+            using (var host = new LoopbackHost<IDriveMessagesService>(new DriveMessagesService2()))
+            {
+                var channel = host.Connect(new DriveMessagesSubscriber());
+
+                Assert.True(channel.ReportSubscriberExiting(int.MaxValue));
+
+                var files = Task.Run(() => channel.GetPostProcessingFiles());
+                Assert.True(files.Wait(20000));
+                Assert.Empty(files.Result);
+            }
+        }
+
+        private sealed class DriveMessagesSubscriber : IDriveMessagesEventsSubscriber
+        {
+            public void OnPostProcessingFinished(ActivationClient.PostProcessedFile file, bool result)
+            {
+            }
+
+            public void OnPostProcessingStarted(ActivationClient.PostProcessedFile file)
+            {
             }
         }
 
