@@ -389,7 +389,7 @@ namespace PhoneStickTrayAgent.Presenters
                 {
                     // The warning appears only when mounting, only for area types in the attention
                     // list, and only for users the service still shows it to. Unmounting never shows it.
-                    if (MelreDex.Windows.ReadWriteAttention.typesWithDRMAttention.Contains(this.MountType) && value && MelreDex.Mount.Service.SettingsServiceClient.Current.GetShowDRMAttention(System.Environment.UserName))
+                    if (MelreDex.Windows.ReadWriteAttention.typesWithDRMAttention.Contains(this.MountType) && value && !MelreDex.Mount.Service.SettingsServiceClient.Current.GetShowDRMAttention(System.Environment.UserName))
                     {
                         var rw = new MelreDex.Windows.ReadWriteAttention(AttentionKind.DrmWarning);
                         // ShowDialog blocks until the warning is closed, so the mount only happens
