@@ -2,24 +2,20 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Common.WinInterop.ManagedProgram;
 
 namespace Common.Core
 {
     public static class Paths
     {
-        private static string DataLocation
-        {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PhoneStick"); }
-        }
-
         public static string CrashLocation
         {
-            get { return Path.Combine(DataLocation, "crash.txt"); }
+            get { return Path.Combine(DirectoryHelper.RootPath, "crash.txt"); }
         }
 
         public static string LogLocation
         {
-            get { return Path.Combine(DataLocation, "log.txt"); }
+            get { return Path.Combine(DirectoryHelper.RootPath, "log.txt"); }
         }
 
         public static Version RunningAppVersion

@@ -1,7 +1,7 @@
 // Stand-in for the maker's framework: gives the saver of a named settings file. A relative name is
 // kept in the machine-wide application data folder, under PhoneStick.
-using System;
 using System.IO;
+using Common.WinInterop.ManagedProgram;
 using Common.WinInterop.Serialization;
 
 namespace Common.WinInterop.Helpers
@@ -11,7 +11,7 @@ namespace Common.WinInterop.Helpers
         public static XmlFileSettingsSaver GetSaver(string fileName)
         {
             if (!Path.IsPathRooted(fileName))
-                fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PhoneStick", fileName);
+                fileName = Path.Combine(DirectoryHelper.RootPath, fileName);
             return new XmlFileSettingsSaver(fileName);
         }
     }
