@@ -6,7 +6,7 @@ namespace PhoneStick.Localization
 	/// Fixed English size unit texts exposed through one shared Current instance, so bindings can
 	/// reach them through a static path.
 	/// </summary>
-	public sealed partial class PhoneStickLocalizedResources : IBytesCountUnits
+	public sealed class PhoneStickLocalizedResources : IBytesCountUnits
 	{
 		private static PhoneStickLocalizedResources current = new PhoneStickLocalizedResources();
 		public static PhoneStickLocalizedResources Current
@@ -96,6 +96,22 @@ namespace PhoneStick.Localization
 		public string SelectMountPoint_MountButton
 		{
 			get { return "Mount"; }
+		}
+
+		/// <summary>
+		/// The Devices tab's transfer texts: {0} is a size.
+		/// </summary>
+		public string YouCanTransfeAboutFull
+		{
+			get { return "You can transfer about {0} more."; }
+		}
+		public string YouCanNotTransfeFull
+		{
+			get { return "You cannot transfer more data."; }
+		}
+		public string YouTotalTransfer
+		{
+			get { return "You have transferred {0}."; }
 		}
 	}
 }
