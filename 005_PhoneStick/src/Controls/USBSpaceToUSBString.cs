@@ -40,7 +40,7 @@ namespace PhoneStick.Controls
 				}
 
 				// The cast to long turns values above long.MaxValue negative.
-				return string.Format(PhoneStickLocalizedResources.Current.SpaceControlLabelUsbFormat, ConverterPrimitives.BytesCountToStringConverterPrimitive.SafeConvert((long)usbSize, PhoneStickLocalizedResources.Current, true));
+				return string.Format(PhoneStickLocalizedResources.Current.SpaceControlLabelUsbFormat, Common.Core.ConverterPrimitives.BytesCountToStringConverterPrimitive.SafeConvert((long)usbSize, PhoneStickLocalizedResources.Current, true));
 			}
 			else
 			{

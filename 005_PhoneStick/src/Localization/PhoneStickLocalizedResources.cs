@@ -113,5 +113,38 @@ namespace PhoneStick.Localization
 		{
 			get { return "You have transferred {0}."; }
 		}
+
+		/// <summary>
+		/// The size bar's labels: {0} is the free space or the capacity in gigabytes, or the
+		/// formatted USB size.
+		/// </summary>
+		public string SpaceControlLabelFreeFormat
+		{
+			get { return "{0:0.0} GB free"; }
+		}
+		public string SpaceControlLabelFreeUnknown
+		{
+			get { return "Free space unknown"; }
+		}
+		public string SpaceControlLabelCapacityFormat
+		{
+			get { return "Capacity {0:0.0} GB"; }
+		}
+		public string SpaceControlLabelCapacityUnknown
+		{
+			get { return "Capacity unknown"; }
+		}
+		public string SpaceControlLabelUsbFormat
+		{
+			get { return "USB {0}"; }
+		}
+		public string SpaceControlLabelUsbEmpty
+		{
+			get { return "USB empty"; }
+		}
+		public string SpaceControlLabelUsbUnknown
+		{
+			get { return "USB unknown"; }
+		}
 	}
 }
