@@ -20,9 +20,10 @@ namespace PhoneStickAutoPlay {
             Common.Core.Logging.Logger.CurrentLogger = new FileLogger("autoplay");
 
             // Only the exact form "/m <udid>" is handled. Anything else shuts the helper down at
-            // once. The switch is compared case-insensitively, so "/M" works too.
-            if (e.Args.Length == 2 && e.Args[0].ToLower() == "/m") {
-                {
+            // once.
+            if (e.Args.Length == 2) {
+                // The switch is compared case-insensitively, so "/M" works too.
+                if (e.Args[0].ToLower() == "/m") {
                     string udid = e.Args[1];
                     // If the main application can be started and isn't running yet, it is launched
                     // and the helper is asked to shut down.
@@ -34,6 +35,9 @@ namespace PhoneStickAutoPlay {
 
                     var mountSelector = new SelectMountPointAdvanced(udid);
                     mountSelector.Show();
+                }
+                else {
+                    Current.Shutdown();
                 }
             }
             else {
