@@ -301,8 +301,8 @@ namespace PhoneStick.MainControls
 			ulong totalMegabytes = partAndTotalBytesCount.TransferredBytesOfSpaceReservation / 1024 / 1024;
 
 			string url = string.Format("https://twitter.com/intent/tweet?text=" +
-				"I checked that I can transfer about {0} MB of data %20using the BriviLin - this is awesome! &hashtags=brivilin&url=http://www.example-app.example",
-				totalMegabytes);
+				"I checked that I can transfer about {0} {1} {2} of data %20using the BriviLin - this is awesome! &hashtags=brivilin&url=http://www.example-app.example",
+				1, 7, totalMegabytes);
 
 			bool value = ProcessHelper.SafeStartBrowserLink(url);
 		}
