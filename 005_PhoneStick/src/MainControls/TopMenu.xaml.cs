@@ -12,7 +12,7 @@ namespace PhoneStick.MainControls
 	{
 		/// <summary>
 		/// The visibility binding is built here rather than in XAML because its source is the
-		/// static Program.Current instance.
+		/// static ActivationPresenter.Current instance.
 		/// </summary>
 		public TopMenu()
 		{

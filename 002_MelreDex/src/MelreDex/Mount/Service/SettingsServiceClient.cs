@@ -7,8 +7,8 @@ using MelreDex.WCFServices.PSSettingsService;
 namespace MelreDex.Mount.Service
 {
 	/// <summary>
-	/// Client of the service's settings contract (IPSSettingsService), through the 002 proxy
-	/// PSSettingsServiceClient; the service's changes are raised here as events, on the WCF thread.
+	/// Client of the service's settings contract (IPSSettingsService), on the channel of its base
+	/// DuplexServiceClient; the service's changes are raised here as events, on the WCF thread.
 	/// A call without a service returns the type's default.
 	/// </summary>
 	[CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
