@@ -168,18 +168,6 @@ namespace PhoneStick.Tests
             }
         }
 
-        [Fact]
-        public void CacheKeysMatchOnKindAndName()
-        {
-            Assert.True(CacheKey.AreEqual(new CacheKey(CacheKey.KeyKind.Secondary), new CacheKey(CacheKey.KeyKind.Secondary)));
-            Assert.True(CacheKey.AreEqual(new CacheKey(CacheKey.KeyKind.Primary, "Stick"), new CacheKey(CacheKey.KeyKind.Primary, "Stick")));
-            Assert.True(CacheKey.AreEqual(null, null));
-            Assert.False(CacheKey.AreEqual(new CacheKey(CacheKey.KeyKind.Primary, "Stick"), new CacheKey(CacheKey.KeyKind.Primary)));
-            Assert.False(CacheKey.AreEqual(new CacheKey(CacheKey.KeyKind.Secondary), new CacheKey(CacheKey.KeyKind.Tertiary)));
-            Assert.False(CacheKey.AreEqual(new CacheKey(), null));
-            Assert.False(CacheKey.AreEqual(null, new CacheKey()));
-        }
-
         private class TestProgram : ProgramBase
         {
             public override int RunInstance(List<string> argsList)

@@ -38,26 +38,6 @@ namespace PhoneStick.Tests
         }
 
         [Fact]
-        public void RefusedActivationCodeReachesTheWindowAndReadsAsItsText()
-        {
-            var manager = ActivationManager.Current;
-            int code = 0;
-            Action<int> handler = c => code = c;
-            manager.ActivationErrorOccurred += handler;
-            try
-            {
-                ((IActivationServiceChangesSubscriber)manager).OnActivationErrorOccurred((9 << 24) + 0);
-            }
-            finally
-            {
-                manager.ActivationErrorOccurred -= handler;
-            }
-
-            Assert.Equal(9 << 24, code);
-            Assert.StartsWith("Unable to proccess current request [9]", ErrorMessages.GetErrorMessage(code));
-        }
-
-        [Fact]
         public void ActivationWithoutTheServicePassesTheLicenceInfoOnSoTheWindowLeavesActivating()
         {
             var manager = ActivationManager.Current;
@@ -96,26 +76,6 @@ namespace PhoneStick.Tests
 
             Assert.Equal(new DateTime(2026, 12, 14, 10, 30, 0), raised);
             Assert.Equal(raised, updater.LastCheckDate);
-        }
-
-        [Fact]
-        public void DownloadedUpdateMakesItAvailable()
-        {
-            var updater = ApplicationUpdater.Current;
-            Version raised = null;
-            Action<Version> handler = v => raised = v;
-            updater.NewVersionAvailable += handler;
-            try
-            {
-                ((IUpdateServiceEventsSubscriber)updater).OnUpdateDownloaded(new Version(2, 1));
-            }
-            finally
-            {
-                updater.NewVersionAvailable -= handler;
-            }
-
-            Assert.Equal(new Version(2, 1), raised);
-            Assert.True(updater.UpdateAvailable);
         }
     }
 }

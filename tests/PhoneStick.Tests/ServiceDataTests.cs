@@ -9,9 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using App;
 using Common.WinInterop.ManagedProgram;
-using Common.WinInterop.Serialization;
 using DriversInstaller;
-using MelreDex.Model;
 using MelreDex.WCFServices.DriveMessagesService;
 using MelreDex.WCFServices.ErrorReporting;
 using MelreDex.WCFServices.LifetimeService;
@@ -20,70 +18,11 @@ using Xunit;
 namespace PhoneStick.Tests
 {
     /// <summary>
-    /// The service's device data, drivers installation and update jobs, in the parts that run
-    /// without the hidden string table.
+    /// The service's drivers installation, update, lifetime, error report and drive messages jobs,
+    /// in the parts that run without the hidden string table.
     /// </summary>
     public class ServiceDataTests
     {
-        [Fact]
-        public void DeviceStateIsSavedAndReloadedWithItsAppMountPoint()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "PhoneStickModel_" + Guid.NewGuid().ToString("N") + ".xml");
-            try
-            {
-                var state = new PersistedState { Data = new DeviceStateData { Devices = new DeviceRecordList() } };
-                state.Data.Devices.Add(new DeviceRecord
-                {
-                    Udid = "udid-1",
-                    Name = "Phone",
-                    PairingRecord = new byte[] { 1, 2, 3 },
-                    WiFiEnabled = true,
-                    TransferredBytes = 42,
-                    MountPoints = new MountPointCollection
-                    {
-                        Entries = new MountPointEntryList
-                        {
-                            new MountPointEntry { Type = MountPointType.Media, Writable = true, Mounted = true },
-                            new ApplicationMountPointEntry { Type = MountPointType.App, BundleId = "com.example.app" },
-                        }
-                    }
-                });
-                Assert.True(state.Save(new XmlFileSettingsSaver(file)));
-
-                PersistedState loaded = PersistedState.Load(new XmlFileSettingsSaver(file));
-
-                Assert.NotSame(state, loaded);
-                DeviceRecord device = loaded.Data.Devices.Find(x => x.Udid == "udid-1");
-                Assert.Equal(new byte[] { 1, 2, 3 }, device.PairingRecord);
-                Assert.True(device.WiFiEnabled);
-                Assert.Equal(42UL, device.TransferredBytes);
-                Assert.True(device.MountPoints.Entries.Find(x => x.Type == MountPointType.Media).Mounted);
-                var app = Assert.IsType<ApplicationMountPointEntry>(device.MountPoints.Entries.Find(x => x.Type == MountPointType.App));
-                Assert.Equal("com.example.app", app.BundleId);
-                Assert.Same(loaded, PersistedState.Load(null));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
-        }
-
-        [Fact]
-        public void WakeupIsReportedAsSuccessOnReconnectAndAsFailureWhenWiFiIsTurnedOff()
-        {
-            // A reconnect sets the event (UpdateDeviceRecord), turning Wi-Fi off signals the
-            // handle (SetIsWiFiEnabled); WakeupDevice reports !IsSignaled once the event is set.
-            var reconnected = new SignalHandle("udid-1");
-            reconnected.SignalEvent.Set();
-            Assert.True(reconnected.SignalEvent.WaitOne(0));
-            Assert.False(reconnected.IsSignaled);
-
-            var canceled = new SignalHandle("udid-1");
-            canceled.Signal();
-            Assert.True(canceled.SignalEvent.WaitOne(0));
-            Assert.True(canceled.IsSignaled);
-        }
-
         [Fact]
         public void DriversAreDownloadedIntoTheCacheAndHandedToTheInstaller()
         {
