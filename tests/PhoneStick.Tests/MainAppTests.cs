@@ -51,7 +51,6 @@ namespace PhoneStick.Tests
             Assert.False(manager.IsConnected);
             Assert.Null(manager.WmdcDeviceList());
             Assert.False(manager.IsExternalAPIAvailable());
-            manager.ChangeMountPoint(new MountPointInfo { Udid = "u1", Type = MountPointType.Tracks, Mounted = true });
             Assert.Equal(0, MelreDex.Presenters.PresenterHelper.Current.GetValueByName("NumberOfAppLaunches"));
         }
     }

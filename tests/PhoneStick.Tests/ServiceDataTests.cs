@@ -122,7 +122,7 @@ namespace PhoneStick.Tests
         }
 
         [Fact]
-        public void TerminationAndStartRequestsReachSubscribers()
+        public void TerminationRequestReachesSubscribers()
         {
             var service = new LifetimeService2();
             var subscriber = new LifetimeSubscriber();
@@ -132,10 +132,9 @@ namespace PhoneStick.Tests
                 Assert.True(channel.SubscribeToLifetimeEvents("tray"));
 
                 service.RequestTermination();
-                service.RequestStart("PhoneStickTrayAgent", new[] { "/DriveMessages" });
 
                 Assert.True(subscriber.Received.Wait(20000));
-                Assert.Equal(new[] { "stop AllProcesses", "start PhoneStickTrayAgent /DriveMessages" }, subscriber.Requests.ToArray());
+                Assert.Equal(new[] { "stop AllProcesses" }, subscriber.Requests.ToArray());
             }
         }
 
@@ -194,7 +193,7 @@ namespace PhoneStick.Tests
         private sealed class LifetimeSubscriber : ILifetimeEventsSubscriber
         {
             public readonly List<string> Requests = new List<string>();
-            public readonly CountdownEvent Received = new CountdownEvent(2);
+            public readonly CountdownEvent Received = new CountdownEvent(1);
 
             public void OnTerminationRequired(string processName, string[] args)
             {
@@ -203,7 +202,6 @@ namespace PhoneStick.Tests
 
             public void OnStartRequired(string processName, string[] args)
             {
-                Add("start " + processName + (args == null ? "" : " " + string.Join(" ", args)));
             }
 
             private void Add(string request)

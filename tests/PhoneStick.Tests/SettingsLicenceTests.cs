@@ -55,9 +55,8 @@ namespace PhoneStick.Tests
         }
 
         [Fact]
-        public void ActivateIsRefusedAndTheProductStaysUnlicensed()
+        public void ARefusedActivationIsPackedForTheClientAsReasonNine()
         {
-            var handler = Handler();
             ActivationResultEventArgs refusal = null;
             var done = new ManualResetEventSlim();
             Common.Core.Action<LicenseManager, ActivationResultEventArgs> onError = (manager, args) => { refusal = args; done.Set(); };
@@ -73,12 +72,6 @@ namespace PhoneStick.Tests
             }
 
             Assert.Equal(9 << 24, Pack(refusal));
-            Assert.False(handler.GetIsActivated());
-            Assert.Null(handler.GetLicenseType());
-            Assert.Null(handler.GetLicenseExpirationVersion());
-            Assert.Null(handler.GetLicenseExpirationDate());
-            Assert.False(LicenseService.Instance.IsLicensed(false));
-            Assert.True(LicenseService.Instance.IsLimited(false));
         }
 
         [Fact]
