@@ -139,6 +139,30 @@ namespace PhoneStick.Tests
         }
 
         [Fact]
+        public void AClientProgramClosesWhenTheServiceEndsAllProcesses()
+        {
+            var service = new LifetimeService2();
+            var closing = new ManualResetEventSlim();
+            Action<string[]> onClose = args => closing.Set();
+            Support.SessionHub.Checks.UICallbackRequested += onClose;
+            try
+            {
+                using (var host = new LoopbackHost<ILifetimeService>(service))
+                {
+                    Assert.True(host.Connect(Support.SessionHub.Checks).SubscribeToLifetimeEvents("autoplay"));
+
+                    service.RequestTermination();
+
+                    Assert.True(closing.Wait(20000));
+                }
+            }
+            finally
+            {
+                Support.SessionHub.Checks.UICallbackRequested -= onClose;
+            }
+        }
+
+        [Fact]
         public void AnErrorReportWritesItsDetailsFile()
         {
             // The reporter's start reads a hidden string and stops there; the file comes first.

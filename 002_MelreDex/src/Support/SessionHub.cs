@@ -51,12 +51,15 @@ namespace Support
 		}
 
 		/// <summary>
-		/// The service names a program by its file name, with or without ".exe" or a folder.
+		/// The service names a program by its file name, with or without ".exe" or a folder, or
+		/// every worker by "AllProcesses" (LifetimeService2.RequestTermination's default).
 		/// </summary>
 		private static bool IsThisProcess(string processName)
 		{
 			if (string.IsNullOrEmpty(processName))
 				return false;
+			if (processName == "AllProcesses")
+				return true;
 			string name = System.IO.Path.GetFileNameWithoutExtension(processName);
 			return string.Equals(name, Process.GetCurrentProcess().ProcessName, StringComparison.OrdinalIgnoreCase);
 		}
