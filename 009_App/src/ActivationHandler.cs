@@ -50,12 +50,13 @@ namespace App
         private void PSProgram_ActivationErrorOccurred(LicenseManager arg1, ActivationResultEventArgs arg2)
         {
             Logger.Log(string.Format(StringResources.ReadString(5115), arg2.IsInternalNetworkError, arg2.ServerAddress ?? "null", arg2.Error != null ? arg2.Error.ToString() : "null"), LogMessageLevel.Info);
-            // An invalid signature is handled like a network failure, so subscribers get a
-            // refreshed licence state instead of an error code;
+            // An invalid signature is handled like a network failure, so the server address is
+            // stored and subscribers get a refreshed licence state instead of an error code;
             // reason 8 and reason 10 are therefore never sent from here.
             bool isNetworkError = arg2.IsInternalNetworkError || arg2.IsServerReturnsInvalidSignature;
             if (isNetworkError)
             {
+                SettingsStore.Instance.SetServerAddress(arg2.ServerAddress);
                 if (LicenseContext.Instance.IsNetworkAvailable(false))
                 {
                     TrackReporter.Instance.SendTrack(TrackTypes.ActivationServerUnreachable, new string[0]);
@@ -185,8 +186,6 @@ namespace App
             // The activation number is masked in the log; only whether it was supplied is
             // recorded.
             ProgramBase.Current.Log(string.Format("Activate. actNumber - {0}; email - {1}", actNumber != null ? "***" : "null", email ?? "null" ), LogMessageLevel.Info);
-            // Kept as the settings' last activation number (GetLastActivationNumber).
-            SettingsStore.Instance.SetServerAddress(actNumber);
             ((LicenseManager)LicenseContext.Instance).AsyncActivate(actNumber, email);
         }
 
