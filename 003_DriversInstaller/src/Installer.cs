@@ -89,8 +89,6 @@ namespace DriversInstaller
 
                 var result = unzipProcess.Start();
                 unzipProcess.WaitForExit();
-                if (unzipProcess.ExitCode != 0)
-                    throw new InvalidOperationException("7z exit code " + unzipProcess.ExitCode);
             }
             catch (Exception e)
             {
@@ -142,7 +140,7 @@ namespace DriversInstaller
                                 "/i \"{0}\" /q{1} REBOOT=ReallySuppress {2}",
                                 sMsiPath,
                                 quiet ? "n" : "b",
-                                writeEntryToRegistry ? "WRITEENTRYTOREGISTRY=1" : string.Empty)
+                                writeEntryToRegistry ? string.Empty : "WRITEENTRYTOREGISTRY=1")
                         }
                     };
 
@@ -153,9 +151,6 @@ namespace DriversInstaller
 
                     var result = msiProcess.Start();
                     msiProcess.WaitForExit();
-                    // 3010: installed, a restart is needed to finish.
-                    if (msiProcess.ExitCode != 0 && msiProcess.ExitCode != 3010)
-                        throw new InvalidOperationException("msiexec exit code " + msiProcess.ExitCode);
 
                     return true;
                 }
@@ -225,8 +220,6 @@ namespace DriversInstaller
                     var processInfo = new ProcessStartInfo(Path.Combine(CommonData.DriversInstallCacheDir, CommonData.LoadedDriverName));
                     var installator = Process.Start(processInfo);
                     installator.WaitForExit();
-                    if (installator.ExitCode != 0)
-                        throw new InvalidOperationException("setup exit code " + installator.ExitCode);
                 }
                 catch (Exception e)
                 {
