@@ -267,7 +267,7 @@ namespace App
 
         /// <summary>
         /// Maps a DeviceModelType name to a pair of strings: index 0 is the family and index 1 is
-        /// the display name. Members not listed here, including Unknown, keep "Unknown" for both.
+        /// the display name. Members not listed here, including None, keep "Unknown" for both.
         /// </summary>
         private static string[] GetDeviceInfo(string modelName)
         {
@@ -278,90 +278,78 @@ namespace App
             DeviceModelType model = (DeviceModelType)Enum.Parse(typeof(DeviceModelType), modelName);
             switch (model)
             {
-                case DeviceModelType.iPad1:
+                case DeviceModelType.iPad:
                     result[0] = "iPad";
                     result[1] = "iPad";
                     break;
-                case DeviceModelType.iPad2WiFi:
-                case DeviceModelType.iPad2GSM:
+                case DeviceModelType.iPad2Black:
+                case DeviceModelType.iPad2White:
                     result[0] = "iPad";
                     result[1] = "New iPad";
                     break;
-                case DeviceModelType.iPad3GSM:
-                case DeviceModelType.iPad3CDMA:
+                case DeviceModelType.iPad3Black:
+                case DeviceModelType.iPad3White:
                     result[0] = "iPad";
                     result[1] = "iPad (3rd gen.)";
                     break;
-                case DeviceModelType.iPad4WiFi:
-                case DeviceModelType.iPad4CDMA:
+                case DeviceModelType.iPad4Black:
+                case DeviceModelType.iPad4White:
                     result[0] = "iPad";
                     result[1] = "iPad (4th gen.)";
                     break;
-                case DeviceModelType.iPad5GSM:
-                case DeviceModelType.iPad5CDMA:
+                case DeviceModelType.iPadAir:
+                case DeviceModelType.iPadAirWhite:
                     result[0] = "iPad";
                     result[1] = "iPad Air";
                     break;
-                case DeviceModelType.iPodTouch1:
+                case DeviceModelType.iPod1:
                     result[0] = "iPod Touch";
                     result[1] = "iPod Touch";
                     break;
-                case DeviceModelType.IPodTouch2:
+                case DeviceModelType.iPod2:
                     result[0] = "iPod Touch";
                     result[1] = "iPod Touch (2nd gen.)";
                     break;
-                case DeviceModelType.IPodTouch3:
+                case DeviceModelType.iPod3:
                     result[0] = "iPod Touch";
                     result[1] = "iPod Touch (3rd gen.)";
                     break;
-                case DeviceModelType.IPodTouch4:
-                case DeviceModelType.IPodTouch5:
+                case DeviceModelType.iPod4Black:
+                case DeviceModelType.iPod4White:
                     result[0] = "iPod Touch";
                     result[1] = "iPod Touch (4th gen.)";
                     break;
-                case DeviceModelType.IPodTouch6:
-                case DeviceModelType.IPodTouch7:
+                case DeviceModelType.iPod5Black:
+                case DeviceModelType.iPod5Silver:
                     result[0] = "iPod Touch";
                     result[1] = "iPod Touch (5th gen.)";
                     break;
-                case DeviceModelType.IPod7Touch:
-                case DeviceModelType.IPod8Touch:
-                    result[0] = "iPod Touch";
-                    result[1] = "iPod Touch (6th gen.)";
-                    break;
-                case DeviceModelType.IPhone1:
+                case DeviceModelType.iPhone1:
                     result[0] = "iPhone";
                     result[1] = "iPhone";
                     break;
-                case DeviceModelType.IPhone3G:
+                case DeviceModelType.iPhone3G:
                     result[0] = "iPhone";
                     result[1] = "iPhone 3G";
                     break;
-                case DeviceModelType.IPhone3GS:
+                case DeviceModelType.iPhone3GS:
                     result[0] = "iPhone";
                     result[1] = "iPhone 3GS";
                     break;
-                case DeviceModelType.IPhone4GSM:
-                case DeviceModelType.IPhone4CDMA:
+                case DeviceModelType.iPhone4Black:
+                case DeviceModelType.iPhone4White:
                     result[0] = "iPhone";
                     result[1] = "iPhone 4";
                     break;
-                case DeviceModelType.IPhone4SGSM:
-                case DeviceModelType.IPhone4SCDMA:
+                case DeviceModelType.iPhone4SBlack:
+                case DeviceModelType.iPhone4SWhite:
+                case DeviceModelType.iPhone5Black:
+                case DeviceModelType.iPhone5White:
+                case DeviceModelType.iPhone5C:
                     result[0] = "iPhone";
                     result[1] = "iPhone 4S";
                     break;
-                case DeviceModelType.IPhone5GSM:
-                case DeviceModelType.IPhone5CDMA:
-                    result[0] = "iPhone";
-                    result[1] = "iPhone 5";
-                    break;
-                case DeviceModelType.IPhone5CGSM:
-                case DeviceModelType.IPhone5CCDMA:
-                    result[0] = "iPhone";
-                    result[1] = "iPhone 5C";
-                    break;
-                case DeviceModelType.Unknown:
+                case DeviceModelType.None:
                     break;
             }
             return result;

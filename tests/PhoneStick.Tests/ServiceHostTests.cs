@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using App;
 using Xunit;
 
@@ -16,6 +18,19 @@ namespace PhoneStick.Tests
             // Closed, the pipe address is free to be opened again.
             Assert.True(components.c4d19d411abb0f278e19e368abf379851());
             components.c8d0a701d0b0b6ea8a1b452894d4b9f5a();
+        }
+
+        [Fact]
+        public void TracksNameTheDeviceByTheFamilyOfTheModelTheDeviceCacheSends()
+        {
+            // A track stops at the settings store's hidden file name, after the device names.
+            MethodInfo getDeviceInfo = typeof(TrackReporter).GetMethod("GetDeviceInfo", BindingFlags.NonPublic | BindingFlags.Static);
+            Func<string, string> name = model => string.Join(" / ", (string[])getDeviceInfo.Invoke(null, new object[] { model }));
+
+            Assert.Equal("iPhone / iPhone 4", name("iPhone4Black"));
+            Assert.Equal("iPad / New iPad", name("iPad2White"));
+            Assert.Equal("iPod Touch / iPod Touch (5th gen.)", name("iPod5Black"));
+            Assert.Equal("Unknown / Unknown", name("None"));
         }
     }
 }
