@@ -68,6 +68,7 @@ namespace App
         /// <summary>True when the device was not yet paired with this host as it connected.</summary>
         public bool? IsFirstConnection { get; private set; }
 
+        /// <summary>Whether the device trusts this host, as it reports it; null when it cannot be read.</summary>
         public bool? IsTrusted
         {
             get { return this.ReadFlag("Trusted"); }

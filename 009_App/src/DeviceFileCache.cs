@@ -400,7 +400,7 @@ namespace App
             {
                 try
                 {
-                    return _Model.IsWiFi;
+                    return _Model.IsTrusted ?? false;
                 }
                 catch
                 {

@@ -115,14 +115,12 @@ namespace PhoneStick.Tests
                 bool usb, wifi;
                 cache.ReadSessionFlags(Udid, out usb, out wifi);
                 Assert.True(usb && wifi);
-                Assert.True(cache.IsSessionFlagTrue(Udid));
 
                 this.WriteProperties("USB");
                 Assert.True(WaitFor(() => updated == 2));
                 Assert.Equal(0, removed);
                 cache.ReadSessionFlags(Udid, out usb, out wifi);
                 Assert.True(usb && !wifi);
-                Assert.False(cache.IsSessionFlagTrue(Udid));
             }
             finally
             {
@@ -166,6 +164,19 @@ namespace PhoneStick.Tests
             {
                 cache.SessionAdded -= onAdded;
             }
+        }
+
+        [Fact]
+        public void WiFiIsAvailableWhileTheDeviceTrustsThisHost()
+        {
+            var cache = DeviceFileCache.Instance;
+            Assert.True(cache.TryStart());
+            Assert.True(WaitFor(() => cache.ContainsSession(Udid)));
+            Assert.True(cache.IsSessionFlagTrue(Udid));
+
+            string properties = Path.Combine(this.device, "device.properties");
+            File.WriteAllText(properties, File.ReadAllText(properties).Replace("Trusted=true", "Trusted=false"));
+            Assert.False(cache.IsSessionFlagTrue(Udid));
         }
 
         private class TestProgram : ProgramBase
