@@ -186,8 +186,9 @@ namespace App
         }
 
         /// <summary>
-        /// Reads the device's properties and app list again; apps that came, went or changed
-        /// their icon are reported through AppDataChanged and IconChanged.
+        /// Reads the device's properties and app list again. As the service reads them, an app
+        /// that went is reported through AppDataChanged (uninstalled) while it is still in the
+        /// list, and an app that came through IconChanged (installed) once it is in the list.
         /// </summary>
         public void Refresh()
         {
@@ -210,15 +211,23 @@ namespace App
                 current[application.Key] = new ApplicationRecord(handle, application.Key, application.Value);
             }
 
-            this.applications = current;
-            foreach (ApplicationRecord application in current.Values.Where(a => !previous.ContainsKey(a.Identifier)).Concat(previous.Values.Where(a => !current.ContainsKey(a.Identifier))))
+            foreach (ApplicationRecord application in previous.Values.Where(a => !current.ContainsKey(a.Identifier)))
             {
-                this.AppDataChanged?.Invoke(this, application);
+                var handler = this.AppDataChanged;
+                if (handler != null)
+                {
+                    handler(this, application);
+                }
             }
 
-            foreach (ApplicationRecord application in current.Values.Where(a => previous.ContainsKey(a.Identifier) && !Enumerable.SequenceEqual(a.GetIconData() ?? new byte[0], previous[a.Identifier].GetIconData() ?? new byte[0])))
+            this.applications = current;
+            foreach (ApplicationRecord application in current.Values.Where(a => !previous.ContainsKey(a.Identifier)))
             {
-                this.IconChanged?.Invoke(this, application);
+                var handler = this.IconChanged;
+                if (handler != null)
+                {
+                    handler(this, application);
+                }
             }
         }
 

@@ -179,6 +179,37 @@ namespace PhoneStick.Tests
             Assert.False(cache.IsSessionFlagTrue(Udid));
         }
 
+        [Fact]
+        public void AppsThatComeAndGoAreReportedAsInstalledAndUninstalledWhileTheServiceCanFindThem()
+        {
+            var cache = DeviceFileCache.Instance;
+            var installed = new List<string>();
+            var uninstalled = new List<string>();
+            Common.Core.Action<string, string> onInstalled = (udid, id) => installed.Add(cache.GetSessionApplication(udid, id).Name);
+            Common.Core.Action<string, string> onUninstalled = (udid, id) => uninstalled.Add(cache.GetSessionApplication(udid, id).Name);
+            cache.IconChanged += onInstalled;
+            cache.AppDataChanged += onUninstalled;
+            try
+            {
+                Assert.True(cache.TryStart());
+                Assert.True(WaitFor(() => cache.ContainsSession(Udid)));
+                string applications = Path.Combine(this.device, "Applications");
+                Directory.CreateDirectory(Path.Combine(applications, "com.example.maps"));
+                File.WriteAllText(Path.Combine(applications, "com.example.maps", "app.properties"), "Name=Maps\n");
+                Directory.Delete(Path.Combine(applications, "com.example.notes"), true);
+
+                Assert.True(cache.TryRefreshSession(Udid));
+
+                Assert.Equal(new[] { "Maps" }, installed);
+                Assert.Equal(new[] { "Notes" }, uninstalled);
+            }
+            finally
+            {
+                cache.IconChanged -= onInstalled;
+                cache.AppDataChanged -= onUninstalled;
+            }
+        }
+
         private class TestProgram : ProgramBase
         {
             public override int RunInstance(List<string> argsList)
