@@ -140,10 +140,10 @@ namespace App
             return this.IsValid() && this.IsPaired;
         }
 
-        /// <summary>Connected, paired and unlocked, so its file systems can be opened.</summary>
+        /// <summary>Connected and paired, so its file systems can be opened, locked or not.</summary>
         public bool IsActive()
         {
-            return this.IsReady() && this.IsLocked != true;
+            return this.IsReady();
         }
 
         public void AttachHandle(AMDeviceHandle handle)

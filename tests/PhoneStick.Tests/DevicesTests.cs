@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using ActivationClient;
 using App;
 using App.FileSystem;
 using Common.WinInterop.ManagedProgram;
+using MelreDex.Model;
 using Xunit;
 
 namespace PhoneStick.Tests
@@ -207,6 +209,32 @@ namespace PhoneStick.Tests
             {
                 cache.IconChanged -= onInstalled;
                 cache.AppDataChanged -= onUninstalled;
+            }
+        }
+
+        [Fact]
+        public void ALockedDeviceOffersTheBundleDriveAndItsMountReachesTheDevice()
+        {
+            var cache = DeviceFileCache.Instance;
+            DeviceConnection session = null;
+            Action<DeviceConnection> onAdded = c => session = c;
+            cache.SessionAdded += onAdded;
+            try
+            {
+                File.AppendAllText(Path.Combine(this.device, "device.properties"), "PasswordProtected=true\n");
+                Assert.True(cache.TryStart());
+                Assert.True(WaitFor(() => session != null));
+
+                // The device data service offers Containers_Bundle on this flag and mounts while the session is active.
+                Assert.True(cache.GetSessionNullableFlag(Udid) == true);
+                Assert.True(cache.IsSessionActive(Udid));
+                // The mount opens the device's file system, then stops at the drive's icon name (a hidden string).
+                cache.TryProcessMountRequest(new MountPointInfo { Udid = Udid, Type = MountPointType.Containers_Bundle, Mounted = true }, null);
+                Assert.NotNull(session.GetFileSystem("<Null>"));
+            }
+            finally
+            {
+                cache.SessionAdded -= onAdded;
             }
         }
 
