@@ -133,6 +133,33 @@ namespace PhoneStick.Tests
         }
 
         [Fact]
+        public void DataSizesServiceGivesADevicesSpaceAsUsedThenFree()
+        {
+            var cache = DeviceFileCache.Instance;
+            DeviceConnection session = null;
+            Action<DeviceConnection> onAdded = c => session = c;
+            cache.SessionAdded += onAdded;
+            try
+            {
+                Common.Licensing.LicenseContext.Instance = ActivationClient.LicenseService.Instance;
+                var service = new DataSizesHost();
+                Assert.True(cache.TryStart());
+                Assert.True(WaitFor(() => session != null));
+
+                ActivationClient.DataSize usage = service.GetSpaceUsage(Udid);
+                long total, free;
+                Assert.True(cache.TryGetSessionSizes(Udid, out total, out free));
+                Assert.Equal((ulong)total, usage.TransferredBytesOfSpaceReservation + usage.BytesReservedForTransfer);
+                Assert.InRange((long)usage.BytesReservedForTransfer, free - (64L << 20), free + (64L << 20));
+                Assert.Null(service.GetSpaceUsage("0000UNKNOWN"));
+            }
+            finally
+            {
+                cache.SessionAdded -= onAdded;
+            }
+        }
+
+        [Fact]
         public void ReadOnlyDriveRefusesEveryChangeBeforeItReachesTheDevice()
         {
             var cache = DeviceFileCache.Instance;
