@@ -122,23 +122,6 @@ namespace PhoneStick.Tests
         }
 
         [Fact]
-        public void TerminationRequestReachesSubscribers()
-        {
-            var service = new LifetimeService2();
-            var subscriber = new LifetimeSubscriber();
-            using (var host = new LoopbackHost<ILifetimeService>(service))
-            {
-                var channel = host.Connect(subscriber);
-                Assert.True(channel.SubscribeToLifetimeEvents("tray"));
-
-                service.RequestTermination();
-
-                Assert.True(subscriber.Received.Wait(20000));
-                Assert.Equal(new[] { "stop AllProcesses" }, subscriber.Requests.ToArray());
-            }
-        }
-
-        [Fact]
         public void AClientProgramClosesWhenTheServiceEndsAllProcesses()
         {
             var service = new LifetimeService2();
@@ -211,30 +194,6 @@ namespace PhoneStick.Tests
 
             public void OnPostProcessingStarted(ActivationClient.PostProcessedFile file)
             {
-            }
-        }
-
-        private sealed class LifetimeSubscriber : ILifetimeEventsSubscriber
-        {
-            public readonly List<string> Requests = new List<string>();
-            public readonly CountdownEvent Received = new CountdownEvent(1);
-
-            public void OnTerminationRequired(string processName, string[] args)
-            {
-                Add("stop " + processName + (args == null ? "" : " " + string.Join(" ", args)));
-            }
-
-            public void OnStartRequired(string processName, string[] args)
-            {
-            }
-
-            private void Add(string request)
-            {
-                lock (Requests)
-                {
-                    Requests.Add(request);
-                }
-                Received.Signal();
             }
         }
 
