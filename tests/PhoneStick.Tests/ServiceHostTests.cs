@@ -23,7 +23,8 @@ namespace PhoneStick.Tests
         [Fact]
         public void TracksNameTheDeviceByTheFamilyOfTheModelTheDeviceCacheSends()
         {
-            // A track stops at the settings store's hidden file name, after the device names.
+            // A whole track stops first at the settings store's hidden file name (GetCommonProperties),
+            // so the track's device names are read from the method that builds them.
             MethodInfo getDeviceInfo = typeof(TrackReporter).GetMethod("GetDeviceInfo", BindingFlags.NonPublic | BindingFlags.Static);
             Func<string, string> name = model => string.Join(" / ", (string[])getDeviceInfo.Invoke(null, new object[] { model }));
 
