@@ -56,6 +56,25 @@ namespace PhoneStick.Tests
             return condition();
         }
 
+        /// <summary>Starts the device cache and waits for the device folder's session.</summary>
+        private static DeviceConnection StartSession()
+        {
+            var cache = DeviceFileCache.Instance;
+            DeviceConnection session = null;
+            Action<DeviceConnection> onAdded = c => session = c;
+            cache.SessionAdded += onAdded;
+            try
+            {
+                Assert.True(cache.TryStart());
+                Assert.True(WaitFor(() => session != null));
+                return session;
+            }
+            finally
+            {
+                cache.SessionAdded -= onAdded;
+            }
+        }
+
         [Fact]
         public void ConnectedDeviceBecomesASessionWithItsPropertiesSizesAppsAndIconsUntilItLeaves()
         {
@@ -135,72 +154,47 @@ namespace PhoneStick.Tests
         [Fact]
         public void DataSizesServiceGivesADevicesSpaceAsUsedThenFree()
         {
-            var cache = DeviceFileCache.Instance;
-            DeviceConnection session = null;
-            Action<DeviceConnection> onAdded = c => session = c;
-            cache.SessionAdded += onAdded;
-            try
-            {
-                Common.Licensing.LicenseContext.Instance = ActivationClient.LicenseService.Instance;
-                var service = new DataSizesHost();
-                Assert.True(cache.TryStart());
-                Assert.True(WaitFor(() => session != null));
+            Common.Licensing.LicenseContext.Instance = ActivationClient.LicenseService.Instance;
+            var service = new DataSizesHost();
+            StartSession();
 
-                ActivationClient.DataSize usage = service.GetSpaceUsage(Udid);
-                long total, free;
-                Assert.True(cache.TryGetSessionSizes(Udid, out total, out free));
-                Assert.Equal((ulong)total, usage.TransferredBytesOfSpaceReservation + usage.BytesReservedForTransfer);
-                Assert.InRange((long)usage.BytesReservedForTransfer, free - (64L << 20), free + (64L << 20));
-                Assert.Null(service.GetSpaceUsage("0000UNKNOWN"));
-            }
-            finally
-            {
-                cache.SessionAdded -= onAdded;
-            }
+            ActivationClient.DataSize usage = service.GetSpaceUsage(Udid);
+            long total, free;
+            Assert.True(DeviceFileCache.Instance.TryGetSessionSizes(Udid, out total, out free));
+            Assert.Equal((ulong)total, usage.TransferredBytesOfSpaceReservation + usage.BytesReservedForTransfer);
+            Assert.InRange((long)usage.BytesReservedForTransfer, free - (64L << 20), free + (64L << 20));
+            Assert.Null(service.GetSpaceUsage("0000UNKNOWN"));
         }
 
         [Fact]
         public void ReadOnlyDriveRefusesEveryChangeBeforeItReachesTheDevice()
         {
-            var cache = DeviceFileCache.Instance;
-            DeviceConnection session = null;
-            Action<DeviceConnection> onAdded = c => session = c;
-            cache.SessionAdded += onAdded;
-            try
-            {
-                Assert.True(cache.TryStart());
-                Assert.True(WaitFor(() => session != null));
-                session.CreateFileSystem("<Null>");
-                var drive = new ArchiveFileSystem(session, "<Null>", new List<FileOperationFactory> { new ReadOnlyOpenGuard() });
-                var info = new Dokan.DokanFileInfo();
-                uint written = 0;
+            DeviceConnection session = StartSession();
+            session.CreateFileSystem("<Null>");
+            var drive = new ArchiveFileSystem(session, "<Null>", new List<FileOperationFactory> { new ReadOnlyOpenGuard() });
+            var info = new Dokan.DokanFileInfo();
+            uint written = 0;
 
-                Assert.NotEqual(0, drive.WriteFile("\\DCIM\\IMG_0001.JPG", new byte[] { 1, 2 }, ref written, 0, info));
-                Assert.NotEqual(0, drive.CreateFile("\\DCIM\\IMG_0001.JPG", FileAccess.Write, FileShare.None, FileMode.Open, FileOptions.None, info));
-                Assert.NotEqual(0, drive.CreateFile("\\new.txt", FileAccess.ReadWrite, FileShare.None, FileMode.Create, FileOptions.None, info));
-                Assert.NotEqual(0, drive.CreateFile("\\DCIM\\IMG_0001.JPG", FileAccess.Read, FileShare.Read, FileMode.Open, FileOptions.DeleteOnClose, info));
-                Assert.NotEqual(0, drive.CreateDirectory("\\Folder", info));
-                Assert.NotEqual(0, drive.DeleteFile("\\DCIM\\IMG_0001.JPG", info));
-                Assert.NotEqual(0, drive.DeleteDirectory("\\DCIM", info));
-                Assert.NotEqual(0, drive.MoveFile("\\DCIM\\IMG_0001.JPG", "\\DCIM\\b.JPG", false, info));
-                Assert.NotEqual(0, drive.SetEndOfFile("\\DCIM\\IMG_0001.JPG", 0, info));
-                Assert.NotEqual(0, drive.SetAllocationSize("\\DCIM\\IMG_0001.JPG", 0, info));
+            Assert.NotEqual(0, drive.WriteFile("\\DCIM\\IMG_0001.JPG", new byte[] { 1, 2 }, ref written, 0, info));
+            Assert.NotEqual(0, drive.CreateFile("\\DCIM\\IMG_0001.JPG", FileAccess.Write, FileShare.None, FileMode.Open, FileOptions.None, info));
+            Assert.NotEqual(0, drive.CreateFile("\\new.txt", FileAccess.ReadWrite, FileShare.None, FileMode.Create, FileOptions.None, info));
+            Assert.NotEqual(0, drive.CreateFile("\\DCIM\\IMG_0001.JPG", FileAccess.Read, FileShare.Read, FileMode.Open, FileOptions.DeleteOnClose, info));
+            Assert.NotEqual(0, drive.CreateDirectory("\\Folder", info));
+            Assert.NotEqual(0, drive.DeleteFile("\\DCIM\\IMG_0001.JPG", info));
+            Assert.NotEqual(0, drive.DeleteDirectory("\\DCIM", info));
+            Assert.NotEqual(0, drive.MoveFile("\\DCIM\\IMG_0001.JPG", "\\DCIM\\b.JPG", false, info));
+            Assert.NotEqual(0, drive.SetEndOfFile("\\DCIM\\IMG_0001.JPG", 0, info));
+            Assert.NotEqual(0, drive.SetAllocationSize("\\DCIM\\IMG_0001.JPG", 0, info));
 
-                Assert.Equal("photo", File.ReadAllText(Path.Combine(this.device, "Media", "DCIM", "IMG_0001.JPG")));
-                Assert.Equal(new[] { "DCIM" }, Array.ConvertAll(Directory.GetFileSystemEntries(Path.Combine(this.device, "Media")), Path.GetFileName));
-            }
-            finally
-            {
-                cache.SessionAdded -= onAdded;
-            }
+            Assert.Equal("photo", File.ReadAllText(Path.Combine(this.device, "Media", "DCIM", "IMG_0001.JPG")));
+            Assert.Equal(new[] { "DCIM" }, Array.ConvertAll(Directory.GetFileSystemEntries(Path.Combine(this.device, "Media")), Path.GetFileName));
         }
 
         [Fact]
         public void WiFiIsAvailableWhileTheDeviceTrustsThisHost()
         {
             var cache = DeviceFileCache.Instance;
-            Assert.True(cache.TryStart());
-            Assert.True(WaitFor(() => cache.ContainsSession(Udid)));
+            StartSession();
             Assert.True(cache.IsSessionFlagTrue(Udid));
 
             string properties = Path.Combine(this.device, "device.properties");
@@ -220,8 +214,7 @@ namespace PhoneStick.Tests
             cache.AppDataChanged += onUninstalled;
             try
             {
-                Assert.True(cache.TryStart());
-                Assert.True(WaitFor(() => cache.ContainsSession(Udid)));
+                StartSession();
                 string applications = Path.Combine(this.device, "Applications");
                 Directory.CreateDirectory(Path.Combine(applications, "com.example.maps"));
                 File.WriteAllText(Path.Combine(applications, "com.example.maps", "app.properties"), "Name=Maps\n");
@@ -243,26 +236,15 @@ namespace PhoneStick.Tests
         public void ALockedDeviceOffersTheBundleDriveAndItsMountReachesTheDevice()
         {
             var cache = DeviceFileCache.Instance;
-            DeviceConnection session = null;
-            Action<DeviceConnection> onAdded = c => session = c;
-            cache.SessionAdded += onAdded;
-            try
-            {
-                File.AppendAllText(Path.Combine(this.device, "device.properties"), "PasswordProtected=true\n");
-                Assert.True(cache.TryStart());
-                Assert.True(WaitFor(() => session != null));
+            File.AppendAllText(Path.Combine(this.device, "device.properties"), "PasswordProtected=true\n");
+            DeviceConnection session = StartSession();
 
-                // The device data service offers Containers_Bundle on this flag and mounts while the session is active.
-                Assert.True(cache.GetSessionNullableFlag(Udid) == true);
-                Assert.True(cache.IsSessionActive(Udid));
-                // The mount opens the device's file system, then stops at the drive's icon name (a hidden string).
-                cache.TryProcessMountRequest(new MountPointInfo { Udid = Udid, Type = MountPointType.Containers_Bundle, Mounted = true }, null);
-                Assert.NotNull(session.GetFileSystem("<Null>"));
-            }
-            finally
-            {
-                cache.SessionAdded -= onAdded;
-            }
+            // The device data service offers Containers_Bundle on this flag and mounts while the session is active.
+            Assert.True(cache.GetSessionNullableFlag(Udid) == true);
+            Assert.True(cache.IsSessionActive(Udid));
+            // The mount opens the device's file system, then stops at the drive's icon name (a hidden string).
+            cache.TryProcessMountRequest(new MountPointInfo { Udid = Udid, Type = MountPointType.Containers_Bundle, Mounted = true }, null);
+            Assert.NotNull(session.GetFileSystem("<Null>"));
         }
 
         private class TestProgram : ProgramBase
