@@ -19,7 +19,11 @@ namespace Common.WinInterop.ManagedProgram
             {
                 var directory = new DirectoryInfo(Path.Combine(RootPath, name ?? string.Empty));
                 if (!directory.Exists && create)
+                {
                     directory.Create();
+                    // Exists is read once and kept, so it is read again after the folder is made.
+                    directory.Refresh();
+                }
                 return directory.Exists ? directory : null;
             }
             catch
