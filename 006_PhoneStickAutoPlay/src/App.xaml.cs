@@ -19,8 +19,8 @@ namespace PhoneStickAutoPlay {
 
             Common.Core.Logging.Logger.CurrentLogger = new FileLogger("autoplay");
 
-            // Only the exact form "/m <udid>" is handled. Any other argument count shuts the
-            // helper down at once.
+            // Only the exact form "/m <udid>" is handled. Anything else shuts the helper down at
+            // once.
             if (e.Args.Length == 2) {
                 // The switch is compared case-insensitively, so "/M" works too.
                 if (e.Args[0].ToLower() == "/m") {
@@ -35,6 +35,9 @@ namespace PhoneStickAutoPlay {
 
                     var mountSelector = new SelectMountPointAdvanced(udid);
                     mountSelector.Show();
+                }
+                else {
+                    Current.Shutdown();
                 }
             }
             else {

@@ -146,7 +146,7 @@ namespace PhoneStickAutoPlay {
         private void StartMainApp() {
             // The UDID is quoted so it stays a single argument after /SelectDevice.
             var app = new ProcessStartInfo("PhoneStick.exe", "/SelectDevice \"" + UDID + "\"");
-            Process process = Process.Start(app);
+            Process.Start(app)?.Dispose();
         }
 
         private static void OnCurrentDevices(string[] args) {

@@ -113,9 +113,9 @@ namespace PhoneStickAutoPlay
             else
             {
                 var deviceInfo = ServiceUsbDeviceManager.Current.WmdcDevice(udid);
-                // Versions such as 7.0.0 and later select the alternate selector images; older
+                // Versions such as 7.0 and later select the alternate selector images; older
                 // devices keep the images set in XAML.
-                this.IsIos7 = ServiceUsbDeviceManager.Current.GetIosVersion(udid) >= new Version(7, 0, 0);
+                this.IsIos7 = ServiceUsbDeviceManager.Current.GetIosVersion(udid) >= new Version(7, 0);
                 if (IsIos7)
                 {
 
@@ -144,12 +144,11 @@ namespace PhoneStickAutoPlay
                 }
             }
 
-            // These subscriptions are never removed, so the service keeps this window reachable
-            // after it closes.
+            // These subscriptions are removed when the window closes (OnClosed).
             ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged += DeviceService_DeviceDisconnected;
             // Mount notifications can arrive off the UI thread; TryRunOpenExplorer blocks its
             // caller while a tutorial thread runs.
-            ServiceUsbDeviceManager.Current.MountPointChanged += mountPoint => TryRunOpenExplorer(mountPoint);
+            ServiceUsbDeviceManager.Current.MountPointChanged += TryRunOpenExplorer;
 
             if (MountServiceClient.Current.Connect())
             {
@@ -159,6 +158,13 @@ namespace PhoneStickAutoPlay
                 long freeBytes = diskSpace.BytesReservedForTransfer < diskSpace.TransferredBytesOfSpaceReservation ? 0L : (long)(diskSpace.BytesReservedForTransfer - diskSpace.TransferredBytesOfSpaceReservation);
                 oneGBLbl.Text = BytesCountToStringConverterPrimitive.SafeConvert(freeBytes, PhoneStickLocalizedResources.Current, true, true);
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged -= DeviceService_DeviceDisconnected;
+            ServiceUsbDeviceManager.Current.MountPointChanged -= TryRunOpenExplorer;
+            base.OnClosed(e);
         }
 
         private void DeviceService_DeviceDisconnected(string deviceUdid, DriveFlags state)
@@ -228,11 +234,11 @@ namespace PhoneStickAutoPlay
         private void okBtn_Click(object sender, RoutedEventArgs e)
         {
 
-            // Close does not return early, so the code below still runs for an empty selection;
-            // MountSelectedPoints then finds nothing and closes again.
+            // An empty selection just closes the window.
             if (this.pointsList.SelectedItems.Count == 0)
             {
                 this.Close();
+                return;
             }
 
             if (isRememberChoiceShown)
@@ -337,7 +343,7 @@ namespace PhoneStickAutoPlay
         {
             string processArgs = "/SelectDevice " + this.UDID;
             var startInfo = new ProcessStartInfo(PathResolver.GetFullPath(ComponentNames.MainProcessName + ".exe"), processArgs);
-            Process.Start(startInfo);
+            Process.Start(startInfo)?.Dispose();
         }
 
         private string GetIconNameForDevice(DeviceModelType modelType)
@@ -382,42 +388,57 @@ namespace PhoneStickAutoPlay
 
         /// <summary>
         /// Pending mounts per device whose completion should open Explorer. When the last entry is
-        /// removed the window closes.
+        /// removed the window closes. The UI thread adds and the mount-notification threads read
+        /// and remove, so every use locks it.
         /// </summary>
         private Dictionary<string, List<MountPointType>> udidToOpenExplorer = new Dictionary<string, List<MountPointType>>();
 
         private void AddMountPointToOpenExplorerList(MountPointInfo mountPoint)
         {
             // Duplicates are allowed; each Remove later takes out only one occurrence.
-            if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
+            lock (udidToOpenExplorer)
             {
-                var mountlist = udidToOpenExplorer[mountPoint.Udid];
-                mountlist.Add(mountPoint.Type);
-            }
-            else
-            {
-                udidToOpenExplorer.Add(mountPoint.Udid, new List<MountPointType>() { mountPoint.Type });
+                if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
+                {
+                    var mountlist = udidToOpenExplorer[mountPoint.Udid];
+                    mountlist.Add(mountPoint.Type);
+                }
+                else
+                {
+                    udidToOpenExplorer.Add(mountPoint.Udid, new List<MountPointType>() { mountPoint.Type });
+                }
             }
         }
 
         private void RemoveMountPointFromOpenExplorerList(MountPointInfo mountPoint)
         {
-            if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
+            lock (udidToOpenExplorer)
             {
-                var mountlist = udidToOpenExplorer[mountPoint.Udid];
-                var isRemoved = mountlist.Remove(mountPoint.Type);
-
-                if (mountlist.Count == 0)
+                if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
                 {
-                    var isKeyRemoved = udidToOpenExplorer.Remove(mountPoint.Udid);
-                }
+                    var mountlist = udidToOpenExplorer[mountPoint.Udid];
+                    var isRemoved = mountlist.Remove(mountPoint.Type);
 
-                // The window closes only once every pending mount of every device has been
-                // handled.
-                if (udidToOpenExplorer.Count == 0)
-                {
-                    // Invoke because removal happens on the mount-notification thread.
-                    System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(Close));
+                    if (mountlist.Count == 0)
+                    {
+                        var isKeyRemoved = udidToOpenExplorer.Remove(mountPoint.Udid);
+                    }
+
+                    // The window closes only once every pending mount of every device has been
+                    // handled.
+                    if (udidToOpenExplorer.Count == 0)
+                    {
+                        // BeginInvoke because removal happens on the mount-notification thread. The
+                        // count is read again on the UI thread, which adds every selected type before
+                        // it runs this, so a mount that finishes first does not close the window.
+                        System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Common.Core.Action(() =>
+                        {
+                            if (udidToOpenExplorer.Count == 0)
+                            {
+                                Close();
+                            }
+                        }));
+                    }
                 }
             }
         }
@@ -428,9 +449,13 @@ namespace PhoneStickAutoPlay
             // neither open Explorer nor close the window.
             if (mountPoint.Mounted)
             {
-                if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
+                List<MountPointType> mountlist;
+                lock (udidToOpenExplorer)
                 {
-                    var mountlist = udidToOpenExplorer[mountPoint.Udid];
+                    mountlist = udidToOpenExplorer.ContainsKey(mountPoint.Udid) ? new List<MountPointType>(udidToOpenExplorer[mountPoint.Udid]) : null;
+                }
+                if (mountlist != null)
+                {
                     if (mountlist.Contains(mountPoint.Type))
                     {
                         bool diskTutorialShown = true;
@@ -663,6 +688,11 @@ namespace PhoneStickAutoPlay
                 }
             }
             catch { }
+            finally
+            {
+                if (key != null)
+                    key.Close();
+            }
 
             return result;
         }
@@ -691,7 +721,11 @@ namespace PhoneStickAutoPlay
                 }
             }
             catch { }
-
+            finally
+            {
+                if (key != null)
+                    key.Close();
+            }
         }
         #endregion
 
@@ -735,6 +769,11 @@ namespace PhoneStickAutoPlay
                 }
             }
             catch { }
+            finally
+            {
+                if (key != null)
+                    key.Close();
+            }
 
             return result;
         }
@@ -761,6 +800,11 @@ namespace PhoneStickAutoPlay
                 }
             }
             catch { }
+            finally
+            {
+                if (key != null)
+                    key.Close();
+            }
         }
 
         #region ui
