@@ -88,8 +88,9 @@ namespace PhoneStickCrashReporter
                     try
                     {
                         // If this file can't be read, the catch skips the whole window update, but
-                        // the window is still activated. A missing crash or log file adds nothing.
-                        string errorDetails = errorLocation != null ? File.ReadAllText(errorLocation) : "";
+                        // the window is still activated. A missing error, crash or log file adds
+                        // nothing.
+                        string errorDetails = customErrorLocationExist ? File.ReadAllText(errorLocation) : "";
                         if (errorDetails == null)
                             errorDetails = "";
 
