@@ -31,6 +31,7 @@ namespace PhoneStickTrayAgent.Presenters
                 if (this._associatedApp != value)
                 {
                     this._associatedApp = value;
+                    this._applicationIcon = null;
                     this.OnPropertyChanged(ResourceStrings.Get(4470));
                     this.OnPropertyChanged(ResourceStrings.Get(4497));
                 }
@@ -48,8 +49,8 @@ namespace PhoneStickTrayAgent.Presenters
 
         private BitmapSource _applicationIcon;
         /// <summary>
-        /// The icon is decoded on first read and then cached. Assigning a different AssociatedApp
-        /// does not clear the cache, so the first app's icon stays.
+        /// The icon is decoded on first read and then cached until a different AssociatedApp is
+        /// assigned.
         /// </summary>
         public BitmapSource ApplicationIcon
         {

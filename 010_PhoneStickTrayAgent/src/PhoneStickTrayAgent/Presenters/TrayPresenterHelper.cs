@@ -24,7 +24,8 @@ namespace PhoneStickTrayAgent.Presenters
         /// <summary>
         /// Last connection state seen for each UDID. Current_DeviceConnectionStateChanged compares
         /// against it to decide whether to rebuild a device's menu block or only update its header
-        /// state.
+        /// state. Every use locks it: the service's events and the rebuild threads arrive on
+        /// different threads.
         /// </summary>
         Dictionary<string, DriveFlags> savedStates = new Dictionary<string, DriveFlags>();
         Dictionary<string, bool> baloonShown = new Dictionary<string, bool>();
@@ -164,7 +165,7 @@ namespace PhoneStickTrayAgent.Presenters
             Version ver = ServiceUsbDeviceManager.Current.GetIosVersion(udid);
 
             if (ver != null)
-                return (ver >= new Version(7, 0, 0));
+                return (ver >= new Version(7, 0));
             return false;
         }
 
@@ -207,10 +208,13 @@ namespace PhoneStickTrayAgent.Presenters
 
                 devicePresenter.State = device.Flags;
 
-                if (!savedStates.ContainsKey(device.Udid))
-                    savedStates.Add(device.Udid, device.Flags);
-                else
-                    savedStates[device.Udid] = device.Flags;
+                lock (savedStates)
+                {
+                    if (!savedStates.ContainsKey(device.Udid))
+                        savedStates.Add(device.Udid, device.Flags);
+                    else
+                        savedStates[device.Udid] = device.Flags;
+                }
 
                 if (device.IsConnected)
                 {
@@ -302,15 +306,19 @@ namespace PhoneStickTrayAgent.Presenters
         {
             if (state != DriveFlags.None)
             {
-                if ((!savedStates.ContainsKey(udid)) ||
-                    ((savedStates[udid] == DriveFlags.Paired) && (DeviceInfo.IsConnectedState(state))) ||
-                    ((DeviceInfo.IsConnectedState(savedStates[udid])) && (state == DriveFlags.Paired)))
+                bool isRebuildNeeded;
+                lock (savedStates)
                 {
-                    // The state is recorded before the background rebuild starts. A second event
-                    // for the same UDID then compares against the new state and does not start
-                    // another rebuild.
+                    isRebuildNeeded = (!savedStates.ContainsKey(udid)) ||
+                        ((savedStates[udid] == DriveFlags.Paired) && (DeviceInfo.IsConnectedState(state))) ||
+                        ((DeviceInfo.IsConnectedState(savedStates[udid])) && (state == DriveFlags.Paired));
+                    // The state is recorded with the comparison, before the background rebuild
+                    // starts. A second event for the same UDID then compares against the new state
+                    // and does not start another rebuild.
                     savedStates[udid] = state;
-
+                }
+                if (isRebuildNeeded)
+                {
                     // Runs on a background thread because GetDeviceByUDID and the mount point
                     // query go to the service. The menu is changed only through the dispatcher.
                     new Thread(delegate()
@@ -360,7 +368,6 @@ namespace PhoneStickTrayAgent.Presenters
                 if (oldPresenter!=null)
                     oldPresenter.State = state;
 
-                savedStates[udid] = state;
                 return;
             }
 
@@ -376,7 +383,10 @@ namespace PhoneStickTrayAgent.Presenters
 
             AddNoDeviceLabel();
 
-            savedStates[udid] = state;
+            lock (savedStates)
+            {
+                savedStates[udid] = state;
+            }
         }
 
         void AddMountPointToOpenExplorerList(MountPointInfo mountPoint)
