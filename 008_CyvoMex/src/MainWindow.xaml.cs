@@ -126,7 +126,7 @@ namespace CyvoMex
                     // Signed subtraction: when usage exceeds the total, the result is negative
                     // instead of wrapping, and the throttled-speed text is shown.
                     long remainingBytesCount = (long)info.BytesReservedForTransfer - (long)info.TransferredBytesOfSpaceReservation;
-                    if (remainingBytesCount >= 1024)
+                    if (remainingBytesCount >= 512)
                     {
                         // Invariant culture, so 1048576 bytes left shows as "1,048,576 B" whatever
                         // the user locale.
