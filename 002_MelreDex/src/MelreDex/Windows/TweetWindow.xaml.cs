@@ -93,6 +93,8 @@ namespace MelreDex.Windows
 					try
 					{ settings.SetValue("TweetWindow", show.ToString()); }
 					catch { }
+					finally
+					{ settings.Close(); }
 				}
 			}
 			catch { }
