@@ -190,10 +190,11 @@ namespace PhoneStick.MainControls
 						var anim = (panelBaseNew as ActivationClient.IPageAnimation);
 
 						anim.AnimateAppear(oldTab == TabsEnum.Null);
+						// The panel runs its own appear animation, so the transition ends here and a
+						// queued tab change is released.
+						this.animationCancelationObj.SetFinished();
 					}));
 
-					// This branch never calls SetFinished; any later ChangeTab will queue and wait
-					// on this transition object.
 					return;
 				}
 
