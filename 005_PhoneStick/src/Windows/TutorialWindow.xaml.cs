@@ -24,7 +24,7 @@ namespace PhoneStick.Windows
             {
                 try
                 {
-                    Uri url = new Uri("this.Resources/Assets/Icons/006-infos.ico", UriKind.RelativeOrAbsolute);
+                    Uri url = new Uri("pack://siteoforigin:,,,/this.Resources/Assets/Icons/006-infos.ico", UriKind.RelativeOrAbsolute);
                     this.Icon = BitmapFrame.Create(url);
                 }
                 catch { }

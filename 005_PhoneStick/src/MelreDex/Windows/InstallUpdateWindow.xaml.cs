@@ -23,7 +23,7 @@ namespace MelreDex.Windows
             {
                 try
                 {
-                    Uri url = new Uri("this.Resources/Assets/Icons/006-infos.ico", UriKind.RelativeOrAbsolute);
+                    Uri url = new Uri("pack://siteoforigin:,,,/this.Resources/Assets/Icons/006-infos.ico", UriKind.RelativeOrAbsolute);
                     // If the icon cannot be loaded, the exception is swallowed and the window
                     // keeps its default icon.
                     this.Icon = BitmapFrame.Create(url);
