@@ -166,8 +166,6 @@ namespace PhoneStick.Presenters
                 if (!IsConnected)
                     return DeviceStatus.NotConnected;
                 bool mounted = false;
-                // Throws when MountPoints is null, which is the case for an instance built with
-                // the MountModel constructor.
                 foreach (var mp in MountPoints.MountCollection) mounted |= mp.IsMounted;
                 if (mounted)
                     return DeviceStatus.ConnectedMounted;
@@ -380,10 +378,10 @@ namespace PhoneStick.Presenters
         }
 
         /// <summary>
-        /// Does not chain to the parameterless constructor: commands and MountPoints stay null in
-        /// this instance.
+        /// Chains to the parameterless constructor, so commands and MountPoints are set up here too.
         /// </summary>
         public DevicePresenter(DeviceInfo device)
+            : this()
         {
             AssociatedDevice = device;
         }
