@@ -178,10 +178,10 @@ namespace PhoneStick.Presenters
             get
             {
                 // The folder is the lowercased device string, e.g. a type whose string is "Phone"
-                // loads Image/Devices/phone/deviceicon_small.png. A new bitmap is created on every
-                // read.
-                string file = string.Format("Image/Devices/{0}/deviceicon_small.png", DeviceType.ToDeviceString().ToLower());
-                return new BitmapImage(new Uri(file, UriKind.Relative));
+                // loads the resource Image/Devices/phone/deviceicon_small.png. A new bitmap is
+                // created on every read.
+                string file = string.Format("pack://application:,,,/Image/Devices/{0}/deviceicon_small.png", DeviceType.ToDeviceString().ToLower());
+                return new BitmapImage(new Uri(file));
             }
         }
 
