@@ -53,14 +53,13 @@ namespace PhoneStick.Controls
 				}
 				else if (parameterString == "wifitb")
 				{
-					// Both branches return Collapsed, so "wifitb" is never visible while the
-					// device is connected.
+					// While connected, "wifitb" shows only for USB with Wi-Fi.
 					if (!isUsbConnected || !isWifiEnabled)
 					{
 						return Visibility.Collapsed;
 					}
 
-					return Visibility.Collapsed;
+					return Visibility.Visible;
 				}
 
 				return Visibility.Collapsed;
