@@ -77,6 +77,7 @@ namespace PhoneStick
         public TabsEnum TabToLoad = TabsEnum.Devices;
         bool shakeTread = true;
         bool shakeThreadTutorial = true;
+        Thread shakeTutorialThread;
         bool canShowFacebookPopup = true;
         bool serviceStarted = true;
         private int currentProgramRunNumber;
@@ -498,9 +499,8 @@ namespace PhoneStick
         }
 
         /// <summary>
-        /// This is the same pattern for the tutorial label, gated by shakeThreadTutorial. Every
-        /// device connection that opens the tutorial starts another of these threads, and none ever
-        /// exits.
+        /// This is the same pattern for the tutorial label, gated by shakeThreadTutorial. The first
+        /// device connection that opens the tutorial starts it; later ones reuse it.
         /// </summary>
         private void ShakeTheMountControl()
         {
@@ -709,7 +709,11 @@ namespace PhoneStick
                 Common.UI.Animations.TimelineList animationList = tutorialOverlay.CreateAnimationList(this).LinearFadeIn(500);
                 animationList.Begin();
 
-                new Thread(ShakeTheMountControl) { IsBackground = true }.Start();
+                if (shakeTutorialThread == null)
+                {
+                    shakeTutorialThread = new Thread(ShakeTheMountControl) { IsBackground = true };
+                    shakeTutorialThread.Start();
+                }
             }
         }
 
