@@ -772,7 +772,7 @@ namespace PhoneStick
                 // elevation prompt. Admins run it directly.
                 if (!WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator))
                     psi.Verb = "runas";
-                var process = new Process() { StartInfo = psi };
+                using var process = new Process() { StartInfo = psi };
                 var started = ProcessHelper.SafeStartProcess(process);
                 // A start that succeeds still counts as a failure unless the installer exits with
                 // code 0.
@@ -852,9 +852,8 @@ namespace PhoneStick
 
         private void errorReportBtn_Click(object sender, RoutedEventArgs e)
         {
-            bool started = ProcessHelper.SafeStartProcess(
-                new Process(
-                    ) { StartInfo = new ProcessStartInfo(PhoneStickConsts.PhoneStickCommonAppDataGetSupportLink) });
+            using var process = new Process() { StartInfo = new ProcessStartInfo(PhoneStickConsts.PhoneStickCommonAppDataGetSupportLink) };
+            bool started = ProcessHelper.SafeStartProcess(process);
         }
 
         private void supportBtn_Click(object sender, RoutedEventArgs e)
@@ -1100,7 +1099,7 @@ namespace PhoneStick
         private Boolean IsFacebookOff()
         {
             Boolean wasShowenFlag = false;
-            RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
             try
             {
                 RegistryKey programReg = settingsKey;
@@ -1125,7 +1124,7 @@ namespace PhoneStick
         /// </summary>
         private void SetDoNotShowFacebook()
         {
-            RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
 
 
             try
@@ -1172,7 +1171,7 @@ namespace PhoneStick
         private Boolean IsAlreadyRated()
         {
             Boolean wasRatedFlag = false;
-            RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
             try
             {
                 RegistryKey programReg = settingsKey;
@@ -1193,7 +1192,7 @@ namespace PhoneStick
 
         private void SetIsAlreadyRated()
         {
-            RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
 
             try
             {
