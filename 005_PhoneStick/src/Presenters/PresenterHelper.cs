@@ -948,10 +948,10 @@ namespace PhoneStick.Presenters
 			RegistryKey key = null;
 			try
 			{
-				RegistryKey _key = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software/GartaLia/PhoneStick", true);
+				RegistryKey _key = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\GartaLia\PhoneStick", true);
 				if (null == _key)
 				{
-					_key = RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software/GartaLia/PhoneStick");
+					_key = RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\GartaLia\PhoneStick");
 				}
 
 				key = _key;
