@@ -963,9 +963,10 @@ namespace PhoneStick.Presenters
 					try
 					{
 						string text = property.ToString();
-						// A failed TryParse sets shouldShowTweet to false, not true. So a present
-						// but unparseable value turns the tweet off.
+						// A failed TryParse sets shouldShowTweet to false, so the default is put back.
 						var result = bool.TryParse(text, out shouldShowTweet);
+						if (!result)
+							shouldShowTweet = true;
 					}
 					catch
 					{ }
