@@ -974,6 +974,11 @@ namespace PhoneStick.Presenters
 			}
 			catch
 			{ }
+			finally
+			{
+				if (key != null)
+					key.Close();
+			}
 
 			return shouldShowTweet;
 		}
