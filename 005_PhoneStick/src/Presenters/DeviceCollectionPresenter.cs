@@ -111,8 +111,22 @@ namespace PhoneStick.Presenters {
 						}
 						break;
 					}
-				// Replace and Move leave subscriptions untouched.
-				case NotifyCollectionChangedAction.Replace:
+				case NotifyCollectionChangedAction.Replace: {
+						for (int i = 0; i < e.OldItems.Count; i++) {
+							var item = e.OldItems[i] as DevicePresenter;
+							if (item != null) {
+								item.PropertyChanged -= this.OnChildDevicePresenterPropertyChanged;
+							}
+						}
+						for (int i = 0; i < e.NewItems.Count; i++) {
+							var item = e.NewItems[i] as DevicePresenter;
+							if (item != null) {
+								item.PropertyChanged += this.OnChildDevicePresenterPropertyChanged;
+							}
+						}
+						break;
+					}
+				// Move leaves subscriptions untouched.
 				case NotifyCollectionChangedAction.Move:
 					// not handled
 					break;
@@ -123,6 +137,13 @@ namespace PhoneStick.Presenters {
 		/// </summary>
 		void OnChildDevicePresenterPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
+			// A Reset names no removed items, so a presenter it dropped (a cleared list, a device
+			// removed through RemoveAll) is unhooked here instead of reported.
+			var presenter = sender as DevicePresenter;
+			if (presenter != null && this.DeviceCollection.IndexOf(presenter) < 0) {
+				presenter.PropertyChanged -= this.OnChildDevicePresenterPropertyChanged;
+				return;
+			}
 			switch (e.PropertyName) {
 				case "Status":
 					this.RaiseDeviceStatusChanged((DevicePresenter)sender);
