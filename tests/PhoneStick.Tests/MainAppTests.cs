@@ -1,8 +1,10 @@
 using System;
 using ActivationClient;
+using Common.Core.Collections;
 using MelreDex.Model;
 using MelreDex.Mount.Service;
 using MelreDex.WCFServices.PSDataService;
+using PhoneStick.Presenters;
 using Xunit;
 
 namespace PhoneStick.Tests
@@ -52,6 +54,29 @@ namespace PhoneStick.Tests
             Assert.Null(manager.WmdcDeviceList());
             Assert.False(manager.IsExternalAPIAvailable());
             Assert.Equal(0, MelreDex.Presenters.PresenterHelper.Current.GetValueByName("NumberOfAppLaunches"));
+        }
+
+        /// <summary>Raises a mount point's change by name (its own names are hidden strings).</summary>
+        sealed class RaisingMountPoint : MountPointPresenter
+        {
+            public void Raise(string propertyName) { OnPropertyChanged(propertyName); }
+        }
+
+        [Fact]
+        public void DeviceFromTheDeviceListReportsItsConnectionAndTheMountsOfANewMountList()
+        {
+            // Built as the device collection builds its items from the service's device list.
+            var device = new DevicePresenter(new DeviceInfo { Udid = "u1" });
+            device.IsUSBConnected = true;
+            Assert.Equal(DeviceStatus.ConnectedNotMounted, device.Status);
+
+            int changes = 0;
+            device.MountPointChanged += mountPoint => changes++;
+            device.MountPoints.MountCollection = new ObservableList<MountPointPresenter>();
+            var point = new RaisingMountPoint();
+            device.MountPoints.MountCollection.Add(point);
+            point.Raise("IsMounted");
+            Assert.Equal(1, changes);
         }
     }
 }
