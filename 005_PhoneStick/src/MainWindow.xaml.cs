@@ -77,6 +77,7 @@ namespace PhoneStick
         public TabsEnum TabToLoad = TabsEnum.Devices;
         bool shakeTread = true;
         bool shakeThreadTutorial = true;
+        Thread shakeTutorialThread;
         bool canShowFacebookPopup = true;
         bool serviceStarted = true;
         private int currentProgramRunNumber;
@@ -498,9 +499,8 @@ namespace PhoneStick
         }
 
         /// <summary>
-        /// This is the same pattern for the tutorial label, gated by shakeThreadTutorial. Every
-        /// device connection that opens the tutorial starts another of these threads, and none ever
-        /// exits.
+        /// This is the same pattern for the tutorial label, gated by shakeThreadTutorial. The first
+        /// device connection that opens the tutorial starts it; later ones reuse it.
         /// </summary>
         private void ShakeTheMountControl()
         {
@@ -709,7 +709,11 @@ namespace PhoneStick
                 Common.UI.Animations.TimelineList animationList = tutorialOverlay.CreateAnimationList(this).LinearFadeIn(500);
                 animationList.Begin();
 
-                new Thread(ShakeTheMountControl) { IsBackground = true }.Start();
+                if (shakeTutorialThread == null)
+                {
+                    shakeTutorialThread = new Thread(ShakeTheMountControl) { IsBackground = true };
+                    shakeTutorialThread.Start();
+                }
             }
         }
 
@@ -768,7 +772,7 @@ namespace PhoneStick
                 // elevation prompt. Admins run it directly.
                 if (!WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator))
                     psi.Verb = "runas";
-                var process = new Process() { StartInfo = psi };
+                using var process = new Process() { StartInfo = psi };
                 var started = ProcessHelper.SafeStartProcess(process);
                 // A start that succeeds still counts as a failure unless the installer exits with
                 // code 0.
@@ -848,9 +852,8 @@ namespace PhoneStick
 
         private void errorReportBtn_Click(object sender, RoutedEventArgs e)
         {
-            bool started = ProcessHelper.SafeStartProcess(
-                new Process(
-                    ) { StartInfo = new ProcessStartInfo(PhoneStickConsts.PhoneStickCommonAppDataGetSupportLink) });
+            using var process = new Process() { StartInfo = new ProcessStartInfo(PhoneStickConsts.PhoneStickCommonAppDataGetSupportLink) };
+            bool started = ProcessHelper.SafeStartProcess(process);
         }
 
         private void supportBtn_Click(object sender, RoutedEventArgs e)
@@ -1096,7 +1099,7 @@ namespace PhoneStick
         private Boolean IsFacebookOff()
         {
             Boolean wasShowenFlag = false;
-            RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
             try
             {
                 RegistryKey programReg = settingsKey;
@@ -1121,7 +1124,7 @@ namespace PhoneStick
         /// </summary>
         private void SetDoNotShowFacebook()
         {
-            RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
 
 
             try
@@ -1168,7 +1171,7 @@ namespace PhoneStick
         private Boolean IsAlreadyRated()
         {
             Boolean wasRatedFlag = false;
-            RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
             try
             {
                 RegistryKey programReg = settingsKey;
@@ -1189,7 +1192,7 @@ namespace PhoneStick
 
         private void SetIsAlreadyRated()
         {
-            RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
 
             try
             {

@@ -166,8 +166,6 @@ namespace PhoneStick.Presenters
                 if (!IsConnected)
                     return DeviceStatus.NotConnected;
                 bool mounted = false;
-                // Throws when MountPoints is null, which is the case for an instance built with
-                // the MountModel constructor.
                 foreach (var mp in MountPoints.MountCollection) mounted |= mp.IsMounted;
                 if (mounted)
                     return DeviceStatus.ConnectedMounted;
@@ -180,10 +178,10 @@ namespace PhoneStick.Presenters
             get
             {
                 // The folder is the lowercased device string, e.g. a type whose string is "Phone"
-                // loads Image/Devices/phone/deviceicon_small.png. A new bitmap is created on every
-                // read.
-                string file = string.Format("Image/Devices/{0}/deviceicon_small.png", DeviceType.ToDeviceString().ToLower());
-                return new BitmapImage(new Uri(file, UriKind.Relative));
+                // loads the resource Image/Devices/phone/deviceicon_small.png. A new bitmap is
+                // created on every read.
+                string file = string.Format("pack://application:,,,/Image/Devices/{0}/deviceicon_small.png", DeviceType.ToDeviceString().ToLower());
+                return new BitmapImage(new Uri(file));
             }
         }
 
@@ -380,10 +378,10 @@ namespace PhoneStick.Presenters
         }
 
         /// <summary>
-        /// Does not chain to the parameterless constructor: commands and MountPoints stay null in
-        /// this instance.
+        /// Chains to the parameterless constructor, so commands and MountPoints are set up here too.
         /// </summary>
         public DevicePresenter(DeviceInfo device)
+            : this()
         {
             AssociatedDevice = device;
         }

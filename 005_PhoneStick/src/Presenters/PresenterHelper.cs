@@ -948,10 +948,10 @@ namespace PhoneStick.Presenters
 			RegistryKey key = null;
 			try
 			{
-				RegistryKey _key = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software/GartaLia/PhoneStick", true);
+				RegistryKey _key = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\GartaLia\PhoneStick", true);
 				if (null == _key)
 				{
-					_key = RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software/GartaLia/PhoneStick");
+					_key = RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\GartaLia\PhoneStick");
 				}
 
 				key = _key;
@@ -963,9 +963,10 @@ namespace PhoneStick.Presenters
 					try
 					{
 						string text = property.ToString();
-						// A failed TryParse sets shouldShowTweet to false, not true. So a present
-						// but unparseable value turns the tweet off.
+						// A failed TryParse sets shouldShowTweet to false, so the default is put back.
 						var result = bool.TryParse(text, out shouldShowTweet);
+						if (!result)
+							shouldShowTweet = true;
 					}
 					catch
 					{ }
@@ -973,6 +974,11 @@ namespace PhoneStick.Presenters
 			}
 			catch
 			{ }
+			finally
+			{
+				if (key != null)
+					key.Close();
+			}
 
 			return shouldShowTweet;
 		}
