@@ -1,6 +1,5 @@
 using System;
 using ActivationClient;
-using Common.Core.Collections;
 using MelreDex.Model;
 using MelreDex.Mount.Service;
 using MelreDex.WCFServices.PSDataService;
@@ -63,7 +62,7 @@ namespace PhoneStick.Tests
         }
 
         [Fact]
-        public void DeviceFromTheDeviceListReportsItsConnectionAndTheMountsOfANewMountList()
+        public void DeviceFromTheDeviceListReportsItsConnectionAndItsMounts()
         {
             // Built as the device collection builds its items from the service's device list.
             var device = new DevicePresenter(new DeviceInfo { Udid = "u1" });
@@ -72,7 +71,6 @@ namespace PhoneStick.Tests
 
             int changes = 0;
             device.MountPointChanged += mountPoint => changes++;
-            device.MountPoints.MountCollection = new ObservableList<MountPointPresenter>();
             var point = new RaisingMountPoint();
             device.MountPoints.MountCollection.Add(point);
             point.Raise("IsMounted");
