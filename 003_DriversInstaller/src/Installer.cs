@@ -317,6 +317,12 @@ namespace DriversInstaller
                             continue;
                         }
                     }
+                    else if (Directory.Exists(dir.FullName) && (dir.Attributes & FileAttributes.ReparsePoint) != 0
+                        && dir.Name != "Apple Computer" && !dir.Name.Contains("QuickTime"))
+                    {
+                        // Only a folder link is removed, not what it points to; real folders stay.
+                        Directory.Delete(dir.FullName, false);
+                    }
                 }
 
                 var rootPath = Path.Combine(
