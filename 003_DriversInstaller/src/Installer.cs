@@ -140,7 +140,7 @@ namespace DriversInstaller
                                 "/i \"{0}\" /q{1} REBOOT=ReallySuppress {2}",
                                 sMsiPath,
                                 quiet ? "n" : "b",
-                                writeEntryToRegistry ? string.Empty : "WRITEENTRYTOREGISTRY=1")
+                                writeEntryToRegistry ? "WRITEENTRYTOREGISTRY=1" : string.Empty)
                         }
                     };
 
