@@ -220,6 +220,7 @@ namespace DriversInstaller
                     var processInfo = new ProcessStartInfo(Path.Combine(CommonData.DriversInstallCacheDir, CommonData.LoadedDriverName));
                     var installator = Process.Start(processInfo);
                     installator.WaitForExit();
+                    installator.Close();
                 }
                 catch (Exception e)
                 {
