@@ -237,6 +237,8 @@ namespace DriversInstaller
         public event EventHandler DownloadCanceled;
         void RaiseDownloadCanceled(object sender, EventArgs args)
         {
+            // A canceled download ends the process, so the asterisk goes and a new start is taken.
+            SafeChangeInstallerState(InstallerStates.Done);
             EventHandler handler = DownloadCanceled;
             if (handler != null) handler(sender, args);
         }

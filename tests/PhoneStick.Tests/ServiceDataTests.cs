@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
@@ -61,6 +62,51 @@ namespace PhoneStick.Tests
 
             Assert.Equal(DriversInstallationProcessResult.Failed, result);
             Assert.Equal(3, errors[0].Code);
+            Directory.Delete(cache, true);
+        }
+
+        [Fact]
+        public void AnInstallerThatCannotStartEndsTheInstallationAsFailed()
+        {
+            string cache = NewDirectory();
+            var data = NewCommonData(cache);
+            data.InstallOption = InstallOption.Download;
+            var installer = new Installer(data);
+            List<Error> errors = null;
+            DriversInstallationProcessResult? result = null;
+            installer.ExceptionOccurs += (list, exception, showSendReport, showTryAgain) => errors = errors ?? list;
+            installer.DriversInstallationProcessFinished += r => result = r;
+
+            // Nothing was downloaded, so the setup program cannot be started.
+            installer.InstallDownloadedDriver();
+
+            Assert.Equal(DriversInstallationProcessResult.Failed, result);
+            Assert.Equal(3, errors[0].Code);
+            Directory.Delete(cache, true);
+        }
+
+        [Fact]
+        public void ACanceledDownloadNoLongerShowsTheInstallationAsRunning()
+        {
+            string cache = NewDirectory();
+            using (var server = new LocalWebServer(new Dictionary<string, byte[]> { { "/drivers.zip", new byte[1 << 20] } }))
+            {
+                var manager = new DriversInstallationManager("PhoneStickTest");
+                // The cache paths come from the hidden string table, so the test gives its own.
+                var data = (CommonData)typeof(DriversInstallationManager).GetField("_commonData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+                var paths = NewCommonData(cache);
+                data.DriversInstallCacheDir = paths.DriversInstallCacheDir;
+                data.TempDriverName = paths.TempDriverName;
+                data.LoadedDriverName = paths.LoadedDriverName;
+                var canceled = new ManualResetEvent(false);
+                manager.DownloadProgressChanged += (done, total) => manager.ForceCancel();
+                manager.DownloadCanceled += (sender, e) => canceled.Set();
+
+                manager.StartDriverInstallationProcess(InstallOption.Advanced, new Uri(server.Prefix + "drivers.zip"));
+
+                Assert.True(canceled.WaitOne(20000));
+                Assert.False(manager.NeedShowAsterisk());
+            }
             Directory.Delete(cache, true);
         }
 
