@@ -598,16 +598,17 @@ namespace App.FileSystem
         {
             // At unmount, cancellation is requested for every transfer before any wait begins, so
             // they stop in parallel rather than one by one. The backend is detached only after all
-            // of them finish.
+            // of them finish. The lock is held only to copy them, because OnTransferFinished
+            // takes it to remove each finished transfer.
+            List<CancelationObject> cancelors;
             lock (mCancelatingFiles)
-            {
-                // Отменяем все запущенные задачи копирования
-                foreach (CancelationObject cancelor in mCancelatingFiles.Values)
-                    cancelor.RequestCancelation();
-                // Дожидаемся отмены
-                foreach (CancelationObject cancelor in mCancelatingFiles.Values)
-                    cancelor.WaitForFinished();
-            }
+                cancelors = new List<CancelationObject>(mCancelatingFiles.Values);
+            // Отменяем все запущенные задачи копирования
+            foreach (CancelationObject cancelor in cancelors)
+                cancelor.RequestCancelation();
+            // Дожидаемся отмены
+            foreach (CancelationObject cancelor in cancelors)
+                cancelor.WaitForFinished();
 
             Backend.Detach();
 

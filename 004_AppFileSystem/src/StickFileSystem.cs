@@ -356,7 +356,7 @@ namespace App.FileSystem
 		/// <summary>
 		/// Every commit gets its own cancelation object, tracked until it finishes, so unmount can
 		/// cancel and await all pending commits. The lock keeps add, queue and commit start ordered
-		/// against the removals in OnCancelationFinished and the unmount loop. The 1500 passed to
+		/// against the removals in OnCancelationFinished and the unmount's copy. The 1500 passed to
 		/// Commit is given without a unit.
 		/// </summary>
 		private void ScheduleCommit(ArchiveReader reader, AfcFile file)
@@ -855,18 +855,19 @@ namespace App.FileSystem
 		}
 
 		/// <summary>
-		/// Pending commits are asked to cancel and then awaited, all while the lock is held, before
-		/// the backend is flushed. OnCancelationFinished also takes this lock to remove its entry.
+		/// Pending commits are asked to cancel and then awaited before the backend is flushed. The
+		/// lock is held only to copy the list, because OnCancelationFinished takes it to remove its
+		/// entry while the commit finishes.
 		/// </summary>
 		protected override PassCheck VisitVariableDeclaration(FlushResult info)
 		{
+			List<CancelationObject> pending;
 			lock (m_cancelList)
-			{
-				foreach (var item in m_cancelList)
-					item.RequestCancelation();
-				foreach (var item in m_cancelList)
-					item.WaitForFinished();
-			}
+				pending = new List<CancelationObject>(m_cancelList);
+			foreach (var item in pending)
+				item.RequestCancelation();
+			foreach (var item in pending)
+				item.WaitForFinished();
 			Backend.Flush();
 			return base.VisitVariableDeclaration(info);
 		}
