@@ -100,10 +100,10 @@ namespace App.FileSystem
                     // with IsEnabled.
                     if (mode == FileMode.Open || mode == FileMode.OpenOrCreate)
                     {
-                        // Only plain Read access is allowed. A read-only entry is opened only when
+                        // Only plain Read access is allowed. A read-only entry is not opened when
                         // DeleteOnClose is requested.
                         if (aRequest.Access == FileAccess.Read &&
-                            (!mountedObject.IsReadOnly || (aRequest.Options & FileOptions.DeleteOnClose) != 0))
+                            (!mountedObject.IsReadOnly || (aRequest.Options & FileOptions.DeleteOnClose) == 0))
                         {
                             Stream cachedStream = mountedObject.CachedStream;
                             // With no cached stream the open goes to the base file system under
