@@ -73,6 +73,8 @@ namespace App.FileSystem
         //----------------------------------------------------------------------
         protected override QuadFlagCheck VisitLiteral2(OpenRequest aRequest)
         {
+            if (mMountedFolder == null)
+                return base.VisitLiteral2(aRequest);
             // Opens a root-level entry. The root is reported as a directory with no context. A
             // known tree entry is served read-only, from its cached stream or through the base. A
             // name that is not yet in the tree can be created from a pending entry. Anything
@@ -288,7 +290,7 @@ namespace App.FileSystem
                 // The root (null segment) and nested paths are skipped, as is a reader that cannot
                 // be resolved.
                 if (TryGetFirstSegment(aRequest.FileName, out firstPathPart) &&
-                    firstPathPart != null &&
+                    firstPathPart != null && mMountedFolder != null &&
                     (reader = ResolveArchive(StringTable.Get(1), out readerPath)) != null)
                 {
                     // Файл запрашивается по относительному пути
@@ -341,7 +343,7 @@ namespace App.FileSystem
                 Logger.Log(logMessage + ". Requesting asyn operation...", LogMessageLevel.Detail);
 
                 string firstPathPart;
-                if (TryGetFirstSegment(aRequest.FileName, out firstPathPart) && firstPathPart != null)
+                if (TryGetFirstSegment(aRequest.FileName, out firstPathPart) && firstPathPart != null && mMountedFolder != null)
                 {
                     StoreEntry rParameters = mMountedFolder.GetHead(mObj => string.Equals(mObj.MountedName, firstPathPart, StringComparison.OrdinalIgnoreCase) && !mObj.IsDirectory);
 
@@ -370,6 +372,8 @@ namespace App.FileSystem
         //----------------------------------------------------------------------
         protected override NegatedPairCheck VisitConditional(FileInfoArgs aRequest)
         {
+            if (mMountedFolder == null)
+                return base.VisitConditional(aRequest);
             // The root is described as a directory. Its size is the tree's TotalSize and all three
             // times are the tree's DateModifiedDateTime.
             string firstPathPart;
@@ -410,6 +414,8 @@ namespace App.FileSystem
         //----------------------------------------------------------------------
         protected override SecondFlagStrictCheck VisitCast(FindFilesRequest aRequest)
         {
+            if (mMountedFolder == null)
+                return base.VisitCast(aRequest);
             string firstPathPart;
             if (TryGetFirstSegment(aRequest.FileName, out firstPathPart))
             {
@@ -460,6 +466,8 @@ namespace App.FileSystem
         //----------------------------------------------------------------------
         protected override WriteFlagCheck VisitBlock2(CreateDirectoryRequest aRequest)
         {
+            if (mMountedFolder == null)
+                return base.VisitBlock2(aRequest);
             // Starts an upload of a writable, non-deleted root entry. ReportChanges runs before
             // the transfer begins. If a transfer for the entry is already running, IsEnabled is
             // returned instead of starting another.
@@ -542,7 +550,7 @@ namespace App.FileSystem
                 Logger.Log(logMessage + ". Requesting asyn operation...", LogMessageLevel.Detail);
 
                 string firstPathPart;
-                if (TryGetFirstSegment(aRequest.FileName, out firstPathPart) && firstPathPart != null)
+                if (TryGetFirstSegment(aRequest.FileName, out firstPathPart) && firstPathPart != null && mMountedFolder != null)
                 {
                     StoreEntry rParameters = mMountedFolder.GetHead(mObj => string.Equals(mObj.MountedName, firstPathPart, StringComparison.OrdinalIgnoreCase) && !mObj.IsDirectory);
 
@@ -585,7 +593,7 @@ namespace App.FileSystem
         protected override FallbackCheck VisitThrowStatement(DriveSpaceInfo aRequest)
         {
             FallbackCheck aRet = base.VisitThrowStatement(aRequest);
-            if (aRet.Evaluate() == 0)
+            if (aRet.Evaluate() == 0 && mMountedFolder != null)
             {
                 // Вместо стандартных ответов подставляем вычисленные
                 aRequest.TotalBytes = (ulong)mMountedFolder.TotalSize + aRequest.TotalFreeBytes;

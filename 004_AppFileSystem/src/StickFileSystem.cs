@@ -12,7 +12,7 @@ namespace App.FileSystem
 {
 	/// <summary>
 	/// Virtual file system over a phone's track sections; m_device stays null until the drive
-	/// mounts writable, so every path-based handler assumes a mount has already happened.
+	/// mounts writable, and until then (a read-only mount) the handlers serve the base file system.
 	/// </summary>
 	public sealed class StickFileSystem : CachedFileSystem
 	{
@@ -147,6 +147,8 @@ namespace App.FileSystem
 		/// </summary>
 		protected override QuadFlagCheck VisitLiteral2(OpenRequest info)
 		{
+			if (m_device == null)
+				return base.VisitLiteral2(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension))
 			{
@@ -261,6 +263,8 @@ namespace App.FileSystem
 		/// </summary>
 		protected override ExistsCheck VisitIdentifier2(CleanupArgs info)
 		{
+			if (m_device == null)
+				return base.VisitIdentifier2(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension))
 			{
@@ -298,6 +302,8 @@ namespace App.FileSystem
 		/// </summary>
 		protected override LockedCheck VisitCall2(ReadRequest info)
 		{
+			if (m_device == null)
+				return base.VisitCall2(info);
 			string directoryName, fileCore, extension;
 			AfcDrive drive;
 			if (GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension)
@@ -335,7 +341,7 @@ namespace App.FileSystem
 			ArchiveStream stream;
 			// Only a successful flush of a dirty stream triggers a commit; clean flushes leave the
 			// device state alone.
-			if (result.Evaluate() == 0 && (stream = info.Info.Context as ArchiveStream) != null && stream.IsDirty)
+			if (result.Evaluate() == 0 && (stream = info.Info.Context as ArchiveStream) != null && stream.IsDirty && m_device != null)
 			{
 				// IsWriting is set by each successful write and cleared here, so it stays true
 				// between a write and the next dirty flush.
@@ -391,7 +397,7 @@ namespace App.FileSystem
 		protected override ActiveFlagPairCheck VisitIndex2(WriteResult info)
 		{
 			var result = base.VisitIndex2(info);
-			if (result.Evaluate() == 0)
+			if (result.Evaluate() == 0 && m_device != null)
 			{
 				m_device.IsWriting = true;
 				AfcFile track;
@@ -420,6 +426,8 @@ namespace App.FileSystem
 		/// </summary>
 		protected override NegatedPairCheck VisitConditional(FileInfoArgs info)
 		{
+			if (m_device == null)
+				return base.VisitConditional(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension))
 			{
@@ -500,6 +508,8 @@ namespace App.FileSystem
 		/// </summary>
 		protected override SecondFlagStrictCheck VisitCast(FindFilesRequest info)
 		{
+			if (m_device == null)
+				return base.VisitCast(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension))
 			{
@@ -596,6 +606,8 @@ namespace App.FileSystem
 		/// </summary>
 		protected override WriteFlagCheck VisitBlock2(CreateDirectoryRequest info)
 		{
+			if (m_device == null)
+				return base.VisitBlock2(info);
 			AfcFile track = FindFile(info.FileName);
 			if (track == null)
 			{
@@ -618,6 +630,8 @@ namespace App.FileSystem
 		/// </summary>
 		protected override ReadFlagCheck VisitReturn2(DeleteDirectoryRequest info)
 		{
+			if (m_device == null)
+				return base.VisitReturn2(info);
 			string directoryName, fileCore, extension;
 			AfcDrive drive;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension)
@@ -667,6 +681,8 @@ namespace App.FileSystem
 		/// </summary>
 		protected override OrderedFlagCheck VisitIfStatement2(RenameArgs info)
 		{
+			if (m_device == null)
+				return base.VisitIfStatement2(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension) || directoryName == null)
 			{
@@ -785,7 +801,7 @@ namespace App.FileSystem
 		protected override SharedFlagPairCheck VisitWhileLoop2(ResizeArgs info)
 		{
 			var result = base.VisitWhileLoop2(info);
-			if (result.Evaluate() == 0)
+			if (result.Evaluate() == 0 && m_device != null)
 			{
 				AfcFile track = FindFile(info.FileName);
 				if (track != null)
@@ -828,7 +844,7 @@ namespace App.FileSystem
 				return new FallbackCheck() { IsEnabled = true };
 			}
 			var result = base.VisitThrowStatement(info);
-			if (result.Evaluate() == 0)
+			if (result.Evaluate() == 0 && m_device != null)
 			{
 				long allocatedSize = GetFileSizeOnDevice();
 				info.TotalBytes = (ulong)allocatedSize + info.TotalFreeBytes;
