@@ -474,11 +474,11 @@ namespace App.FileSystem
 						}
 						else
 						{
-							// A failed backend read is reported as success with zero bytes read,
-							// not as an error.
+							// A failed backend read is reported as an error with zero bytes read, so
+							// it is not taken for the end of the file.
 							a_info.ReadBytes = 0;
 							Logger.DebugLog (logPrefix + StringTable.Get(502) + file.GetHashCode() + StringTable.Get(534));
-							return new FlagPairCheck();
+							return new FlagPairCheck { IsEnabled = true };
 						}
 					}
 					else 
