@@ -1156,7 +1156,7 @@ namespace App.FileSystem
 			// breadth - first search
 			while ((queue.Count > 0) && !m_finderCancel.IsCancelationRequested) 
 			{
-				FindFilesRequest request = new FindFilesRequest { FileName = queue.Dequeue () };
+				FindFilesRequest request = new FindFilesRequest { FileName = queue.Dequeue (), Files = new List<FileInformation> () };
 				SecondFlagStrictCheck status = VisitCast(request);
 				if (status.Evaluate() == 0) 
 				{
