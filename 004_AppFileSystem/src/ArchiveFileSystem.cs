@@ -220,9 +220,10 @@ namespace App.FileSystem
 						case FileMode.Create:
 						case FileMode.CreateNew:
 						case FileMode.OpenOrCreate:
+						case FileMode.Append:
 						{
 							// we will always create in this case, so init mode accordingly
-							if (mode == FileMode.OpenOrCreate)
+							if (mode == FileMode.OpenOrCreate || mode == FileMode.Append)
 							{
 								mode = FileMode.Create;
 							}
@@ -270,6 +271,7 @@ namespace App.FileSystem
 							// in case mode == Append, move to end of file
 							if (mode == FileMode.Append && !f.Seek(0, SeekOrigin.End))
 							{
+								fileSystem.CloseFile(f);
 								status = new QuadFlagCheck { IsEnabled = true };
 							}
 							else
