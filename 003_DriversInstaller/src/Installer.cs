@@ -140,7 +140,7 @@ namespace DriversInstaller
                                 "/i \"{0}\" /q{1} REBOOT=ReallySuppress {2}",
                                 sMsiPath,
                                 quiet ? "n" : "b",
-                                writeEntryToRegistry ? string.Empty : "WRITEENTRYTOREGISTRY=1")
+                                writeEntryToRegistry ? "WRITEENTRYTOREGISTRY=1" : string.Empty)
                         }
                     };
 
@@ -220,6 +220,7 @@ namespace DriversInstaller
                     var processInfo = new ProcessStartInfo(Path.Combine(CommonData.DriversInstallCacheDir, CommonData.LoadedDriverName));
                     var installator = Process.Start(processInfo);
                     installator.WaitForExit();
+                    installator.Close();
                 }
                 catch (Exception e)
                 {
@@ -316,6 +317,12 @@ namespace DriversInstaller
                             var result = MoveFileEx(dir.FullName, null, MoveFileFlags.MOVEFILE_DELAY_UNTIL_REBOOT);
                             continue;
                         }
+                    }
+                    else if (Directory.Exists(dir.FullName) && (dir.Attributes & FileAttributes.ReparsePoint) != 0
+                        && dir.Name != "Apple Computer" && !dir.Name.Contains("QuickTime"))
+                    {
+                        // Only a folder link is removed, not what it points to; real folders stay.
+                        Directory.Delete(dir.FullName, false);
                     }
                 }
 

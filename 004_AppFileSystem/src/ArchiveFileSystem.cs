@@ -220,9 +220,10 @@ namespace App.FileSystem
 						case FileMode.Create:
 						case FileMode.CreateNew:
 						case FileMode.OpenOrCreate:
+						case FileMode.Append:
 						{
 							// we will always create in this case, so init mode accordingly
-							if (mode == FileMode.OpenOrCreate)
+							if (mode == FileMode.OpenOrCreate || mode == FileMode.Append)
 							{
 								mode = FileMode.Create;
 							}
@@ -270,6 +271,7 @@ namespace App.FileSystem
 							// in case mode == Append, move to end of file
 							if (mode == FileMode.Append && !f.Seek(0, SeekOrigin.End))
 							{
+								fileSystem.CloseFile(f);
 								status = new QuadFlagCheck { IsEnabled = true };
 							}
 							else
@@ -474,11 +476,11 @@ namespace App.FileSystem
 						}
 						else
 						{
-							// A failed backend read is reported as success with zero bytes read,
-							// not as an error.
+							// A failed backend read is reported as an error with zero bytes read, so
+							// it is not taken for the end of the file.
 							a_info.ReadBytes = 0;
 							Logger.DebugLog (logPrefix + StringTable.Get(502) + file.GetHashCode() + StringTable.Get(534));
-							return new FlagPairCheck();
+							return new FlagPairCheck { IsEnabled = true };
 						}
 					}
 					else 
@@ -1156,7 +1158,7 @@ namespace App.FileSystem
 			// breadth - first search
 			while ((queue.Count > 0) && !m_finderCancel.IsCancelationRequested) 
 			{
-				FindFilesRequest request = new FindFilesRequest { FileName = queue.Dequeue () };
+				FindFilesRequest request = new FindFilesRequest { FileName = queue.Dequeue (), Files = new List<FileInformation> () };
 				SecondFlagStrictCheck status = VisitCast(request);
 				if (status.Evaluate() == 0) 
 				{
