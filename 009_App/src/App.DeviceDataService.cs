@@ -88,9 +88,9 @@ namespace App
         /// <summary>
         /// Calls the action for every subscriber and drops any subscriber whose call throws, such
         /// as a closed callback channel. Removal happens after the loop because the dictionary
-        /// cannot change while it is being enumerated. This edits the dictionary under a read lock
-        /// and relies on callers holding a write lock or on subscribe and unsubscribe taking the
-        /// write lock.
+        /// cannot change while it is being enumerated. The removal edits the dictionary, so this
+        /// takes the write lock: notifications from threads that hold no lock (a session update, a
+        /// finished wakeup) then cannot enumerate it while another removes from it.
         /// </summary>
         private void EnumerateSubscribers(Action<string, IPSDataServiceUpdatesSubscriber> action)
         {
@@ -98,7 +98,7 @@ namespace App
 
             try
             {
-                mrwModel.EnterReadLock();
+                mrwModel.EnterWriteLock();
                 fLockTaken = true;
 
                 List<String> keysToRemove = new List<string>();
@@ -123,7 +123,7 @@ namespace App
             {
                 if (fLockTaken)
                 {
-                    mrwModel.ExitReadLock();
+                    mrwModel.ExitWriteLock();
                 }
             }
         }
