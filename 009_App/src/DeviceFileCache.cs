@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using Common.Core.Logging;
 using Common.WinInterop.ManagedProgram;
@@ -42,10 +43,11 @@ namespace App
         bool isEnabled;
         /// <summary>
         /// Keyed by serial number, so several device handles for the same physical device share one
-        /// entry. The connect and disconnect handlers change it under lock(this), but the query
-        /// methods below read it without that lock.
+        /// entry. The connect and disconnect handlers change it under lock(this), and the query
+        /// methods below read it from other threads without that lock, so it is a concurrent
+        /// dictionary.
         /// </summary>
-        Dictionary<string, DeviceConnection> sessions = new Dictionary<string, DeviceConnection>();
+        ConcurrentDictionary<string, DeviceConnection> sessions = new ConcurrentDictionary<string, DeviceConnection>();
         /// <summary>
         /// Keyed by application identifier only, so the same application on two devices shares one
         /// cached 32x32 icon. Entries are never removed.
@@ -285,7 +287,7 @@ namespace App
                             _MyModel.IconChanged -= OnApplicationIconChanged;
                             _MyModel.AppDataChanged -= OnApplicationDataChanged;
                             _MyModel.Release();
-                            sessions.Remove(_Key);
+                            sessions.TryRemove(_Key, out _);
                         }
                         else
                         {
