@@ -118,8 +118,8 @@ namespace App
             {
                 // Handlers are attached before Start so a connect event raised during startup is
                 // not missed. If Start throws, they are detached again so a later retry does not
-                // attach them twice.
-                if (DeviceSupportChecker.Initialize())
+                // attach them twice. While watching runs, nothing is attached or started again.
+                if (!isSubscribed && DeviceSupportChecker.Initialize())
                 {
                     DeviceNotifier.Connected += What_ConnectHandler;
                     DeviceNotifier.Disconnected += What_DisconnectHandler;
