@@ -150,7 +150,8 @@ namespace App
             {
                 // Each path is wrapped in the same resource string on both sides before the names
                 // are joined into one argument.
-                sourceFilesName.Add(StringResources.ReadString(5442) + driveFileSystemPath + StringResources.ReadString(5442));
+                lock (sourceFilesName)
+                    sourceFilesName.Add(StringResources.ReadString(5442) + driveFileSystemPath + StringResources.ReadString(5442));
             }
 
             // This is a separate if, not an else, but one message value cannot match both codes.
@@ -253,24 +254,29 @@ namespace App
             // run does nothing and relies on a later drop to launch. Example: 5 names, then 7,
             // means no launch.
             Thread.Sleep(3000);
-            int filescount2 = sourceFilesName.Count;
-            // An empty list, for example a drop with no uploads before it, launches nothing.
-            if (filescount == filescount2 && sourceFilesName.Count > 0)
+            // The list is shared with the upload handler and with other drops' threads, so the
+            // check, the join and the clear are done under its lock.
+            lock (sourceFilesName)
             {
-                string argToPass = string.Join(StringResources.ReadString(5445), sourceFilesName.ToArray());
-                // The list is cleared right after the join, so the same names are not passed to a
-                // second helper.
-                sourceFilesName.Clear();
+                int filescount2 = sourceFilesName.Count;
+                // An empty list, for example a drop with no uploads before it, launches nothing. With
+                // no active session (a negative id) nothing is launched either, and the names stay for
+                // a later drop.
+                if (filescount == filescount2 && sourceFilesName.Count > 0 && SessionWatcherService.Instance.ActiveSessionId >= 0)
+                {
+                    string argToPass = string.Join(StringResources.ReadString(5445), sourceFilesName.ToArray());
+                    // The list is cleared right after the join, so the same names are not passed to a
+                    // second helper.
+                    sourceFilesName.Clear();
 
-                // Get the user session ID, in this manner we 
-                // make sure that the program is launched in the user interactive session
-                int currentUserloggedSessionId = SessionWatcherService.Instance.ActiveSessionId;
-                // The session id is not checked here. A negative id is passed straight to
-                // CreateProcessAsUser.
-                long processid = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
-                                                     StringResources.ReadString(5495) + argToPass,
-                                                     null, StringResources.ReadString(5530),
-                                                     currentUserloggedSessionId, 10u);
+                    // Get the user session ID, in this manner we 
+                    // make sure that the program is launched in the user interactive session
+                    int currentUserloggedSessionId = SessionWatcherService.Instance.ActiveSessionId;
+                    long processid = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
+                                                         StringResources.ReadString(5495) + argToPass,
+                                                         null, StringResources.ReadString(5530),
+                                                         currentUserloggedSessionId, 10u);
+                }
             }
         }
 
