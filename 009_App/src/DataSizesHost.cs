@@ -424,8 +424,10 @@ namespace App
                 if (proc == null)
                     return;
 
-                // The entry is removed so a later notice can start a new helper for that session.
+                // The entry is removed so a later notice can start a new helper for that session,
+                // and the exited process's handle is released.
                 m_SessionProcesses.Remove(proc.SessionId);
+                proc.Dispose();
             }
         }
     }

@@ -304,6 +304,7 @@ namespace App
                 {
                     // remove the info about the process that has exited...
                     bool rmvSuccess = sessionsUserInfos.Remove(p.SessionId);
+                    p.Dispose();
                 }
             }
             catch
