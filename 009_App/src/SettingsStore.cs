@@ -632,20 +632,21 @@ namespace App
 		Version installedVersion = null;
 		Version GetInstalledVersion()
 		{
-			// Cached after the first call, so a later registry change is not seen until restart.
-			// Any failure to open the key, read the value or parse it leaves the default 4.0.0,
-			// which is then cached as well.
+			// Cached after the first successful read, so a later registry change is not seen until
+			// restart. Any failure to open the key, read the value or parse it returns the default
+			// 4.0.0 without caching it, so the next call reads the registry again. The key is
+			// opened read-only, which a user without write rights to it may do too.
 			if (installedVersion is not null)
 				return installedVersion;
 			Version version = new(4, 0, 0);
 			try
 			{
-				var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.ReadString(545), true);
+				using var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringResources.ReadString(545), false);
 				var s = RegistryHelper.SafeGetValue(k, StringResources.ReadString(584)).ToString();
 				version = new Version(s);
+				installedVersion = version;
 			}
 			catch { }
-			installedVersion = version;
 			return version;
 		}
 	}
