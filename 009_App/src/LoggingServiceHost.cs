@@ -28,14 +28,17 @@ namespace App
 
     public void Log(string source, string message, Common.Core.Logging.LogMessageLevel level)
     {
-      if (writer != null)
-        writer.LogOnDispatcher(source, message, level);
+      // The field is read once, so a writer set to null on another thread meanwhile is not called.
+      var current = writer;
+      if (current != null)
+        current.LogOnDispatcher(source, message, level);
     }
 
     public void SetLoggerTreshold(Common.Core.Logging.LogMessageLevel level)
     {
-      if (writer != null)
-        writer.LoggerTreshold = level;
+      var current = writer;
+      if (current != null)
+        current.LoggerTreshold = level;
     }
   }
 }
