@@ -321,7 +321,10 @@ namespace App
                 rootKey = RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, StringResources.ReadString(3276), true);
                 if (rootKey == null)
                 {
-                    rootKey = RegistryHelper.SafeCreateSubKey(RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, StringResources.ReadString(3399), true), StringResources.ReadString(3500));
+                    using (RegistryKey parentKey = RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, StringResources.ReadString(3399), true))
+                    {
+                        rootKey = RegistryHelper.SafeCreateSubKey(parentKey, StringResources.ReadString(3500));
+                    }
                 }
 
                 FilterExpression filter = new EqualsAsStringFilterExpression
