@@ -167,6 +167,13 @@ namespace App
                         }
                     }
 
+                    // A failed mount clears the value written above, as Unmount does, so no value
+                    // stays set for a letter that was never mounted.
+                    if (!mounted)
+                    {
+                        this.ClearRegistryValue();
+                    }
+
                     return mounted;
                 }
 
