@@ -49,7 +49,10 @@ namespace App
 			if (_updateVersion != null)
 				_updateFileManager.SaveLastInstalledUpdateVersion(_updateVersion);
 
-			_checkUpdatesTimer = new Timer(OnCheckUpdatesTimerTimout, null, 0, Timeout.Infinite);
+			// The timer is started only once the field holds it, since the first check can re-arm it
+			// through the field at once.
+			_checkUpdatesTimer = new Timer(OnCheckUpdatesTimerTimout, null, Timeout.Infinite, Timeout.Infinite);
+			_checkUpdatesTimer.Change(0, Timeout.Infinite);
 		}
 
 		private static UpdateServiceHost _current = new UpdateServiceHost();
