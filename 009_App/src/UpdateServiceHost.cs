@@ -25,6 +25,7 @@ namespace App
 		private Timer _checkUpdatesTimer;
 		private Dictionary<string, IUpdateServiceEventsSubscriber> _subscribersDict = new Dictionary<string, IUpdateServiceEventsSubscriber>();
 		private DateTime? _lastUpdateCheckCompletedTime = null;
+		private Thread _installThread;
 
 		public UpdateServiceHost()
 		{
@@ -264,6 +265,11 @@ namespace App
 		{
 			lock (this)
 			{
+				// A call while an installation is under way does nothing, so the installer is not
+				// launched twice.
+				if (_installThread != null && _installThread.IsAlive)
+					return;
+
 				RefreshUpdateStatus(TimeSpan.Zero);
 
 				if (_isUpdateAvailable == false)
@@ -272,8 +278,8 @@ namespace App
 					return;
 				}
 
-				Thread thread = new Thread(InstallUpdateThreadProcedure);
-				thread.Start();
+				_installThread = new Thread(InstallUpdateThreadProcedure);
+				_installThread.Start();
 			}
 		}
 
