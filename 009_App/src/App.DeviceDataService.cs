@@ -1653,13 +1653,14 @@ namespace App
 
                     // An unmount is needed only when the drive is mounted now and the request
                     // either unmounts it, flips writability, or points an App mount at a different
-                    // application. An App entry whose current application is null never forces an
+                    // application (another bundle id; the stored application is built afresh on
+                    // each read). An App entry whose current application is null never forces an
                     // unmount on its own.
                     bool unmountNeeded = modelMountPoint.Mounted &&
                         (!mountPoint.Mounted ||
                          modelMountPoint.Writable != mountPoint.Writable ||
                          (modelMountPoint.Type == MelreDex.Model.MountPointType.App &&
-                          ((MountPointDetails)modelMountPoint).Application != ((MountPointDetails)mountPoint).Application &&
+                          ((MountPointDetails)modelMountPoint).Application?.BundleId != ((MountPointDetails)mountPoint).Application?.BundleId &&
                           ((MountPointDetails)modelMountPoint).Application != null));
 
                     // A mount is needed when the request wants it mounted and it is either not
