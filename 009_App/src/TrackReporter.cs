@@ -222,7 +222,7 @@ namespace App
                     {"Good Change Data", goodChangeData ? "Yes" : "No"},
                     {"Activation Code", activationCode},
                     {"PhoneStick Version", version},
-                    {"Windows Version", UserInfo.ShortUserName},
+                    {"Windows Version", SystemInfo.OsVersion.ToString()},
                     {"Computer Name", machineName}
                 };
             result = properties;
