@@ -167,6 +167,13 @@ namespace App
                         }
                     }
 
+                    // A failed mount clears the value written above, as Unmount does, so no value
+                    // stays set for a letter that was never mounted.
+                    if (!mounted)
+                    {
+                        this.ClearRegistryValue();
+                    }
+
                     return mounted;
                 }
 
@@ -321,7 +328,10 @@ namespace App
                 rootKey = RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, StringResources.ReadString(3276), true);
                 if (rootKey == null)
                 {
-                    rootKey = RegistryHelper.SafeCreateSubKey(RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, StringResources.ReadString(3399), true), StringResources.ReadString(3500));
+                    using (RegistryKey parentKey = RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, StringResources.ReadString(3399), true))
+                    {
+                        rootKey = RegistryHelper.SafeCreateSubKey(parentKey, StringResources.ReadString(3500));
+                    }
                 }
 
                 FilterExpression filter = new EqualsAsStringFilterExpression

@@ -25,6 +25,7 @@ namespace App
 		private Timer _checkUpdatesTimer;
 		private Dictionary<string, IUpdateServiceEventsSubscriber> _subscribersDict = new Dictionary<string, IUpdateServiceEventsSubscriber>();
 		private DateTime? _lastUpdateCheckCompletedTime = null;
+		private Thread _installThread;
 
 		public UpdateServiceHost()
 		{
@@ -49,7 +50,10 @@ namespace App
 			if (_updateVersion != null)
 				_updateFileManager.SaveLastInstalledUpdateVersion(_updateVersion);
 
-			_checkUpdatesTimer = new Timer(OnCheckUpdatesTimerTimout, null, 0, Timeout.Infinite);
+			// The timer is started only once the field holds it, since the first check can re-arm it
+			// through the field at once.
+			_checkUpdatesTimer = new Timer(OnCheckUpdatesTimerTimout, null, Timeout.Infinite, Timeout.Infinite);
+			_checkUpdatesTimer.Change(0, Timeout.Infinite);
 		}
 
 		private static UpdateServiceHost _current = new UpdateServiceHost();
@@ -261,6 +265,11 @@ namespace App
 		{
 			lock (this)
 			{
+				// A call while an installation is under way does nothing, so the installer is not
+				// launched twice.
+				if (_installThread != null && _installThread.IsAlive)
+					return;
+
 				RefreshUpdateStatus(TimeSpan.Zero);
 
 				if (_isUpdateAvailable == false)
@@ -269,8 +278,8 @@ namespace App
 					return;
 				}
 
-				Thread thread = new Thread(InstallUpdateThreadProcedure);
-				thread.Start();
+				_installThread = new Thread(InstallUpdateThreadProcedure);
+				_installThread.Start();
 			}
 		}
 
