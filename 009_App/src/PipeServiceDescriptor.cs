@@ -131,8 +131,10 @@ namespace App
         {
             if (activationHost == null)
             {
-                NetNamedPipeBinding nB = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
-                nB.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.None;
+                // Activation and update run privileged work for their callers, so their pipes authenticate
+                // the caller and sign and encrypt the messages (the clients use the same binding).
+                NetNamedPipeBinding nB = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport);
+                nB.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.EncryptAndSign;
                 nB.MaxConnections = 100;
                 nB.ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max;
                 nB.ReceiveTimeout = TimeSpan.FromHours(4);
@@ -218,8 +220,8 @@ namespace App
         {
             if (updateHost == null)
             {
-                NetNamedPipeBinding nB = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
-                nB.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.None;
+                NetNamedPipeBinding nB = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport);
+                nB.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.EncryptAndSign;
                 nB.MaxConnections = 100;
                 nB.ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max;
                 nB.ReceiveTimeout = TimeSpan.FromHours(4);

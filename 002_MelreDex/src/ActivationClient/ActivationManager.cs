@@ -73,7 +73,7 @@ namespace ActivationClient
 
 				try
 				{
-					proxy = new ActivationServiceProxy(this, PipeBindingFactory.Create(), new EndpointAddress(WcfUriProvider.GetActivationServiceUri()));
+					proxy = new ActivationServiceProxy(this, PipeBindingFactory.Create(NetNamedPipeSecurityMode.Transport), new EndpointAddress(WcfUriProvider.GetActivationServiceUri()));
 					proxy.Open();
 					proxy.InnerChannel.Faulted += (s, e) => isInitialized = false;
 					proxy.InnerChannel.Closed += (s, e) => isInitialized = false;

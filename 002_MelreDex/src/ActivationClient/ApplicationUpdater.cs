@@ -61,7 +61,7 @@ namespace ActivationClient
 
 				try
 				{
-					proxy = new UpdateServiceDuplexClient(this, PipeBindingFactory.Create(), new EndpointAddress(WcfUriProvider.GetUpdateServiceUri()));
+					proxy = new UpdateServiceDuplexClient(this, PipeBindingFactory.Create(NetNamedPipeSecurityMode.Transport), new EndpointAddress(WcfUriProvider.GetUpdateServiceUri()));
 					proxy.Open();
 					proxy.InnerChannel.Faulted += (s, e) => isInitialized = false;
 					proxy.InnerChannel.Closed += (s, e) => isInitialized = false;
