@@ -45,40 +45,23 @@ namespace PhoneStick.Tests
             Directory.Delete(cache, true);
         }
 
-        [Fact]
-        public void AFailedUnpackEndsTheInstallationAsFailedInsteadOfWaitingForever()
+        [Theory]
+        [InlineData(InstallOption.Advanced)]
+        [InlineData(InstallOption.Download)]
+        public void AFailedStepEndsTheInstallationAsFailedInsteadOfWaitingForever(InstallOption option)
         {
             string cache = NewDirectory();
             var data = NewCommonData(cache);
-            data.InstallOption = InstallOption.Advanced;
+            data.InstallOption = option;
             var installer = new Installer(data);
             List<Error> errors = null;
             DriversInstallationProcessResult? result = null;
             installer.ExceptionOccurs += (list, exception, showSendReport, showTryAgain) => errors = errors ?? list;
             installer.DriversInstallationProcessFinished += r => result = r;
 
-            // No unpacker can be started here, so the first step fails.
+            // No unpacker (Advanced) and no downloaded setup program (Download) can be started here,
+            // so the first step fails.
             Assert.True(Task.Run(() => installer.InstallDownloadedDriver()).Wait(20000));
-
-            Assert.Equal(DriversInstallationProcessResult.Failed, result);
-            Assert.Equal(3, errors[0].Code);
-            Directory.Delete(cache, true);
-        }
-
-        [Fact]
-        public void AnInstallerThatCannotStartEndsTheInstallationAsFailed()
-        {
-            string cache = NewDirectory();
-            var data = NewCommonData(cache);
-            data.InstallOption = InstallOption.Download;
-            var installer = new Installer(data);
-            List<Error> errors = null;
-            DriversInstallationProcessResult? result = null;
-            installer.ExceptionOccurs += (list, exception, showSendReport, showTryAgain) => errors = errors ?? list;
-            installer.DriversInstallationProcessFinished += r => result = r;
-
-            // Nothing was downloaded, so the setup program cannot be started.
-            installer.InstallDownloadedDriver();
 
             Assert.Equal(DriversInstallationProcessResult.Failed, result);
             Assert.Equal(3, errors[0].Code);
