@@ -94,6 +94,8 @@ namespace PhoneStick.Presenters {
 						}
 						break;
 					}
+				// A replaced item is unhooked at its next change, as items dropped by a Reset are.
+				case NotifyCollectionChangedAction.Replace:
 				case NotifyCollectionChangedAction.Reset: {
 						// Unsubscribing first means items still present after the reset are not
 						// hooked twice; removing a handler that was never added does nothing.
@@ -105,21 +107,6 @@ namespace PhoneStick.Presenters {
 						}
 						for (int i = 0; i < this.DeviceCollection.Count; i++) {
 							var item = this.DeviceCollection[i];
-							if (item != null) {
-								item.PropertyChanged += this.OnChildDevicePresenterPropertyChanged;
-							}
-						}
-						break;
-					}
-				case NotifyCollectionChangedAction.Replace: {
-						for (int i = 0; i < e.OldItems.Count; i++) {
-							var item = e.OldItems[i] as DevicePresenter;
-							if (item != null) {
-								item.PropertyChanged -= this.OnChildDevicePresenterPropertyChanged;
-							}
-						}
-						for (int i = 0; i < e.NewItems.Count; i++) {
-							var item = e.NewItems[i] as DevicePresenter;
 							if (item != null) {
 								item.PropertyChanged += this.OnChildDevicePresenterPropertyChanged;
 							}
