@@ -65,7 +65,7 @@ namespace App.ITunesSupport
         long TrackCount { get; }
         long TotalSize { get; }
         long FreeSpace { get; }
-        c2edec9264cd4f1787c5d1a43ce5290fa GetStatistics();
+        TrackStatistics GetStatistics();
     }
     public enum ProviderState
     {
