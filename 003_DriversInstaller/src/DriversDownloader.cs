@@ -23,7 +23,7 @@ namespace DriversInstaller
 
         internal void DownloadDriversAsync()
         {
-            var res=ThreadPool.QueueUserWorkItem(s => DownloadDrivers());
+            ThreadPool.QueueUserWorkItem(s => DownloadDrivers());
         }
 
         internal void DownloadDrivers()

@@ -175,7 +175,7 @@ namespace DriversInstaller
             // the setup files are removed before deciding what to do.
             if (downloadedThings.Length > 1)
             {
-                var result = _driversDownloader.RemoveSetupFiles();
+                _driversDownloader.RemoveSetupFiles();
             }
 
             // An already downloaded package skips the download and goes straight to installing.

@@ -74,7 +74,7 @@ namespace DriversInstaller
             Process iTunes;
             if (CheckInProcessses(out iTunes, processName))
             {
-                bool res = SafeKillProcess(iTunes);
+                SafeKillProcess(iTunes);
             }
         }
     }

@@ -47,7 +47,7 @@ namespace DriversInstaller
             const int CSIDL_COMMON_DESKTOPDIRECTORY = 0x0019;
             const int MAX_PATH = 260;
             var sb = new StringBuilder(MAX_PATH);
-            var hresult = SHGetFolderPath(IntPtr.Zero, CSIDL_COMMON_DESKTOPDIRECTORY, IntPtr.Zero, 0, sb);
+            SHGetFolderPath(IntPtr.Zero, CSIDL_COMMON_DESKTOPDIRECTORY, IntPtr.Zero, 0, sb);
             return sb.ToString();
         }
 
@@ -87,7 +87,7 @@ namespace DriversInstaller
                     unzipProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 }
 
-                var result = unzipProcess.Start();
+                unzipProcess.Start();
                 unzipProcess.WaitForExit();
             }
             catch (Exception e)
@@ -102,7 +102,7 @@ namespace DriversInstaller
             finally
             {
                 _failed |= !success;
-                var result = _installationResetEvent.Set();
+                _installationResetEvent.Set();
                 RaiseDriversExtractingFinished(success);
                 if (unzipProcess != null) unzipProcess.Close();
             }
@@ -149,7 +149,7 @@ namespace DriversInstaller
                         msiProcess.StartInfo.Verb = "runas";
                     }
 
-                    var result = msiProcess.Start();
+                    msiProcess.Start();
                     msiProcess.WaitForExit();
 
                     return true;
@@ -236,23 +236,23 @@ namespace DriversInstaller
                 UnzipExistedFilesAsync();
 
                 // Wait until unzipping will be finished.
-                var result = _installationResetEvent.WaitOne();
-                result = _installationResetEvent.Reset();
+                _installationResetEvent.WaitOne();
+                _installationResetEvent.Reset();
 
                 RunInstallMsiAsync(FindAppByName("AppleApplicationSupport64.msi"), true, true);
                 
-                result = _installationResetEvent.WaitOne();
-                result = _installationResetEvent.Reset(); 
+                _installationResetEvent.WaitOne();
+                _installationResetEvent.Reset(); 
 
                 RunInstallMsiAsync(FindAppByName("AppleMobileDeviceSupport64.msi"), true, true);
                 
-                result = _installationResetEvent.WaitOne();
-                result = _installationResetEvent.Reset();
+                _installationResetEvent.WaitOne();
+                _installationResetEvent.Reset();
 
                 RunInstallMsiAsync(FindAppByName("iTunes64.msi"), true, false);
                 
-                result = _installationResetEvent.WaitOne();
-                result = _installationResetEvent.Reset();
+                _installationResetEvent.WaitOne();
+                _installationResetEvent.Reset();
 
                 if (!_failed)
                     RemoveItunesJunk();
@@ -268,7 +268,7 @@ namespace DriversInstaller
             KillProcessIfAlive("iTunesHelper");
             RemoveUnexistedFilesAndLinks();
 
-            var result = RemoveSetupFiles();
+            RemoveSetupFiles();
         }
 
         private void RemoveItunesShortCutFolder()
@@ -314,7 +314,7 @@ namespace DriversInstaller
                         }
                         catch (Exception)
                         {
-                            var result = MoveFileEx(dir.FullName, null, MoveFileFlags.MOVEFILE_DELAY_UNTIL_REBOOT);
+                            MoveFileEx(dir.FullName, null, MoveFileFlags.MOVEFILE_DELAY_UNTIL_REBOOT);
                             continue;
                         }
                     }
@@ -344,9 +344,7 @@ namespace DriversInstaller
                 var match = Regex.Match(nameItem, generalNameMask, RegexOptions.IgnoreCase);
                 if (match.Success)
                 {
-                    var result = nameItem;
-
-                    return result;
+                    return nameItem;
                 }
             }
 
