@@ -43,9 +43,9 @@ namespace PhoneStickCrashReporter
 
             
 
-            // The custom icon is used only when OsVersion is 14 or higher. If the resource fails
+            // The custom icon is used only on Windows 8.1 or later. If the resource fails
             // to load, the default icon stays.
-            if ((int)SystemInfo.OsVersion >= 14)
+            if (SystemInfo.OsVersion >= OSVersion.Windows8_1)
             {
 
                 // Icon
@@ -227,7 +227,7 @@ namespace PhoneStickCrashReporter
             formatedBody = formatedBody.Replace("<this-product-id>", string.Empty).Replace("<partner-id>", string.Empty).Replace("<partner-product-id>", string.Empty);
             // Every value is URL-encoded so '&', '=' or line breaks in the report text can't split
             // the form body. Name and comment go inside the crash field through ConcatCrash.
-            string[] parameters =  {HttpUtility.UrlEncode("PhoneStickWin"), HttpUtility.UrlEncode(Common.Core.Paths.RunningAppVersion.ToString(3)), HttpUtility.UrlEncode(SystemInfoData.Current.OsVersion), HttpUtility.UrlEncode(Email), HttpUtility.UrlEncode(string.Empty), HttpUtility.UrlEncode(string.Empty),
+            string[] parameters =  {HttpUtility.UrlEncode(IDENTIFIER), HttpUtility.UrlEncode(Common.Core.Paths.RunningAppVersion.ToString(3)), HttpUtility.UrlEncode(SystemInfoData.Current.OsVersion), HttpUtility.UrlEncode(Email), HttpUtility.UrlEncode(string.Empty), HttpUtility.UrlEncode(string.Empty),
                                    HttpUtility.UrlEncode(ConcatCrash()), HttpUtility.UrlEncode(String.Empty), HttpUtility.UrlEncode(string.Empty), 
                                    HttpUtility.UrlEncode(string.Empty), HttpUtility.UrlEncode(string.Empty), HttpUtility.UrlEncode(string.Empty)};
 
