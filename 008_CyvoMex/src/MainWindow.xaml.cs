@@ -88,7 +88,7 @@ namespace CyvoMex
                 // through the application dispatcher.
                 InstanceMonitor.Current.ExternalArgumentsArrived += delegate(string[] args)
                 {
-                    object obj = System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Common.Core.Action(delegate
+                    System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Common.Core.Action(delegate
                     {
                         System.Windows.Application.Current.Shutdown();
                     }));
@@ -109,7 +109,7 @@ namespace CyvoMex
                 // ReshowUsedBytesThreshold.
                 MountServiceClient.Current.SpaceReservationRestricted += delegate(uint mb)
                     {
-                        object result = Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Common.Core.Action(delegate
+                        Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Common.Core.Action(delegate
                         {
                             if (isHided)
                             {
@@ -193,7 +193,7 @@ namespace CyvoMex
             switch (code)
             {
                 case HcbtActivate:
-                    bool hookRemovalResult = Common.WinInterop.Win32.NativeCode.UnhookWindowsHookEx(hook);
+                    Common.WinInterop.Win32.NativeCode.UnhookWindowsHookEx(hook);
                     return 1;
                 default:
                     return Common.WinInterop.Win32.NativeCode.CallNextHookEx(0, code, wParam, lParam);
@@ -260,7 +260,7 @@ namespace CyvoMex
         private void MetroButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
 			// The popup closes whether or not the main application started.
-			bool startResult = Common.WinInterop.Helpers.ProcessHelper.SafeStartProcess(new Process()
+			Common.WinInterop.Helpers.ProcessHelper.SafeStartProcess(new Process()
 			{
 				StartInfo = new ProcessStartInfo(PathResolver.GetFullPath("PhoneStick.exe"), "/EnterLicenseKey")
 			});
@@ -283,7 +283,7 @@ namespace CyvoMex
 
         private void facebookLikeBtn_Click(object sender, RoutedEventArgs e)
         {
-            bool actionResult = ProcessHelper.SafeStartBrowserLink(string.Format(@"http://www.facebook.com/sample{0}page", ActivationPresenter.Current.ShorUserName));
+            ProcessHelper.SafeStartBrowserLink(string.Format(@"http://www.facebook.com/sample{0}page", ActivationPresenter.Current.ShorUserName));
             this.Close();
         }
     }

@@ -34,7 +34,7 @@ namespace CyvoMex
                 CurrentLogger = new FileLogger("BriviLin Limitation")
             };
 
-            return (int)programToRun.Run(args);
+            return programToRun.Run(args);
         }
 
         public override string ProgramId
@@ -100,8 +100,7 @@ namespace CyvoMex
         public override WCFUriBase GetSingleInstanceWcfUri(int processId)
         {
             // The endpoint is keyed by process id, so each process gets a distinct address.
-            SingleInstanceWcfUri instanceUri = SingleInstanceWcfUri.CreateWCFInstanceForLimitationPopup(processId.ToString());
-            return instanceUri;
+            return SingleInstanceWcfUri.CreateWCFInstanceForLimitationPopup(processId.ToString());
         }
 
         public override bool OnUnhandledException(Exception ex)
