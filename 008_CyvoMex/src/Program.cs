@@ -5,17 +5,12 @@ namespace CyvoMex
     using System.Diagnostics;
     using Common.WinInterop.SingleInstance;
     using Common.Core.Logging;
-    using Common.Core.Utility.XmlLogicalLinking;
     using Common.Core;
     using Common.Core.Helpers;
-    using Common.Core.Settings;
     using Common.Core.Exceptions;
-    using Common.Core.Execution;
     using Common.Core.WCFHelpers;
     using Common.WinInterop.ManagedProgram;
-    using Common.WinInterop.Win32.WindowsMessaging;
     using Common.WinInterop;
-    using Common.WinInterop.Win32.WindowsMessaging.SafeHelpers;
     using System.Windows.Forms;
     using Common.WinInterop.Helpers;
     using Support;
