@@ -5,17 +5,12 @@ namespace CyvoMex
     using System.Diagnostics;
     using Common.WinInterop.SingleInstance;
     using Common.Core.Logging;
-    using Common.Core.Utility.XmlLogicalLinking;
     using Common.Core;
     using Common.Core.Helpers;
-    using Common.Core.Settings;
     using Common.Core.Exceptions;
-    using Common.Core.Execution;
     using Common.Core.WCFHelpers;
     using Common.WinInterop.ManagedProgram;
-    using Common.WinInterop.Win32.WindowsMessaging;
     using Common.WinInterop;
-    using Common.WinInterop.Win32.WindowsMessaging.SafeHelpers;
     using System.Windows.Forms;
     using Common.WinInterop.Helpers;
     using Support;
@@ -34,7 +29,7 @@ namespace CyvoMex
                 CurrentLogger = new FileLogger("BriviLin Limitation")
             };
 
-            return (int)programToRun.Run(args);
+            return programToRun.Run(args);
         }
 
         public override string ProgramId
@@ -100,8 +95,7 @@ namespace CyvoMex
         public override WCFUriBase GetSingleInstanceWcfUri(int processId)
         {
             // The endpoint is keyed by process id, so each process gets a distinct address.
-            SingleInstanceWcfUri instanceUri = SingleInstanceWcfUri.CreateWCFInstanceForLimitationPopup(processId.ToString());
-            return instanceUri;
+            return SingleInstanceWcfUri.CreateWCFInstanceForLimitationPopup(processId.ToString());
         }
 
         public override bool OnUnhandledException(Exception ex)
