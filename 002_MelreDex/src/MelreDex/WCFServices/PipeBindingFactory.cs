@@ -4,7 +4,7 @@ using System.ServiceModel;
 namespace MelreDex.WCFServices
 {
 	/// <summary>
-	/// The client side of the named-pipe binding the service hosts use (009 PipeServiceDescriptor):
+	/// The client side of the named-pipe binding the service hosts use (PipeServiceDescriptor):
 	/// no security (transport security for the activation and update services), unlimited reader
 	/// quotas, long receive timeout so the callback channel stays open.
 	/// </summary>
