@@ -52,12 +52,12 @@ namespace ActivationClient
         internal static extern IntPtr LoadLibrary(string fileName);
 
         [DllImport("kernel32.dll", EntryPoint = "GetProcAddress", CharSet = CharSet.Ansi, ExactSpelling = true)]
-        internal static extern NtQueryInformationProcessDelegate GetOutputDebugStringAddress(
+        internal static extern NtQueryInformationProcessDelegate GetNtQueryInformationProcessAddress(
             IntPtr module,
             string procName);
 
         [DllImport("kernel32.dll", EntryPoint = "GetProcAddress", CharSet = CharSet.Ansi, ExactSpelling = true)]
-        internal static extern NtQueryPortDelegate GetEnumWindowsAddress(
+        internal static extern NtQueryPortDelegate GetNtQueryPortAddress(
             IntPtr module,
             string procName);
 
@@ -72,12 +72,12 @@ namespace ActivationClient
             string procName);
 
         [DllImport("kernel32.dll", EntryPoint = "GetProcAddress", CharSet = CharSet.Ansi, ExactSpelling = true)]
-        internal static extern OutputDebugStringDelegate GetNtQueryInformationProcessAddress(
+        internal static extern OutputDebugStringDelegate GetOutputDebugStringAddress(
             IntPtr module,
             string procName);
 
         [DllImport("kernel32.dll", EntryPoint = "GetProcAddress", CharSet = CharSet.Ansi, ExactSpelling = true)]
-        internal static extern EnumWindowsDelegate GetEnumWindowsFunctionAddress(
+        internal static extern EnumWindowsDelegate GetEnumWindowsAddress(
             IntPtr module,
             string procName);
 
@@ -216,7 +216,7 @@ namespace ActivationClient
                 try
                 {
                     var user32 = LoadLibrary("user32.dll");
-                    var enumWindows = GetEnumWindowsFunctionAddress(user32, "EnumWindows");
+                    var enumWindows = GetEnumWindowsAddress(user32, "EnumWindows");
 
                     if (enumWindows != null)
                     {
