@@ -49,21 +49,21 @@ namespace ActivationClient
 		{
 			// The top 8 bits select the module and the low 24 bits the code within it; for example
 			// 0x06000003 gives module 6, code 3.
-			uint module = (uint) (statusCode >> 24);
+			int module = statusCode >> 24;
 			// Masking keeps this non-negative even when the status code is negative.
-			uint code = (uint) (statusCode & 0xFFFFFF);
+			int code = statusCode & 0xFFFFFF;
 			
 			string result;
 			// A module with no global entry still gets a message, falling back to the generic
 			// unknown-error text.
-			if (!globalErrors.TryGetValue((int) module, out result))
+			if (!globalErrors.TryGetValue(module, out result))
 				result = unknownError;
 		
 			Dictionary<int, string> moduleErrorSet;
 			string errorMessage;
 			// Only module 6 has detail messages; any other module, or an unlisted code, appends
 			// the raw status code instead so it can still be reported.
-			if (moduleErrors.TryGetValue((int) module, out moduleErrorSet) && moduleErrorSet.TryGetValue((int) code, out errorMessage))
+			if (moduleErrors.TryGetValue(module, out moduleErrorSet) && moduleErrorSet.TryGetValue(code, out errorMessage))
 				result = string.Format("{0}\n{1}", result, errorMessage);
 			else
 				result = string.Format("{0}\n{1}", result, statusCode);

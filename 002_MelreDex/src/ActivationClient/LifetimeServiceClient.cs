@@ -10,7 +10,7 @@ namespace ActivationClient
         /// back to it over this duplex connection.
         /// </summary>
         public LifetimeServiceClient(MelreDex.WCFServices.LifetimeService.ILifetimeEventsSubscriber subscriber, System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
-                this(new System.ServiceModel.InstanceContext((object)subscriber), binding, remoteAddress)
+                this(new System.ServiceModel.InstanceContext(subscriber), binding, remoteAddress)
         {
         }
         
