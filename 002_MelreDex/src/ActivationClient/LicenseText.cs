@@ -8,14 +8,14 @@ namespace ActivationClient
 		/// <summary>
 		/// Cached after the first read, so later changes to the user name are not reflected.
 		/// </summary>
-		public static string LicenseInfo
+		public static string LicenseUserName
 		{
 			get
 			{
-				if (license == null)
-					license = ActivationManager.Current.ShorUserName;
+				if (licenseUserName == null)
+					licenseUserName = ActivationManager.Current.ShorUserName;
 
-				return license;
+				return licenseUserName;
 			}
 		}
 
@@ -72,6 +72,6 @@ namespace ActivationClient
 			return String.Format(StringResources.DecodeString(4391), license, license2, status);
 		}
 
-		private static string license;
+		private static string licenseUserName;
 	}
 }
