@@ -1,5 +1,4 @@
 namespace ActivationClient {
-    using System = global::System;
     using ServiceModel = global::System.ServiceModel;
     
     

@@ -1,29 +1,13 @@
 #region Usings
 
 using System;
-using System.IO;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using Common.Core.Helpers;
-using MelreDex.Controls;
-using Common.UI.Controls;
 using Common.UI.Helpers;
 using MelreDex.Model;
-using MelreDex.ViewModels;
 using Common.WinInterop.Helpers;
-using Microsoft.Win32;
-using MelreDex.Data;
 using System.Collections.Generic;
-using System.Windows.Markup;
-using System.Xml.Serialization;
-using System.Windows.Interop;
-using System.Security.Cryptography;
 using ActivationClient;
 using MelreDex.Mount.Service;
 

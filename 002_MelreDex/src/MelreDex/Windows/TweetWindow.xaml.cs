@@ -1,12 +1,9 @@
 #region Usings
 
-using System;
 using System.Windows;
 using System.Windows.Input;
-using MelreDex.Controls;
 using Common.UI.Controls;
 using Common.WinInterop.Helpers;
-using Common.Core.Logging;
 using System.Web;
 using Microsoft.Win32;
 using System.Windows.Media.Imaging;

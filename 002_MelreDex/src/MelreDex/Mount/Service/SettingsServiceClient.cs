@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using ActivationClient;
 using MelreDex.WCFServices;
 using MelreDex.WCFServices.PSSettingsService;
 

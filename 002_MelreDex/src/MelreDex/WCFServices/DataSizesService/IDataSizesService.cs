@@ -1,5 +1,4 @@
 using System.ServiceModel;
-using System.Runtime.Remoting.Messaging;
 using ActivationClient;
 
 namespace MelreDex.WCFServices.DataSizesService
