@@ -321,7 +321,7 @@ namespace PhoneStickAutoPlay
                     Owner = this,
                     ShowInTaskbar = false,
                 };
-                var isConfirmed = warning.ShowDialog();
+                warning.ShowDialog();
 
                 isDRMMessageShown = true;
             }
@@ -417,11 +417,11 @@ namespace PhoneStickAutoPlay
                 if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
                 {
                     var mountlist = udidToOpenExplorer[mountPoint.Udid];
-                    var isRemoved = mountlist.Remove(mountPoint.Type);
+                    mountlist.Remove(mountPoint.Type);
 
                     if (mountlist.Count == 0)
                     {
-                        var isKeyRemoved = udidToOpenExplorer.Remove(mountPoint.Udid);
+                        udidToOpenExplorer.Remove(mountPoint.Udid);
                     }
 
                     // The window closes only once every pending mount of every device has been
@@ -473,7 +473,7 @@ namespace PhoneStickAutoPlay
                         {
                             var mountedPath = mountPoint.DriveLetter + ":\\";
 
-                            var isSafeStart = ProcessHelper.SafeStartProcess(new Process
+                            ProcessHelper.SafeStartProcess(new Process
                             {
                                 StartInfo = new ProcessStartInfo(mountedPath),
                             });
@@ -586,7 +586,7 @@ namespace PhoneStickAutoPlay
                 .CombineSequantial(likeFacebookPopup.CreateAnimationList().LinearFadeIn(300));
 
             animList.ContainingObject = this;
-            var sb = animList.Begin((s, e) =>
+            animList.Begin((s, e) =>
             {
                 // Each child starts 20 px to the right and at zero opacity, then slides to 0 while
                 // fading in over 300 ms.
@@ -594,37 +594,37 @@ namespace PhoneStickAutoPlay
                 var animList1 = new TimelineList().Wait(200)
                     .CombineSequantial(lbl1.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList1.ContainingObject = this;
-                var sb1 = animList1.Begin();
+                animList1.Begin();
 
                 RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(lbl2).X = 20;
                 var animList2 = new TimelineList().Wait(400)
                     .CombineSequantial(lbl2.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList2.ContainingObject = this;
-                var sb2 = animList2.Begin();
+                animList2.Begin();
 
                 RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(imgBlock).X = 20;
                 var animList3 = new TimelineList().Wait(600)
                     .CombineSequantial(imgBlock.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList3.ContainingObject = this;
-                var sb3 = animList3.Begin();
+                animList3.Begin();
 
                 RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(remindBlock).X = 20;
                 var animList4 = new TimelineList().Wait(1000)
                     .CombineSequantial(remindBlock.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList4.ContainingObject = this;
-                var sb4 = animList4.Begin();
+                animList4.Begin();
 
                 RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(doNotShowBlock).X = 20;
                 var animList5 = new TimelineList().Wait(1200)
                     .CombineSequantial(doNotShowBlock.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList5.ContainingObject = this;
-                var sb5 = animList5.Begin();
+                animList5.Begin();
             });
         }
 
         private void HideFacebookPopup()
         {
-            var sb = likeFacebookPopup.CreateAnimationList(this).LinearFadeOut(300).Begin((s, e) =>
+            likeFacebookPopup.CreateAnimationList(this).LinearFadeOut(300).Begin((s, e) =>
             {
                 this.likeFacebookPopup.Visibility = System.Windows.Visibility.Collapsed;
             });
@@ -682,7 +682,7 @@ namespace PhoneStickAutoPlay
                     try
                     {
                         var val = value.ToString();
-                        var isParsed = bool.TryParse(val, out result);
+                        bool.TryParse(val, out result);
                     }
                     catch { }
                 }
@@ -763,7 +763,7 @@ namespace PhoneStickAutoPlay
                     try
                     {
                         var val = value.ToString();
-                        var isParsed = bool.TryParse(val, out result);
+                        bool.TryParse(val, out result);
                     }
                     catch { }
                 }
@@ -815,12 +815,12 @@ namespace PhoneStickAutoPlay
             var animList3 = new TimelineList().Wait(300)
                 .CombineSequantial(rateUsPopup.CreateAnimationList().LinearFadeIn(300));
             animList3.ContainingObject = this;
-            var sb3 = animList3.Begin();
+            animList3.Begin();
         }
 
         private void HideRateUsPopup(bool openStore = false)
         {
-            var sb = rateUsPopup.CreateAnimationList(this).LinearFadeOut(300).Begin((s2, e2) =>
+            rateUsPopup.CreateAnimationList(this).LinearFadeOut(300).Begin((s2, e2) =>
             {
                 this.rateUsPopup.Visibility = System.Windows.Visibility.Collapsed;
 
@@ -867,7 +867,7 @@ namespace PhoneStickAutoPlay
                    {
                        Topmost = true,
                    };
-                   var res = mv.ShowDialog();
+                   mv.ShowDialog();
                    // Set only after the dialog closes; if the process ends during the tutorial it
                    // will show again next time.
                    PresenterHelper.Current.SetDiskTutorialShown(Environment.UserName, true);
@@ -884,7 +884,7 @@ namespace PhoneStickAutoPlay
                    {
                        Topmost = true,
                    };
-                   var res = mv.ShowDialog();
+                   mv.ShowDialog();
                    PresenterHelper.Current.SetNetworkTutorialShown(Environment.UserName, true);
                }));
         }
