@@ -563,15 +563,15 @@ namespace PhoneStickAutoPlay
         /// </summary>
         private bool ShowFacebookPopupOnThisProgramNumber()
         {
-            List<int> list1 = new List<int>();
+            List<int> runNumbers = new List<int>();
             int num = 2;
             for (int i = 0; i < 100; i++)
             {
                 num += i;
-                list1.Add(num);
+                runNumbers.Add(num);
             }
 
-            return list1.Contains(currentProgramRunNumber);
+            return runNumbers.Contains(currentProgramRunNumber);
         }
 
         private void ShowFacebookPopup()
@@ -736,15 +736,15 @@ namespace PhoneStickAutoPlay
         /// </summary>
         private bool ShowRateUsPopupOnThisProgramNumber()
         {
-            List<int> list1 = new List<int>();
+            List<int> runNumbers = new List<int>();
             int num = 7;
             for (int i = 0; i < 100; i++)
             {
                 num += i;
-                list1.Add(num);
+                runNumbers.Add(num);
             }
 
-            return list1.Contains(currentProgramRunNumber);
+            return runNumbers.Contains(currentProgramRunNumber);
         }
         private bool IsAlreadyRated()
         {
@@ -812,10 +812,10 @@ namespace PhoneStickAutoPlay
         private void ShowRateUsPopup()
         {
             this.rateUsPopup.Visibility = System.Windows.Visibility.Visible;
-            var animList3 = new TimelineList().Wait(300)
+            var animList = new TimelineList().Wait(300)
                 .CombineSequantial(rateUsPopup.CreateAnimationList().LinearFadeIn(300));
-            animList3.ContainingObject = this;
-            animList3.Begin();
+            animList.ContainingObject = this;
+            animList.Begin();
         }
 
         private void HideRateUsPopup(bool openStore = false)
@@ -863,11 +863,11 @@ namespace PhoneStickAutoPlay
             App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(
                () =>
                {
-                   var mv = new TutorialWindow(Tutorials.PhoneStick)
+                   var tutorial = new TutorialWindow(Tutorials.PhoneStick)
                    {
                        Topmost = true,
                    };
-                   mv.ShowDialog();
+                   tutorial.ShowDialog();
                    // Set only after the dialog closes; if the process ends during the tutorial it
                    // will show again next time.
                    PresenterHelper.Current.SetDiskTutorialShown(Environment.UserName, true);
@@ -880,11 +880,11 @@ namespace PhoneStickAutoPlay
             App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(
                () =>
                {
-                   var mv = new TutorialWindow(Tutorials.NetworkDrive)
+                   var tutorial = new TutorialWindow(Tutorials.NetworkDrive)
                    {
                        Topmost = true,
                    };
-                   mv.ShowDialog();
+                   tutorial.ShowDialog();
                    PresenterHelper.Current.SetNetworkTutorialShown(Environment.UserName, true);
                }));
         }
