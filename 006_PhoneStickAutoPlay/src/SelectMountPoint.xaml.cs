@@ -22,9 +22,9 @@ namespace PhoneStickAutoPlay {
         public SelectMountPoint() {
             InitializeComponent();
 
-            // Any current-devices event shuts the helper down.
+            // Any UI callback request shuts the helper down.
             if (SessionHub.Checks.IsAvailable()) {
-                SessionHub.Checks.UICallbackRequested += OnCurrentDevices;
+                SessionHub.Checks.UICallbackRequested += OnUICallbackRequested;
             }
 
             ServiceUsbDeviceManager.Current.Connect();
@@ -149,7 +149,7 @@ namespace PhoneStickAutoPlay {
             Process.Start(app)?.Dispose();
         }
 
-        private static void OnCurrentDevices(string[] args) {
+        private static void OnUICallbackRequested(string[] args) {
             // The event may be raised off the UI thread, so shutdown goes through the dispatcher.
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)(() => Application.Current.Shutdown()));
         }

@@ -105,7 +105,7 @@ namespace PhoneStickAutoPlay
             this.UDID = udid;
 
             // Shutdown is asynchronous, so execution continues past this branch and still
-            // subscribes to DeviceService events.
+            // subscribes to the device manager's events.
             if (!ServiceUsbDeviceManager.Current.Connect())
             {
                 App.Current.Shutdown();
@@ -145,7 +145,7 @@ namespace PhoneStickAutoPlay
             }
 
             // These subscriptions are removed when the window closes (OnClosed).
-            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged += DeviceService_DeviceDisconnected;
+            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged += Current_DeviceConnectionStateChanged;
             // Mount notifications can arrive off the UI thread; TryRunOpenExplorer blocks its
             // caller while a tutorial thread runs.
             ServiceUsbDeviceManager.Current.MountPointChanged += TryRunOpenExplorer;
@@ -162,12 +162,12 @@ namespace PhoneStickAutoPlay
 
         protected override void OnClosed(EventArgs e)
         {
-            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged -= DeviceService_DeviceDisconnected;
+            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged -= Current_DeviceConnectionStateChanged;
             ServiceUsbDeviceManager.Current.MountPointChanged -= TryRunOpenExplorer;
             base.OnClosed(e);
         }
 
-        private void DeviceService_DeviceDisconnected(string deviceUdid, DriveFlags state)
+        private void Current_DeviceConnectionStateChanged(string deviceUdid, DriveFlags state)
         {
             // Only this window's device counts, and only when the new state is not a connected
             // one; other devices' events are ignored.
@@ -333,8 +333,8 @@ namespace PhoneStickAutoPlay
                 Type = mountPointType,
             };
 
-            // The type must be recorded before MountDevice so a fast DeviceMounted notification
-            // finds it and opens Explorer.
+            // The type must be recorded before ChangeMountPoint so a fast MountPointChanged
+            // notification finds it and opens Explorer.
             AddMountPointToOpenExplorerList(option);
             ServiceUsbDeviceManager.Current.ChangeMountPoint(option);
         }
