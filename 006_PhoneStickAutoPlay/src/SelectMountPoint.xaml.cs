@@ -116,7 +116,7 @@ namespace PhoneStickAutoPlay {
                     MountPoint(MountPointType.AppleNormal);
                     // The second point is Jailbroken when the device has one, otherwise
                     // AppleInsecure.
-                    MountPoint(isJailbroken == true ? MountPointType.Jailbroken : MountPointType.AppleInsecure);
+                    MountPoint(isJailbroken ? MountPointType.Jailbroken : MountPointType.AppleInsecure);
                     break;
                 case 4:
                     StartMainApp();
@@ -131,7 +131,7 @@ namespace PhoneStickAutoPlay {
             // The window is hidden before the preference is saved and closed after it.
             Hide();
             // An unchecked or indeterminate checkbox (null) counts as not remembering.
-            ServiceUsbDeviceManager.Current.SetRemountOnConnect(UDID, rememberChb.IsChecked == true ? true : false);
+            ServiceUsbDeviceManager.Current.SetRemountOnConnect(UDID, rememberChb.IsChecked == true);
             Close();
         }
 
