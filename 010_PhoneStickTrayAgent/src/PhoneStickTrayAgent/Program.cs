@@ -91,22 +91,22 @@ public sealed class Program: SingleInstanceProgramBase
 		// Begin of the 'if' block
 		if (isDriveMessagesExecutable)
 		{
-			PhoneStickDriveMessages.App appTMP0 = new PhoneStickDriveMessages.App();
-			appTMP0.InitializeComponent();
-			return appTMP0.Run();
+			PhoneStickDriveMessages.App driveMessagesApp = new PhoneStickDriveMessages.App();
+			driveMessagesApp.InitializeComponent();
+			return driveMessagesApp.Run();
 		} // End of the 'if' block
 
 		// Begin of the 'if' block
 		if (isIncorrectFormatExecutable)
 		{
-			IncorrectFormat.App appTMP1 = new IncorrectFormat.App(argsList);
-			appTMP1.InitializeComponent();
-			return appTMP1.Run();
+			IncorrectFormat.App incorrectFormatApp = new IncorrectFormat.App(argsList);
+			incorrectFormatApp.InitializeComponent();
+			return incorrectFormatApp.Run();
 		} // End of the 'if' block
 		
-		App appTMP2 = new App();
-		appTMP2.InitializeComponent();
-		return appTMP2.Run();
+		App trayApp = new App();
+		trayApp.InitializeComponent();
+		return trayApp.Run();
 	}
 	/// <summary>Method is invoked to start the program instance as the second instance.</summary>
 	/// <param name="argsList">List of command-line arguments of the program.</param>
