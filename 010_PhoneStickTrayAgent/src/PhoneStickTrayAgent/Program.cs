@@ -88,21 +88,19 @@ public sealed class Program: SingleInstanceProgramBase
 	/// <returns>Exit code of the program.</returns>
 	public override int RunFirstInstance(List<string> argsList)
 	{
-		// Begin of the 'if' block
 		if (isDriveMessagesExecutable)
 		{
 			PhoneStickDriveMessages.App driveMessagesApp = new PhoneStickDriveMessages.App();
 			driveMessagesApp.InitializeComponent();
 			return driveMessagesApp.Run();
-		} // End of the 'if' block
+		}
 
-		// Begin of the 'if' block
 		if (isIncorrectFormatExecutable)
 		{
 			IncorrectFormat.App incorrectFormatApp = new IncorrectFormat.App(argsList);
 			incorrectFormatApp.InitializeComponent();
 			return incorrectFormatApp.Run();
-		} // End of the 'if' block
+		}
 		
 		App trayApp = new App();
 		trayApp.InitializeComponent();
@@ -162,12 +160,10 @@ public sealed class Program: SingleInstanceProgramBase
 	/// <returns>Value indicating whether to handle the exception as handled (True) or not (False).</returns>
 	public override bool OnUnhandledException(Exception ex)
 	{
-		// Begin of the 'if' block
 		if (ExceptionReporter.IsClosedByUnhandledException(ex) == false)
 		{
 			string exceptionDetails = ExceptionReporter.GetExceptionDetails(ex, true);
 
-			// Begin of the 'if' block
 			if (exceptionDetails != null)
 			{
 				bool isProcessStarted =
@@ -182,12 +178,12 @@ public sealed class Program: SingleInstanceProgramBase
 				// The exception is treated as handled only if the crash reporter could not be
 				// started; once it starts, the default handling goes on and the process ends.
 				return !isProcessStarted;
-			} // End of the 'if' block
+			}
 			
 			// Without details there is nothing to pass to the crash reporter, so the exception is
 			// reported as handled.
 			return true;
-		} // End of the 'if' block
+		}
 
 		// Exceptions that already closed the program by an unhandled exception are passed on
 		// unhandled.
