@@ -261,7 +261,7 @@ namespace PhoneStickTrayAgent.Presenters
 
                             MountPointDetails appMountPoint = mountPoint as MountPointDetails;
 
-                            if ((appMountPoint!=null)&&(((MountPointInfo)appMountPoint).Mounted))
+                            if ((appMountPoint!=null)&&(appMountPoint.Mounted))
                             {
                                 appMountPointContextMenuItemPresenter.AssociatedApp = appMountPoint.Application;
                                 appMountPointContextMenuItemPresenter.AssociatedDevice = device;
@@ -543,7 +543,7 @@ namespace PhoneStickTrayAgent.Presenters
                 AppMountPointContextMenuItemPresenter appMountPointContextMenuItemPresenter = new AppMountPointContextMenuItemPresenter();
 
                 MountPointDetails appMountPoint = mountPoint as MountPointDetails;
-                if ((appMountPoint != null) && (((MountPointInfo)appMountPoint).Mounted))
+                if ((appMountPoint != null) && (appMountPoint.Mounted))
                 {
                     appMountPointContextMenuItemPresenter.AssociatedApp = appMountPoint.Application;
                     appMountPointContextMenuItemPresenter.AssociatedMountPoint = mountPoint;
