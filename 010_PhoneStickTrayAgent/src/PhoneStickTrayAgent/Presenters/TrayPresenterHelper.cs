@@ -146,12 +146,12 @@ namespace PhoneStickTrayAgent.Presenters
 
             ServiceUsbDeviceManager.Current.MountPointChanged += Current_MountPointChanged;
 
-            var confs = ServiceUsbDeviceManager.Current.WmdcDeviceList();
+            var deviceList = ServiceUsbDeviceManager.Current.WmdcDeviceList();
 
             // The placeholder is added after every known device, so it appears only when no
             // connected device added a menu item.
-            if (confs.Devices != null)
-                foreach (var device in confs.Devices)
+            if (deviceList.Devices != null)
+                foreach (var device in deviceList.Devices)
                     AddDeviceToCollection(device);
 
             AddNoDeviceLabel();
@@ -331,9 +331,9 @@ namespace PhoneStickTrayAgent.Presenters
 
                             App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
                             {
-                                ContextMenuItemColletionPresenter.ContextMenuItemColletion.RemoveAll((DeviceContextMenuItemPresenter device1) => 
+                                ContextMenuItemColletionPresenter.ContextMenuItemColletion.RemoveAll((DeviceContextMenuItemPresenter presenter) => 
                                 {
-                                    if ((device1.AssociatedDevice != null) && (device1.UDID == udid))
+                                    if ((presenter.AssociatedDevice != null) && (presenter.UDID == udid))
                                         return true;
 
                                     return false;
@@ -440,14 +440,14 @@ namespace PhoneStickTrayAgent.Presenters
         /// change is requested. It is recorded before the service call, so a change event raised
         /// during that call already finds it.
         /// </summary>
-        public void ChangeMountPoint(MountPointContextMenuItemPresenter mountPoint)
+        public void ChangeMountPoint(MountPointContextMenuItemPresenter presenter)
         {
-            MountPointInfo mountPoint1 = mountPoint.AssociatedMountPoint;
+            MountPointInfo mountPoint = presenter.AssociatedMountPoint;
 
-            if (mountPoint1.Mounted)
-                AddMountPointToOpenExplorerList(mountPoint1);
+            if (mountPoint.Mounted)
+                AddMountPointToOpenExplorerList(mountPoint);
 
-            ServiceUsbDeviceManager.Current.ChangeMountPoint(mountPoint1);
+            ServiceUsbDeviceManager.Current.ChangeMountPoint(mountPoint);
         }
 
         void Current_DeviceDeletedDisconnected(string udid)
@@ -490,12 +490,12 @@ namespace PhoneStickTrayAgent.Presenters
             {
                 if (!isAppMountPoint)
                 {
-                    MountPointContextMenuItemPresenter mountPointMenuItemPresenter1 = mountPointMenuItemPresenter as MountPointContextMenuItemPresenter;
+                    MountPointContextMenuItemPresenter mountPointPresenter = mountPointMenuItemPresenter as MountPointContextMenuItemPresenter;
 
-                    if (mountPointMenuItemPresenter1 != null)
-                        mountPointMenuItemPresenter1.AssociatedMountPoint = mountPoint;
+                    if (mountPointPresenter != null)
+                        mountPointPresenter.AssociatedMountPoint = mountPoint;
 
-                    TryRunOpenExplorer(mountPointMenuItemPresenter1);
+                    TryRunOpenExplorer(mountPointPresenter);
                 }
                 else
                 {
