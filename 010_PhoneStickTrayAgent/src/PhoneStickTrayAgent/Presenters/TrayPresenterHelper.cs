@@ -319,7 +319,7 @@ namespace PhoneStickTrayAgent.Presenters
                 }
                 if (isRebuildNeeded)
                 {
-                    // Runs on a background thread because GetDeviceByUDID and the mount point
+                    // Runs on a background thread because WmdcDevice and the mount point
                     // query go to the service. The menu is changed only through the dispatcher.
                     new Thread(delegate()
                     {
