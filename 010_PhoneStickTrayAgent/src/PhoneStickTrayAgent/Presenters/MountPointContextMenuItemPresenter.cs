@@ -319,22 +319,19 @@ namespace PhoneStickTrayAgent.Presenters
                     case MountPointType.Manufacturer:
                         {
                             string mountString = ResourceStrings.Get(4368);
-                            var s = (mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty));
-                            return s;
+                            return mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty);
                         }
 
                     case MountPointType.Backup:
                         {
                             string mountString = ResourceStrings.Get(4387);
-                            var s = (mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty));
-                            return s;
+                            return mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty);
                         }
 
                     case MountPointType.RetailSolutions:
                         {
                             string mountString = ResourceStrings.Get(4396);
-                            var s = (mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty));
-                            return s;
+                            return mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty);
                         }
 
                     // The Device entry is never given the mounted suffix.
@@ -346,22 +343,19 @@ namespace PhoneStickTrayAgent.Presenters
                     case MountPointType.Applications:
                         {
                             string mountString = ResourceStrings.Get(125);
-                            var s = (mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty));
-                            return s;
+                            return mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty);
                         }
 
                     case MountPointType.ApplicationsData:
                         {
                             string mountString = ResourceStrings.Get(147);
-                            var s = (mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty));
-                            return s;
+                            return mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty);
                         }
 
                     case MountPointType.DeviceData:
                         {
                             string mountString = ResourceStrings.Get(4452);
-                            var s = (mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty));
-                            return s;
+                            return mountString + (this.IsMounted ? ResourceStrings.Get(2775) : string.Empty);
                         }
 
                     // Types without a label of their own share one generic fallback text.
