@@ -208,7 +208,7 @@ namespace NativeInterop
                 uint dwPID = GetCurrentProcessId();
                 // The handle is closed in the finally block, even when the detection returns early
                 // from inside the try.
-                IntPtr hProcessDbg = OpenProcess(QueryInformationAccess, 0, dwPID);
+                IntPtr hProcessDbg = OpenProcess(QueryInformationAccess, NoInheritHandle, dwPID);
                 if (hProcessDbg != IntPtr.Zero)
                 {
                     try {
