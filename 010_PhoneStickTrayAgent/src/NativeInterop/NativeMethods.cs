@@ -169,7 +169,7 @@ namespace NativeInterop
         {
             // A 260-character buffer. Longer class names are cut off and then will not match.
             StringBuilder ClassName = new StringBuilder(260);
-            int result = GetClassName(hwnd, ClassName, ClassName.Capacity);
+            GetClassName(hwnd, ClassName, ClassName.Capacity);
             return ClassName.ToString();
         }
 
@@ -261,7 +261,7 @@ namespace NativeInterop
                         // The method group is turned into a delegate only for the length of this
                         // call, and EnumWindows uses it only until it returns. The return value is
                         // not used; only the flag matters.
-                        int err = EnumWindowsProc(CheckWindowPresent, IntPtr.Zero);
+                        EnumWindowsProc(CheckWindowPresent, IntPtr.Zero);
 
                         if (windowFound)
                             return true;
