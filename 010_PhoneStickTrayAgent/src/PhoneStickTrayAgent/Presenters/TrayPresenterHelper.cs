@@ -142,7 +142,7 @@ namespace PhoneStickTrayAgent.Presenters
 
             ServiceUsbDeviceManager.Current.DeviceRenamed += Current_DeviceRenamed;
 
-            ServiceUsbDeviceManager.Current.DeviceDeleted += Current_DeviceDeletedDisconnected;
+            ServiceUsbDeviceManager.Current.DeviceDeleted += Current_DeviceDeleted;
 
             ServiceUsbDeviceManager.Current.MountPointChanged += Current_MountPointChanged;
 
@@ -450,7 +450,7 @@ namespace PhoneStickTrayAgent.Presenters
             ServiceUsbDeviceManager.Current.ChangeMountPoint(mountPoint);
         }
 
-        void Current_DeviceDeletedDisconnected(string udid)
+        void Current_DeviceDeleted(string udid)
         {
             App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)delegate()
             {
