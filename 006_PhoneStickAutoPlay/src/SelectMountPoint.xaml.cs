@@ -22,9 +22,9 @@ namespace PhoneStickAutoPlay {
         public SelectMountPoint() {
             InitializeComponent();
 
-            // Any current-devices event shuts the helper down.
+            // Any UI callback request shuts the helper down.
             if (SessionHub.Checks.IsAvailable()) {
-                SessionHub.Checks.UICallbackRequested += OnCurrentDevices;
+                SessionHub.Checks.UICallbackRequested += OnUICallbackRequested;
             }
 
             ServiceUsbDeviceManager.Current.Connect();
@@ -116,7 +116,7 @@ namespace PhoneStickAutoPlay {
                     MountPoint(MountPointType.AppleNormal);
                     // The second point is Jailbroken when the device has one, otherwise
                     // AppleInsecure.
-                    MountPoint(isJailbroken == true ? MountPointType.Jailbroken : MountPointType.AppleInsecure);
+                    MountPoint(isJailbroken ? MountPointType.Jailbroken : MountPointType.AppleInsecure);
                     break;
                 case 4:
                     StartMainApp();
@@ -131,7 +131,7 @@ namespace PhoneStickAutoPlay {
             // The window is hidden before the preference is saved and closed after it.
             Hide();
             // An unchecked or indeterminate checkbox (null) counts as not remembering.
-            ServiceUsbDeviceManager.Current.SetRemountOnConnect(UDID, rememberChb.IsChecked == true ? true : false);
+            ServiceUsbDeviceManager.Current.SetRemountOnConnect(UDID, rememberChb.IsChecked == true);
             Close();
         }
 
@@ -149,7 +149,7 @@ namespace PhoneStickAutoPlay {
             Process.Start(app)?.Dispose();
         }
 
-        private static void OnCurrentDevices(string[] args) {
+        private static void OnUICallbackRequested(string[] args) {
             // The event may be raised off the UI thread, so shutdown goes through the dispatcher.
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Common.Core.Action)(() => Application.Current.Shutdown()));
         }

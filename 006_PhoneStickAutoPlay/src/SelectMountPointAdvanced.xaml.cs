@@ -105,7 +105,7 @@ namespace PhoneStickAutoPlay
             this.UDID = udid;
 
             // Shutdown is asynchronous, so execution continues past this branch and still
-            // subscribes to DeviceService events.
+            // subscribes to the device manager's events.
             if (!ServiceUsbDeviceManager.Current.Connect())
             {
                 App.Current.Shutdown();
@@ -145,7 +145,7 @@ namespace PhoneStickAutoPlay
             }
 
             // These subscriptions are removed when the window closes (OnClosed).
-            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged += DeviceService_DeviceDisconnected;
+            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged += Current_DeviceConnectionStateChanged;
             // Mount notifications can arrive off the UI thread; TryRunOpenExplorer blocks its
             // caller while a tutorial thread runs.
             ServiceUsbDeviceManager.Current.MountPointChanged += TryRunOpenExplorer;
@@ -162,12 +162,12 @@ namespace PhoneStickAutoPlay
 
         protected override void OnClosed(EventArgs e)
         {
-            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged -= DeviceService_DeviceDisconnected;
+            ServiceUsbDeviceManager.Current.DeviceConnectionStateChanged -= Current_DeviceConnectionStateChanged;
             ServiceUsbDeviceManager.Current.MountPointChanged -= TryRunOpenExplorer;
             base.OnClosed(e);
         }
 
-        private void DeviceService_DeviceDisconnected(string deviceUdid, DriveFlags state)
+        private void Current_DeviceConnectionStateChanged(string deviceUdid, DriveFlags state)
         {
             // Only this window's device counts, and only when the new state is not a connected
             // one; other devices' events are ignored.
@@ -321,7 +321,7 @@ namespace PhoneStickAutoPlay
                     Owner = this,
                     ShowInTaskbar = false,
                 };
-                var isConfirmed = warning.ShowDialog();
+                warning.ShowDialog();
 
                 isDRMMessageShown = true;
             }
@@ -333,8 +333,8 @@ namespace PhoneStickAutoPlay
                 Type = mountPointType,
             };
 
-            // The type must be recorded before MountDevice so a fast DeviceMounted notification
-            // finds it and opens Explorer.
+            // The type must be recorded before ChangeMountPoint so a fast MountPointChanged
+            // notification finds it and opens Explorer.
             AddMountPointToOpenExplorerList(option);
             ServiceUsbDeviceManager.Current.ChangeMountPoint(option);
         }
@@ -417,11 +417,11 @@ namespace PhoneStickAutoPlay
                 if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
                 {
                     var mountlist = udidToOpenExplorer[mountPoint.Udid];
-                    var isRemoved = mountlist.Remove(mountPoint.Type);
+                    mountlist.Remove(mountPoint.Type);
 
                     if (mountlist.Count == 0)
                     {
-                        var isKeyRemoved = udidToOpenExplorer.Remove(mountPoint.Udid);
+                        udidToOpenExplorer.Remove(mountPoint.Udid);
                     }
 
                     // The window closes only once every pending mount of every device has been
@@ -473,7 +473,7 @@ namespace PhoneStickAutoPlay
                         {
                             var mountedPath = mountPoint.DriveLetter + ":\\";
 
-                            var isSafeStart = ProcessHelper.SafeStartProcess(new Process
+                            ProcessHelper.SafeStartProcess(new Process
                             {
                                 StartInfo = new ProcessStartInfo(mountedPath),
                             });
@@ -563,15 +563,15 @@ namespace PhoneStickAutoPlay
         /// </summary>
         private bool ShowFacebookPopupOnThisProgramNumber()
         {
-            List<int> list1 = new List<int>();
+            List<int> runNumbers = new List<int>();
             int num = 2;
             for (int i = 0; i < 100; i++)
             {
                 num += i;
-                list1.Add(num);
+                runNumbers.Add(num);
             }
 
-            return list1.Contains(currentProgramRunNumber);
+            return runNumbers.Contains(currentProgramRunNumber);
         }
 
         private void ShowFacebookPopup()
@@ -586,7 +586,7 @@ namespace PhoneStickAutoPlay
                 .CombineSequantial(likeFacebookPopup.CreateAnimationList().LinearFadeIn(300));
 
             animList.ContainingObject = this;
-            var sb = animList.Begin((s, e) =>
+            animList.Begin((s, e) =>
             {
                 // Each child starts 20 px to the right and at zero opacity, then slides to 0 while
                 // fading in over 300 ms.
@@ -594,37 +594,37 @@ namespace PhoneStickAutoPlay
                 var animList1 = new TimelineList().Wait(200)
                     .CombineSequantial(lbl1.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList1.ContainingObject = this;
-                var sb1 = animList1.Begin();
+                animList1.Begin();
 
                 RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(lbl2).X = 20;
                 var animList2 = new TimelineList().Wait(400)
                     .CombineSequantial(lbl2.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList2.ContainingObject = this;
-                var sb2 = animList2.Begin();
+                animList2.Begin();
 
                 RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(imgBlock).X = 20;
                 var animList3 = new TimelineList().Wait(600)
                     .CombineSequantial(imgBlock.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList3.ContainingObject = this;
-                var sb3 = animList3.Begin();
+                animList3.Begin();
 
                 RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(remindBlock).X = 20;
                 var animList4 = new TimelineList().Wait(1000)
                     .CombineSequantial(remindBlock.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList4.ContainingObject = this;
-                var sb4 = animList4.Begin();
+                animList4.Begin();
 
                 RenderTransformExtender.FindOrAddRenderTransform<TranslateTransform>(doNotShowBlock).X = 20;
                 var animList5 = new TimelineList().Wait(1200)
                     .CombineSequantial(doNotShowBlock.CreateAnimationList().EasingRenderTranslationSlideTo(300, 0, null, animEase).LinearFadeIn(300));
                 animList5.ContainingObject = this;
-                var sb5 = animList5.Begin();
+                animList5.Begin();
             });
         }
 
         private void HideFacebookPopup()
         {
-            var sb = likeFacebookPopup.CreateAnimationList(this).LinearFadeOut(300).Begin((s, e) =>
+            likeFacebookPopup.CreateAnimationList(this).LinearFadeOut(300).Begin((s, e) =>
             {
                 this.likeFacebookPopup.Visibility = System.Windows.Visibility.Collapsed;
             });
@@ -682,7 +682,7 @@ namespace PhoneStickAutoPlay
                     try
                     {
                         var val = value.ToString();
-                        var isParsed = bool.TryParse(val, out result);
+                        bool.TryParse(val, out result);
                     }
                     catch { }
                 }
@@ -736,15 +736,15 @@ namespace PhoneStickAutoPlay
         /// </summary>
         private bool ShowRateUsPopupOnThisProgramNumber()
         {
-            List<int> list1 = new List<int>();
+            List<int> runNumbers = new List<int>();
             int num = 7;
             for (int i = 0; i < 100; i++)
             {
                 num += i;
-                list1.Add(num);
+                runNumbers.Add(num);
             }
 
-            return list1.Contains(currentProgramRunNumber);
+            return runNumbers.Contains(currentProgramRunNumber);
         }
         private bool IsAlreadyRated()
         {
@@ -763,7 +763,7 @@ namespace PhoneStickAutoPlay
                     try
                     {
                         var val = value.ToString();
-                        var isParsed = bool.TryParse(val, out result);
+                        bool.TryParse(val, out result);
                     }
                     catch { }
                 }
@@ -812,15 +812,15 @@ namespace PhoneStickAutoPlay
         private void ShowRateUsPopup()
         {
             this.rateUsPopup.Visibility = System.Windows.Visibility.Visible;
-            var animList3 = new TimelineList().Wait(300)
+            var animList = new TimelineList().Wait(300)
                 .CombineSequantial(rateUsPopup.CreateAnimationList().LinearFadeIn(300));
-            animList3.ContainingObject = this;
-            var sb3 = animList3.Begin();
+            animList.ContainingObject = this;
+            animList.Begin();
         }
 
         private void HideRateUsPopup(bool openStore = false)
         {
-            var sb = rateUsPopup.CreateAnimationList(this).LinearFadeOut(300).Begin((s2, e2) =>
+            rateUsPopup.CreateAnimationList(this).LinearFadeOut(300).Begin((s2, e2) =>
             {
                 this.rateUsPopup.Visibility = System.Windows.Visibility.Collapsed;
 
@@ -863,11 +863,11 @@ namespace PhoneStickAutoPlay
             App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(
                () =>
                {
-                   var mv = new TutorialWindow(Tutorials.PhoneStick)
+                   var tutorial = new TutorialWindow(Tutorials.PhoneStick)
                    {
                        Topmost = true,
                    };
-                   var res = mv.ShowDialog();
+                   tutorial.ShowDialog();
                    // Set only after the dialog closes; if the process ends during the tutorial it
                    // will show again next time.
                    PresenterHelper.Current.SetDiskTutorialShown(Environment.UserName, true);
@@ -880,11 +880,11 @@ namespace PhoneStickAutoPlay
             App.CurrentApp.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(
                () =>
                {
-                   var mv = new TutorialWindow(Tutorials.NetworkDrive)
+                   var tutorial = new TutorialWindow(Tutorials.NetworkDrive)
                    {
                        Topmost = true,
                    };
-                   var res = mv.ShowDialog();
+                   tutorial.ShowDialog();
                    PresenterHelper.Current.SetNetworkTutorialShown(Environment.UserName, true);
                }));
         }

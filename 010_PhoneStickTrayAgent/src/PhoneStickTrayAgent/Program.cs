@@ -88,25 +88,23 @@ public sealed class Program: SingleInstanceProgramBase
 	/// <returns>Exit code of the program.</returns>
 	public override int RunFirstInstance(List<string> argsList)
 	{
-		// Begin of the 'if' block
 		if (isDriveMessagesExecutable)
 		{
-			PhoneStickDriveMessages.App appTMP0 = new PhoneStickDriveMessages.App();
-			appTMP0.InitializeComponent();
-			return appTMP0.Run();
-		} // End of the 'if' block
+			PhoneStickDriveMessages.App driveMessagesApp = new PhoneStickDriveMessages.App();
+			driveMessagesApp.InitializeComponent();
+			return driveMessagesApp.Run();
+		}
 
-		// Begin of the 'if' block
 		if (isIncorrectFormatExecutable)
 		{
-			IncorrectFormat.App appTMP1 = new IncorrectFormat.App(argsList);
-			appTMP1.InitializeComponent();
-			return appTMP1.Run();
-		} // End of the 'if' block
+			IncorrectFormat.App incorrectFormatApp = new IncorrectFormat.App(argsList);
+			incorrectFormatApp.InitializeComponent();
+			return incorrectFormatApp.Run();
+		}
 		
-		App appTMP2 = new App();
-		appTMP2.InitializeComponent();
-		return appTMP2.Run();
+		App trayApp = new App();
+		trayApp.InitializeComponent();
+		return trayApp.Run();
 	}
 	/// <summary>Method is invoked to start the program instance as the second instance.</summary>
 	/// <param name="argsList">List of command-line arguments of the program.</param>
@@ -162,12 +160,10 @@ public sealed class Program: SingleInstanceProgramBase
 	/// <returns>Value indicating whether to handle the exception as handled (True) or not (False).</returns>
 	public override bool OnUnhandledException(Exception ex)
 	{
-		// Begin of the 'if' block
 		if (ExceptionReporter.IsClosedByUnhandledException(ex) == false)
 		{
 			string exceptionDetails = ExceptionReporter.GetExceptionDetails(ex, true);
 
-			// Begin of the 'if' block
 			if (exceptionDetails != null)
 			{
 				bool isProcessStarted =
@@ -182,12 +178,12 @@ public sealed class Program: SingleInstanceProgramBase
 				// The exception is treated as handled only if the crash reporter could not be
 				// started; once it starts, the default handling goes on and the process ends.
 				return !isProcessStarted;
-			} // End of the 'if' block
+			}
 			
 			// Without details there is nothing to pass to the crash reporter, so the exception is
 			// reported as handled.
 			return true;
-		} // End of the 'if' block
+		}
 
 		// Exceptions that already closed the program by an unhandled exception are passed on
 		// unhandled.
