@@ -9,7 +9,7 @@ using Dokan;
 
 namespace App.FileSystem
 {
-	public class ArchiveFileSystem : CompositeVisitor
+	public class ArchiveFileSystem : ChainedFileSystem
 	{
 		protected IArchiveSource Backend;
 		protected string RootPath;

@@ -11,7 +11,7 @@ namespace App.FileSystem
     /// through the abstract Visit methods and cannot change the chain order, because every Handle
     /// override is sealed.
     /// </summary>
-    public abstract class CompositeVisitor : DokanFileSystemBase
+    public abstract class ChainedFileSystem : DokanFileSystemBase
     {
         /// <summary>
         /// Core work for HandleCreateFile. It receives the request as the last frame left it, not
@@ -117,7 +117,7 @@ namespace App.FileSystem
         /// <summary>
         /// Creates a chain from an IEnumerable
         /// </summary>
-        public CompositeVisitor(IEnumerable<FileOperationFactory> implementations)
+        public ChainedFileSystem(IEnumerable<FileOperationFactory> implementations)
         {
             // A null sequence leaves the chain empty. Every Handle method then calls its Visit
             // method directly with the caller's request and unwinds nothing. The list order fixes
@@ -130,7 +130,7 @@ namespace App.FileSystem
         /// <summary>
         /// Creates a chain from a single implementation
         /// </summary>
-        public CompositeVisitor(FileOperationFactory implementation)
+        public ChainedFileSystem(FileOperationFactory implementation)
         {
             // The one implementation is added as given, so it becomes a chain of exactly one step.
             this.implementations.Add(implementation);
