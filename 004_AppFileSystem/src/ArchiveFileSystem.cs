@@ -173,7 +173,7 @@ namespace App.FileSystem
 			return false;
 		}
 
-		protected override QuadFlagCheck VisitLiteral2 (OpenRequest a_info)
+		protected override QuadFlagCheck OnCreateFile (OpenRequest a_info)
 		{
 			// The delegate is cached in a static field so that it is allocated only once across
 			// instances.
@@ -331,7 +331,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override ExistsCheck VisitIdentifier2 (CleanupArgs a_info)
+		protected override ExistsCheck OnOpenDirectory (CleanupArgs a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -362,7 +362,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override LockedCheck VisitCall2(ReadRequest a_info)
+		protected override LockedCheck OnCreateDirectory(ReadRequest a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -390,12 +390,12 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override BasicCheck VisitBinary2 (WriteRequest a_info)
+		protected override BasicCheck OnCleanup (WriteRequest a_info)
 		{
 			return new BasicCheck();
 		}
 
-		protected override DeniedCheck VisitUnary2 (FlushRequest a_info)
+		protected override DeniedCheck OnCloseFile (FlushRequest a_info)
 		{
 			string logPrefix = StringTable.Get(230) + a_info.FileName + StringTable.Get(173) + Thread.CurrentThread.ManagedThreadId;
 			Logger.DebugLog(logPrefix);
@@ -445,7 +445,7 @@ namespace App.FileSystem
 			return new DeniedCheck();
 		}
 
-		protected override FlagPairCheck VisitMember (ReadResult a_info)
+		protected override FlagPairCheck OnReadFile (ReadResult a_info)
 		{
 			string logPrefix = StringTable.Get(354) + a_info.FileName + StringTable.Get(459) + a_info.Offset + StringTable.Get(170) + a_info.Buffer.Length + StringTable.Get(173) + Thread.CurrentThread.ManagedThreadId;
 			Logger.DebugLog(logPrefix);
@@ -499,7 +499,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override ActiveFlagPairCheck VisitIndex2 (WriteResult a_info)
+		protected override ActiveFlagPairCheck OnWriteFile (WriteResult a_info)
 		{
 			string logPrefix = StringTable.Get(561) + a_info.FileName + StringTable.Get(459) + a_info.Offset + StringTable.Get(170) + a_info.Buffer.Length + StringTable.Get(173) + Thread.CurrentThread.ManagedThreadId;
 			Logger.DebugLog(logPrefix);
@@ -583,7 +583,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override SecondFlagCheck VisitLambda2 (LockRequest a_info)
+		protected override SecondFlagCheck OnFlushFileBuffers (LockRequest a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -606,7 +606,7 @@ namespace App.FileSystem
 			return new SecondFlagCheck { IsEnabled = true };
 		}
 
-		protected override NegatedPairCheck VisitConditional (FileInfoArgs a_info)
+		protected override NegatedPairCheck OnGetFileInformation (FileInfoArgs a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -720,7 +720,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override SecondFlagStrictCheck VisitCast (FindFilesRequest a_info)
+		protected override SecondFlagStrictCheck OnFindFiles (FindFilesRequest a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -738,7 +738,7 @@ namespace App.FileSystem
 					for (; i < filenames.Count; ++i) 
 					{
 						FileInformation tempFileInfo = new FileInformation();
-						NegatedPairCheck status = VisitConditional (new FileInfoArgs() { FileName = Path.Combine(a_info.FileName, filenames[i]), FileInfo = tempFileInfo, Info = a_info.Info });
+						NegatedPairCheck status = OnGetFileInformation (new FileInfoArgs() { FileName = Path.Combine(a_info.FileName, filenames[i]), FileInfo = tempFileInfo, Info = a_info.Info });
 						if (status.Evaluate() == 0)
 						{
 							files.Add(tempFileInfo);
@@ -762,7 +762,7 @@ namespace App.FileSystem
 					for (; i < filenames.Count; ++i) 
 					{
 						FileInformation tempFileInfo = new FileInformation();
-						NegatedPairCheck status = VisitConditional (new FileInfoArgs() { FileName = Path.Combine(a_info.FileName, filenames[i]), FileInfo = tempFileInfo, Info = a_info.Info });
+						NegatedPairCheck status = OnGetFileInformation (new FileInfoArgs() { FileName = Path.Combine(a_info.FileName, filenames[i]), FileInfo = tempFileInfo, Info = a_info.Info });
 						if (status.Evaluate() == 0)
 						{
 							// The virtual root lists media-root keys by their own names,
@@ -782,12 +782,12 @@ namespace App.FileSystem
 			return new SecondFlagStrictCheck { IsEnabled = true };
 		}
 
-		protected override SpareCheck VisitNewObject2 (AttributesArgs a_info)
+		protected override SpareCheck OnSetFileAttributes (AttributesArgs a_info)
 		{
 			return new SpareCheck();
 		}
 
-		protected override IdleCheck VisitAssignment (FileTimesArgs a_info)
+		protected override IdleCheck OnSetFileTime (FileTimesArgs a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -807,7 +807,7 @@ namespace App.FileSystem
 			return new IdleCheck();
 		}
 
-		protected override WriteFlagCheck VisitBlock2 (CreateDirectoryRequest a_info)
+		protected override WriteFlagCheck OnDeleteFile (CreateDirectoryRequest a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -840,7 +840,7 @@ namespace App.FileSystem
 			return new WriteFlagCheck { IsEnabled = true };
 		}
 
-		protected override ReadFlagCheck VisitReturn2 (DeleteDirectoryRequest a_info)
+		protected override ReadFlagCheck OnDeleteDirectory (DeleteDirectoryRequest a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -884,7 +884,7 @@ namespace App.FileSystem
 			return new ReadFlagCheck { IsEnabled = true };
 		}
 
-		protected override OrderedFlagCheck VisitIfStatement2 (RenameArgs a_info)
+		protected override OrderedFlagCheck OnMoveFile (RenameArgs a_info)
 		{
 			string srcFileName = ToArchivePath (a_info.FileName);
 			string dstFileName = ToArchivePath (a_info.NewName);
@@ -928,7 +928,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override SharedFlagPairCheck VisitWhileLoop2 (ResizeArgs a_info)
+		protected override SharedFlagPairCheck OnSetEndOfFile (ResizeArgs a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -1002,17 +1002,17 @@ namespace App.FileSystem
 
 		}
 
-		protected override NoOpCheck VisitForLoop (SetLengthArgs a_info)
+		protected override NoOpCheck OnSetAllocationSize (SetLengthArgs a_info)
 		{
 			return new NoOpCheck();
 		}
 
-		protected override TraceCheck VisitTryStatement2 (RangeArgs a_info)
+		protected override TraceCheck OnLockFile (RangeArgs a_info)
 		{
 			return new TraceCheck();
 		}
 
-		protected override ProbeCheck VisitSwitchStatement (LockArgs a_info)
+		protected override ProbeCheck OnUnlockFile (LockArgs a_info)
 		{
 			return new ProbeCheck();
 		}
@@ -1021,7 +1021,7 @@ namespace App.FileSystem
 		private const ulong DEFAULT_DISK_TOTAL_SPACE_BYTES = 8589934592;
 		private const ulong DEFAULT_DISK_FREE_SPACE_BYTES = 4294967296;
 
-		protected override FallbackCheck VisitThrowStatement (DriveSpaceInfo a_info)
+		protected override FallbackCheck OnGetDiskFreeSpace (DriveSpaceInfo a_info)
 		{
 			string fileName = ToArchivePath (PathPrefix);
 
@@ -1106,7 +1106,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override PassCheck VisitVariableDeclaration (FlushResult a_info)
+		protected override PassCheck OnUnmount (FlushResult a_info)
 		{
 			// Cancel any running size walk and wait for it to finish before returning. This keeps
 			// the background thread from writing Capacity or calling the backend after shutdown.
@@ -1120,7 +1120,7 @@ namespace App.FileSystem
 			return new PassCheck();
 		}
 
-		protected override ReadOnlyCheck VisitBreak2 (CloseResult a_info)
+		protected override ReadOnlyCheck OnMounting (CloseResult a_info)
 		{
 			if (HasPathPrefix)
 			{
@@ -1143,9 +1143,9 @@ namespace App.FileSystem
 
 		/// <summary>
 		/// Breadth-first walk from PathPrefix that sums the Length of every non-directory entry
-		/// found through VisitCast. The total replaces Capacity only if the walk was not cancelled,
+		/// found through OnFindFiles. The total replaces Capacity only if the walk was not cancelled,
 		/// so a partial sum is never stored. SetFinished runs on both paths, because
-		/// VisitVariableDeclaration blocks in WaitForFinished until it is called.
+		/// OnUnmount blocks in WaitForFinished until it is called.
 		/// </summary>
 		private void SearchFilesystemLoop() 
 		{
@@ -1159,7 +1159,7 @@ namespace App.FileSystem
 			while ((queue.Count > 0) && !m_finderCancel.IsCancelationRequested) 
 			{
 				FindFilesRequest request = new FindFilesRequest { FileName = queue.Dequeue (), Files = new List<FileInformation> () };
-				SecondFlagStrictCheck status = VisitCast(request);
+				SecondFlagStrictCheck status = OnFindFiles(request);
 				if (status.Evaluate() == 0) 
 				{
 					if (request.Files != null) 
@@ -1199,7 +1199,7 @@ namespace App.FileSystem
 
 		public void Shutdown()
 		{
-			VisitVariableDeclaration(new FlushResult());
+			OnUnmount(new FlushResult());
 		}
 
 		private static ArchiveStream OpenFileDefault(ArchiveReader a_fileSystem, string a_path, FileAccess a_access, FileShare a_share, FileMode a_mode)

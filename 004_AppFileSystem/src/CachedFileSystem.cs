@@ -151,7 +151,7 @@ namespace App.FileSystem
         /// <summary>
         /// Releases a handle of a file kept open by this instance; closes the stream when no handle is left.
         /// </summary>
-        protected override DeniedCheck VisitUnary2(FlushRequest
+        protected override DeniedCheck OnCloseFile(FlushRequest
                 request) {
             DeniedCheck result = null;
             var found = false;
@@ -174,7 +174,7 @@ namespace App.FileSystem
             // Paths not held in OpenStreams fall through to the base class, so releasing a file
             // this instance never created is handled there rather than being ignored.
             if (!found)
-                result = base.VisitUnary2(request);
+                result = base.OnCloseFile(request);
             return result;
         }
         /// <summary>

@@ -6,9 +6,9 @@ namespace App.FileSystem
     /// <summary>
     /// Base for a drive whose every request type runs through the same chain. Each
     /// FileOperationFactory builds one frame per request, in list order. A frame may rewrite the
-    /// request or stop the chain. The core Visit method runs only if no frame stopped it. Then
+    /// request or stop the chain. The core On method runs only if no frame stopped it. Then
     /// every frame that was created is unwound, last created first. Subclasses supply the core work
-    /// through the abstract Visit methods and cannot change the chain order, because every Handle
+    /// through the abstract On methods and cannot change the chain order, because every Handle
     /// override is sealed.
     /// </summary>
     public abstract class ChainedFileSystem : DokanFileSystemBase
@@ -18,95 +18,95 @@ namespace App.FileSystem
         /// the original, unless the chain is empty. It is never called when a frame stopped the
         /// chain.
         /// </summary>
-        protected abstract QuadFlagCheck VisitLiteral2(OpenRequest request);
+        protected abstract QuadFlagCheck OnCreateFile(OpenRequest request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract ExistsCheck VisitIdentifier2(CleanupArgs request);
+        protected abstract ExistsCheck OnOpenDirectory(CleanupArgs request);
         /// <summary>
         /// Core work for HandleCreateDirectory. It gets the request returned by the last frame, or
         /// the caller's request when there are no implementations.
         /// </summary>
-        protected abstract LockedCheck VisitCall2(ReadRequest request);
+        protected abstract LockedCheck OnCreateDirectory(ReadRequest request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract BasicCheck VisitBinary2(WriteRequest request);
+        protected abstract BasicCheck OnCleanup(WriteRequest request);
         /// <summary>
         /// Core work for HandleCloseFile. It runs only when every frame's ShouldContinue returned
         /// true.
         /// </summary>
-        protected abstract DeniedCheck VisitUnary2(FlushRequest request);
+        protected abstract DeniedCheck OnCloseFile(FlushRequest request);
         /// <summary>
         /// Core work for HandleReadFile. Its return value is handed to every frame's Unwind before
         /// HandleReadFile returns it.
         /// </summary>
-        protected abstract FlagPairCheck VisitMember(ReadResult request);
+        protected abstract FlagPairCheck OnReadFile(ReadResult request);
         /// <summary>
         /// Core work for HandleWriteFile. It receives the request produced by the last frame's
         /// Request property.
         /// </summary>
-        protected abstract ActiveFlagPairCheck VisitIndex2(WriteResult request);
+        protected abstract ActiveFlagPairCheck OnWriteFile(WriteResult request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract SecondFlagCheck VisitLambda2(LockRequest request);
+        protected abstract SecondFlagCheck OnFlushFileBuffers(LockRequest request);
         /// <summary>
         /// Core work for HandleGetFileInformation. It is skipped when any frame stops the chain.
         /// </summary>
-        protected abstract NegatedPairCheck VisitConditional(FileInfoArgs request);
+        protected abstract NegatedPairCheck OnGetFileInformation(FileInfoArgs request);
         /// <summary>
         /// Core work for HandleFindFiles. It is skipped when any frame stops the chain.
         /// </summary>
-        protected abstract SecondFlagStrictCheck VisitCast(FindFilesRequest request);
+        protected abstract SecondFlagStrictCheck OnFindFiles(FindFilesRequest request);
         /// <summary>
         /// Core work for HandleSetFileAttributes. It is skipped when any frame stops the chain.
         /// </summary>
-        protected abstract SpareCheck VisitNewObject2(AttributesArgs request);
+        protected abstract SpareCheck OnSetFileAttributes(AttributesArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract IdleCheck VisitAssignment(FileTimesArgs request);
+        protected abstract IdleCheck OnSetFileTime(FileTimesArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract WriteFlagCheck VisitBlock2(CreateDirectoryRequest request);
+        protected abstract WriteFlagCheck OnDeleteFile(CreateDirectoryRequest request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract ReadFlagCheck VisitReturn2(DeleteDirectoryRequest request);
+        protected abstract ReadFlagCheck OnDeleteDirectory(DeleteDirectoryRequest request);
         /// <summary>
         /// Core work for HandleMoveFile. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract OrderedFlagCheck VisitIfStatement2(RenameArgs request);
+        protected abstract OrderedFlagCheck OnMoveFile(RenameArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract SharedFlagPairCheck VisitWhileLoop2(ResizeArgs request);
+        protected abstract SharedFlagPairCheck OnSetEndOfFile(ResizeArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract NoOpCheck VisitForLoop(SetLengthArgs request);
+        protected abstract NoOpCheck OnSetAllocationSize(SetLengthArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract TraceCheck VisitTryStatement2(RangeArgs request);
+        protected abstract TraceCheck OnLockFile(RangeArgs request);
         /// <summary>
         /// Core work for HandleUnlockFile. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract ProbeCheck VisitSwitchStatement(LockArgs request);
+        protected abstract ProbeCheck OnUnlockFile(LockArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract FallbackCheck VisitThrowStatement(DriveSpaceInfo request);
+        protected abstract FallbackCheck OnGetDiskFreeSpace(DriveSpaceInfo request);
         /// <summary>
         /// Core work for HandleUnmount. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract PassCheck VisitVariableDeclaration(FlushResult request);
+        protected abstract PassCheck OnUnmount(FlushResult request);
         /// <summary>
         /// Core work for HandleMounting. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract ReadOnlyCheck VisitBreak2(CloseResult request);
+        protected abstract ReadOnlyCheck OnMounting(CloseResult request);
 
         /// <summary>
         /// List of function implementations used to build chain of resposibility
@@ -119,7 +119,7 @@ namespace App.FileSystem
         /// </summary>
         public ChainedFileSystem(IEnumerable<FileOperationFactory> implementations)
         {
-            // A null sequence leaves the chain empty. Every Handle method then calls its Visit
+            // A null sequence leaves the chain empty. Every Handle method then calls its On
             // method directly with the caller's request and unwinds nothing. The list order fixes
             // the order of the steps for every request type, and unwinding uses the reverse of
             // that order.
@@ -181,7 +181,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitLiteral2(current);
+                result = OnCreateFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -197,7 +197,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern as HandleCreateFile, built from CreateClose frames and ending in
-        /// VisitIdentifier2.
+        /// OnOpenDirectory.
         /// </summary>
         protected sealed override ExistsCheck
             HandleOpenDirectory(CleanupArgs request)
@@ -221,7 +221,7 @@ namespace App.FileSystem
                     current = step.Request;
                 else
                 {
-                    // The chain stopped, so VisitIdentifier2 will not run. This enabled
+                    // The chain stopped, so OnOpenDirectory will not run. This enabled
                     // ExistsCheck is what the frames and the caller receive.
                     var shortResult = new ExistsCheck();
                     shortResult.IsEnabled = true;
@@ -232,7 +232,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitIdentifier2(current);
+                result = OnOpenDirectory(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -247,7 +247,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateRead frames and ending in VisitCall2.
+        /// The same chain pattern, built from CreateRead frames and ending in OnCreateDirectory.
         /// </summary>
         protected sealed override LockedCheck
             HandleCreateDirectory(ReadRequest request)
@@ -280,7 +280,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitCall2(current);
+                result = OnCreateDirectory(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -293,7 +293,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateWrite frames and ending in VisitBinary2.
+        /// The same chain pattern, built from CreateWrite frames and ending in OnCleanup.
         /// </summary>
         protected sealed override BasicCheck
             HandleCleanup(WriteRequest request)
@@ -326,7 +326,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitBinary2(current);
+                result = OnCleanup(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -339,7 +339,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateFlush frames and ending in VisitUnary2.
+        /// The same chain pattern, built from CreateFlush frames and ending in OnCloseFile.
         /// </summary>
         protected sealed override DeniedCheck
             HandleCloseFile(FlushRequest request)
@@ -372,7 +372,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitUnary2(current);
+                result = OnCloseFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -385,7 +385,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateDelete frames and ending in VisitMember.
+        /// The same chain pattern, built from CreateDelete frames and ending in OnReadFile.
         /// </summary>
         protected sealed override FlagPairCheck
             HandleReadFile(ReadResult request)
@@ -418,7 +418,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitMember(current);
+                result = OnReadFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -431,7 +431,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateMove frames and ending in VisitIndex2.
+        /// The same chain pattern, built from CreateMove frames and ending in OnWriteFile.
         /// </summary>
         protected sealed override ActiveFlagPairCheck
             HandleWriteFile(WriteResult request)
@@ -464,7 +464,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitIndex2(current);
+                result = OnWriteFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -477,7 +477,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateLock frames and ending in VisitLambda2.
+        /// The same chain pattern, built from CreateLock frames and ending in OnFlushFileBuffers.
         /// </summary>
         protected sealed override SecondFlagCheck
             HandleFlushFileBuffers(LockRequest request)
@@ -510,7 +510,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitLambda2(current);
+                result = OnFlushFileBuffers(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -523,7 +523,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateUnlock frames and ending in VisitConditional.
+        /// The same chain pattern, built from CreateUnlock frames and ending in OnGetFileInformation.
         /// </summary>
         protected sealed override NegatedPairCheck
             HandleGetFileInformation(FileInfoArgs request)
@@ -556,7 +556,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitConditional(current);
+                result = OnGetFileInformation(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -569,7 +569,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateFindFiles frames and ending in VisitCast.
+        /// The same chain pattern, built from CreateFindFiles frames and ending in OnFindFiles.
         /// </summary>
         protected sealed override SecondFlagStrictCheck
             HandleFindFiles(FindFilesRequest request)
@@ -602,7 +602,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitCast(current);
+                result = OnFindFiles(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -615,7 +615,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateGetInfo frames and ending in VisitNewObject2.
+        /// The same chain pattern, built from CreateGetInfo frames and ending in OnSetFileAttributes.
         /// </summary>
         protected sealed override SpareCheck
             HandleSetFileAttributes(AttributesArgs request)
@@ -648,7 +648,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitNewObject2(current);
+                result = OnSetFileAttributes(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -662,7 +662,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateSetAttributes frames and ending in
-        /// VisitAssignment.
+        /// OnSetFileTime.
         /// </summary>
         protected sealed override IdleCheck
             HandleSetFileTime(FileTimesArgs request)
@@ -695,7 +695,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitAssignment(current);
+                result = OnSetFileTime(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -708,7 +708,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateDirectory frames and ending in VisitBlock2.
+        /// The same chain pattern, built from CreateDirectory frames and ending in OnDeleteFile.
         /// </summary>
         protected sealed override WriteFlagCheck
             HandleDeleteFile(CreateDirectoryRequest request)
@@ -741,7 +741,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitBlock2(current);
+                result = OnDeleteFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -755,7 +755,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateDeleteDirectory frames and ending in
-        /// VisitReturn2.
+        /// OnDeleteDirectory.
         /// </summary>
         protected sealed override ReadFlagCheck
             HandleDeleteDirectory(DeleteDirectoryRequest request)
@@ -788,7 +788,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitReturn2(current);
+                result = OnDeleteDirectory(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -801,7 +801,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateSetTime frames and ending in VisitIfStatement2.
+        /// The same chain pattern, built from CreateSetTime frames and ending in OnMoveFile.
         /// </summary>
         protected sealed override OrderedFlagCheck
             HandleMoveFile(RenameArgs request)
@@ -834,7 +834,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitIfStatement2(current);
+                result = OnMoveFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -847,7 +847,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateGetVolume frames and ending in VisitWhileLoop2.
+        /// The same chain pattern, built from CreateGetVolume frames and ending in OnSetEndOfFile.
         /// </summary>
         protected sealed override SharedFlagPairCheck
             HandleSetEndOfFile(ResizeArgs request)
@@ -880,7 +880,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitWhileLoop2(current);
+                result = OnSetEndOfFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -893,7 +893,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateCleanup frames and ending in VisitForLoop.
+        /// The same chain pattern, built from CreateCleanup frames and ending in OnSetAllocationSize.
         /// </summary>
         protected sealed override NoOpCheck
             HandleSetAllocationSize(SetLengthArgs request)
@@ -926,7 +926,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitForLoop(current);
+                result = OnSetAllocationSize(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -939,7 +939,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateMount frames and ending in VisitTryStatement2.
+        /// The same chain pattern, built from CreateMount frames and ending in OnLockFile.
         /// </summary>
         protected sealed override TraceCheck
             HandleLockFile(RangeArgs request)
@@ -972,7 +972,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitTryStatement2(current);
+                result = OnLockFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -986,7 +986,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateUnmount frames and ending in
-        /// VisitSwitchStatement.
+        /// OnUnlockFile.
         /// </summary>
         protected sealed override ProbeCheck
             HandleUnlockFile(LockArgs request)
@@ -1019,7 +1019,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitSwitchStatement(current);
+                result = OnUnlockFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -1033,7 +1033,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateFindStreams frames and ending in
-        /// VisitThrowStatement.
+        /// OnGetDiskFreeSpace.
         /// </summary>
         protected sealed override FallbackCheck
             HandleGetDiskFreeSpace(DriveSpaceInfo request)
@@ -1066,7 +1066,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitThrowStatement(current);
+                result = OnGetDiskFreeSpace(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -1080,7 +1080,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateGetSecurity frames and ending in
-        /// VisitVariableDeclaration.
+        /// OnUnmount.
         /// </summary>
         protected sealed override PassCheck
             HandleUnmount(FlushResult request)
@@ -1113,7 +1113,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitVariableDeclaration(current);
+                result = OnUnmount(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -1126,7 +1126,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateSetSecurity frames and ending in VisitBreak2.
+        /// The same chain pattern, built from CreateSetSecurity frames and ending in OnMounting.
         /// </summary>
         protected sealed override ReadOnlyCheck
             HandleMounting(CloseResult request)
@@ -1159,7 +1159,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitBreak2(current);
+                result = OnMounting(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)

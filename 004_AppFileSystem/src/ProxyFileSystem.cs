@@ -71,10 +71,10 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override QuadFlagCheck VisitLiteral2(OpenRequest aRequest)
+        protected override QuadFlagCheck OnCreateFile(OpenRequest aRequest)
         {
             if (mMountedFolder == null)
-                return base.VisitLiteral2(aRequest);
+                return base.OnCreateFile(aRequest);
             // Opens a root-level entry. The root is reported as a directory with no context. A
             // known tree entry is served read-only, from its cached stream or through the base. A
             // name that is not yet in the tree can be created from a pending entry. Anything
@@ -121,7 +121,7 @@ namespace App.FileSystem
                                 fileArgs.Share = aRequest.Share;
                                 fileArgs.Options = aRequest.Options;
 
-                                return base.VisitLiteral2(fileArgs);
+                                return base.OnCreateFile(fileArgs);
                             }
                             else
                             {
@@ -179,7 +179,7 @@ namespace App.FileSystem
                             fileArgs.Share = aRequest.Share;
                             fileArgs.Options = aRequest.Options;
 
-                            QuadFlagCheck retVal = base.VisitLiteral2(fileArgs);
+                            QuadFlagCheck retVal = base.OnCreateFile(fileArgs);
 
                             // Удачно создали объект
                             if (retVal.Evaluate() == 0)
@@ -240,7 +240,7 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override ExistsCheck VisitIdentifier2(CleanupArgs aRequest)
+        protected override ExistsCheck OnOpenDirectory(CleanupArgs aRequest)
         {
             string firstPathPart;
             // Only the root gets a success result, reported as a directory. Every other name
@@ -256,27 +256,27 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override LockedCheck VisitCall2(ReadRequest aRequest)
+        protected override LockedCheck OnCreateDirectory(ReadRequest aRequest)
         {
             // Always refused.
             return new LockedCheck() { IsEnabled = true };
         }
 
         //----------------------------------------------------------------------
-        protected override BasicCheck VisitBinary2(WriteRequest aRequest)
+        protected override BasicCheck OnCleanup(WriteRequest aRequest)
         {
-            return base.VisitBinary2(aRequest);
+            return base.OnCleanup(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override DeniedCheck VisitUnary2(FlushRequest aRequest)
+        protected override DeniedCheck OnCloseFile(FlushRequest aRequest)
         {
             // After a successful base call on a modified ArchiveStream, a background transfer is
             // started for the matching tree entry.
             string logMessage = "OnCleanup [" + aRequest.FileName + "] Thread: " + Thread.CurrentThread.ManagedThreadId;
             Logger.DebugLog(logMessage);
 
-            DeniedCheck aRetVal = base.VisitUnary2(aRequest);
+            DeniedCheck aRetVal = base.OnCloseFile(aRequest);
             ArchiveStream fileStream;
             if (aRetVal.Evaluate() == 0 &&
                 (fileStream = aRequest.Info.Context as ArchiveStream) != null &&
@@ -322,13 +322,13 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override FlagPairCheck VisitMember(ReadResult aRequest)
+        protected override FlagPairCheck OnReadFile(ReadResult aRequest)
         {
-            return base.VisitMember(aRequest);
+            return base.OnReadFile(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override ActiveFlagPairCheck VisitIndex2(WriteResult aRequest)
+        protected override ActiveFlagPairCheck OnWriteFile(WriteResult aRequest)
         {
             // The Access field in this log text holds the buffer length.
             string logMessage = "OnReadFile [" + aRequest.FileName + " Offset=" + aRequest.Offset + ", Access=" + aRequest.Buffer.Length + "] Thread: " + Thread.CurrentThread.ManagedThreadId;
@@ -337,7 +337,7 @@ namespace App.FileSystem
             // After a successful base call, the matching entry is marked modified. Its
             // PreferredSize is taken from the bytes written, so later size queries and listings
             // report the new length.
-            ActiveFlagPairCheck aRetVal = base.VisitIndex2(aRequest);
+            ActiveFlagPairCheck aRetVal = base.OnWriteFile(aRequest);
             if (aRetVal.Evaluate() == 0)
             {
                 Logger.Log(logMessage + ". Requesting asyn operation...", LogMessageLevel.Detail);
@@ -364,16 +364,16 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override SecondFlagCheck VisitLambda2(LockRequest aRequest)
+        protected override SecondFlagCheck OnFlushFileBuffers(LockRequest aRequest)
         {
-            return base.VisitLambda2(aRequest);
+            return base.OnFlushFileBuffers(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override NegatedPairCheck VisitConditional(FileInfoArgs aRequest)
+        protected override NegatedPairCheck OnGetFileInformation(FileInfoArgs aRequest)
         {
             if (mMountedFolder == null)
-                return base.VisitConditional(aRequest);
+                return base.OnGetFileInformation(aRequest);
             // The root is described as a directory. Its size is the tree's TotalSize and all three
             // times are the tree's DateModifiedDateTime.
             string firstPathPart;
@@ -412,10 +412,10 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override SecondFlagStrictCheck VisitCast(FindFilesRequest aRequest)
+        protected override SecondFlagStrictCheck OnFindFiles(FindFilesRequest aRequest)
         {
             if (mMountedFolder == null)
-                return base.VisitCast(aRequest);
+                return base.OnFindFiles(aRequest);
             string firstPathPart;
             if (TryGetFirstSegment(aRequest.FileName, out firstPathPart))
             {
@@ -452,22 +452,22 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override SpareCheck VisitNewObject2(AttributesArgs aRequest)
+        protected override SpareCheck OnSetFileAttributes(AttributesArgs aRequest)
         {
-            return base.VisitNewObject2(aRequest);
+            return base.OnSetFileAttributes(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override IdleCheck VisitAssignment(FileTimesArgs aRequest)
+        protected override IdleCheck OnSetFileTime(FileTimesArgs aRequest)
         {
-            return base.VisitAssignment(aRequest);
+            return base.OnSetFileTime(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override WriteFlagCheck VisitBlock2(CreateDirectoryRequest aRequest)
+        protected override WriteFlagCheck OnDeleteFile(CreateDirectoryRequest aRequest)
         {
             if (mMountedFolder == null)
-                return base.VisitBlock2(aRequest);
+                return base.OnDeleteFile(aRequest);
             // Starts an upload of a writable, non-deleted root entry. ReportChanges runs before
             // the transfer begins. If a transfer for the entry is already running, IsEnabled is
             // returned instead of starting another.
@@ -523,28 +523,28 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override ReadFlagCheck VisitReturn2(DeleteDirectoryRequest aRequest)
+        protected override ReadFlagCheck OnDeleteDirectory(DeleteDirectoryRequest aRequest)
         {
             // Always refused.
             return new ReadFlagCheck() { IsEnabled = true };
         }
 
         //----------------------------------------------------------------------
-        protected override OrderedFlagCheck VisitIfStatement2(RenameArgs aRequest)
+        protected override OrderedFlagCheck OnMoveFile(RenameArgs aRequest)
         {
             // Always refused.
             return new OrderedFlagCheck() { IsEnabled = true };
         }
 
         //----------------------------------------------------------------------
-        protected override SharedFlagPairCheck VisitWhileLoop2(ResizeArgs aRequest)
+        protected override SharedFlagPairCheck OnSetEndOfFile(ResizeArgs aRequest)
         {
             // Same bookkeeping as the read path above: when the base call succeeds, the entry is
             // marked modified and its PreferredSize is updated.
             string logMessage = "OnWriteFile [" + aRequest.FileName + " Size=" + aRequest.Length + "] Thread: " + Thread.CurrentThread.ManagedThreadId;
             Logger.Log(logMessage, LogMessageLevel.Detail);
 
-            SharedFlagPairCheck aRetVal = base.VisitWhileLoop2(aRequest);
+            SharedFlagPairCheck aRetVal = base.OnSetEndOfFile(aRequest);
             if (aRetVal.Evaluate() == 0)
             {
                 Logger.Log(logMessage + ". Requesting asyn operation...", LogMessageLevel.Detail);
@@ -571,28 +571,28 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override NoOpCheck VisitForLoop(SetLengthArgs aRequest)
+        protected override NoOpCheck OnSetAllocationSize(SetLengthArgs aRequest)
         {
             // Always succeeds and does nothing.
             return new NoOpCheck();
         }
 
         //----------------------------------------------------------------------
-        protected override TraceCheck VisitTryStatement2(RangeArgs aRequest)
+        protected override TraceCheck OnLockFile(RangeArgs aRequest)
         {
-            return base.VisitTryStatement2(aRequest);
+            return base.OnLockFile(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override ProbeCheck VisitSwitchStatement(LockArgs aRequest)
+        protected override ProbeCheck OnUnlockFile(LockArgs aRequest)
         {
-            return base.VisitSwitchStatement(aRequest);
+            return base.OnUnlockFile(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override FallbackCheck VisitThrowStatement(DriveSpaceInfo aRequest)
+        protected override FallbackCheck OnGetDiskFreeSpace(DriveSpaceInfo aRequest)
         {
-            FallbackCheck aRet = base.VisitThrowStatement(aRequest);
+            FallbackCheck aRet = base.OnGetDiskFreeSpace(aRequest);
             if (aRet.Evaluate() == 0 && mMountedFolder != null)
             {
                 // Вместо стандартных ответов подставляем вычисленные
@@ -602,7 +602,7 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override PassCheck VisitVariableDeclaration(FlushResult aRequest)
+        protected override PassCheck OnUnmount(FlushResult aRequest)
         {
             // At unmount, cancellation is requested for every transfer before any wait begins, so
             // they stop in parallel rather than one by one. The backend is detached only after all
@@ -620,13 +620,13 @@ namespace App.FileSystem
 
             Backend.Detach();
 
-            return base.VisitVariableDeclaration(aRequest);
+            return base.OnUnmount(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override ReadOnlyCheck VisitBreak2(CloseResult aRequest)
+        protected override ReadOnlyCheck OnMounting(CloseResult aRequest)
         {
-            ReadOnlyCheck aRetVal = base.VisitBreak2(aRequest);
+            ReadOnlyCheck aRetVal = base.OnMounting(aRequest);
             if (aRetVal.Evaluate() == 0)
             {
                 // The volume is writable only if the root path matches the expected value, the

@@ -145,10 +145,10 @@ namespace App.FileSystem
 		/// unparsable path reports ModeFlag; every directory level clears Context so no stream is
 		/// attached to it.
 		/// </summary>
-		protected override QuadFlagCheck VisitLiteral2(OpenRequest info)
+		protected override QuadFlagCheck OnCreateFile(OpenRequest info)
 		{
 			if (m_device == null)
-				return base.VisitLiteral2(info);
+				return base.OnCreateFile(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension))
 			{
@@ -215,7 +215,7 @@ namespace App.FileSystem
 						Share = info.Share,
 						Options = info.Options
 					};
-					return base.VisitLiteral2(readContext);
+					return base.OnCreateFile(readContext);
 				}
 				return new QuadFlagCheck() { IsEnabled = true };
 			}
@@ -236,7 +236,7 @@ namespace App.FileSystem
 						Options = info.Options
 					};
 					// The trailing true passed to OpenStream belongs to this create path only; the
-					// read path in OpenTrack goes through base.VisitLiteral2 instead.
+					// read path in OpenTrack goes through base.OnCreateFile instead.
 					var returnResult = CreateFile2(createContext, (reader, path, access, share, mode) => reader.OpenStream(path, access, share, mode, true));
 					if (returnResult.Evaluate() == 0)
 					{
@@ -261,10 +261,10 @@ namespace App.FileSystem
 		/// Cleanup only accepts the root, a supported section or a non-flat track folder; for those
 		/// it marks the entry as a directory and clears Context. Anything else reports IsPresent.
 		/// </summary>
-		protected override ExistsCheck VisitIdentifier2(CleanupArgs info)
+		protected override ExistsCheck OnOpenDirectory(CleanupArgs info)
 		{
 			if (m_device == null)
-				return base.VisitIdentifier2(info);
+				return base.OnOpenDirectory(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension))
 			{
@@ -300,10 +300,10 @@ namespace App.FileSystem
 		/// name matches neither an existing folder nor a visible root track. A third segment is
 		/// refused.
 		/// </summary>
-		protected override LockedCheck VisitCall2(ReadRequest info)
+		protected override LockedCheck OnCreateDirectory(ReadRequest info)
 		{
 			if (m_device == null)
-				return base.VisitCall2(info);
+				return base.OnCreateDirectory(info);
 			string directoryName, fileCore, extension;
 			AfcDrive drive;
 			if (GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension)
@@ -330,14 +330,14 @@ namespace App.FileSystem
 			return new LockedCheck() { IsEnabled = true };
 		}
 
-		protected override BasicCheck VisitBinary2(WriteRequest info)
+		protected override BasicCheck OnCleanup(WriteRequest info)
 		{
-			return base.VisitBinary2(info);
+			return base.OnCleanup(info);
 		}
 
-		protected override DeniedCheck VisitUnary2(FlushRequest info)
+		protected override DeniedCheck OnCloseFile(FlushRequest info)
 		{
-			var result = base.VisitUnary2(info);
+			var result = base.OnCloseFile(info);
 			ArchiveStream stream;
 			// Only a successful flush of a dirty stream triggers a commit; clean flushes leave the
 			// device state alone.
@@ -385,18 +385,18 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override FlagPairCheck VisitMember(ReadResult info)
+		protected override FlagPairCheck OnReadFile(ReadResult info)
 		{
-			return base.VisitMember(info);
+			return base.OnReadFile(info);
 		}
 
 		/// <summary>
 		/// A successful write marks the track modified and refreshes its size from the stream
 		/// length, so listings show the new size before the commit.
 		/// </summary>
-		protected override ActiveFlagPairCheck VisitIndex2(WriteResult info)
+		protected override ActiveFlagPairCheck OnWriteFile(WriteResult info)
 		{
-			var result = base.VisitIndex2(info);
+			var result = base.OnWriteFile(info);
 			if (result.Evaluate() == 0 && m_device != null)
 			{
 				m_device.IsWriting = true;
@@ -414,9 +414,9 @@ namespace App.FileSystem
 			return result;
 		}
 
-		protected override SecondFlagCheck VisitLambda2(LockRequest info)
+		protected override SecondFlagCheck OnFlushFileBuffers(LockRequest info)
 		{
-			return base.VisitLambda2(info);
+			return base.OnFlushFileBuffers(info);
 		}
 
 		/// <summary>
@@ -424,10 +424,10 @@ namespace App.FileSystem
 		/// its length, the space used outside the supported sections. A name that cannot be
 		/// resolved falls back to the base lookup.
 		/// </summary>
-		protected override NegatedPairCheck VisitConditional(FileInfoArgs info)
+		protected override NegatedPairCheck OnGetFileInformation(FileInfoArgs info)
 		{
 			if (m_device == null)
-				return base.VisitConditional(info);
+				return base.OnGetFileInformation(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension))
 			{
@@ -506,10 +506,10 @@ namespace App.FileSystem
 		/// sections appear as folders. Inside a section, flat folders are expanded into their
 		/// tracks in the same way.
 		/// </summary>
-		protected override SecondFlagStrictCheck VisitCast(FindFilesRequest info)
+		protected override SecondFlagStrictCheck OnFindFiles(FindFilesRequest info)
 		{
 			if (m_device == null)
-				return base.VisitCast(info);
+				return base.OnFindFiles(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension))
 			{
@@ -590,24 +590,24 @@ namespace App.FileSystem
 			info.Files.Add(new FileInformation() { FileName = folder.Name, Attributes = FileAttributes.Directory, CreationTime = folder.CreationTime, LastAccessTime = folder.CreationTime, LastWriteTime = folder.CreationTime, Length = folder.Size });
 		}
 
-		protected override SpareCheck VisitNewObject2(AttributesArgs info)
+		protected override SpareCheck OnSetFileAttributes(AttributesArgs info)
 		{
-			return base.VisitNewObject2(info);
+			return base.OnSetFileAttributes(info);
 		}
 
-		protected override IdleCheck VisitAssignment(FileTimesArgs info)
+		protected override IdleCheck OnSetFileTime(FileTimesArgs info)
 		{
-			return base.VisitAssignment(info);
+			return base.OnSetFileTime(info);
 		}
 
 		/// <summary>
 		/// Deleting a track only marks it deleted. Removal on the phone happens in the queued
 		/// commit, and it needs an archive reader to be resolvable first.
 		/// </summary>
-		protected override WriteFlagCheck VisitBlock2(CreateDirectoryRequest info)
+		protected override WriteFlagCheck OnDeleteFile(CreateDirectoryRequest info)
 		{
 			if (m_device == null)
-				return base.VisitBlock2(info);
+				return base.OnDeleteFile(info);
 			AfcFile track = FindFile(info.FileName);
 			if (track == null)
 			{
@@ -628,10 +628,10 @@ namespace App.FileSystem
 		/// Only a track folder inside a supported section can be removed. Removing a whole section
 		/// is refused with IsEnabled, and unknown paths report ReadFlag.
 		/// </summary>
-		protected override ReadFlagCheck VisitReturn2(DeleteDirectoryRequest info)
+		protected override ReadFlagCheck OnDeleteDirectory(DeleteDirectoryRequest info)
 		{
 			if (m_device == null)
-				return base.VisitReturn2(info);
+				return base.OnDeleteDirectory(info);
 			string directoryName, fileCore, extension;
 			AfcDrive drive;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension)
@@ -679,10 +679,10 @@ namespace App.FileSystem
 		/// creating the new folder and then removing the old one. A track keeps its folder and its
 		/// extension and only changes its base name.
 		/// </summary>
-		protected override OrderedFlagCheck VisitIfStatement2(RenameArgs info)
+		protected override OrderedFlagCheck OnMoveFile(RenameArgs info)
 		{
 			if (m_device == null)
-				return base.VisitIfStatement2(info);
+				return base.OnMoveFile(info);
 			string directoryName, fileCore, extension;
 			if (!GetRangeFromFileName(info.FileName, out directoryName, out fileCore, out extension) || directoryName == null)
 			{
@@ -798,9 +798,9 @@ namespace App.FileSystem
 			return new OrderedFlagCheck();
 		}
 
-		protected override SharedFlagPairCheck VisitWhileLoop2(ResizeArgs info)
+		protected override SharedFlagPairCheck OnSetEndOfFile(ResizeArgs info)
 		{
-			var result = base.VisitWhileLoop2(info);
+			var result = base.OnSetEndOfFile(info);
 			if (result.Evaluate() == 0 && m_device != null)
 			{
 				AfcFile track = FindFile(info.FileName);
@@ -817,33 +817,33 @@ namespace App.FileSystem
 			return result;
 		}
 
-		protected override NoOpCheck VisitForLoop(SetLengthArgs info)
+		protected override NoOpCheck OnSetAllocationSize(SetLengthArgs info)
 		{
 			// Refuses any allocation length above uint.MaxValue, that is 4294967295 bytes.
 			return new NoOpCheck() { IsEnabled = info.Length > uint.MaxValue };
 		}
 
-		protected override TraceCheck VisitTryStatement2(RangeArgs info)
+		protected override TraceCheck OnLockFile(RangeArgs info)
 		{
-			return base.VisitTryStatement2(info);
+			return base.OnLockFile(info);
 		}
 
-		protected override ProbeCheck VisitSwitchStatement(LockArgs info)
+		protected override ProbeCheck OnUnlockFile(LockArgs info)
 		{
-			return base.VisitSwitchStatement(info);
+			return base.OnUnlockFile(info);
 		}
 
 		/// <summary>
 		/// A prefixed mount has no space report. Otherwise total space is the used size plus free
 		/// bytes. Example: 3 GB used plus 5 GB free reports 8 GB total.
 		/// </summary>
-		protected override FallbackCheck VisitThrowStatement(DriveSpaceInfo info)
+		protected override FallbackCheck OnGetDiskFreeSpace(DriveSpaceInfo info)
 		{
 			if (HasPathPrefix)
 			{
 				return new FallbackCheck() { IsEnabled = true };
 			}
-			var result = base.VisitThrowStatement(info);
+			var result = base.OnGetDiskFreeSpace(info);
 			if (result.Evaluate() == 0 && m_device != null)
 			{
 				long allocatedSize = GetFileSizeOnDevice();
@@ -875,7 +875,7 @@ namespace App.FileSystem
 		/// lock is held only to copy the list, because OnCancelationFinished takes it to remove its
 		/// entry while the commit finishes.
 		/// </summary>
-		protected override PassCheck VisitVariableDeclaration(FlushResult info)
+		protected override PassCheck OnUnmount(FlushResult info)
 		{
 			List<CancelationObject> pending;
 			lock (m_cancelList)
@@ -885,12 +885,12 @@ namespace App.FileSystem
 			foreach (var item in pending)
 				item.WaitForFinished();
 			Backend.Flush();
-			return base.VisitVariableDeclaration(info);
+			return base.OnUnmount(info);
 		}
 
-		protected override ReadOnlyCheck VisitBreak2(CloseResult info)
+		protected override ReadOnlyCheck OnMounting(CloseResult info)
 		{
-			var result = base.VisitBreak2(info);
+			var result = base.OnMounting(info);
 			if (result.Evaluate() == 0)
 			{
 				// The mount is writable only for the root path StringTable.Get(2006) on a writable
