@@ -331,7 +331,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override ExistsCheck OnOpenDirectory (CleanupArgs a_info)
+		protected override ExistsCheck OnOpenDirectory (OpenDirectoryRequest a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -362,7 +362,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override LockedCheck OnCreateDirectory(ReadRequest a_info)
+		protected override LockedCheck OnCreateDirectory(CreateDirectoryRequest a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -390,12 +390,12 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override BasicCheck OnCleanup (WriteRequest a_info)
+		protected override BasicCheck OnCleanup (CleanupRequest a_info)
 		{
 			return new BasicCheck();
 		}
 
-		protected override DeniedCheck OnCloseFile (FlushRequest a_info)
+		protected override DeniedCheck OnCloseFile (CloseFileRequest a_info)
 		{
 			string logPrefix = StringTable.Get(230) + a_info.FileName + StringTable.Get(173) + Thread.CurrentThread.ManagedThreadId;
 			Logger.DebugLog(logPrefix);
@@ -434,7 +434,7 @@ namespace App.FileSystem
 					{
 						// Deletion goes through the regular delete-file handler, so the used-space
 						// estimate is also reduced.
-						WriteFlagCheck deleteStatus = HandleDeleteFile(new CreateDirectoryRequest() { FileName = a_info.FileName, Info = a_info.Info });
+						WriteFlagCheck deleteStatus = HandleDeleteFile(new DeleteFileRequest() { FileName = a_info.FileName, Info = a_info.Info });
 						if (deleteStatus.Evaluate() != 0)
 						{
 							return new DeniedCheck { IsDenied = true };
@@ -583,7 +583,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override SecondFlagCheck OnFlushFileBuffers (LockRequest a_info)
+		protected override SecondFlagCheck OnFlushFileBuffers (FlushFileBuffersRequest a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -807,7 +807,7 @@ namespace App.FileSystem
 			return new IdleCheck();
 		}
 
-		protected override WriteFlagCheck OnDeleteFile (CreateDirectoryRequest a_info)
+		protected override WriteFlagCheck OnDeleteFile (DeleteFileRequest a_info)
 		{
 			string fileName = ToArchivePath (a_info.FileName);
 
@@ -1106,7 +1106,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override PassCheck OnUnmount (FlushResult a_info)
+		protected override PassCheck OnUnmount (UnmountRequest a_info)
 		{
 			// Cancel any running size walk and wait for it to finish before returning. This keeps
 			// the background thread from writing Capacity or calling the backend after shutdown.
@@ -1120,7 +1120,7 @@ namespace App.FileSystem
 			return new PassCheck();
 		}
 
-		protected override ReadOnlyCheck OnMounting (CloseResult a_info)
+		protected override ReadOnlyCheck OnMounting (MountingRequest a_info)
 		{
 			if (HasPathPrefix)
 			{
@@ -1199,7 +1199,7 @@ namespace App.FileSystem
 
 		public void Shutdown()
 		{
-			OnUnmount(new FlushResult());
+			OnUnmount(new UnmountRequest());
 		}
 
 		private static ArchiveStream OpenFileDefault(ArchiveReader a_fileSystem, string a_path, FileAccess a_access, FileShare a_share, FileMode a_mode)

@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class AttributeRequest : OperationFrame<AttributeRequest, LockRequest, SecondFlagCheck>
+    public sealed class AttributeRequest : OperationFrame<AttributeRequest, FlushFileBuffersRequest, SecondFlagCheck>
     {
-        public AttributeRequest(LockRequest request, Common.Core.Func<bool, AttributeRequest> approve, Common.Core.Action<AttributeRequest, SecondFlagCheck> handle)
+        public AttributeRequest(FlushFileBuffersRequest request, Common.Core.Func<bool, AttributeRequest> approve, Common.Core.Action<AttributeRequest, SecondFlagCheck> handle)
             : base(request, approve, handle)
         {
         }

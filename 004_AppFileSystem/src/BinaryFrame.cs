@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class BinaryFrame : OperationFrame<BinaryFrame, WriteRequest, BasicCheck>
+    public sealed class BinaryFrame : OperationFrame<BinaryFrame, CleanupRequest, BasicCheck>
     {
-        public BinaryFrame(WriteRequest request, Common.Core.Func<bool, BinaryFrame> approve, Common.Core.Action<BinaryFrame, BasicCheck> handle)
+        public BinaryFrame(CleanupRequest request, Common.Core.Func<bool, BinaryFrame> approve, Common.Core.Action<BinaryFrame, BasicCheck> handle)
             : base(request, approve, handle)
         {
         }

@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class BlockFrame : OperationFrame<BlockFrame, CreateDirectoryRequest, WriteFlagCheck>
+    public sealed class BlockFrame : OperationFrame<BlockFrame, DeleteFileRequest, WriteFlagCheck>
     {
-        public BlockFrame(CreateDirectoryRequest request, Common.Core.Func<bool, BlockFrame> approve, Common.Core.Action<BlockFrame, WriteFlagCheck> handle)
+        public BlockFrame(DeleteFileRequest request, Common.Core.Func<bool, BlockFrame> approve, Common.Core.Action<BlockFrame, WriteFlagCheck> handle)
             : base(request, approve, handle)
         {
         }

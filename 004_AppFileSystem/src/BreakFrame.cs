@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class BreakFrame : OperationFrame<BreakFrame, CloseResult, ReadOnlyCheck>
+    public sealed class BreakFrame : OperationFrame<BreakFrame, MountingRequest, ReadOnlyCheck>
     {
-        public BreakFrame(CloseResult request, Common.Core.Func<bool, BreakFrame> approve, Common.Core.Action<BreakFrame, ReadOnlyCheck> handle)
+        public BreakFrame(MountingRequest request, Common.Core.Func<bool, BreakFrame> approve, Common.Core.Action<BreakFrame, ReadOnlyCheck> handle)
             : base(request, approve, handle)
         {
         }

@@ -151,7 +151,7 @@ namespace App.FileSystem
         /// <summary>
         /// Releases a handle of a file kept open by this instance; closes the stream when no handle is left.
         /// </summary>
-        protected override DeniedCheck OnCloseFile(FlushRequest
+        protected override DeniedCheck OnCloseFile(CloseFileRequest
                 request) {
             DeniedCheck result = null;
             var found = false;

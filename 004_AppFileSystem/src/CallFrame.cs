@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class CallFrame : OperationFrame<CallFrame, ReadRequest, LockedCheck>
+    public sealed class CallFrame : OperationFrame<CallFrame, CreateDirectoryRequest, LockedCheck>
     {
-        public CallFrame(ReadRequest request, Common.Core.Func<bool, CallFrame> approve, Common.Core.Action<CallFrame, LockedCheck> handle)
+        public CallFrame(CreateDirectoryRequest request, Common.Core.Func<bool, CallFrame> approve, Common.Core.Action<CallFrame, LockedCheck> handle)
             : base(request, approve, handle)
         {
         }

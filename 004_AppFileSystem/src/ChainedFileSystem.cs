@@ -22,21 +22,21 @@ namespace App.FileSystem
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract ExistsCheck OnOpenDirectory(CleanupArgs request);
+        protected abstract ExistsCheck OnOpenDirectory(OpenDirectoryRequest request);
         /// <summary>
         /// Core work for HandleCreateDirectory. It gets the request returned by the last frame, or
         /// the caller's request when there are no implementations.
         /// </summary>
-        protected abstract LockedCheck OnCreateDirectory(ReadRequest request);
+        protected abstract LockedCheck OnCreateDirectory(CreateDirectoryRequest request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract BasicCheck OnCleanup(WriteRequest request);
+        protected abstract BasicCheck OnCleanup(CleanupRequest request);
         /// <summary>
         /// Core work for HandleCloseFile. It runs only when every frame's ShouldContinue returned
         /// true.
         /// </summary>
-        protected abstract DeniedCheck OnCloseFile(FlushRequest request);
+        protected abstract DeniedCheck OnCloseFile(CloseFileRequest request);
         /// <summary>
         /// Core work for HandleReadFile. Its return value is handed to every frame's Unwind before
         /// HandleReadFile returns it.
@@ -50,7 +50,7 @@ namespace App.FileSystem
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract SecondFlagCheck OnFlushFileBuffers(LockRequest request);
+        protected abstract SecondFlagCheck OnFlushFileBuffers(FlushFileBuffersRequest request);
         /// <summary>
         /// Core work for HandleGetFileInformation. It is skipped when any frame stops the chain.
         /// </summary>
@@ -70,7 +70,7 @@ namespace App.FileSystem
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract WriteFlagCheck OnDeleteFile(CreateDirectoryRequest request);
+        protected abstract WriteFlagCheck OnDeleteFile(DeleteFileRequest request);
         /// <summary>
         /// The core decorator function
         /// </summary>
@@ -102,11 +102,11 @@ namespace App.FileSystem
         /// <summary>
         /// Core work for HandleUnmount. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract PassCheck OnUnmount(FlushResult request);
+        protected abstract PassCheck OnUnmount(UnmountRequest request);
         /// <summary>
         /// Core work for HandleMounting. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract ReadOnlyCheck OnMounting(CloseResult request);
+        protected abstract ReadOnlyCheck OnMounting(MountingRequest request);
 
         /// <summary>
         /// List of function implementations used to build chain of resposibility
@@ -200,9 +200,9 @@ namespace App.FileSystem
         /// OnOpenDirectory.
         /// </summary>
         protected sealed override ExistsCheck
-            HandleOpenDirectory(CleanupArgs request)
+            HandleOpenDirectory(OpenDirectoryRequest request)
         {
-            CleanupArgs current = request;
+            OpenDirectoryRequest current = request;
             ExistsCheck result = null;
             bool proceed = true;
             var stack = new Stack<CloseOperation>();
@@ -250,9 +250,9 @@ namespace App.FileSystem
         /// The same chain pattern, built from CreateRead frames and ending in OnCreateDirectory.
         /// </summary>
         protected sealed override LockedCheck
-            HandleCreateDirectory(ReadRequest request)
+            HandleCreateDirectory(CreateDirectoryRequest request)
         {
-            ReadRequest current = request;
+            CreateDirectoryRequest current = request;
             LockedCheck result = null;
             bool proceed = true;
             var stack = new Stack<CallFrame>();
@@ -296,9 +296,9 @@ namespace App.FileSystem
         /// The same chain pattern, built from CreateWrite frames and ending in OnCleanup.
         /// </summary>
         protected sealed override BasicCheck
-            HandleCleanup(WriteRequest request)
+            HandleCleanup(CleanupRequest request)
         {
-            WriteRequest current = request;
+            CleanupRequest current = request;
             BasicCheck result = null;
             bool proceed = true;
             var stack = new Stack<BinaryFrame>();
@@ -342,9 +342,9 @@ namespace App.FileSystem
         /// The same chain pattern, built from CreateFlush frames and ending in OnCloseFile.
         /// </summary>
         protected sealed override DeniedCheck
-            HandleCloseFile(FlushRequest request)
+            HandleCloseFile(CloseFileRequest request)
         {
-            FlushRequest current = request;
+            CloseFileRequest current = request;
             DeniedCheck result = null;
             bool proceed = true;
             var stack = new Stack<FlushOperation>();
@@ -480,9 +480,9 @@ namespace App.FileSystem
         /// The same chain pattern, built from CreateLock frames and ending in OnFlushFileBuffers.
         /// </summary>
         protected sealed override SecondFlagCheck
-            HandleFlushFileBuffers(LockRequest request)
+            HandleFlushFileBuffers(FlushFileBuffersRequest request)
         {
-            LockRequest current = request;
+            FlushFileBuffersRequest current = request;
             SecondFlagCheck result = null;
             bool proceed = true;
             var stack = new Stack<AttributeRequest>();
@@ -711,9 +711,9 @@ namespace App.FileSystem
         /// The same chain pattern, built from CreateDirectory frames and ending in OnDeleteFile.
         /// </summary>
         protected sealed override WriteFlagCheck
-            HandleDeleteFile(CreateDirectoryRequest request)
+            HandleDeleteFile(DeleteFileRequest request)
         {
-            CreateDirectoryRequest current = request;
+            DeleteFileRequest current = request;
             WriteFlagCheck result = null;
             bool proceed = true;
             var stack = new Stack<BlockFrame>();
@@ -1083,9 +1083,9 @@ namespace App.FileSystem
         /// OnUnmount.
         /// </summary>
         protected sealed override PassCheck
-            HandleUnmount(FlushResult request)
+            HandleUnmount(UnmountRequest request)
         {
-            FlushResult current = request;
+            UnmountRequest current = request;
             PassCheck result = null;
             bool proceed = true;
             var stack = new Stack<GetSecurityOperation>();
@@ -1129,9 +1129,9 @@ namespace App.FileSystem
         /// The same chain pattern, built from CreateSetSecurity frames and ending in OnMounting.
         /// </summary>
         protected sealed override ReadOnlyCheck
-            HandleMounting(CloseResult request)
+            HandleMounting(MountingRequest request)
         {
-            CloseResult current = request;
+            MountingRequest current = request;
             ReadOnlyCheck result = null;
             bool proceed = true;
             var stack = new Stack<BreakFrame>();

@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class CloseOperation : OperationFrame<CloseOperation, CleanupArgs, ExistsCheck>
+    public sealed class CloseOperation : OperationFrame<CloseOperation, OpenDirectoryRequest, ExistsCheck>
     {
-        public CloseOperation(CleanupArgs request, Common.Core.Func<bool, CloseOperation> approve, Common.Core.Action<CloseOperation, ExistsCheck> handle)
+        public CloseOperation(OpenDirectoryRequest request, Common.Core.Func<bool, CloseOperation> approve, Common.Core.Action<CloseOperation, ExistsCheck> handle)
             : base(request, approve, handle)
         {
         }

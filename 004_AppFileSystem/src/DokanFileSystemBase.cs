@@ -192,53 +192,53 @@ namespace App.FileSystem
 			string filename,
 			Dokan.DokanFileInfo info)
 		{
-			var request = new CleanupArgs();
+			var request = new OpenDirectoryRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
 			var pending = request;
 			TryResetTimeout(pending);
 			return HandleOpenDirectory(pending).Evaluate();
 		}
-		protected abstract ExistsCheck HandleOpenDirectory(CleanupArgs request);
+		protected abstract ExistsCheck HandleOpenDirectory(OpenDirectoryRequest request);
 
 		public int CreateDirectory(
 			string filename,
 			Dokan.DokanFileInfo info)
 		{
-			var request = new ReadRequest();
+			var request = new CreateDirectoryRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
 			var pending = request;
 			TryResetTimeout(pending);
 			return HandleCreateDirectory(pending).Evaluate();
 		}
-		protected abstract LockedCheck HandleCreateDirectory(ReadRequest request);
+		protected abstract LockedCheck HandleCreateDirectory(CreateDirectoryRequest request);
 
 		public int Cleanup(
 			string filename,
 			Dokan.DokanFileInfo info)
 		{
-			var request = new WriteRequest();
+			var request = new CleanupRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
 			var pending = request;
 			TryResetTimeout(pending);
 			return HandleCleanup(pending).Evaluate();
 		}
-		protected abstract BasicCheck HandleCleanup(WriteRequest request);
+		protected abstract BasicCheck HandleCleanup(CleanupRequest request);
 
 		public int CloseFile(
 			string filename,
 			Dokan.DokanFileInfo info)
 		{
-			var request = new FlushRequest();
+			var request = new CloseFileRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
 			var pending = request;
 			TryResetTimeout(pending);
 			return HandleCloseFile(pending).Evaluate();
 		}
-		protected abstract DeniedCheck HandleCloseFile(FlushRequest request);
+		protected abstract DeniedCheck HandleCloseFile(CloseFileRequest request);
 
 
 		/// <summary>
@@ -296,14 +296,14 @@ namespace App.FileSystem
 			string filename,
 			Dokan.DokanFileInfo info)
 		{
-			var request = new LockRequest();
+			var request = new FlushFileBuffersRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
 			var pending = request;
 			TryResetTimeout(pending);
 			return HandleFlushFileBuffers(pending).Evaluate();
 		}
-		protected abstract SecondFlagCheck HandleFlushFileBuffers(LockRequest request);
+		protected abstract SecondFlagCheck HandleFlushFileBuffers(FlushFileBuffersRequest request);
 
 		/// <summary>
 		/// The handler may replace or fill FileInfo on the request; the ref struct is overwritten
@@ -389,14 +389,14 @@ namespace App.FileSystem
 			string filename,
 			Dokan.DokanFileInfo info)
 		{
-			var request = new CreateDirectoryRequest();
+			var request = new DeleteFileRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
 			var pending = request;
 			TryResetTimeout(pending);
 			return HandleDeleteFile(pending).Evaluate();
 		}
-		protected abstract WriteFlagCheck HandleDeleteFile(CreateDirectoryRequest request);
+		protected abstract WriteFlagCheck HandleDeleteFile(DeleteFileRequest request);
 
 		public int DeleteDirectory(
 			string filename,
@@ -525,13 +525,13 @@ namespace App.FileSystem
 
 		public int Unmount(Dokan.DokanFileInfo info)
 		{
-			var request = new FlushResult();
+			var request = new UnmountRequest();
 			request.Info = info;
 			var pending = request;
 			TryResetTimeout(pending);
 			return HandleUnmount(pending).Evaluate();
 		}
-		protected abstract PassCheck HandleUnmount(FlushResult request);
+		protected abstract PassCheck HandleUnmount(UnmountRequest request);
 
 
 		/// <summary>
@@ -541,11 +541,11 @@ namespace App.FileSystem
 		public int Mounting()
 		{
 			DokanFileSystemBase fileSystem = this;
-			var request = new CloseResult();
+			var request = new MountingRequest();
 			request.Info = null;
 			return fileSystem.HandleMounting(request).Evaluate();
 		}
-		protected abstract ReadOnlyCheck HandleMounting(CloseResult request);
+		protected abstract ReadOnlyCheck HandleMounting(MountingRequest request);
 
 
 

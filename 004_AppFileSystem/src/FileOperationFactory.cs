@@ -41,7 +41,7 @@ namespace App.FileSystem
         {
         }
 
-        public CloseOperation CreateClose(CleanupArgs request)
+        public CloseOperation CreateClose(OpenDirectoryRequest request)
         {
             return new CloseOperation(request, new Common.Core.Func<bool, CloseOperation>(CanClose), new Common.Core.Action<CloseOperation, ExistsCheck>(HandleClose));
         }
@@ -59,7 +59,7 @@ namespace App.FileSystem
         /// Read, write and flush each get their own operation type and check type, so each step can
         /// be overridden separately.
         /// </summary>
-        public CallFrame CreateRead(ReadRequest request)
+        public CallFrame CreateRead(CreateDirectoryRequest request)
         {
             return new CallFrame(request, new Common.Core.Func<bool, CallFrame>(CanRead), new Common.Core.Action<CallFrame, LockedCheck>(HandleRead));
         }
@@ -73,7 +73,7 @@ namespace App.FileSystem
         {
         }
 
-        public BinaryFrame CreateWrite(WriteRequest request)
+        public BinaryFrame CreateWrite(CleanupRequest request)
         {
             return new BinaryFrame(request, new Common.Core.Func<bool, BinaryFrame>(CanWrite), new Common.Core.Action<BinaryFrame, BasicCheck>(HandleWrite));
         }
@@ -87,7 +87,7 @@ namespace App.FileSystem
         {
         }
 
-        public FlushOperation CreateFlush(FlushRequest request)
+        public FlushOperation CreateFlush(CloseFileRequest request)
         {
             return new FlushOperation(request, new Common.Core.Func<bool, FlushOperation>(CanFlush), new Common.Core.Action<FlushOperation, DeniedCheck>(HandleFlush));
         }
@@ -138,7 +138,7 @@ namespace App.FileSystem
         {
         }
 
-        public AttributeRequest CreateLock(LockRequest request)
+        public AttributeRequest CreateLock(FlushFileBuffersRequest request)
         {
             return new AttributeRequest(request, new Common.Core.Func<bool, AttributeRequest>(CanLock), new Common.Core.Action<AttributeRequest, SecondFlagCheck>(HandleLock));
         }
@@ -153,7 +153,7 @@ namespace App.FileSystem
         }
 
         /// <summary>
-        /// Unlock takes a FileInfoArgs, and lock takes a LockRequest, so the two are not symmetric
+        /// Unlock takes a FileInfoArgs, and lock takes a FlushFileBuffersRequest, so the two are not symmetric
         /// in their request types.
         /// </summary>
         public ConditionalFrame CreateUnlock(FileInfoArgs request)
@@ -212,7 +212,7 @@ namespace App.FileSystem
         {
         }
 
-        public BlockFrame CreateDirectory(CreateDirectoryRequest request)
+        public BlockFrame CreateDirectory(DeleteFileRequest request)
         {
             return new BlockFrame(request, new Common.Core.Func<bool, BlockFrame>(CanCreateDirectory), new Common.Core.Action<BlockFrame, WriteFlagCheck>(HandleCreateDirectory));
         }
@@ -273,7 +273,7 @@ namespace App.FileSystem
         }
 
         /// <summary>
-        /// Cleanup takes a SetLengthArgs, while close above takes a CleanupArgs.
+        /// Cleanup takes a SetLengthArgs, while close above takes an OpenDirectoryRequest.
         /// </summary>
         public CleanupOperation CreateCleanup(SetLengthArgs request)
         {
@@ -323,7 +323,7 @@ namespace App.FileSystem
 
         /// <summary>
         /// Find-streams, get-security and set-security also take request types whose names do not
-        /// match the operation: DriveSpaceInfo, FlushResult and CloseResult.
+        /// match the operation: DriveSpaceInfo, UnmountRequest and MountingRequest.
         /// </summary>
         public FindStreamsOperation CreateFindStreams(DriveSpaceInfo request)
         {
@@ -339,7 +339,7 @@ namespace App.FileSystem
         {
         }
 
-        public GetSecurityOperation CreateGetSecurity(FlushResult request)
+        public GetSecurityOperation CreateGetSecurity(UnmountRequest request)
         {
             return new GetSecurityOperation(request, new Common.Core.Func<bool, GetSecurityOperation>(CanGetSecurity), new Common.Core.Action<GetSecurityOperation, PassCheck>(HandleGetSecurity));
         }
@@ -353,7 +353,7 @@ namespace App.FileSystem
         {
         }
 
-        public BreakFrame CreateSetSecurity(CloseResult request)
+        public BreakFrame CreateSetSecurity(MountingRequest request)
         {
             return new BreakFrame(request, new Common.Core.Func<bool, BreakFrame>(CanSetSecurity), new Common.Core.Action<BreakFrame, ReadOnlyCheck>(HandleSetSecurity));
         }

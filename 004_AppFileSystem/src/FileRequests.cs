@@ -54,21 +54,21 @@ namespace App.FileSystem
             }
         }
     }
-    public sealed class WriteRequest : FileRequest
+    public sealed class CleanupRequest : FileRequest
     {
-        public WriteRequest()
+        public CleanupRequest()
         {
         }
     }
-    public sealed class FlushRequest : FileRequest
+    public sealed class CloseFileRequest : FileRequest
     {
-        public FlushRequest()
+        public CloseFileRequest()
         {
         }
     }
-    public sealed class ReadRequest : FileRequest
+    public sealed class CreateDirectoryRequest : FileRequest
     {
-        public ReadRequest()
+        public CreateDirectoryRequest()
         {
         }
     }
@@ -141,9 +141,9 @@ namespace App.FileSystem
         {
         }
     }
-    public sealed class CreateDirectoryRequest : FileRequest
+    public sealed class DeleteFileRequest : FileRequest
     {
-        public CreateDirectoryRequest()
+        public DeleteFileRequest()
         {
         }
     }
@@ -174,9 +174,9 @@ namespace App.FileSystem
             }
         }
     }
-    public sealed class LockRequest : FileRequest
+    public sealed class FlushFileBuffersRequest : FileRequest
     {
-        public LockRequest()
+        public FlushFileBuffersRequest()
         {
         }
     }

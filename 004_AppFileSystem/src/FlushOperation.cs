@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class FlushOperation : OperationFrame<FlushOperation, FlushRequest, DeniedCheck>
+    public sealed class FlushOperation : OperationFrame<FlushOperation, CloseFileRequest, DeniedCheck>
     {
-        public FlushOperation(FlushRequest request, Common.Core.Func<bool, FlushOperation> approve, Common.Core.Action<FlushOperation, DeniedCheck> handle)
+        public FlushOperation(CloseFileRequest request, Common.Core.Func<bool, FlushOperation> approve, Common.Core.Action<FlushOperation, DeniedCheck> handle)
             : base(request, approve, handle)
         {
         }

@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class GetSecurityOperation : OperationFrame<GetSecurityOperation, FlushResult, PassCheck>
+    public sealed class GetSecurityOperation : OperationFrame<GetSecurityOperation, UnmountRequest, PassCheck>
     {
-        public GetSecurityOperation(FlushResult request, Common.Core.Func<bool, GetSecurityOperation> approve, Common.Core.Action<GetSecurityOperation, PassCheck> handle)
+        public GetSecurityOperation(UnmountRequest request, Common.Core.Func<bool, GetSecurityOperation> approve, Common.Core.Action<GetSecurityOperation, PassCheck> handle)
             : base(request, approve, handle)
         {
         }

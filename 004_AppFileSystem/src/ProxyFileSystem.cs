@@ -240,7 +240,7 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override ExistsCheck OnOpenDirectory(CleanupArgs aRequest)
+        protected override ExistsCheck OnOpenDirectory(OpenDirectoryRequest aRequest)
         {
             string firstPathPart;
             // Only the root gets a success result, reported as a directory. Every other name
@@ -256,20 +256,20 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override LockedCheck OnCreateDirectory(ReadRequest aRequest)
+        protected override LockedCheck OnCreateDirectory(CreateDirectoryRequest aRequest)
         {
             // Always refused.
             return new LockedCheck() { IsEnabled = true };
         }
 
         //----------------------------------------------------------------------
-        protected override BasicCheck OnCleanup(WriteRequest aRequest)
+        protected override BasicCheck OnCleanup(CleanupRequest aRequest)
         {
             return base.OnCleanup(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override DeniedCheck OnCloseFile(FlushRequest aRequest)
+        protected override DeniedCheck OnCloseFile(CloseFileRequest aRequest)
         {
             // After a successful base call on a modified ArchiveStream, a background transfer is
             // started for the matching tree entry.
@@ -364,7 +364,7 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override SecondFlagCheck OnFlushFileBuffers(LockRequest aRequest)
+        protected override SecondFlagCheck OnFlushFileBuffers(FlushFileBuffersRequest aRequest)
         {
             return base.OnFlushFileBuffers(aRequest);
         }
@@ -464,7 +464,7 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override WriteFlagCheck OnDeleteFile(CreateDirectoryRequest aRequest)
+        protected override WriteFlagCheck OnDeleteFile(DeleteFileRequest aRequest)
         {
             if (mMountedFolder == null)
                 return base.OnDeleteFile(aRequest);
@@ -602,7 +602,7 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override PassCheck OnUnmount(FlushResult aRequest)
+        protected override PassCheck OnUnmount(UnmountRequest aRequest)
         {
             // At unmount, cancellation is requested for every transfer before any wait begins, so
             // they stop in parallel rather than one by one. The backend is detached only after all
@@ -624,7 +624,7 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override ReadOnlyCheck OnMounting(CloseResult aRequest)
+        protected override ReadOnlyCheck OnMounting(MountingRequest aRequest)
         {
             ReadOnlyCheck aRetVal = base.OnMounting(aRequest);
             if (aRetVal.Evaluate() == 0)

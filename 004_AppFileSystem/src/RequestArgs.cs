@@ -29,7 +29,7 @@ namespace App.FileSystem
         public long Length { get; set; }
     }
 
-    public sealed class CloseResult : RequestBase
+    public sealed class MountingRequest : RequestBase
     {
     }
 
@@ -42,7 +42,7 @@ namespace App.FileSystem
         public bool Replace { get; set; }
     }
 
-    public sealed class CleanupArgs : FileRequest
+    public sealed class OpenDirectoryRequest : FileRequest
     {
     }
 
@@ -85,7 +85,7 @@ namespace App.FileSystem
         public long Length { get; set; }
     }
 
-    public sealed class FlushResult : RequestBase
+    public sealed class UnmountRequest : RequestBase
     {
     }
 

@@ -261,7 +261,7 @@ namespace App.FileSystem
 		/// Cleanup only accepts the root, a supported section or a non-flat track folder; for those
 		/// it marks the entry as a directory and clears Context. Anything else reports IsPresent.
 		/// </summary>
-		protected override ExistsCheck OnOpenDirectory(CleanupArgs info)
+		protected override ExistsCheck OnOpenDirectory(OpenDirectoryRequest info)
 		{
 			if (m_device == null)
 				return base.OnOpenDirectory(info);
@@ -300,7 +300,7 @@ namespace App.FileSystem
 		/// name matches neither an existing folder nor a visible root track. A third segment is
 		/// refused.
 		/// </summary>
-		protected override LockedCheck OnCreateDirectory(ReadRequest info)
+		protected override LockedCheck OnCreateDirectory(CreateDirectoryRequest info)
 		{
 			if (m_device == null)
 				return base.OnCreateDirectory(info);
@@ -330,12 +330,12 @@ namespace App.FileSystem
 			return new LockedCheck() { IsEnabled = true };
 		}
 
-		protected override BasicCheck OnCleanup(WriteRequest info)
+		protected override BasicCheck OnCleanup(CleanupRequest info)
 		{
 			return base.OnCleanup(info);
 		}
 
-		protected override DeniedCheck OnCloseFile(FlushRequest info)
+		protected override DeniedCheck OnCloseFile(CloseFileRequest info)
 		{
 			var result = base.OnCloseFile(info);
 			ArchiveStream stream;
@@ -414,7 +414,7 @@ namespace App.FileSystem
 			return result;
 		}
 
-		protected override SecondFlagCheck OnFlushFileBuffers(LockRequest info)
+		protected override SecondFlagCheck OnFlushFileBuffers(FlushFileBuffersRequest info)
 		{
 			return base.OnFlushFileBuffers(info);
 		}
@@ -604,7 +604,7 @@ namespace App.FileSystem
 		/// Deleting a track only marks it deleted. Removal on the phone happens in the queued
 		/// commit, and it needs an archive reader to be resolvable first.
 		/// </summary>
-		protected override WriteFlagCheck OnDeleteFile(CreateDirectoryRequest info)
+		protected override WriteFlagCheck OnDeleteFile(DeleteFileRequest info)
 		{
 			if (m_device == null)
 				return base.OnDeleteFile(info);
@@ -875,7 +875,7 @@ namespace App.FileSystem
 		/// lock is held only to copy the list, because OnCancelationFinished takes it to remove its
 		/// entry while the commit finishes.
 		/// </summary>
-		protected override PassCheck OnUnmount(FlushResult info)
+		protected override PassCheck OnUnmount(UnmountRequest info)
 		{
 			List<CancelationObject> pending;
 			lock (m_cancelList)
@@ -888,7 +888,7 @@ namespace App.FileSystem
 			return base.OnUnmount(info);
 		}
 
-		protected override ReadOnlyCheck OnMounting(CloseResult info)
+		protected override ReadOnlyCheck OnMounting(MountingRequest info)
 		{
 			var result = base.OnMounting(info);
 			if (result.Evaluate() == 0)
