@@ -151,7 +151,7 @@ namespace App.FileSystem
             bool proceed = true;
             // LIFO storage gives the reverse order for unwinding. The first frame created is the
             // last one unwound, so each step undoes its work after every step that ran inside it.
-            var stack = new Stack<LiteralFrame>();
+            var stack = new Stack<CreateFileFrame>();
             // Each implementation receives the request as left by the one before it, not the
             // original request.
             for (int i = 0; i < implementations.Count && proceed; ++i)
@@ -188,7 +188,7 @@ namespace App.FileSystem
             {
                 // This includes the frame that stopped the chain, because it was pushed before
                 // proceed was checked.
-                LiteralFrame frame = stack.Pop();
+                CreateFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -255,7 +255,7 @@ namespace App.FileSystem
             CreateDirectoryRequest current = request;
             LockedCheck result = null;
             bool proceed = true;
-            var stack = new Stack<CallFrame>();
+            var stack = new Stack<CreateDirectoryFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -285,7 +285,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                CallFrame frame = stack.Pop();
+                CreateDirectoryFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -301,7 +301,7 @@ namespace App.FileSystem
             CleanupRequest current = request;
             BasicCheck result = null;
             bool proceed = true;
-            var stack = new Stack<BinaryFrame>();
+            var stack = new Stack<CleanupFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -331,7 +331,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                BinaryFrame frame = stack.Pop();
+                CleanupFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -531,7 +531,7 @@ namespace App.FileSystem
             FileInfoArgs current = request;
             NegatedPairCheck result = null;
             bool proceed = true;
-            var stack = new Stack<ConditionalFrame>();
+            var stack = new Stack<GetFileInformationFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -561,7 +561,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                ConditionalFrame frame = stack.Pop();
+                GetFileInformationFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -577,7 +577,7 @@ namespace App.FileSystem
             FindFilesRequest current = request;
             SecondFlagStrictCheck result = null;
             bool proceed = true;
-            var stack = new Stack<CastFrame>();
+            var stack = new Stack<FindFilesFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -607,7 +607,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                CastFrame frame = stack.Pop();
+                FindFilesFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -670,7 +670,7 @@ namespace App.FileSystem
             FileTimesArgs current = request;
             IdleCheck result = null;
             bool proceed = true;
-            var stack = new Stack<AssignmentFrame>();
+            var stack = new Stack<SetFileTimeFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -700,7 +700,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                AssignmentFrame frame = stack.Pop();
+                SetFileTimeFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -716,7 +716,7 @@ namespace App.FileSystem
             DeleteFileRequest current = request;
             WriteFlagCheck result = null;
             bool proceed = true;
-            var stack = new Stack<BlockFrame>();
+            var stack = new Stack<DeleteFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -746,7 +746,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                BlockFrame frame = stack.Pop();
+                DeleteFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -809,7 +809,7 @@ namespace App.FileSystem
             RenameArgs current = request;
             OrderedFlagCheck result = null;
             bool proceed = true;
-            var stack = new Stack<IfStatementFrame>();
+            var stack = new Stack<MoveFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -839,7 +839,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                IfStatementFrame frame = stack.Pop();
+                MoveFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -994,7 +994,7 @@ namespace App.FileSystem
             LockArgs current = request;
             ProbeCheck result = null;
             bool proceed = true;
-            var stack = new Stack<SwitchStatementFrame>();
+            var stack = new Stack<UnlockFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -1024,7 +1024,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                SwitchStatementFrame frame = stack.Pop();
+                UnlockFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -1134,7 +1134,7 @@ namespace App.FileSystem
             MountingRequest current = request;
             ReadOnlyCheck result = null;
             bool proceed = true;
-            var stack = new Stack<BreakFrame>();
+            var stack = new Stack<MountingFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -1166,7 +1166,7 @@ namespace App.FileSystem
             {
                 // The frames unwind last created first, and each receives the single shared
                 // result.
-                BreakFrame frame = stack.Pop();
+                MountingFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 

@@ -17,18 +17,18 @@ namespace App.FileSystem
         /// The returned operation holds the approval and handling steps as delegates bound to this
         /// instance, so overrides in a subclass are the ones it calls later.
         /// </summary>
-        public LiteralFrame CreateOpen(OpenRequest request)
+        public CreateFileFrame CreateOpen(OpenRequest request)
         {
             // The delegates are bound to the virtual methods, so the subclass override is what
             // runs, even though the delegates are created in the base class.
-            return new LiteralFrame(request, new Common.Core.Func<bool, LiteralFrame>(CanOpen), new Common.Core.Action<LiteralFrame, QuadFlagCheck>(HandleOpen));
+            return new CreateFileFrame(request, new Common.Core.Func<bool, CreateFileFrame>(CanOpen), new Common.Core.Action<CreateFileFrame, QuadFlagCheck>(HandleOpen));
         }
 
         /// <summary>
         /// Approval step for open. Overrides should return false to refuse the request; the default
         /// allows every open.
         /// </summary>
-        protected virtual bool CanOpen(LiteralFrame operation)
+        protected virtual bool CanOpen(CreateFileFrame operation)
         {
             return true;
         }
@@ -37,7 +37,7 @@ namespace App.FileSystem
         /// Handling step for open. The default does nothing, so an open that is allowed but not
         /// handled has no effect.
         /// </summary>
-        protected virtual void HandleOpen(LiteralFrame operation, QuadFlagCheck check)
+        protected virtual void HandleOpen(CreateFileFrame operation, QuadFlagCheck check)
         {
         }
 
@@ -59,31 +59,31 @@ namespace App.FileSystem
         /// Read, write and flush each get their own operation type and check type, so each step can
         /// be overridden separately.
         /// </summary>
-        public CallFrame CreateRead(CreateDirectoryRequest request)
+        public CreateDirectoryFrame CreateRead(CreateDirectoryRequest request)
         {
-            return new CallFrame(request, new Common.Core.Func<bool, CallFrame>(CanRead), new Common.Core.Action<CallFrame, LockedCheck>(HandleRead));
+            return new CreateDirectoryFrame(request, new Common.Core.Func<bool, CreateDirectoryFrame>(CanRead), new Common.Core.Action<CreateDirectoryFrame, LockedCheck>(HandleRead));
         }
 
-        protected virtual bool CanRead(CallFrame operation)
-        {
-            return true;
-        }
-
-        protected virtual void HandleRead(CallFrame operation, LockedCheck check)
-        {
-        }
-
-        public BinaryFrame CreateWrite(CleanupRequest request)
-        {
-            return new BinaryFrame(request, new Common.Core.Func<bool, BinaryFrame>(CanWrite), new Common.Core.Action<BinaryFrame, BasicCheck>(HandleWrite));
-        }
-
-        protected virtual bool CanWrite(BinaryFrame operation)
+        protected virtual bool CanRead(CreateDirectoryFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleWrite(BinaryFrame operation, BasicCheck check)
+        protected virtual void HandleRead(CreateDirectoryFrame operation, LockedCheck check)
+        {
+        }
+
+        public CleanupFrame CreateWrite(CleanupRequest request)
+        {
+            return new CleanupFrame(request, new Common.Core.Func<bool, CleanupFrame>(CanWrite), new Common.Core.Action<CleanupFrame, BasicCheck>(HandleWrite));
+        }
+
+        protected virtual bool CanWrite(CleanupFrame operation)
+        {
+            return true;
+        }
+
+        protected virtual void HandleWrite(CleanupFrame operation, BasicCheck check)
         {
         }
 
@@ -156,31 +156,31 @@ namespace App.FileSystem
         /// Unlock takes a FileInfoArgs, and lock takes a FlushFileBuffersRequest, so the two are not symmetric
         /// in their request types.
         /// </summary>
-        public ConditionalFrame CreateUnlock(FileInfoArgs request)
+        public GetFileInformationFrame CreateUnlock(FileInfoArgs request)
         {
-            return new ConditionalFrame(request, new Common.Core.Func<bool, ConditionalFrame>(CanUnlock), new Common.Core.Action<ConditionalFrame, NegatedPairCheck>(HandleUnlock));
+            return new GetFileInformationFrame(request, new Common.Core.Func<bool, GetFileInformationFrame>(CanUnlock), new Common.Core.Action<GetFileInformationFrame, NegatedPairCheck>(HandleUnlock));
         }
 
-        protected virtual bool CanUnlock(ConditionalFrame operation)
-        {
-            return true;
-        }
-
-        protected virtual void HandleUnlock(ConditionalFrame operation, NegatedPairCheck check)
-        {
-        }
-
-        public CastFrame CreateFindFiles(FindFilesRequest request)
-        {
-            return new CastFrame(request, new Common.Core.Func<bool, CastFrame>(CanFindFiles), new Common.Core.Action<CastFrame, SecondFlagStrictCheck>(HandleFindFiles));
-        }
-
-        protected virtual bool CanFindFiles(CastFrame operation)
+        protected virtual bool CanUnlock(GetFileInformationFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleFindFiles(CastFrame operation, SecondFlagStrictCheck check)
+        protected virtual void HandleUnlock(GetFileInformationFrame operation, NegatedPairCheck check)
+        {
+        }
+
+        public FindFilesFrame CreateFindFiles(FindFilesRequest request)
+        {
+            return new FindFilesFrame(request, new Common.Core.Func<bool, FindFilesFrame>(CanFindFiles), new Common.Core.Action<FindFilesFrame, SecondFlagStrictCheck>(HandleFindFiles));
+        }
+
+        protected virtual bool CanFindFiles(FindFilesFrame operation)
+        {
+            return true;
+        }
+
+        protected virtual void HandleFindFiles(FindFilesFrame operation, SecondFlagStrictCheck check)
         {
         }
 
@@ -198,31 +198,31 @@ namespace App.FileSystem
         {
         }
 
-        public AssignmentFrame CreateSetAttributes(FileTimesArgs request)
+        public SetFileTimeFrame CreateSetAttributes(FileTimesArgs request)
         {
-            return new AssignmentFrame(request, new Common.Core.Func<bool, AssignmentFrame>(CanSetAttributes), new Common.Core.Action<AssignmentFrame, IdleCheck>(HandleSetAttributes));
+            return new SetFileTimeFrame(request, new Common.Core.Func<bool, SetFileTimeFrame>(CanSetAttributes), new Common.Core.Action<SetFileTimeFrame, IdleCheck>(HandleSetAttributes));
         }
 
-        protected virtual bool CanSetAttributes(AssignmentFrame operation)
-        {
-            return true;
-        }
-
-        protected virtual void HandleSetAttributes(AssignmentFrame operation, IdleCheck check)
-        {
-        }
-
-        public BlockFrame CreateDirectory(DeleteFileRequest request)
-        {
-            return new BlockFrame(request, new Common.Core.Func<bool, BlockFrame>(CanCreateDirectory), new Common.Core.Action<BlockFrame, WriteFlagCheck>(HandleCreateDirectory));
-        }
-
-        protected virtual bool CanCreateDirectory(BlockFrame operation)
+        protected virtual bool CanSetAttributes(SetFileTimeFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleCreateDirectory(BlockFrame operation, WriteFlagCheck check)
+        protected virtual void HandleSetAttributes(SetFileTimeFrame operation, IdleCheck check)
+        {
+        }
+
+        public DeleteFileFrame CreateDirectory(DeleteFileRequest request)
+        {
+            return new DeleteFileFrame(request, new Common.Core.Func<bool, DeleteFileFrame>(CanCreateDirectory), new Common.Core.Action<DeleteFileFrame, WriteFlagCheck>(HandleCreateDirectory));
+        }
+
+        protected virtual bool CanCreateDirectory(DeleteFileFrame operation)
+        {
+            return true;
+        }
+
+        protected virtual void HandleCreateDirectory(DeleteFileFrame operation, WriteFlagCheck check)
         {
         }
 
@@ -244,17 +244,17 @@ namespace App.FileSystem
         /// Set-time takes a RenameArgs and get-volume takes a ResizeArgs; keep these pairings in
         /// step with the operation constructors.
         /// </summary>
-        public IfStatementFrame CreateSetTime(RenameArgs request)
+        public MoveFileFrame CreateSetTime(RenameArgs request)
         {
-            return new IfStatementFrame(request, new Common.Core.Func<bool, IfStatementFrame>(CanSetTime), new Common.Core.Action<IfStatementFrame, OrderedFlagCheck>(HandleSetTime));
+            return new MoveFileFrame(request, new Common.Core.Func<bool, MoveFileFrame>(CanSetTime), new Common.Core.Action<MoveFileFrame, OrderedFlagCheck>(HandleSetTime));
         }
 
-        protected virtual bool CanSetTime(IfStatementFrame operation)
+        protected virtual bool CanSetTime(MoveFileFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleSetTime(IfStatementFrame operation, OrderedFlagCheck check)
+        protected virtual void HandleSetTime(MoveFileFrame operation, OrderedFlagCheck check)
         {
         }
 
@@ -307,17 +307,17 @@ namespace App.FileSystem
         {
         }
 
-        public SwitchStatementFrame CreateUnmount(LockArgs request)
+        public UnlockFileFrame CreateUnmount(LockArgs request)
         {
-            return new SwitchStatementFrame(request, new Common.Core.Func<bool, SwitchStatementFrame>(CanUnmount), new Common.Core.Action<SwitchStatementFrame, ProbeCheck>(HandleUnmount));
+            return new UnlockFileFrame(request, new Common.Core.Func<bool, UnlockFileFrame>(CanUnmount), new Common.Core.Action<UnlockFileFrame, ProbeCheck>(HandleUnmount));
         }
 
-        protected virtual bool CanUnmount(SwitchStatementFrame operation)
+        protected virtual bool CanUnmount(UnlockFileFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleUnmount(SwitchStatementFrame operation, ProbeCheck check)
+        protected virtual void HandleUnmount(UnlockFileFrame operation, ProbeCheck check)
         {
         }
 
@@ -353,17 +353,17 @@ namespace App.FileSystem
         {
         }
 
-        public BreakFrame CreateSetSecurity(MountingRequest request)
+        public MountingFrame CreateSetSecurity(MountingRequest request)
         {
-            return new BreakFrame(request, new Common.Core.Func<bool, BreakFrame>(CanSetSecurity), new Common.Core.Action<BreakFrame, ReadOnlyCheck>(HandleSetSecurity));
+            return new MountingFrame(request, new Common.Core.Func<bool, MountingFrame>(CanSetSecurity), new Common.Core.Action<MountingFrame, ReadOnlyCheck>(HandleSetSecurity));
         }
 
-        protected virtual bool CanSetSecurity(BreakFrame operation)
+        protected virtual bool CanSetSecurity(MountingFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleSetSecurity(BreakFrame operation, ReadOnlyCheck check)
+        protected virtual void HandleSetSecurity(MountingFrame operation, ReadOnlyCheck check)
         {
         }
     }
