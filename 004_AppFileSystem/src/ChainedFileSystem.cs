@@ -205,7 +205,7 @@ namespace App.FileSystem
             OpenDirectoryRequest current = request;
             ExistsCheck result = null;
             bool proceed = true;
-            var stack = new Stack<CloseOperation>();
+            var stack = new Stack<OpenDirectoryFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -239,7 +239,7 @@ namespace App.FileSystem
             {
                 // The frames unwind in reverse creation order, including the frame that stopped
                 // the chain.
-                CloseOperation frame = stack.Pop();
+                OpenDirectoryFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -347,7 +347,7 @@ namespace App.FileSystem
             CloseFileRequest current = request;
             DeniedCheck result = null;
             bool proceed = true;
-            var stack = new Stack<FlushOperation>();
+            var stack = new Stack<CloseFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -377,7 +377,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                FlushOperation frame = stack.Pop();
+                CloseFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -485,7 +485,7 @@ namespace App.FileSystem
             FlushFileBuffersRequest current = request;
             SecondFlagCheck result = null;
             bool proceed = true;
-            var stack = new Stack<AttributeRequest>();
+            var stack = new Stack<FlushFileBuffersFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -515,7 +515,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                AttributeRequest frame = stack.Pop();
+                FlushFileBuffersFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -623,7 +623,7 @@ namespace App.FileSystem
             AttributesArgs current = request;
             SpareCheck result = null;
             bool proceed = true;
-            var stack = new Stack<GetInfoOperation>();
+            var stack = new Stack<SetFileAttributesFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -653,7 +653,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                GetInfoOperation frame = stack.Pop();
+                SetFileAttributesFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -947,7 +947,7 @@ namespace App.FileSystem
             RangeArgs current = request;
             TraceCheck result = null;
             bool proceed = true;
-            var stack = new Stack<MountOperation>();
+            var stack = new Stack<LockFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -977,7 +977,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                MountOperation frame = stack.Pop();
+                LockFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -1041,7 +1041,7 @@ namespace App.FileSystem
             DriveSpaceInfo current = request;
             FallbackCheck result = null;
             bool proceed = true;
-            var stack = new Stack<FindStreamsOperation>();
+            var stack = new Stack<GetDiskFreeSpaceFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -1071,7 +1071,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                FindStreamsOperation frame = stack.Pop();
+                GetDiskFreeSpaceFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -1088,7 +1088,7 @@ namespace App.FileSystem
             UnmountRequest current = request;
             PassCheck result = null;
             bool proceed = true;
-            var stack = new Stack<GetSecurityOperation>();
+            var stack = new Stack<UnmountFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -1118,7 +1118,7 @@ namespace App.FileSystem
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                GetSecurityOperation frame = stack.Pop();
+                UnmountFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 

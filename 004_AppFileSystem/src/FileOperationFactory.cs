@@ -41,17 +41,17 @@ namespace App.FileSystem
         {
         }
 
-        public CloseOperation CreateClose(OpenDirectoryRequest request)
+        public OpenDirectoryFrame CreateClose(OpenDirectoryRequest request)
         {
-            return new CloseOperation(request, new Common.Core.Func<bool, CloseOperation>(CanClose), new Common.Core.Action<CloseOperation, ExistsCheck>(HandleClose));
+            return new OpenDirectoryFrame(request, new Common.Core.Func<bool, OpenDirectoryFrame>(CanClose), new Common.Core.Action<OpenDirectoryFrame, ExistsCheck>(HandleClose));
         }
 
-        protected virtual bool CanClose(CloseOperation operation)
+        protected virtual bool CanClose(OpenDirectoryFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleClose(CloseOperation operation, ExistsCheck check)
+        protected virtual void HandleClose(OpenDirectoryFrame operation, ExistsCheck check)
         {
         }
 
@@ -87,17 +87,17 @@ namespace App.FileSystem
         {
         }
 
-        public FlushOperation CreateFlush(CloseFileRequest request)
+        public CloseFileFrame CreateFlush(CloseFileRequest request)
         {
-            return new FlushOperation(request, new Common.Core.Func<bool, FlushOperation>(CanFlush), new Common.Core.Action<FlushOperation, DeniedCheck>(HandleFlush));
+            return new CloseFileFrame(request, new Common.Core.Func<bool, CloseFileFrame>(CanFlush), new Common.Core.Action<CloseFileFrame, DeniedCheck>(HandleFlush));
         }
 
-        protected virtual bool CanFlush(FlushOperation operation)
+        protected virtual bool CanFlush(CloseFileFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleFlush(FlushOperation operation, DeniedCheck check)
+        protected virtual void HandleFlush(CloseFileFrame operation, DeniedCheck check)
         {
         }
 
@@ -138,17 +138,17 @@ namespace App.FileSystem
         {
         }
 
-        public AttributeRequest CreateLock(FlushFileBuffersRequest request)
+        public FlushFileBuffersFrame CreateLock(FlushFileBuffersRequest request)
         {
-            return new AttributeRequest(request, new Common.Core.Func<bool, AttributeRequest>(CanLock), new Common.Core.Action<AttributeRequest, SecondFlagCheck>(HandleLock));
+            return new FlushFileBuffersFrame(request, new Common.Core.Func<bool, FlushFileBuffersFrame>(CanLock), new Common.Core.Action<FlushFileBuffersFrame, SecondFlagCheck>(HandleLock));
         }
 
-        protected virtual bool CanLock(AttributeRequest operation)
+        protected virtual bool CanLock(FlushFileBuffersFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleLock(AttributeRequest operation, SecondFlagCheck check)
+        protected virtual void HandleLock(FlushFileBuffersFrame operation, SecondFlagCheck check)
         {
         }
 
@@ -184,17 +184,17 @@ namespace App.FileSystem
         {
         }
 
-        public GetInfoOperation CreateGetInfo(AttributesArgs request)
+        public SetFileAttributesFrame CreateGetInfo(AttributesArgs request)
         {
-            return new GetInfoOperation(request, new Common.Core.Func<bool, GetInfoOperation>(CanGetInfo), new Common.Core.Action<GetInfoOperation, SpareCheck>(HandleGetInfo));
+            return new SetFileAttributesFrame(request, new Common.Core.Func<bool, SetFileAttributesFrame>(CanGetInfo), new Common.Core.Action<SetFileAttributesFrame, SpareCheck>(HandleGetInfo));
         }
 
-        protected virtual bool CanGetInfo(GetInfoOperation operation)
+        protected virtual bool CanGetInfo(SetFileAttributesFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleGetInfo(GetInfoOperation operation, SpareCheck check)
+        protected virtual void HandleGetInfo(SetFileAttributesFrame operation, SpareCheck check)
         {
         }
 
@@ -293,17 +293,17 @@ namespace App.FileSystem
         /// Mount and unmount follow the same pattern as the file requests: allowed by default and
         /// not handled unless overridden.
         /// </summary>
-        public MountOperation CreateMount(RangeArgs request)
+        public LockFileFrame CreateMount(RangeArgs request)
         {
-            return new MountOperation(request, new Common.Core.Func<bool, MountOperation>(CanMount), new Common.Core.Action<MountOperation, TraceCheck>(HandleMount));
+            return new LockFileFrame(request, new Common.Core.Func<bool, LockFileFrame>(CanMount), new Common.Core.Action<LockFileFrame, TraceCheck>(HandleMount));
         }
 
-        protected virtual bool CanMount(MountOperation operation)
+        protected virtual bool CanMount(LockFileFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleMount(MountOperation operation, TraceCheck check)
+        protected virtual void HandleMount(LockFileFrame operation, TraceCheck check)
         {
         }
 
@@ -325,31 +325,31 @@ namespace App.FileSystem
         /// Find-streams, get-security and set-security also take request types whose names do not
         /// match the operation: DriveSpaceInfo, UnmountRequest and MountingRequest.
         /// </summary>
-        public FindStreamsOperation CreateFindStreams(DriveSpaceInfo request)
+        public GetDiskFreeSpaceFrame CreateFindStreams(DriveSpaceInfo request)
         {
-            return new FindStreamsOperation(request, new Common.Core.Func<bool, FindStreamsOperation>(CanFindStreams), new Common.Core.Action<FindStreamsOperation, FallbackCheck>(HandleFindStreams));
+            return new GetDiskFreeSpaceFrame(request, new Common.Core.Func<bool, GetDiskFreeSpaceFrame>(CanFindStreams), new Common.Core.Action<GetDiskFreeSpaceFrame, FallbackCheck>(HandleFindStreams));
         }
 
-        protected virtual bool CanFindStreams(FindStreamsOperation operation)
-        {
-            return true;
-        }
-
-        protected virtual void HandleFindStreams(FindStreamsOperation operation, FallbackCheck check)
-        {
-        }
-
-        public GetSecurityOperation CreateGetSecurity(UnmountRequest request)
-        {
-            return new GetSecurityOperation(request, new Common.Core.Func<bool, GetSecurityOperation>(CanGetSecurity), new Common.Core.Action<GetSecurityOperation, PassCheck>(HandleGetSecurity));
-        }
-
-        protected virtual bool CanGetSecurity(GetSecurityOperation operation)
+        protected virtual bool CanFindStreams(GetDiskFreeSpaceFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleGetSecurity(GetSecurityOperation operation, PassCheck check)
+        protected virtual void HandleFindStreams(GetDiskFreeSpaceFrame operation, FallbackCheck check)
+        {
+        }
+
+        public UnmountFrame CreateGetSecurity(UnmountRequest request)
+        {
+            return new UnmountFrame(request, new Common.Core.Func<bool, UnmountFrame>(CanGetSecurity), new Common.Core.Action<UnmountFrame, PassCheck>(HandleGetSecurity));
+        }
+
+        protected virtual bool CanGetSecurity(UnmountFrame operation)
+        {
+            return true;
+        }
+
+        protected virtual void HandleGetSecurity(UnmountFrame operation, PassCheck check)
         {
         }
 

@@ -20,7 +20,7 @@ namespace App.FileSystem {
 
         protected override bool CanCreateDirectory(DeleteFileFrame frame) { return false; }
 
-        protected override bool CanLock(AttributeRequest frame) { return false; }
+        protected override bool CanLock(FlushFileBuffersFrame frame) { return false; }
 
         protected override bool CanSetTime(MoveFileFrame frame) { return false; }
 
@@ -28,7 +28,7 @@ namespace App.FileSystem {
 
         protected override bool CanGetVolume(GetVolumeOperation frame) { return false; }
 
-        protected override bool CanGetInfo(GetInfoOperation frame) { return false; }
+        protected override bool CanGetInfo(SetFileAttributesFrame frame) { return false; }
 
         protected override bool CanMove(EnumerateRequest frame) { return false; }
     }
