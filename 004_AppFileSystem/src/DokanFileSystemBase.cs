@@ -540,10 +540,9 @@ namespace App.FileSystem
 		/// </summary>
 		public int Mounting()
 		{
-			DokanFileSystemBase fileSystem = this;
 			var request = new MountingRequest();
 			request.Info = null;
-			return fileSystem.HandleMounting(request).Evaluate();
+			return HandleMounting(request).Evaluate();
 		}
 		protected abstract ReadOnlyCheck HandleMounting(MountingRequest request);
 
