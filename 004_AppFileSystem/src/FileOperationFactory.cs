@@ -17,18 +17,18 @@ namespace App.FileSystem
         /// The returned operation holds the approval and handling steps as delegates bound to this
         /// instance, so overrides in a subclass are the ones it calls later.
         /// </summary>
-        public LiteralFrame CreateOpen(OpenRequest request)
+        public CreateFileFrame CreateOpen(OpenRequest request)
         {
             // The delegates are bound to the virtual methods, so the subclass override is what
             // runs, even though the delegates are created in the base class.
-            return new LiteralFrame(request, new Common.Core.Func<bool, LiteralFrame>(CanOpen), new Common.Core.Action<LiteralFrame, QuadFlagCheck>(HandleOpen));
+            return new CreateFileFrame(request, new Common.Core.Func<bool, CreateFileFrame>(CanOpen), new Common.Core.Action<CreateFileFrame, QuadFlagCheck>(HandleOpen));
         }
 
         /// <summary>
         /// Approval step for open. Overrides should return false to refuse the request; the default
         /// allows every open.
         /// </summary>
-        protected virtual bool CanOpen(LiteralFrame operation)
+        protected virtual bool CanOpen(CreateFileFrame operation)
         {
             return true;
         }
@@ -37,21 +37,21 @@ namespace App.FileSystem
         /// Handling step for open. The default does nothing, so an open that is allowed but not
         /// handled has no effect.
         /// </summary>
-        protected virtual void HandleOpen(LiteralFrame operation, QuadFlagCheck check)
+        protected virtual void HandleOpen(CreateFileFrame operation, QuadFlagCheck check)
         {
         }
 
-        public CloseOperation CreateClose(CleanupArgs request)
+        public OpenDirectoryFrame CreateClose(OpenDirectoryRequest request)
         {
-            return new CloseOperation(request, new Common.Core.Func<bool, CloseOperation>(CanClose), new Common.Core.Action<CloseOperation, ExistsCheck>(HandleClose));
+            return new OpenDirectoryFrame(request, new Common.Core.Func<bool, OpenDirectoryFrame>(CanClose), new Common.Core.Action<OpenDirectoryFrame, ExistsCheck>(HandleClose));
         }
 
-        protected virtual bool CanClose(CloseOperation operation)
+        protected virtual bool CanClose(OpenDirectoryFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleClose(CloseOperation operation, ExistsCheck check)
+        protected virtual void HandleClose(OpenDirectoryFrame operation, ExistsCheck check)
         {
         }
 
@@ -59,45 +59,45 @@ namespace App.FileSystem
         /// Read, write and flush each get their own operation type and check type, so each step can
         /// be overridden separately.
         /// </summary>
-        public CallFrame CreateRead(ReadRequest request)
+        public CreateDirectoryFrame CreateRead(CreateDirectoryRequest request)
         {
-            return new CallFrame(request, new Common.Core.Func<bool, CallFrame>(CanRead), new Common.Core.Action<CallFrame, LockedCheck>(HandleRead));
+            return new CreateDirectoryFrame(request, new Common.Core.Func<bool, CreateDirectoryFrame>(CanRead), new Common.Core.Action<CreateDirectoryFrame, LockedCheck>(HandleRead));
         }
 
-        protected virtual bool CanRead(CallFrame operation)
-        {
-            return true;
-        }
-
-        protected virtual void HandleRead(CallFrame operation, LockedCheck check)
-        {
-        }
-
-        public BinaryFrame CreateWrite(WriteRequest request)
-        {
-            return new BinaryFrame(request, new Common.Core.Func<bool, BinaryFrame>(CanWrite), new Common.Core.Action<BinaryFrame, BasicCheck>(HandleWrite));
-        }
-
-        protected virtual bool CanWrite(BinaryFrame operation)
+        protected virtual bool CanRead(CreateDirectoryFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleWrite(BinaryFrame operation, BasicCheck check)
+        protected virtual void HandleRead(CreateDirectoryFrame operation, LockedCheck check)
         {
         }
 
-        public FlushOperation CreateFlush(FlushRequest request)
+        public CleanupFrame CreateWrite(CleanupRequest request)
         {
-            return new FlushOperation(request, new Common.Core.Func<bool, FlushOperation>(CanFlush), new Common.Core.Action<FlushOperation, DeniedCheck>(HandleFlush));
+            return new CleanupFrame(request, new Common.Core.Func<bool, CleanupFrame>(CanWrite), new Common.Core.Action<CleanupFrame, BasicCheck>(HandleWrite));
         }
 
-        protected virtual bool CanFlush(FlushOperation operation)
+        protected virtual bool CanWrite(CleanupFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleFlush(FlushOperation operation, DeniedCheck check)
+        protected virtual void HandleWrite(CleanupFrame operation, BasicCheck check)
+        {
+        }
+
+        public CloseFileFrame CreateFlush(CloseFileRequest request)
+        {
+            return new CloseFileFrame(request, new Common.Core.Func<bool, CloseFileFrame>(CanFlush), new Common.Core.Action<CloseFileFrame, DeniedCheck>(HandleFlush));
+        }
+
+        protected virtual bool CanFlush(CloseFileFrame operation)
+        {
+            return true;
+        }
+
+        protected virtual void HandleFlush(CloseFileFrame operation, DeniedCheck check)
         {
         }
 
@@ -138,91 +138,91 @@ namespace App.FileSystem
         {
         }
 
-        public AttributeRequest CreateLock(LockRequest request)
+        public FlushFileBuffersFrame CreateLock(FlushFileBuffersRequest request)
         {
-            return new AttributeRequest(request, new Common.Core.Func<bool, AttributeRequest>(CanLock), new Common.Core.Action<AttributeRequest, SecondFlagCheck>(HandleLock));
+            return new FlushFileBuffersFrame(request, new Common.Core.Func<bool, FlushFileBuffersFrame>(CanLock), new Common.Core.Action<FlushFileBuffersFrame, SecondFlagCheck>(HandleLock));
         }
 
-        protected virtual bool CanLock(AttributeRequest operation)
+        protected virtual bool CanLock(FlushFileBuffersFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleLock(AttributeRequest operation, SecondFlagCheck check)
+        protected virtual void HandleLock(FlushFileBuffersFrame operation, SecondFlagCheck check)
         {
         }
 
         /// <summary>
-        /// Unlock takes a FileInfoArgs, and lock takes a LockRequest, so the two are not symmetric
+        /// Unlock takes a FileInfoArgs, and lock takes a FlushFileBuffersRequest, so the two are not symmetric
         /// in their request types.
         /// </summary>
-        public ConditionalFrame CreateUnlock(FileInfoArgs request)
+        public GetFileInformationFrame CreateUnlock(FileInfoArgs request)
         {
-            return new ConditionalFrame(request, new Common.Core.Func<bool, ConditionalFrame>(CanUnlock), new Common.Core.Action<ConditionalFrame, NegatedPairCheck>(HandleUnlock));
+            return new GetFileInformationFrame(request, new Common.Core.Func<bool, GetFileInformationFrame>(CanUnlock), new Common.Core.Action<GetFileInformationFrame, NegatedPairCheck>(HandleUnlock));
         }
 
-        protected virtual bool CanUnlock(ConditionalFrame operation)
-        {
-            return true;
-        }
-
-        protected virtual void HandleUnlock(ConditionalFrame operation, NegatedPairCheck check)
-        {
-        }
-
-        public CastFrame CreateFindFiles(FindFilesRequest request)
-        {
-            return new CastFrame(request, new Common.Core.Func<bool, CastFrame>(CanFindFiles), new Common.Core.Action<CastFrame, SecondFlagStrictCheck>(HandleFindFiles));
-        }
-
-        protected virtual bool CanFindFiles(CastFrame operation)
+        protected virtual bool CanUnlock(GetFileInformationFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleFindFiles(CastFrame operation, SecondFlagStrictCheck check)
+        protected virtual void HandleUnlock(GetFileInformationFrame operation, NegatedPairCheck check)
         {
         }
 
-        public GetInfoOperation CreateGetInfo(AttributesArgs request)
+        public FindFilesFrame CreateFindFiles(FindFilesRequest request)
         {
-            return new GetInfoOperation(request, new Common.Core.Func<bool, GetInfoOperation>(CanGetInfo), new Common.Core.Action<GetInfoOperation, SpareCheck>(HandleGetInfo));
+            return new FindFilesFrame(request, new Common.Core.Func<bool, FindFilesFrame>(CanFindFiles), new Common.Core.Action<FindFilesFrame, SecondFlagStrictCheck>(HandleFindFiles));
         }
 
-        protected virtual bool CanGetInfo(GetInfoOperation operation)
-        {
-            return true;
-        }
-
-        protected virtual void HandleGetInfo(GetInfoOperation operation, SpareCheck check)
-        {
-        }
-
-        public AssignmentFrame CreateSetAttributes(FileTimesArgs request)
-        {
-            return new AssignmentFrame(request, new Common.Core.Func<bool, AssignmentFrame>(CanSetAttributes), new Common.Core.Action<AssignmentFrame, IdleCheck>(HandleSetAttributes));
-        }
-
-        protected virtual bool CanSetAttributes(AssignmentFrame operation)
+        protected virtual bool CanFindFiles(FindFilesFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleSetAttributes(AssignmentFrame operation, IdleCheck check)
+        protected virtual void HandleFindFiles(FindFilesFrame operation, SecondFlagStrictCheck check)
         {
         }
 
-        public BlockFrame CreateDirectory(CreateDirectoryRequest request)
+        public SetFileAttributesFrame CreateGetInfo(AttributesArgs request)
         {
-            return new BlockFrame(request, new Common.Core.Func<bool, BlockFrame>(CanCreateDirectory), new Common.Core.Action<BlockFrame, WriteFlagCheck>(HandleCreateDirectory));
+            return new SetFileAttributesFrame(request, new Common.Core.Func<bool, SetFileAttributesFrame>(CanGetInfo), new Common.Core.Action<SetFileAttributesFrame, SpareCheck>(HandleGetInfo));
         }
 
-        protected virtual bool CanCreateDirectory(BlockFrame operation)
+        protected virtual bool CanGetInfo(SetFileAttributesFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleCreateDirectory(BlockFrame operation, WriteFlagCheck check)
+        protected virtual void HandleGetInfo(SetFileAttributesFrame operation, SpareCheck check)
+        {
+        }
+
+        public SetFileTimeFrame CreateSetAttributes(FileTimesArgs request)
+        {
+            return new SetFileTimeFrame(request, new Common.Core.Func<bool, SetFileTimeFrame>(CanSetAttributes), new Common.Core.Action<SetFileTimeFrame, IdleCheck>(HandleSetAttributes));
+        }
+
+        protected virtual bool CanSetAttributes(SetFileTimeFrame operation)
+        {
+            return true;
+        }
+
+        protected virtual void HandleSetAttributes(SetFileTimeFrame operation, IdleCheck check)
+        {
+        }
+
+        public DeleteFileFrame CreateDirectory(DeleteFileRequest request)
+        {
+            return new DeleteFileFrame(request, new Common.Core.Func<bool, DeleteFileFrame>(CanCreateDirectory), new Common.Core.Action<DeleteFileFrame, WriteFlagCheck>(HandleCreateDirectory));
+        }
+
+        protected virtual bool CanCreateDirectory(DeleteFileFrame operation)
+        {
+            return true;
+        }
+
+        protected virtual void HandleCreateDirectory(DeleteFileFrame operation, WriteFlagCheck check)
         {
         }
 
@@ -244,17 +244,17 @@ namespace App.FileSystem
         /// Set-time takes a RenameArgs and get-volume takes a ResizeArgs; keep these pairings in
         /// step with the operation constructors.
         /// </summary>
-        public IfStatementFrame CreateSetTime(RenameArgs request)
+        public MoveFileFrame CreateSetTime(RenameArgs request)
         {
-            return new IfStatementFrame(request, new Common.Core.Func<bool, IfStatementFrame>(CanSetTime), new Common.Core.Action<IfStatementFrame, OrderedFlagCheck>(HandleSetTime));
+            return new MoveFileFrame(request, new Common.Core.Func<bool, MoveFileFrame>(CanSetTime), new Common.Core.Action<MoveFileFrame, OrderedFlagCheck>(HandleSetTime));
         }
 
-        protected virtual bool CanSetTime(IfStatementFrame operation)
+        protected virtual bool CanSetTime(MoveFileFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleSetTime(IfStatementFrame operation, OrderedFlagCheck check)
+        protected virtual void HandleSetTime(MoveFileFrame operation, OrderedFlagCheck check)
         {
         }
 
@@ -273,7 +273,7 @@ namespace App.FileSystem
         }
 
         /// <summary>
-        /// Cleanup takes a SetLengthArgs, while close above takes a CleanupArgs.
+        /// Cleanup takes a SetLengthArgs, while close above takes an OpenDirectoryRequest.
         /// </summary>
         public CleanupOperation CreateCleanup(SetLengthArgs request)
         {
@@ -293,77 +293,77 @@ namespace App.FileSystem
         /// Mount and unmount follow the same pattern as the file requests: allowed by default and
         /// not handled unless overridden.
         /// </summary>
-        public MountOperation CreateMount(RangeArgs request)
+        public LockFileFrame CreateMount(RangeArgs request)
         {
-            return new MountOperation(request, new Common.Core.Func<bool, MountOperation>(CanMount), new Common.Core.Action<MountOperation, TraceCheck>(HandleMount));
+            return new LockFileFrame(request, new Common.Core.Func<bool, LockFileFrame>(CanMount), new Common.Core.Action<LockFileFrame, TraceCheck>(HandleMount));
         }
 
-        protected virtual bool CanMount(MountOperation operation)
-        {
-            return true;
-        }
-
-        protected virtual void HandleMount(MountOperation operation, TraceCheck check)
-        {
-        }
-
-        public SwitchStatementFrame CreateUnmount(LockArgs request)
-        {
-            return new SwitchStatementFrame(request, new Common.Core.Func<bool, SwitchStatementFrame>(CanUnmount), new Common.Core.Action<SwitchStatementFrame, ProbeCheck>(HandleUnmount));
-        }
-
-        protected virtual bool CanUnmount(SwitchStatementFrame operation)
+        protected virtual bool CanMount(LockFileFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleUnmount(SwitchStatementFrame operation, ProbeCheck check)
+        protected virtual void HandleMount(LockFileFrame operation, TraceCheck check)
+        {
+        }
+
+        public UnlockFileFrame CreateUnmount(LockArgs request)
+        {
+            return new UnlockFileFrame(request, new Common.Core.Func<bool, UnlockFileFrame>(CanUnmount), new Common.Core.Action<UnlockFileFrame, ProbeCheck>(HandleUnmount));
+        }
+
+        protected virtual bool CanUnmount(UnlockFileFrame operation)
+        {
+            return true;
+        }
+
+        protected virtual void HandleUnmount(UnlockFileFrame operation, ProbeCheck check)
         {
         }
 
         /// <summary>
         /// Find-streams, get-security and set-security also take request types whose names do not
-        /// match the operation: DriveSpaceInfo, FlushResult and CloseResult.
+        /// match the operation: DriveSpaceInfo, UnmountRequest and MountingRequest.
         /// </summary>
-        public FindStreamsOperation CreateFindStreams(DriveSpaceInfo request)
+        public GetDiskFreeSpaceFrame CreateFindStreams(DriveSpaceInfo request)
         {
-            return new FindStreamsOperation(request, new Common.Core.Func<bool, FindStreamsOperation>(CanFindStreams), new Common.Core.Action<FindStreamsOperation, FallbackCheck>(HandleFindStreams));
+            return new GetDiskFreeSpaceFrame(request, new Common.Core.Func<bool, GetDiskFreeSpaceFrame>(CanFindStreams), new Common.Core.Action<GetDiskFreeSpaceFrame, FallbackCheck>(HandleFindStreams));
         }
 
-        protected virtual bool CanFindStreams(FindStreamsOperation operation)
-        {
-            return true;
-        }
-
-        protected virtual void HandleFindStreams(FindStreamsOperation operation, FallbackCheck check)
-        {
-        }
-
-        public GetSecurityOperation CreateGetSecurity(FlushResult request)
-        {
-            return new GetSecurityOperation(request, new Common.Core.Func<bool, GetSecurityOperation>(CanGetSecurity), new Common.Core.Action<GetSecurityOperation, PassCheck>(HandleGetSecurity));
-        }
-
-        protected virtual bool CanGetSecurity(GetSecurityOperation operation)
+        protected virtual bool CanFindStreams(GetDiskFreeSpaceFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleGetSecurity(GetSecurityOperation operation, PassCheck check)
+        protected virtual void HandleFindStreams(GetDiskFreeSpaceFrame operation, FallbackCheck check)
         {
         }
 
-        public BreakFrame CreateSetSecurity(CloseResult request)
+        public UnmountFrame CreateGetSecurity(UnmountRequest request)
         {
-            return new BreakFrame(request, new Common.Core.Func<bool, BreakFrame>(CanSetSecurity), new Common.Core.Action<BreakFrame, ReadOnlyCheck>(HandleSetSecurity));
+            return new UnmountFrame(request, new Common.Core.Func<bool, UnmountFrame>(CanGetSecurity), new Common.Core.Action<UnmountFrame, PassCheck>(HandleGetSecurity));
         }
 
-        protected virtual bool CanSetSecurity(BreakFrame operation)
+        protected virtual bool CanGetSecurity(UnmountFrame operation)
         {
             return true;
         }
 
-        protected virtual void HandleSetSecurity(BreakFrame operation, ReadOnlyCheck check)
+        protected virtual void HandleGetSecurity(UnmountFrame operation, PassCheck check)
+        {
+        }
+
+        public MountingFrame CreateSetSecurity(MountingRequest request)
+        {
+            return new MountingFrame(request, new Common.Core.Func<bool, MountingFrame>(CanSetSecurity), new Common.Core.Action<MountingFrame, ReadOnlyCheck>(HandleSetSecurity));
+        }
+
+        protected virtual bool CanSetSecurity(MountingFrame operation)
+        {
+            return true;
+        }
+
+        protected virtual void HandleSetSecurity(MountingFrame operation, ReadOnlyCheck check)
         {
         }
     }

@@ -6,107 +6,107 @@ namespace App.FileSystem
     /// <summary>
     /// Base for a drive whose every request type runs through the same chain. Each
     /// FileOperationFactory builds one frame per request, in list order. A frame may rewrite the
-    /// request or stop the chain. The core Visit method runs only if no frame stopped it. Then
+    /// request or stop the chain. The core On method runs only if no frame stopped it. Then
     /// every frame that was created is unwound, last created first. Subclasses supply the core work
-    /// through the abstract Visit methods and cannot change the chain order, because every Handle
+    /// through the abstract On methods and cannot change the chain order, because every Handle
     /// override is sealed.
     /// </summary>
-    public abstract class CompositeVisitor : DokanFileSystemBase
+    public abstract class ChainedFileSystem : DokanFileSystemBase
     {
         /// <summary>
         /// Core work for HandleCreateFile. It receives the request as the last frame left it, not
         /// the original, unless the chain is empty. It is never called when a frame stopped the
         /// chain.
         /// </summary>
-        protected abstract QuadFlagCheck VisitLiteral2(OpenRequest request);
+        protected abstract QuadFlagCheck OnCreateFile(OpenRequest request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract ExistsCheck VisitIdentifier2(CleanupArgs request);
+        protected abstract ExistsCheck OnOpenDirectory(OpenDirectoryRequest request);
         /// <summary>
         /// Core work for HandleCreateDirectory. It gets the request returned by the last frame, or
         /// the caller's request when there are no implementations.
         /// </summary>
-        protected abstract LockedCheck VisitCall2(ReadRequest request);
+        protected abstract LockedCheck OnCreateDirectory(CreateDirectoryRequest request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract BasicCheck VisitBinary2(WriteRequest request);
+        protected abstract BasicCheck OnCleanup(CleanupRequest request);
         /// <summary>
         /// Core work for HandleCloseFile. It runs only when every frame's ShouldContinue returned
         /// true.
         /// </summary>
-        protected abstract DeniedCheck VisitUnary2(FlushRequest request);
+        protected abstract DeniedCheck OnCloseFile(CloseFileRequest request);
         /// <summary>
         /// Core work for HandleReadFile. Its return value is handed to every frame's Unwind before
         /// HandleReadFile returns it.
         /// </summary>
-        protected abstract FlagPairCheck VisitMember(ReadResult request);
+        protected abstract FlagPairCheck OnReadFile(ReadResult request);
         /// <summary>
         /// Core work for HandleWriteFile. It receives the request produced by the last frame's
         /// Request property.
         /// </summary>
-        protected abstract ActiveFlagPairCheck VisitIndex2(WriteResult request);
+        protected abstract ActiveFlagPairCheck OnWriteFile(WriteResult request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract SecondFlagCheck VisitLambda2(LockRequest request);
+        protected abstract SecondFlagCheck OnFlushFileBuffers(FlushFileBuffersRequest request);
         /// <summary>
         /// Core work for HandleGetFileInformation. It is skipped when any frame stops the chain.
         /// </summary>
-        protected abstract NegatedPairCheck VisitConditional(FileInfoArgs request);
+        protected abstract NegatedPairCheck OnGetFileInformation(FileInfoArgs request);
         /// <summary>
         /// Core work for HandleFindFiles. It is skipped when any frame stops the chain.
         /// </summary>
-        protected abstract SecondFlagStrictCheck VisitCast(FindFilesRequest request);
+        protected abstract SecondFlagStrictCheck OnFindFiles(FindFilesRequest request);
         /// <summary>
         /// Core work for HandleSetFileAttributes. It is skipped when any frame stops the chain.
         /// </summary>
-        protected abstract SpareCheck VisitNewObject2(AttributesArgs request);
+        protected abstract SpareCheck OnSetFileAttributes(AttributesArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract IdleCheck VisitAssignment(FileTimesArgs request);
+        protected abstract IdleCheck OnSetFileTime(FileTimesArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract WriteFlagCheck VisitBlock2(CreateDirectoryRequest request);
+        protected abstract WriteFlagCheck OnDeleteFile(DeleteFileRequest request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract ReadFlagCheck VisitReturn2(DeleteDirectoryRequest request);
+        protected abstract ReadFlagCheck OnDeleteDirectory(DeleteDirectoryRequest request);
         /// <summary>
         /// Core work for HandleMoveFile. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract OrderedFlagCheck VisitIfStatement2(RenameArgs request);
+        protected abstract OrderedFlagCheck OnMoveFile(RenameArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract SharedFlagPairCheck VisitWhileLoop2(ResizeArgs request);
+        protected abstract SharedFlagPairCheck OnSetEndOfFile(ResizeArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract NoOpCheck VisitForLoop(SetLengthArgs request);
+        protected abstract NoOpCheck OnSetAllocationSize(SetLengthArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract TraceCheck VisitTryStatement2(RangeArgs request);
+        protected abstract TraceCheck OnLockFile(RangeArgs request);
         /// <summary>
         /// Core work for HandleUnlockFile. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract ProbeCheck VisitSwitchStatement(LockArgs request);
+        protected abstract ProbeCheck OnUnlockFile(LockArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
-        protected abstract FallbackCheck VisitThrowStatement(DriveSpaceInfo request);
+        protected abstract FallbackCheck OnGetDiskFreeSpace(DriveSpaceInfo request);
         /// <summary>
         /// Core work for HandleUnmount. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract PassCheck VisitVariableDeclaration(FlushResult request);
+        protected abstract PassCheck OnUnmount(UnmountRequest request);
         /// <summary>
         /// Core work for HandleMounting. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract ReadOnlyCheck VisitBreak2(CloseResult request);
+        protected abstract ReadOnlyCheck OnMounting(MountingRequest request);
 
         /// <summary>
         /// List of function implementations used to build chain of resposibility
@@ -117,9 +117,9 @@ namespace App.FileSystem
         /// <summary>
         /// Creates a chain from an IEnumerable
         /// </summary>
-        public CompositeVisitor(IEnumerable<FileOperationFactory> implementations)
+        public ChainedFileSystem(IEnumerable<FileOperationFactory> implementations)
         {
-            // A null sequence leaves the chain empty. Every Handle method then calls its Visit
+            // A null sequence leaves the chain empty. Every Handle method then calls its On
             // method directly with the caller's request and unwinds nothing. The list order fixes
             // the order of the steps for every request type, and unwinding uses the reverse of
             // that order.
@@ -130,7 +130,7 @@ namespace App.FileSystem
         /// <summary>
         /// Creates a chain from a single implementation
         /// </summary>
-        public CompositeVisitor(FileOperationFactory implementation)
+        public ChainedFileSystem(FileOperationFactory implementation)
         {
             // The one implementation is added as given, so it becomes a chain of exactly one step.
             this.implementations.Add(implementation);
@@ -151,7 +151,7 @@ namespace App.FileSystem
             bool proceed = true;
             // LIFO storage gives the reverse order for unwinding. The first frame created is the
             // last one unwound, so each step undoes its work after every step that ran inside it.
-            var stack = new Stack<LiteralFrame>();
+            var stack = new Stack<CreateFileFrame>();
             // Each implementation receives the request as left by the one before it, not the
             // original request.
             for (int i = 0; i < implementations.Count && proceed; ++i)
@@ -181,14 +181,14 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitLiteral2(current);
+                result = OnCreateFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
                 // This includes the frame that stopped the chain, because it was pushed before
                 // proceed was checked.
-                LiteralFrame frame = stack.Pop();
+                CreateFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -197,15 +197,15 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern as HandleCreateFile, built from CreateClose frames and ending in
-        /// VisitIdentifier2.
+        /// OnOpenDirectory.
         /// </summary>
         protected sealed override ExistsCheck
-            HandleOpenDirectory(CleanupArgs request)
+            HandleOpenDirectory(OpenDirectoryRequest request)
         {
-            CleanupArgs current = request;
+            OpenDirectoryRequest current = request;
             ExistsCheck result = null;
             bool proceed = true;
-            var stack = new Stack<CloseOperation>();
+            var stack = new Stack<OpenDirectoryFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -221,7 +221,7 @@ namespace App.FileSystem
                     current = step.Request;
                 else
                 {
-                    // The chain stopped, so VisitIdentifier2 will not run. This enabled
+                    // The chain stopped, so OnOpenDirectory will not run. This enabled
                     // ExistsCheck is what the frames and the caller receive.
                     var shortResult = new ExistsCheck();
                     shortResult.IsEnabled = true;
@@ -232,14 +232,14 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitIdentifier2(current);
+                result = OnOpenDirectory(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
                 // The frames unwind in reverse creation order, including the frame that stopped
                 // the chain.
-                CloseOperation frame = stack.Pop();
+                OpenDirectoryFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -247,15 +247,15 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateRead frames and ending in VisitCall2.
+        /// The same chain pattern, built from CreateRead frames and ending in OnCreateDirectory.
         /// </summary>
         protected sealed override LockedCheck
-            HandleCreateDirectory(ReadRequest request)
+            HandleCreateDirectory(CreateDirectoryRequest request)
         {
-            ReadRequest current = request;
+            CreateDirectoryRequest current = request;
             LockedCheck result = null;
             bool proceed = true;
-            var stack = new Stack<CallFrame>();
+            var stack = new Stack<CreateDirectoryFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -280,12 +280,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitCall2(current);
+                result = OnCreateDirectory(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                CallFrame frame = stack.Pop();
+                CreateDirectoryFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -293,15 +293,15 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateWrite frames and ending in VisitBinary2.
+        /// The same chain pattern, built from CreateWrite frames and ending in OnCleanup.
         /// </summary>
         protected sealed override BasicCheck
-            HandleCleanup(WriteRequest request)
+            HandleCleanup(CleanupRequest request)
         {
-            WriteRequest current = request;
+            CleanupRequest current = request;
             BasicCheck result = null;
             bool proceed = true;
-            var stack = new Stack<BinaryFrame>();
+            var stack = new Stack<CleanupFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -326,12 +326,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitBinary2(current);
+                result = OnCleanup(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                BinaryFrame frame = stack.Pop();
+                CleanupFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -339,15 +339,15 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateFlush frames and ending in VisitUnary2.
+        /// The same chain pattern, built from CreateFlush frames and ending in OnCloseFile.
         /// </summary>
         protected sealed override DeniedCheck
-            HandleCloseFile(FlushRequest request)
+            HandleCloseFile(CloseFileRequest request)
         {
-            FlushRequest current = request;
+            CloseFileRequest current = request;
             DeniedCheck result = null;
             bool proceed = true;
-            var stack = new Stack<FlushOperation>();
+            var stack = new Stack<CloseFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -372,12 +372,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitUnary2(current);
+                result = OnCloseFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                FlushOperation frame = stack.Pop();
+                CloseFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -385,7 +385,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateDelete frames and ending in VisitMember.
+        /// The same chain pattern, built from CreateDelete frames and ending in OnReadFile.
         /// </summary>
         protected sealed override FlagPairCheck
             HandleReadFile(ReadResult request)
@@ -418,7 +418,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitMember(current);
+                result = OnReadFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -431,7 +431,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateMove frames and ending in VisitIndex2.
+        /// The same chain pattern, built from CreateMove frames and ending in OnWriteFile.
         /// </summary>
         protected sealed override ActiveFlagPairCheck
             HandleWriteFile(WriteResult request)
@@ -464,7 +464,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitIndex2(current);
+                result = OnWriteFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -477,15 +477,15 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateLock frames and ending in VisitLambda2.
+        /// The same chain pattern, built from CreateLock frames and ending in OnFlushFileBuffers.
         /// </summary>
         protected sealed override SecondFlagCheck
-            HandleFlushFileBuffers(LockRequest request)
+            HandleFlushFileBuffers(FlushFileBuffersRequest request)
         {
-            LockRequest current = request;
+            FlushFileBuffersRequest current = request;
             SecondFlagCheck result = null;
             bool proceed = true;
-            var stack = new Stack<AttributeRequest>();
+            var stack = new Stack<FlushFileBuffersFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -510,12 +510,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitLambda2(current);
+                result = OnFlushFileBuffers(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                AttributeRequest frame = stack.Pop();
+                FlushFileBuffersFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -523,7 +523,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateUnlock frames and ending in VisitConditional.
+        /// The same chain pattern, built from CreateUnlock frames and ending in OnGetFileInformation.
         /// </summary>
         protected sealed override NegatedPairCheck
             HandleGetFileInformation(FileInfoArgs request)
@@ -531,7 +531,7 @@ namespace App.FileSystem
             FileInfoArgs current = request;
             NegatedPairCheck result = null;
             bool proceed = true;
-            var stack = new Stack<ConditionalFrame>();
+            var stack = new Stack<GetFileInformationFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -556,12 +556,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitConditional(current);
+                result = OnGetFileInformation(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                ConditionalFrame frame = stack.Pop();
+                GetFileInformationFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -569,7 +569,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateFindFiles frames and ending in VisitCast.
+        /// The same chain pattern, built from CreateFindFiles frames and ending in OnFindFiles.
         /// </summary>
         protected sealed override SecondFlagStrictCheck
             HandleFindFiles(FindFilesRequest request)
@@ -577,7 +577,7 @@ namespace App.FileSystem
             FindFilesRequest current = request;
             SecondFlagStrictCheck result = null;
             bool proceed = true;
-            var stack = new Stack<CastFrame>();
+            var stack = new Stack<FindFilesFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -602,12 +602,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitCast(current);
+                result = OnFindFiles(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                CastFrame frame = stack.Pop();
+                FindFilesFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -615,7 +615,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateGetInfo frames and ending in VisitNewObject2.
+        /// The same chain pattern, built from CreateGetInfo frames and ending in OnSetFileAttributes.
         /// </summary>
         protected sealed override SpareCheck
             HandleSetFileAttributes(AttributesArgs request)
@@ -623,7 +623,7 @@ namespace App.FileSystem
             AttributesArgs current = request;
             SpareCheck result = null;
             bool proceed = true;
-            var stack = new Stack<GetInfoOperation>();
+            var stack = new Stack<SetFileAttributesFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -648,12 +648,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitNewObject2(current);
+                result = OnSetFileAttributes(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                GetInfoOperation frame = stack.Pop();
+                SetFileAttributesFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -662,7 +662,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateSetAttributes frames and ending in
-        /// VisitAssignment.
+        /// OnSetFileTime.
         /// </summary>
         protected sealed override IdleCheck
             HandleSetFileTime(FileTimesArgs request)
@@ -670,7 +670,7 @@ namespace App.FileSystem
             FileTimesArgs current = request;
             IdleCheck result = null;
             bool proceed = true;
-            var stack = new Stack<AssignmentFrame>();
+            var stack = new Stack<SetFileTimeFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -695,12 +695,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitAssignment(current);
+                result = OnSetFileTime(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                AssignmentFrame frame = stack.Pop();
+                SetFileTimeFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -708,15 +708,15 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateDirectory frames and ending in VisitBlock2.
+        /// The same chain pattern, built from CreateDirectory frames and ending in OnDeleteFile.
         /// </summary>
         protected sealed override WriteFlagCheck
-            HandleDeleteFile(CreateDirectoryRequest request)
+            HandleDeleteFile(DeleteFileRequest request)
         {
-            CreateDirectoryRequest current = request;
+            DeleteFileRequest current = request;
             WriteFlagCheck result = null;
             bool proceed = true;
-            var stack = new Stack<BlockFrame>();
+            var stack = new Stack<DeleteFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -741,12 +741,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitBlock2(current);
+                result = OnDeleteFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                BlockFrame frame = stack.Pop();
+                DeleteFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -755,7 +755,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateDeleteDirectory frames and ending in
-        /// VisitReturn2.
+        /// OnDeleteDirectory.
         /// </summary>
         protected sealed override ReadFlagCheck
             HandleDeleteDirectory(DeleteDirectoryRequest request)
@@ -788,7 +788,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitReturn2(current);
+                result = OnDeleteDirectory(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -801,7 +801,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateSetTime frames and ending in VisitIfStatement2.
+        /// The same chain pattern, built from CreateSetTime frames and ending in OnMoveFile.
         /// </summary>
         protected sealed override OrderedFlagCheck
             HandleMoveFile(RenameArgs request)
@@ -809,7 +809,7 @@ namespace App.FileSystem
             RenameArgs current = request;
             OrderedFlagCheck result = null;
             bool proceed = true;
-            var stack = new Stack<IfStatementFrame>();
+            var stack = new Stack<MoveFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -834,12 +834,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitIfStatement2(current);
+                result = OnMoveFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                IfStatementFrame frame = stack.Pop();
+                MoveFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -847,7 +847,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateGetVolume frames and ending in VisitWhileLoop2.
+        /// The same chain pattern, built from CreateGetVolume frames and ending in OnSetEndOfFile.
         /// </summary>
         protected sealed override SharedFlagPairCheck
             HandleSetEndOfFile(ResizeArgs request)
@@ -880,7 +880,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitWhileLoop2(current);
+                result = OnSetEndOfFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -893,7 +893,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateCleanup frames and ending in VisitForLoop.
+        /// The same chain pattern, built from CreateCleanup frames and ending in OnSetAllocationSize.
         /// </summary>
         protected sealed override NoOpCheck
             HandleSetAllocationSize(SetLengthArgs request)
@@ -926,7 +926,7 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitForLoop(current);
+                result = OnSetAllocationSize(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
@@ -939,7 +939,7 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateMount frames and ending in VisitTryStatement2.
+        /// The same chain pattern, built from CreateMount frames and ending in OnLockFile.
         /// </summary>
         protected sealed override TraceCheck
             HandleLockFile(RangeArgs request)
@@ -947,7 +947,7 @@ namespace App.FileSystem
             RangeArgs current = request;
             TraceCheck result = null;
             bool proceed = true;
-            var stack = new Stack<MountOperation>();
+            var stack = new Stack<LockFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -972,12 +972,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitTryStatement2(current);
+                result = OnLockFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                MountOperation frame = stack.Pop();
+                LockFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -986,7 +986,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateUnmount frames and ending in
-        /// VisitSwitchStatement.
+        /// OnUnlockFile.
         /// </summary>
         protected sealed override ProbeCheck
             HandleUnlockFile(LockArgs request)
@@ -994,7 +994,7 @@ namespace App.FileSystem
             LockArgs current = request;
             ProbeCheck result = null;
             bool proceed = true;
-            var stack = new Stack<SwitchStatementFrame>();
+            var stack = new Stack<UnlockFileFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -1019,12 +1019,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitSwitchStatement(current);
+                result = OnUnlockFile(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                SwitchStatementFrame frame = stack.Pop();
+                UnlockFileFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -1033,7 +1033,7 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateFindStreams frames and ending in
-        /// VisitThrowStatement.
+        /// OnGetDiskFreeSpace.
         /// </summary>
         protected sealed override FallbackCheck
             HandleGetDiskFreeSpace(DriveSpaceInfo request)
@@ -1041,7 +1041,7 @@ namespace App.FileSystem
             DriveSpaceInfo current = request;
             FallbackCheck result = null;
             bool proceed = true;
-            var stack = new Stack<FindStreamsOperation>();
+            var stack = new Stack<GetDiskFreeSpaceFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -1066,12 +1066,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitThrowStatement(current);
+                result = OnGetDiskFreeSpace(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                FindStreamsOperation frame = stack.Pop();
+                GetDiskFreeSpaceFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -1080,15 +1080,15 @@ namespace App.FileSystem
         
         /// <summary>
         /// The same chain pattern, built from CreateGetSecurity frames and ending in
-        /// VisitVariableDeclaration.
+        /// OnUnmount.
         /// </summary>
         protected sealed override PassCheck
-            HandleUnmount(FlushResult request)
+            HandleUnmount(UnmountRequest request)
         {
-            FlushResult current = request;
+            UnmountRequest current = request;
             PassCheck result = null;
             bool proceed = true;
-            var stack = new Stack<GetSecurityOperation>();
+            var stack = new Stack<UnmountFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -1113,12 +1113,12 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitVariableDeclaration(current);
+                result = OnUnmount(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
-                GetSecurityOperation frame = stack.Pop();
+                UnmountFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
@@ -1126,15 +1126,15 @@ namespace App.FileSystem
         }
         
         /// <summary>
-        /// The same chain pattern, built from CreateSetSecurity frames and ending in VisitBreak2.
+        /// The same chain pattern, built from CreateSetSecurity frames and ending in OnMounting.
         /// </summary>
         protected sealed override ReadOnlyCheck
-            HandleMounting(CloseResult request)
+            HandleMounting(MountingRequest request)
         {
-            CloseResult current = request;
+            MountingRequest current = request;
             ReadOnlyCheck result = null;
             bool proceed = true;
-            var stack = new Stack<BreakFrame>();
+            var stack = new Stack<MountingFrame>();
             for (int i = 0; i < implementations.Count && proceed; ++i)
             {
                 // run throught prepare. This function can chain some objects to ligher our your chain if it has short
@@ -1159,14 +1159,14 @@ namespace App.FileSystem
             // Run though the 'real logic'.
             if (proceed)
                 // run core logic
-                result = VisitBreak2(current);
+                result = OnMounting(current);
 
             // deal with unwinding or rolling back our changes. Chain will deal with it.
             while (stack.Count > 0)
             {
                 // The frames unwind last created first, and each receives the single shared
                 // result.
-                BreakFrame frame = stack.Pop();
+                MountingFrame frame = stack.Pop();
                 frame.Unwind(result);
             }
 
