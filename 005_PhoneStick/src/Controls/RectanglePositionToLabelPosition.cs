@@ -5,9 +5,9 @@ namespace PhoneStick.Controls
 {
 	using System.Windows.Data;
 	
-	public sealed class RecatanglePositionToLabelPosition : IValueConverter
+	public sealed class RectanglePositionToLabelPosition : IValueConverter
 	{
-		public RecatanglePositionToLabelPosition() { }
+		public RectanglePositionToLabelPosition() { }
 
 		/// <summary>
 		/// Places the label below the bound Rect. Left is fixed at 594, and top is the rect bottom
