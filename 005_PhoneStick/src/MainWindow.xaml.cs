@@ -72,10 +72,10 @@ namespace PhoneStick
             }
         }
 
-        public event EventHandler TutorialPopupHided;
+        public event EventHandler TutorialPopupHidden;
         public bool isFromWelcomeScreen = false;
         public TabsEnum TabToLoad = TabsEnum.Devices;
-        bool shakeTread = true;
+        bool shakeThread = true;
         bool shakeThreadTutorial = true;
         Thread shakeTutorialThread;
         bool canShowFacebookPopup = true;
@@ -93,9 +93,9 @@ namespace PhoneStick
                 handler(this, e);
         }
 
-        public void RaiseTutorialPopupHided(EventArgs e)
+        public void RaiseTutorialPopupHidden(EventArgs e)
         {
-            var handler = TutorialPopupHided;
+            var handler = TutorialPopupHidden;
             if (handler != null)
                 handler(this, e);
         }
@@ -124,7 +124,7 @@ namespace PhoneStick
 
         /// <summary>
         /// true hides the connect prompt (slides it 20 px left and fades it) and then shows the top
-        /// menu and the tab to load. false reverses this, and shakeTread is only turned back on
+        /// menu and the tab to load. false reverses this, and shakeThread is only turned back on
         /// after the menu has faded out.
         /// </summary>
         private void OnHasAnyDeviceChanged(Boolean newValue, Boolean oldValue)
@@ -132,7 +132,7 @@ namespace PhoneStick
             if (newValue)
             {
                 // Stops the connect-device blink as soon as a device appears.
-                shakeTread = false;
+                shakeThread = false;
 
                 connectDevicePanel.CreateAnimationList(this)
                     .EasingFadeOut(DURATION, new CubicEase(), FillBehavior.Stop)
@@ -224,7 +224,7 @@ namespace PhoneStick
                                  easingFunction: new CubicEase())
                         .Begin();
 
-                    shakeTread = true;
+                    shakeThread = true;
                 });
 
             }
@@ -413,7 +413,7 @@ namespace PhoneStick
 
             // The blink loop runs for the whole process lifetime. IsBackground lets the process
             // exit without joining it.
-            new Thread(ConnectDeviceBlick) { IsBackground = true }.Start();
+            new Thread(ConnectDeviceBlink) { IsBackground = true }.Start();
 
             if (WindowsVersionHelper.IsWin8OrLater())
             {
@@ -471,16 +471,16 @@ namespace PhoneStick
         }
 
         /// <summary>
-        /// This loop never ends. Every 4 s, while shakeTread is true, it posts a nudge of 20 px and
-        /// an elastic return to the UI thread. Clearing shakeTread pauses it at the next check
+        /// This loop never ends. Every 4 s, while shakeThread is true, it posts a nudge of 20 px and
+        /// an elastic return to the UI thread. Clearing shakeThread pauses it at the next check
         /// without stopping the thread.
         /// </summary>
-        private void ConnectDeviceBlick()
+        private void ConnectDeviceBlink()
         {
             while (true)
             {
                 Thread.Sleep(4000);
-                while (shakeTread)
+                while (shakeThread)
                 {
                     App.CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                     {
@@ -661,7 +661,7 @@ namespace PhoneStick
                 .Begin(
                     (ss, ee) =>
                     {
-                        RaiseTutorialPopupHided(EventArgs.Empty);
+                        RaiseTutorialPopupHidden(EventArgs.Empty);
 
                         tutorialOverlay.Visibility = Visibility.Collapsed;
                     }
@@ -736,7 +736,7 @@ namespace PhoneStick
                         {
                             shakeThreadTutorial = false;
 
-                            RaiseTutorialPopupHided(EventArgs.Empty);
+                            RaiseTutorialPopupHidden(EventArgs.Empty);
                             tutorialOverlay.Visibility = Visibility.Collapsed;
                         }
                     );
@@ -753,7 +753,7 @@ namespace PhoneStick
                         shakeThreadTutorial = false;
 
                         tutorialOverlay.Visibility = Visibility.Collapsed;
-                        RaiseTutorialPopupHided(EventArgs.Empty);
+                        RaiseTutorialPopupHidden(EventArgs.Empty);
                     }
                 );
         }

@@ -102,7 +102,7 @@ namespace PhoneStick.Controls
                 mountScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
             };
 
-            mainWindow.TutorialPopupHided += (s, e1) =>
+            mainWindow.TutorialPopupHidden += (s, e1) =>
             {
                 mountScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             };
