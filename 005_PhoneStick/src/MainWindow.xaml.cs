@@ -409,7 +409,7 @@ namespace PhoneStick
             var hasAnyDeviceBinding = new Binding();
             hasAnyDeviceBinding.Source = PresenterHelper.Current;
             hasAnyDeviceBinding.Path = new PropertyPath(AssemblyPhoneStick.HasAnyDevice);
-            BindingExpressionBase hasAnyDeviceBindingExpression = SetBinding(HasAnyDeviceProperty, hasAnyDeviceBinding);
+            SetBinding(HasAnyDeviceProperty, hasAnyDeviceBinding);
 
             // The blink loop runs for the whole process lifetime. IsBackground lets the process
             // exit without joining it.
@@ -418,16 +418,14 @@ namespace PhoneStick
             if (WindowsVersionHelper.IsWin8OrLater())
             {
                 var diskUsage = DiskHelper.GetDiskUsage(Environment.SystemDirectory);
-                // Capacity at or below Free gives 0, so the unsigned subtraction can't wrap. Note
-                // that the value is used space, despite the name totalFreeMemory.
+                // Capacity at or below Free gives 0, so the unsigned subtraction can't wrap.
                 Int64 usedMemory = diskUsage.Capacity > diskUsage.Free ? (Int64)diskUsage.Capacity - (Int64)diskUsage.Free : 0;
-                UInt64 totalFreeMemory = (UInt64)usedMemory;
-                var memorySTr = Common.Core.ConverterPrimitives.BytesCountToStringConverterPrimitive.SafeConvert(
-                    (Int64)totalFreeMemory,
+                var memoryStr = Common.Core.ConverterPrimitives.BytesCountToStringConverterPrimitive.SafeConvert(
+                    usedMemory,
                     PhoneStickLocalizedResources.Current,
                     shortenIfNeed: true,
                     appendIDBad: true);
-                oneGbLbl.Text = memorySTr;
+                oneGbLbl.Text = memoryStr;
             }
 
             // On the Win8 build, when elevated on 8.1 or later and no PhoneStick process is found,
@@ -699,15 +697,13 @@ namespace PhoneStick
                 {
                     howToUseLbl.Text = "How to use PhoneStick:";
                     selectionRectangle.Rect = new Rect(270, 243, 602, 72);
-                    selectionRectangle.Rect = new Rect(270, 243, 602, 72);
                 }
 
                 tutorialOverlay.Visibility = Visibility.Visible;
 
                 RaiseTutorialPopupShown(EventArgs.Empty);
 
-                Common.UI.Animations.TimelineList animationList = tutorialOverlay.CreateAnimationList(this).LinearFadeIn(500);
-                animationList.Begin();
+                tutorialOverlay.CreateAnimationList(this).LinearFadeIn(500).Begin();
 
                 if (shakeTutorialThread == null)
                 {
@@ -853,17 +849,17 @@ namespace PhoneStick
         private void errorReportBtn_Click(object sender, RoutedEventArgs e)
         {
             using var process = new Process() { StartInfo = new ProcessStartInfo(PhoneStickConsts.PhoneStickCommonAppDataGetSupportLink) };
-            bool started = ProcessHelper.SafeStartProcess(process);
+            ProcessHelper.SafeStartProcess(process);
         }
 
         private void supportBtn_Click(object sender, RoutedEventArgs e)
         {
-            bool started = ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/phonestick/support/");
+            ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/phonestick/support/");
         }
 
         private void downloadiTunesBtn_Click(object sender, RoutedEventArgs e)
         {
-            bool started = ProcessHelper.SafeStartBrowserLink("http://www.apple.com/itunes/download/");
+            ProcessHelper.SafeStartBrowserLink("http://www.apple.com/itunes/download/");
         }
 
         private void mainWindowElement_ContentRendered(object sender, EventArgs e)
@@ -1052,7 +1048,7 @@ namespace PhoneStick
         /// </summary>
         private void HideFacebookPopup(Boolean showEnterCode = false)
         {
-            var sb = likeFacebookPopup.CreateAnimationList(this)
+            likeFacebookPopup.CreateAnimationList(this)
                 .LinearFadeOut(300)
                 .Begin((s, e) =>
                 {
@@ -1084,7 +1080,7 @@ namespace PhoneStick
         private void FacebookLike()
         {
             HideFacebookPopup(true);
-            bool started = ProcessHelper.SafeStartBrowserLink(String.Format("http://www.facebook.com/{0}", MelreDex.Activation.ActivationPresenter.Current.ShorUserName));
+            ProcessHelper.SafeStartBrowserLink(String.Format("http://www.facebook.com/{0}", MelreDex.Activation.ActivationPresenter.Current.ShorUserName));
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -1124,7 +1120,7 @@ namespace PhoneStick
         /// </summary>
         private void SetDoNotShowFacebook()
         {
-            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
 
 
             try
@@ -1171,7 +1167,7 @@ namespace PhoneStick
         private Boolean IsAlreadyRated()
         {
             Boolean wasRatedFlag = false;
-            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
             try
             {
                 RegistryKey programReg = settingsKey;
@@ -1192,7 +1188,7 @@ namespace PhoneStick
 
         private void SetIsAlreadyRated()
         {
-            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
 
             try
             {
@@ -1231,7 +1227,7 @@ namespace PhoneStick
 
         private void HideRateUsPopup(Boolean openStore = false)
         {
-            var sb = rateUsPopup.CreateAnimationList(this)
+            rateUsPopup.CreateAnimationList(this)
                 .LinearFadeOut(300)
                 .Begin((s, e) =>
                 {
@@ -1240,11 +1236,11 @@ namespace PhoneStick
                     {
                         if (SystemInfo.OsVersion >= OSVersion.Windows8)
                         {
-                            var started = ProcessHelper.SafeStartProcess(new Process() { StartInfo = new ProcessStartInfo("microsoft.windows.store:navigate?appid=YOUR_STORE_APP_ID", "-storeapp") });
+                            ProcessHelper.SafeStartProcess(new Process() { StartInfo = new ProcessStartInfo("microsoft.windows.store:navigate?appid=YOUR_STORE_APP_ID", "-storeapp") });
                         }
                         else
                         {
-                            var started = ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/services/Orders/Finalize/113067");
+                            ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/services/Orders/Finalize/113067");
                         }
                     }
                 }
@@ -1274,7 +1270,7 @@ namespace PhoneStick
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            bool started = ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/services/Orders/Finalize/117140");
+            ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/services/Orders/Finalize/117140");
         }
     }
 }
