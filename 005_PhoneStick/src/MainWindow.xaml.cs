@@ -655,7 +655,7 @@ namespace PhoneStick
             shakeThreadTutorial = false;
 
             tutorialOverlay.CreateAnimationList(this)
-                .LinearFadeOut(500)
+                .LinearFadeOut(DURATION)
                 .Begin(
                     (ss, ee) =>
                     {
@@ -703,7 +703,7 @@ namespace PhoneStick
 
                 RaiseTutorialPopupShown(EventArgs.Empty);
 
-                tutorialOverlay.CreateAnimationList(this).LinearFadeIn(500).Begin();
+                tutorialOverlay.CreateAnimationList(this).LinearFadeIn(DURATION).Begin();
 
                 if (shakeTutorialThread == null)
                 {
@@ -726,7 +726,7 @@ namespace PhoneStick
                 MelreDex.Presenters.PresenterHelper.Current.Configured_iPod(Environment.UserName, true);
 
                 tutorialOverlay.CreateAnimationList(this)
-                    .LinearFadeOut(500)
+                    .LinearFadeOut(DURATION)
                     .Begin(
                         (ss, ee) =>
                         {
@@ -742,7 +742,7 @@ namespace PhoneStick
         private void ThankYouBtn_OnClick(object sender, RoutedEventArgs e)
         {
             tutorialOverlay.CreateAnimationList(this)
-                .LinearFadeOut(500)
+                .LinearFadeOut(DURATION)
                 .Begin(
                     (ss, ee) =>
                     {
