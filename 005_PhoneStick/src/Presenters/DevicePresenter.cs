@@ -50,23 +50,23 @@ namespace PhoneStick.Presenters
 
         #region Commands
 
-        ICommand _renameDeviceCommmand;
-        public ICommand RenameDeviceCommmand { get { return _renameDeviceCommmand; } }
+        ICommand _renameDeviceCommand;
+        public ICommand RenameDeviceCommand { get { return _renameDeviceCommand; } }
 
-        ICommand _applyDeviceNameCommmand;
-        public ICommand ApplyDeviceNameCommmand { get { return _applyDeviceNameCommmand; } }
+        ICommand _applyDeviceNameCommand;
+        public ICommand ApplyDeviceNameCommand { get { return _applyDeviceNameCommand; } }
 
-        ICommand _cancelDeviceNameCommmand;
-        public ICommand CancelDeviceNameCommmand { get { return _cancelDeviceNameCommmand; } }
+        ICommand _cancelDeviceNameCommand;
+        public ICommand CancelDeviceNameCommand { get { return _cancelDeviceNameCommand; } }
 
-        ICommand _deleteDeviceCommmand;
-        public ICommand DeleteDeviceCommmand { get { return _deleteDeviceCommmand; } }
+        ICommand _deleteDeviceCommand;
+        public ICommand DeleteDeviceCommand { get { return _deleteDeviceCommand; } }
 
-        ICommand _wakeupCommmand;
-        public ICommand WakeupCommmand { get { return _wakeupCommmand; } }
+        ICommand _wakeupCommand;
+        public ICommand WakeupCommand { get { return _wakeupCommand; } }
 
-        ICommand _controlWifiCommmand;
-        public ICommand ControlWifiCommmand { get { return _controlWifiCommmand; } }
+        ICommand _controlWifiCommand;
+        public ICommand ControlWifiCommand { get { return _controlWifiCommand; } }
 
         #endregion
 
@@ -358,12 +358,12 @@ namespace PhoneStick.Presenters
         {
             // The edit box starts from the current name; cancel just leaves edit mode and discards
             // EditableDeviceName.
-            _renameDeviceCommmand = new RelayCommand(o => { EditableDeviceName = DeviceName; IsEditing = true; });
-            _applyDeviceNameCommmand = new RelayCommand(ApplyDeviceName);
-            _cancelDeviceNameCommmand = new RelayCommand(o => { IsEditing = false; });
-            _deleteDeviceCommmand = new RelayCommand(o => { PresenterHelper.Current.DeleteDevice(UDID); });
-            _wakeupCommmand = new RelayCommand(o => { PresenterHelper.Current.WakeupDevice(UDID); });
-            _controlWifiCommmand = new RelayCommand(o => { PresenterHelper.Current.EnableWiFi(UDID); });
+            _renameDeviceCommand = new RelayCommand(o => { EditableDeviceName = DeviceName; IsEditing = true; });
+            _applyDeviceNameCommand = new RelayCommand(ApplyDeviceName);
+            _cancelDeviceNameCommand = new RelayCommand(o => { IsEditing = false; });
+            _deleteDeviceCommand = new RelayCommand(o => { PresenterHelper.Current.DeleteDevice(UDID); });
+            _wakeupCommand = new RelayCommand(o => { PresenterHelper.Current.WakeupDevice(UDID); });
+            _controlWifiCommand = new RelayCommand(o => { PresenterHelper.Current.EnableWiFi(UDID); });
 
             // Going through the property setter also forwards mount point changes to this
             // presenter's MountPointChanged event.

@@ -19,8 +19,8 @@ namespace PhoneStick.Presenters
     {
         #region Instance variables
 
-        private readonly ICommand _openInExplorerCommmand;
-        private readonly ICommand _mountCommmand;
+        private readonly ICommand _openInExplorerCommand;
+        private readonly ICommand _mountCommand;
 
         private MountPointInfo _associatedMountPoint;
         private MountPointStates _mountState;
@@ -49,7 +49,7 @@ namespace PhoneStick.Presenters
         {
             // Opening in Explorer does nothing while the mount point is not mounted, since the
             // drive letter is only reachable then.
-            _openInExplorerCommmand = new RelayCommand(o =>
+            _openInExplorerCommand = new RelayCommand(o =>
                                                            {
                                                                if (IsMounted)
                                                                {
@@ -64,7 +64,7 @@ namespace PhoneStick.Presenters
                                                            });
             // Toggling goes through the IsMounted setter, so the DRM dialog and the
             // ChangeMountPoint call run for command clicks too.
-            _mountCommmand = new RelayCommand(o => IsMounted = !IsMounted);
+            _mountCommand = new RelayCommand(o => IsMounted = !IsMounted);
         }
 
         /// <summary>
@@ -84,17 +84,17 @@ namespace PhoneStick.Presenters
         /// <summary>
         /// Gets the open in explorer command.
         /// </summary>
-        public ICommand OpenInExplorerCommmand
+        public ICommand OpenInExplorerCommand
         {
-            get { return _openInExplorerCommmand; }
+            get { return _openInExplorerCommand; }
         }
 
         /// <summary>
         /// Gets the mount command.
         /// </summary>
-        public ICommand MountCommmand
+        public ICommand MountCommand
         {
-            get { return _mountCommmand; }
+            get { return _mountCommand; }
         }
         
         /// <summary>

@@ -849,7 +849,7 @@ namespace PhoneStick.Presenters
 				{
 					if (mountPointPresenter.IsMounted)
 					{
-						mountPointPresenter.OpenInExplorerCommmand.Execute(null);
+						mountPointPresenter.OpenInExplorerCommand.Execute(null);
 
 						// Without a settings connection, every tutorial defaults to shown.
 						bool autoMusicImport     = true;
