@@ -390,7 +390,7 @@ namespace PhoneStick.Presenters
                     // always continues.
                     if (ReadWriteAttention.typesWithDRMAttention.Contains(this.MountType) && value && !SettingsServiceClient.Current.GetShowDRMAttention(System.Environment.UserName))
                     {
-                        var changeResult = new ReadWriteAttention(AttentionKind.DrmWarning) { Owner = MainWindow.Current, ShowInTaskbar = false }.ShowDialog();
+                        new ReadWriteAttention(AttentionKind.DrmWarning) { Owner = MainWindow.Current, ShowInTaskbar = false }.ShowDialog();
                     }
 
                     // The model is changed before notifications so bound properties read the new

@@ -82,7 +82,7 @@ namespace PhoneStick.Presenters
 			
 			// If the connection fails here, IsServiceAvailable becomes false. Each later read of
 			// IsServiceAvailable then retries the connection.
-			System.Boolean isConnected   = this.ConnectToService();
+			this.ConnectToService();
 		}
 
 		private void _DeviceCollectionPresenter_DeviceCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -521,7 +521,7 @@ namespace PhoneStick.Presenters
 
 		private void AddAllMountPointsAsync(DevicePresenter devicePresenter)
 		{
-			System.Boolean isLaunched = ThreadPool.QueueUserWorkItem(state => this.AddAllMountPoints((DevicePresenter)state), devicePresenter);
+			ThreadPool.QueueUserWorkItem(state => this.AddAllMountPoints((DevicePresenter)state), devicePresenter);
 		}
 
 		private void AddAllMountPoints(DevicePresenter devicePresenter)
@@ -600,12 +600,12 @@ namespace PhoneStick.Presenters
 					// Removal matches on WpfApplication.IsAppsEquals, not on reference identity.
 					// This is because the uninstalled app arrives as a new instance from the
 					// service.
-					AppPresenter uninstalledApppresenter = mountPointPresenter.DeviceApps.AppCollection.Find(app => ApplicationInfo.IsAppsEquals(app.AssociatedApp, uninstalledApp));
-					if (uninstalledApppresenter != null)
+					AppPresenter uninstalledAppPresenter = mountPointPresenter.DeviceApps.AppCollection.Find(app => ApplicationInfo.IsAppsEquals(app.AssociatedApp, uninstalledApp));
+					if (uninstalledAppPresenter != null)
 					{
 						CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
 				                                                                    {
-				                                                                    	mountPointPresenter.DeviceApps.AppCollection.Remove(uninstalledApppresenter);
+				                                                                    	mountPointPresenter.DeviceApps.AppCollection.Remove(uninstalledAppPresenter);
 				                                                                    });
 					}
 				}
@@ -828,10 +828,10 @@ namespace PhoneStick.Presenters
 			if (udidToOpenExplorer.ContainsKey(mountPoint.Udid))
 			{
 				var list = udidToOpenExplorer[mountPoint.Udid];
-				var result = list.Remove(mountPoint.Type);
+				list.Remove(mountPoint.Type);
 				if (0 == list.Count)
 				{
-					var result2 = udidToOpenExplorer.Remove(mountPoint.Udid);
+					udidToOpenExplorer.Remove(mountPoint.Udid);
 				}
 			}
 		}
@@ -880,7 +880,7 @@ namespace PhoneStick.Presenters
 										               		App.CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) delegate
 										               		{
 										               			Window wnd = new TutorialWindow(Windows.Tutorials.Music) { Topmost = true };
-										               			bool? result = wnd.ShowDialog();
+										               			wnd.ShowDialog();
 
 										               			this.RaiseMountPointMounted(mountPointPresenter.MountType);
 										               			SettingsServiceClient.Current.SetIsShownMountTutorialTracks(Environment.UserName, true);
@@ -899,7 +899,7 @@ namespace PhoneStick.Presenters
 										               		App.CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) delegate
 										               		{
 										               			Window wnd = new TutorialWindow(Windows.Tutorials.Books) { Topmost = true };
-										               			bool? result = wnd.ShowDialog();
+										               			wnd.ShowDialog();
 
 										               			this.RaiseMountPointMounted(mountPointPresenter.MountType);
 										               			SettingsServiceClient.Current.SetIsShownMountTutorialBooks(Environment.UserName, true);
@@ -918,7 +918,7 @@ namespace PhoneStick.Presenters
 											App.CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
 											{
 												Window wnd = new TutorialWindow(Windows.Tutorials.Points) { Topmost = true };
-												bool? result = wnd.ShowDialog();
+												wnd.ShowDialog();
 
 												this.RaiseMountPointMounted(mountPointPresenter.MountType);
 												SettingsServiceClient.Current.SetIsShownMountTutorialUSB(Environment.UserName, true);
