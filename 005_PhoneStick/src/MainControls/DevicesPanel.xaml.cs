@@ -245,7 +245,7 @@ namespace PhoneStick.MainControls
 			{
 				if ((!icollectionView.IsEmpty) && (icollectionView.CurrentPosition < 0))
 				{
-					bool value = icollectionView.MoveCurrentToFirst();
+					icollectionView.MoveCurrentToFirst();
 				}
 			}
 			else 
@@ -258,7 +258,7 @@ namespace PhoneStick.MainControls
 		}
 
 
-		#region IPanelWithAnimation
+		#region IPageAnimation
 
 		public void AnimateAppear(bool fromRight = false)
 		{
@@ -304,7 +304,7 @@ namespace PhoneStick.MainControls
 				"I checked that I can transfer about {0} {1} {2} of data %20using the BriviLin - this is awesome! &hashtags=brivilin&url=http://www.example-app.example",
 				1, 7, totalMegabytes);
 
-			bool value = ProcessHelper.SafeStartBrowserLink(url);
+			ProcessHelper.SafeStartBrowserLink(url);
 		}
 
 		private void deviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
