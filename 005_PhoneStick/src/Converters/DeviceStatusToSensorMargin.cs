@@ -6,13 +6,12 @@ namespace PhoneStick.Converters
 {
 	using System.Windows.Data;
 
-	public sealed class DeviceStatusToSensorVisibility : IValueConverter
+	public sealed class DeviceStatusToSensorMargin : IValueConverter
 	{
-		public DeviceStatusToSensorVisibility() { }
+		public DeviceStatusToSensorMargin() { }
 
 		/// <summary>
-		/// Despite the name, this returns a Thickness, not a Visibility. The top margin moves up 8
-		/// units per state step.
+		/// The sensor's margin: its top moves up 8 units per state step.
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
