@@ -51,7 +51,7 @@ namespace PhoneStick.Controls
 					// removed when it hides, so a hidden box never reacts to clicks or keys
 					// elsewhere in the app.
 					InputManager.Current.PostProcessInput += new ProcessInputEventHandler(Current_PostProcessInput);
-					bool hasFocus = Focus();
+					Focus();
 					// Arms one apply or cancel for this showing. The handler clears it after the
 					// first outside click or Escape.
 					this.flag = true;

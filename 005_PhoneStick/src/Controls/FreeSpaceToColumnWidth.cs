@@ -54,8 +54,8 @@ namespace PhoneStick.Controls
 			double percent_usbSpace = totalSpace == 0 ? 0d : (double)usbSpace / (double)totalSpace;
 			double percent_freeSpace = totalSpace == 0 ? 0d : (double)freeSpace / (double)totalSpace;
 
-			double usbColumnWidth = (double)maxWidth * percent_usbSpace;
-			double freeColumnWidth = (double)maxWidth * percent_freeSpace;
+			double usbColumnWidth = maxWidth * percent_usbSpace;
+			double freeColumnWidth = maxWidth * percent_freeSpace;
 
 			// как известно, колонки в гриде нельзя делать размерами меньше 0.1, получается какая-то коллизия -- если usb контента много,
 			// то свободное место будет делаться 0.1 точка, и полоска будет выглядеть слишком полной -- поэтому следующие строки корректируют

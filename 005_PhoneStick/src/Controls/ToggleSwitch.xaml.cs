@@ -43,7 +43,6 @@ namespace PhoneStick.Controls {
 			var instance = sender as ToggleSwitch;
 			if (instance != null) {
 				var value = (bool)e.NewValue;
-				var oldValue = (bool)e.OldValue;
 
 				if (value) {
 					instance.secondColumn.Width = new GridLength(0);
