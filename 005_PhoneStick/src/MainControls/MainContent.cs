@@ -151,8 +151,8 @@ namespace PhoneStick.MainControls
 			// almost no delay. FillBehavior.Stop resets the animated values when the animation
 			// ends.
 			panelBaseOld.CreateAnimationList(this)
-			.EasingFadeOut(new System.Windows.Duration(TimeSpan.FromMilliseconds(oldTab == TabsEnum.Null ? 10 : 200)), this.easeFunction, System.Windows.Media.Animation.FillBehavior.Stop)
-			.EasingRenderTranslationSlideTo(new System.Windows.Duration(TimeSpan.FromMilliseconds(oldTab == TabsEnum.Null ? 10 : 200)), currOffset, null, this.easeFunction, null, System.Windows.Media.Animation.FillBehavior.Stop)
+			.EasingFadeOut(new System.Windows.Duration(TimeSpan.FromMilliseconds(oldTab == TabsEnum.Null ? 10 : DURATION)), this.easeFunction, System.Windows.Media.Animation.FillBehavior.Stop)
+			.EasingRenderTranslationSlideTo(new System.Windows.Duration(TimeSpan.FromMilliseconds(oldTab == TabsEnum.Null ? 10 : DURATION)), currOffset, null, this.easeFunction, null, System.Windows.Media.Animation.FillBehavior.Stop)
 			.Begin(
 			delegate
 			{
@@ -198,8 +198,8 @@ namespace PhoneStick.MainControls
 					return;
 				}
 
-				panelBaseNew.CreateAnimationList(this).EasingFadeIn(new System.Windows.Duration(TimeSpan.FromMilliseconds(200)), this.easeFunction, System.Windows.Media.Animation.FillBehavior.Stop)
-					.EasingRenderTranslationSlideTo(new System.Windows.Duration(TimeSpan.FromMilliseconds(200)), 0, null, this.easeFunction, null, System.Windows.Media.Animation.FillBehavior.Stop)
+				panelBaseNew.CreateAnimationList(this).EasingFadeIn(new System.Windows.Duration(TimeSpan.FromMilliseconds(DURATION)), this.easeFunction, System.Windows.Media.Animation.FillBehavior.Stop)
+					.EasingRenderTranslationSlideTo(new System.Windows.Duration(TimeSpan.FromMilliseconds(DURATION)), 0, null, this.easeFunction, null, System.Windows.Media.Animation.FillBehavior.Stop)
 					.Begin(
 					delegate
 					{
