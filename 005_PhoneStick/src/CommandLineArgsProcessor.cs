@@ -109,8 +109,7 @@ namespace PhoneStick
 
                     if (arguments.Count >= 2)
                     {
-                        var arg1 = arguments[1];
-                        mainWin.SelectDevice(arg1);
+                        mainWin.SelectDevice(arguments[1]);
                     }
                 }
                 else if (arguments.Contains(SettingsPageArg))

@@ -54,7 +54,7 @@ namespace PhoneStick.MainControls
 
 					// Reads and clears the queue on the UI thread, the same thread that appends to
 					// it, so no lock is needed.
-					var res = this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
+					this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
 					new Common.Core.Action(delegate
 					{
 						int count = tabsToChange.Count;
