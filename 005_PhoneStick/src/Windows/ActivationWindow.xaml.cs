@@ -67,9 +67,9 @@ public sealed partial class ActivationWindow : AdvancedWindow
     {
         InitializeComponent();
 
-        // The icon is set only when the OS version value is 14 or higher. Any failure to load it
-        // is ignored and the default icon is kept.
-        if ((int)SystemInfo.OsVersion >= 14)
+        // The icon is set only on Windows 8.1 or later. Any failure to load it is ignored and
+        // the default icon is kept.
+        if (SystemInfo.OsVersion >= OSVersion.Windows8_1)
         {
             try
             {

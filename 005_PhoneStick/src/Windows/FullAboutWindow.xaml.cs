@@ -37,9 +37,9 @@ public sealed partial class FullAboutWindow : AdvancedWindow
         currentVersionLbl.Text = string.Format("{0}, {1}", BuildSettings.AppVersion.ToString(3),
             buildDateTime.ToString("dd MMMM yyyy", new CultureInfo("en-US")));
 
-        // The icon is applied only when the OS version value is 14 or higher. Load failures are
-        // swallowed so the About window still opens.
-        if ((int)SystemInfo.OsVersion >= 14)
+        // The icon is applied only on Windows 8.1 or later. Load failures are swallowed so the
+        // About window still opens.
+        if (SystemInfo.OsVersion >= OSVersion.Windows8_1)
         {
             try
             {
