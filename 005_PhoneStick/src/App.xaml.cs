@@ -122,7 +122,7 @@ namespace PhoneStick
 
                         unmanagedMemory = resourceElement.Value as UnmanagedMemoryStream;
                         var data = new byte[unmanagedMemory.Length];
-                        int result = unmanagedMemory.Read(data, 0, data.Length);
+                        unmanagedMemory.Read(data, 0, data.Length);
                         var path = resourceElement.Key.ToString();
                         int start = path.LastIndexOf("/") + 1;
                         int end = path.Length - start;

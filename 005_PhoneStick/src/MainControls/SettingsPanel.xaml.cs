@@ -84,7 +84,7 @@ namespace PhoneStick.MainControls
             if (ApplicationUpdater.Current.IsInitialized == false)
                 return;
 
-            UpdateAvailable = ApplicationUpdater.Current.UpdateAvailable; ;
+            UpdateAvailable = ApplicationUpdater.Current.UpdateAvailable;
             LastUpdateCheckDate = ApplicationUpdater.Current.LastCheckDate;
 
             // Updater events may be raised off the UI thread, and dependency properties can only
@@ -216,7 +216,7 @@ namespace PhoneStick.MainControls
                 if (since < threshold)
                 {
                     TimeSpan t = new TimeSpan(DateTime.Now.Ticks - theDate.Ticks);
-                    return string.Format(thresholds[threshold], (t.Days >= 365 ? t.Days / 365 : (t.Days >= 30 ? t.Days / 30 : (t.Days > 0 ? t.Days : (t.Hours > 0 ? t.Hours : (t.Minutes > 0 ? t.Minutes : (t.Seconds > 0 ? t.Seconds : 0))))))).ToString();
+                    return string.Format(thresholds[threshold], (t.Days >= 365 ? t.Days / 365 : (t.Days >= 30 ? t.Days / 30 : (t.Days > 0 ? t.Days : (t.Hours > 0 ? t.Hours : (t.Minutes > 0 ? t.Minutes : (t.Seconds > 0 ? t.Seconds : 0)))))));
                 }
             }
             return "";

@@ -50,7 +50,7 @@ namespace PhoneStick.MainControls
         /// </summary>
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            bool ret = ProcessHelper.SafeStartBrowserLink("http://code.google.com/p/phonestick/");
+            ProcessHelper.SafeStartBrowserLink("http://code.google.com/p/phonestick/");
         }
     }
 }
