@@ -70,8 +70,8 @@ namespace PhoneStick.Presenters
 
         #endregion
 
-        MoutPointCollectionPresenter _mountPoints;
-        public MoutPointCollectionPresenter MountPoints
+        MountPointCollectionPresenter _mountPoints;
+        public MountPointCollectionPresenter MountPoints
         {
             get { return _mountPoints; }
             set
@@ -367,7 +367,7 @@ namespace PhoneStick.Presenters
 
             // Going through the property setter also forwards mount point changes to this
             // presenter's MountPointChanged event.
-            MountPoints = new MoutPointCollectionPresenter();
+            MountPoints = new MountPointCollectionPresenter();
             // Status and StatusText depend on the mount points, so they are refreshed whenever a
             // point's mount state changes.
             MountPoints.MountPointChanged += (o) =>

@@ -6,7 +6,7 @@ using Common.UI.Presenters;
 
 namespace PhoneStick.Presenters
 {
-    public sealed class MoutPointCollectionPresenter
+    public sealed class MountPointCollectionPresenter
     {
         /// <summary>
         /// Occurs when the MountPoint "IsMounted" value is changed
@@ -41,7 +41,7 @@ namespace PhoneStick.Presenters
             }
         }
 
-        public MoutPointCollectionPresenter()
+        public MountPointCollectionPresenter()
         {
             mountCollection.CollectionChanged += mountCollection_CollectionChanged;
         }
