@@ -30,7 +30,7 @@ namespace PhoneStick.Presenters
         /// </summary>
         /// <param name="mountPoint">Associated MountPoint model object.</param>
         public AppMountPointPresenter(MountPointDetails mountPoint)
-            : base((MountPointInfo)mountPoint)
+            : base(mountPoint)
         {
             // The selected app is taken from the model so the view starts with the app already
             // assigned to this mount point.

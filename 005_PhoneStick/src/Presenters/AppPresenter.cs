@@ -95,8 +95,7 @@ namespace PhoneStick.Presenters
             // only after a successful decode.
             if (Interlocked.Exchange(ref this.isIconUpdating, 1) == 0)
             {
-                Thread updateThread = new Thread(UpdateAppIconSync) { IsBackground = true };
-                updateThread.Start();
+                new Thread(UpdateAppIconSync) { IsBackground = true }.Start();
             }
         }
 
