@@ -1098,8 +1098,7 @@ namespace PhoneStick
             using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
             try
             {
-                RegistryKey programReg = settingsKey;
-                Object obj = RegistryHelper.SafeGetValue(programReg, "DoNotShowFacebook", null);
+                Object obj = RegistryHelper.SafeGetValue(settingsKey, "DoNotShowFacebook", null);
                 if (obj != null)
                 {
                     try
@@ -1125,13 +1124,11 @@ namespace PhoneStick
 
             try
             {
-                RegistryKey programReg = settingsKey;
-
-                if (programReg != null)
+                if (settingsKey != null)
                 {
                     try
                     {
-                        programReg.SetValue("DoNotShowFacebook", true.ToString());
+                        settingsKey.SetValue("DoNotShowFacebook", true.ToString());
                     }
                     catch (Exception) { }
                 }
@@ -1170,8 +1167,7 @@ namespace PhoneStick
             using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
             try
             {
-                RegistryKey programReg = settingsKey;
-                Object obj = RegistryHelper.SafeGetValue(programReg, "WasRated", null);
+                Object obj = RegistryHelper.SafeGetValue(settingsKey, "WasRated", null);
                 if (obj != null)
                 {
                     try
@@ -1192,13 +1188,11 @@ namespace PhoneStick
 
             try
             {
-                RegistryKey programReg = settingsKey;
-
-                if (programReg != null)
+                if (settingsKey != null)
                 {
                     try
                     {
-                        programReg.SetValue("WasRated", true.ToString());
+                        settingsKey.SetValue("WasRated", true.ToString());
                     }
                     catch (Exception) { }
                 }
