@@ -98,39 +98,39 @@ namespace PhoneStick.MainControls
 			.EasingSizeSlideTo(new System.Windows.Duration(TimeSpan.FromMilliseconds(DURATION)), width, -1, this.easeFunction, System.Windows.Media.Animation.FillBehavior.HoldEnd)
 			.Begin();
 
-			var myAnimation = new System.Windows.Media.Animation.ColorAnimation();
-			myAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(DURATION));
+			var highlightColorAnimation = new System.Windows.Media.Animation.ColorAnimation();
+			highlightColorAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(DURATION));
 
-			var myAnimation2 = new System.Windows.Media.Animation.ColorAnimation();
-			myAnimation2.Duration = new Duration(TimeSpan.FromMilliseconds(DURATION));
+			var textColorAnimation = new System.Windows.Media.Animation.ColorAnimation();
+			textColorAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(DURATION));
 
-			var tryingAnim = new System.Windows.Media.Animation.ColorAnimation();
-			tryingAnim.Duration = new Duration(TimeSpan.FromMilliseconds(DURATION));
-			tryingAnim.To = System.Windows.Media.Color.FromArgb(255, 51, 51, 51);
+			var devicesTextColorAnimation = new System.Windows.Media.Animation.ColorAnimation();
+			devicesTextColorAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(DURATION));
+			devicesTextColorAnimation.To = System.Windows.Media.Color.FromArgb(255, 51, 51, 51);
 
 			// Leaving Devices always turns its text dark, because Devices is the only tab whose
 			// text turns white.
 			var dline = (System.Windows.Media.SolidColorBrush)this.deviceText.Foreground;
 			if(oldTab == TabsEnum.Devices)
-				dline.BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, tryingAnim);
+				dline.BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, devicesTextColorAnimation);
 
 			// On Devices the highlight turns dark with white text; on any other tab it turns light
 			// gray with dark text.
 			if (animateColor)
 			{
-				myAnimation.To = System.Windows.Media.Color.FromArgb(255, 51, 51, 51);
-				myAnimation2.To = System.Windows.Media.Color.FromArgb(255, 255, 255, 255);
+				highlightColorAnimation.To = System.Windows.Media.Color.FromArgb(255, 51, 51, 51);
+				textColorAnimation.To = System.Windows.Media.Color.FromArgb(255, 255, 255, 255);
 			}
 			else
 			{
-				myAnimation.To = System.Windows.Media.Color.FromArgb(255, 229, 229, 229);
-				myAnimation2.To = System.Windows.Media.Color.FromArgb(255, 51, 51, 51);
+				highlightColorAnimation.To = System.Windows.Media.Color.FromArgb(255, 229, 229, 229);
+				textColorAnimation.To = System.Windows.Media.Color.FromArgb(255, 51, 51, 51);
 			}
 
 			// Starting a new BeginAnimation on the brush replaces any color animation still
 			// running on it.
 			var brush = (System.Windows.Media.SolidColorBrush)this.selectBorder.Background;
-			brush.BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, myAnimation);
+			brush.BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, highlightColorAnimation);
 
 
 			System.Windows.Media.SolidColorBrush line = null;
@@ -161,7 +161,7 @@ namespace PhoneStick.MainControls
 			}
 
 			if (line != null)
-				line.BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, myAnimation2);
+				line.BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, textColorAnimation);
 		}
 
 		void devicesBorder_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
