@@ -1094,7 +1094,7 @@ namespace PhoneStick
         /// </summary>
         private Boolean IsFacebookOff()
         {
-            Boolean wasShowenFlag = false;
+            Boolean doNotShowFlag = false;
             using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
             try
             {
@@ -1103,14 +1103,14 @@ namespace PhoneStick
                 {
                     try
                     {
-                        String wasShowenFlagStr = obj.ToString();
-                        bool.TryParse(wasShowenFlagStr, out wasShowenFlag);
+                        String doNotShowFlagStr = obj.ToString();
+                        bool.TryParse(doNotShowFlagStr, out doNotShowFlag);
                     }
                     catch (Exception) { }
                 }
             }
             catch (Exception) { }
-            return wasShowenFlag;
+            return doNotShowFlag;
         }
 
         /// <summary>
