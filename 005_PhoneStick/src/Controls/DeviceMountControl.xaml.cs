@@ -11,7 +11,7 @@ using System.Windows.Controls;
 namespace PhoneStick.Controls
 {
     /// <summary>
-    /// Interaction logic for MountPoint.xaml
+    /// Interaction logic for DeviceMountControl.xaml
     /// </summary>
     public sealed partial class DeviceMountControl : UserControl
     {
