@@ -67,8 +67,7 @@ namespace PhoneStick.Windows
             App.SaveResourceFolder(folder, this.path);
 
             // The path is absolute, so this builds a file URI.
-            Uri url1 = new Uri(this.path + "/index.html");
-            tutorialPage.Navigate(url1);
+            tutorialPage.Navigate(new Uri(this.path + "/index.html"));
         }
         static TutorialWindow() { }
 
