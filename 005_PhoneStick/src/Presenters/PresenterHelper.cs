@@ -76,7 +76,7 @@ namespace PhoneStick.Presenters
 		private PresenterHelper()
 		{
 			DeviceCollectionPresenter = new DeviceCollectionPresenter();
-			this.DeviceCollectionPresenter.DeviceCollection.CollectionChanged += _DeviceCollectionPresenter_DeviceCollection_CollectionChanged;
+			this.DeviceCollectionPresenter.DeviceCollection.CollectionChanged += DeviceCollection_CollectionChanged;
 			
 			this.SubscribeToServicesEvents();
 			
@@ -85,7 +85,7 @@ namespace PhoneStick.Presenters
 			this.ConnectToService();
 		}
 
-		private void _DeviceCollectionPresenter_DeviceCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		private void DeviceCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
 			ObservableList<DevicePresenter> devices = sender as ObservableList<DevicePresenter>;
 			if (null == devices)
