@@ -72,10 +72,10 @@ namespace PhoneStick
             }
         }
 
-        public event EventHandler TutorialPopupHided;
+        public event EventHandler TutorialPopupHidden;
         public bool isFromWelcomeScreen = false;
         public TabsEnum TabToLoad = TabsEnum.Devices;
-        bool shakeTread = true;
+        bool shakeThread = true;
         bool shakeThreadTutorial = true;
         Thread shakeTutorialThread;
         bool canShowFacebookPopup = true;
@@ -93,9 +93,9 @@ namespace PhoneStick
                 handler(this, e);
         }
 
-        public void RaiseTutorialPopupHided(EventArgs e)
+        public void RaiseTutorialPopupHidden(EventArgs e)
         {
-            var handler = TutorialPopupHided;
+            var handler = TutorialPopupHidden;
             if (handler != null)
                 handler(this, e);
         }
@@ -124,7 +124,7 @@ namespace PhoneStick
 
         /// <summary>
         /// true hides the connect prompt (slides it 20 px left and fades it) and then shows the top
-        /// menu and the tab to load. false reverses this, and shakeTread is only turned back on
+        /// menu and the tab to load. false reverses this, and shakeThread is only turned back on
         /// after the menu has faded out.
         /// </summary>
         private void OnHasAnyDeviceChanged(Boolean newValue, Boolean oldValue)
@@ -132,7 +132,7 @@ namespace PhoneStick
             if (newValue)
             {
                 // Stops the connect-device blink as soon as a device appears.
-                shakeTread = false;
+                shakeThread = false;
 
                 connectDevicePanel.CreateAnimationList(this)
                     .EasingFadeOut(DURATION, new CubicEase(), FillBehavior.Stop)
@@ -224,7 +224,7 @@ namespace PhoneStick
                                  easingFunction: new CubicEase())
                         .Begin();
 
-                    shakeTread = true;
+                    shakeThread = true;
                 });
 
             }
@@ -409,25 +409,23 @@ namespace PhoneStick
             var hasAnyDeviceBinding = new Binding();
             hasAnyDeviceBinding.Source = PresenterHelper.Current;
             hasAnyDeviceBinding.Path = new PropertyPath(AssemblyPhoneStick.HasAnyDevice);
-            BindingExpressionBase hasAnyDeviceBindingExpression = SetBinding(HasAnyDeviceProperty, hasAnyDeviceBinding);
+            SetBinding(HasAnyDeviceProperty, hasAnyDeviceBinding);
 
             // The blink loop runs for the whole process lifetime. IsBackground lets the process
             // exit without joining it.
-            new Thread(ConnectDeviceBlick) { IsBackground = true }.Start();
+            new Thread(ConnectDeviceBlink) { IsBackground = true }.Start();
 
             if (WindowsVersionHelper.IsWin8OrLater())
             {
                 var diskUsage = DiskHelper.GetDiskUsage(Environment.SystemDirectory);
-                // Capacity at or below Free gives 0, so the unsigned subtraction can't wrap. Note
-                // that the value is used space, despite the name totalFreeMemory.
+                // Capacity at or below Free gives 0, so the unsigned subtraction can't wrap.
                 Int64 usedMemory = diskUsage.Capacity > diskUsage.Free ? (Int64)diskUsage.Capacity - (Int64)diskUsage.Free : 0;
-                UInt64 totalFreeMemory = (UInt64)usedMemory;
-                var memorySTr = Common.Core.ConverterPrimitives.BytesCountToStringConverterPrimitive.SafeConvert(
-                    (Int64)totalFreeMemory,
+                var memoryStr = Common.Core.ConverterPrimitives.BytesCountToStringConverterPrimitive.SafeConvert(
+                    usedMemory,
                     PhoneStickLocalizedResources.Current,
                     shortenIfNeed: true,
                     appendIDBad: true);
-                oneGbLbl.Text = memorySTr;
+                oneGbLbl.Text = memoryStr;
             }
 
             // On the Win8 build, when elevated on 8.1 or later and no PhoneStick process is found,
@@ -471,16 +469,16 @@ namespace PhoneStick
         }
 
         /// <summary>
-        /// This loop never ends. Every 4 s, while shakeTread is true, it posts a nudge of 20 px and
-        /// an elastic return to the UI thread. Clearing shakeTread pauses it at the next check
+        /// This loop never ends. Every 4 s, while shakeThread is true, it posts a nudge of 20 px and
+        /// an elastic return to the UI thread. Clearing shakeThread pauses it at the next check
         /// without stopping the thread.
         /// </summary>
-        private void ConnectDeviceBlick()
+        private void ConnectDeviceBlink()
         {
             while (true)
             {
                 Thread.Sleep(4000);
-                while (shakeTread)
+                while (shakeThread)
                 {
                     App.CurrentApp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                     {
@@ -657,11 +655,11 @@ namespace PhoneStick
             shakeThreadTutorial = false;
 
             tutorialOverlay.CreateAnimationList(this)
-                .LinearFadeOut(500)
+                .LinearFadeOut(DURATION)
                 .Begin(
                     (ss, ee) =>
                     {
-                        RaiseTutorialPopupHided(EventArgs.Empty);
+                        RaiseTutorialPopupHidden(EventArgs.Empty);
 
                         tutorialOverlay.Visibility = Visibility.Collapsed;
                     }
@@ -699,15 +697,13 @@ namespace PhoneStick
                 {
                     howToUseLbl.Text = "How to use PhoneStick:";
                     selectionRectangle.Rect = new Rect(270, 243, 602, 72);
-                    selectionRectangle.Rect = new Rect(270, 243, 602, 72);
                 }
 
                 tutorialOverlay.Visibility = Visibility.Visible;
 
                 RaiseTutorialPopupShown(EventArgs.Empty);
 
-                Common.UI.Animations.TimelineList animationList = tutorialOverlay.CreateAnimationList(this).LinearFadeIn(500);
-                animationList.Begin();
+                tutorialOverlay.CreateAnimationList(this).LinearFadeIn(DURATION).Begin();
 
                 if (shakeTutorialThread == null)
                 {
@@ -730,13 +726,13 @@ namespace PhoneStick
                 MelreDex.Presenters.PresenterHelper.Current.Configured_iPod(Environment.UserName, true);
 
                 tutorialOverlay.CreateAnimationList(this)
-                    .LinearFadeOut(500)
+                    .LinearFadeOut(DURATION)
                     .Begin(
                         (ss, ee) =>
                         {
                             shakeThreadTutorial = false;
 
-                            RaiseTutorialPopupHided(EventArgs.Empty);
+                            RaiseTutorialPopupHidden(EventArgs.Empty);
                             tutorialOverlay.Visibility = Visibility.Collapsed;
                         }
                     );
@@ -746,14 +742,14 @@ namespace PhoneStick
         private void ThankYouBtn_OnClick(object sender, RoutedEventArgs e)
         {
             tutorialOverlay.CreateAnimationList(this)
-                .LinearFadeOut(500)
+                .LinearFadeOut(DURATION)
                 .Begin(
                     (ss, ee) =>
                     {
                         shakeThreadTutorial = false;
 
                         tutorialOverlay.Visibility = Visibility.Collapsed;
-                        RaiseTutorialPopupHided(EventArgs.Empty);
+                        RaiseTutorialPopupHidden(EventArgs.Empty);
                     }
                 );
         }
@@ -853,17 +849,17 @@ namespace PhoneStick
         private void errorReportBtn_Click(object sender, RoutedEventArgs e)
         {
             using var process = new Process() { StartInfo = new ProcessStartInfo(PhoneStickConsts.PhoneStickCommonAppDataGetSupportLink) };
-            bool started = ProcessHelper.SafeStartProcess(process);
+            ProcessHelper.SafeStartProcess(process);
         }
 
         private void supportBtn_Click(object sender, RoutedEventArgs e)
         {
-            bool started = ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/phonestick/support/");
+            ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/phonestick/support/");
         }
 
         private void downloadiTunesBtn_Click(object sender, RoutedEventArgs e)
         {
-            bool started = ProcessHelper.SafeStartBrowserLink("http://www.apple.com/itunes/download/");
+            ProcessHelper.SafeStartBrowserLink("http://www.apple.com/itunes/download/");
         }
 
         private void mainWindowElement_ContentRendered(object sender, EventArgs e)
@@ -1052,7 +1048,7 @@ namespace PhoneStick
         /// </summary>
         private void HideFacebookPopup(Boolean showEnterCode = false)
         {
-            var sb = likeFacebookPopup.CreateAnimationList(this)
+            likeFacebookPopup.CreateAnimationList(this)
                 .LinearFadeOut(300)
                 .Begin((s, e) =>
                 {
@@ -1084,7 +1080,7 @@ namespace PhoneStick
         private void FacebookLike()
         {
             HideFacebookPopup(true);
-            bool started = ProcessHelper.SafeStartBrowserLink(String.Format("http://www.facebook.com/{0}", MelreDex.Activation.ActivationPresenter.Current.ShorUserName));
+            ProcessHelper.SafeStartBrowserLink(String.Format("http://www.facebook.com/{0}", MelreDex.Activation.ActivationPresenter.Current.ShorUserName));
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -1098,24 +1094,23 @@ namespace PhoneStick
         /// </summary>
         private Boolean IsFacebookOff()
         {
-            Boolean wasShowenFlag = false;
+            Boolean doNotShowFlag = false;
             using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
             try
             {
-                RegistryKey programReg = settingsKey;
-                Object obj = RegistryHelper.SafeGetValue(programReg, "DoNotShowFacebook", null);
+                Object obj = RegistryHelper.SafeGetValue(settingsKey, "DoNotShowFacebook", null);
                 if (obj != null)
                 {
                     try
                     {
-                        String wasShowenFlagStr = obj.ToString();
-                        bool.TryParse(wasShowenFlagStr, out wasShowenFlag);
+                        String doNotShowFlagStr = obj.ToString();
+                        bool.TryParse(doNotShowFlagStr, out doNotShowFlag);
                     }
                     catch (Exception) { }
                 }
             }
             catch (Exception) { }
-            return wasShowenFlag;
+            return doNotShowFlag;
         }
 
         /// <summary>
@@ -1124,18 +1119,16 @@ namespace PhoneStick
         /// </summary>
         private void SetDoNotShowFacebook()
         {
-            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
 
 
             try
             {
-                RegistryKey programReg = settingsKey;
-
-                if (programReg != null)
+                if (settingsKey != null)
                 {
                     try
                     {
-                        programReg.SetValue("DoNotShowFacebook", true.ToString());
+                        settingsKey.SetValue("DoNotShowFacebook", true.ToString());
                     }
                     catch (Exception) { }
                 }
@@ -1171,11 +1164,10 @@ namespace PhoneStick
         private Boolean IsAlreadyRated()
         {
             Boolean wasRatedFlag = false;
-            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
             try
             {
-                RegistryKey programReg = settingsKey;
-                Object obj = RegistryHelper.SafeGetValue(programReg, "WasRated", null);
+                Object obj = RegistryHelper.SafeGetValue(settingsKey, "WasRated", null);
                 if (obj != null)
                 {
                     try
@@ -1192,17 +1184,15 @@ namespace PhoneStick
 
         private void SetIsAlreadyRated()
         {
-            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings"); ;
+            using RegistryKey settingsKey = RegistryHelper.SafeOpenSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings", true) ?? RegistryHelper.SafeCreateSubKey(Registry.CurrentUser, @"Software\PhoneStickSettings");
 
             try
             {
-                RegistryKey programReg = settingsKey;
-
-                if (programReg != null)
+                if (settingsKey != null)
                 {
                     try
                     {
-                        programReg.SetValue("WasRated", true.ToString());
+                        settingsKey.SetValue("WasRated", true.ToString());
                     }
                     catch (Exception) { }
                 }
@@ -1231,7 +1221,7 @@ namespace PhoneStick
 
         private void HideRateUsPopup(Boolean openStore = false)
         {
-            var sb = rateUsPopup.CreateAnimationList(this)
+            rateUsPopup.CreateAnimationList(this)
                 .LinearFadeOut(300)
                 .Begin((s, e) =>
                 {
@@ -1240,11 +1230,11 @@ namespace PhoneStick
                     {
                         if (SystemInfo.OsVersion >= OSVersion.Windows8)
                         {
-                            var started = ProcessHelper.SafeStartProcess(new Process() { StartInfo = new ProcessStartInfo("microsoft.windows.store:navigate?appid=YOUR_STORE_APP_ID", "-storeapp") });
+                            ProcessHelper.SafeStartProcess(new Process() { StartInfo = new ProcessStartInfo("microsoft.windows.store:navigate?appid=YOUR_STORE_APP_ID", "-storeapp") });
                         }
                         else
                         {
-                            var started = ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/services/Orders/Finalize/113067");
+                            ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/services/Orders/Finalize/113067");
                         }
                     }
                 }
@@ -1274,7 +1264,7 @@ namespace PhoneStick
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            bool started = ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/services/Orders/Finalize/117140");
+            ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/services/Orders/Finalize/117140");
         }
     }
 }

@@ -11,7 +11,7 @@ using System.Windows.Controls;
 namespace PhoneStick.Controls
 {
     /// <summary>
-    /// Interaction logic for MountPoint.xaml
+    /// Interaction logic for DeviceMountControl.xaml
     /// </summary>
     public sealed partial class DeviceMountControl : UserControl
     {
@@ -102,7 +102,7 @@ namespace PhoneStick.Controls
                 mountScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
             };
 
-            mainWindow.TutorialPopupHided += (s, e1) =>
+            mainWindow.TutorialPopupHidden += (s, e1) =>
             {
                 mountScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             };

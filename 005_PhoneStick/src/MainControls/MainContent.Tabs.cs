@@ -54,7 +54,7 @@ namespace PhoneStick.MainControls
 
 					// Reads and clears the queue on the UI thread, the same thread that appends to
 					// it, so no lock is needed.
-					var res = this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
+					this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
 					new Common.Core.Action(delegate
 					{
 						int count = tabsToChange.Count;
@@ -151,8 +151,8 @@ namespace PhoneStick.MainControls
 			// almost no delay. FillBehavior.Stop resets the animated values when the animation
 			// ends.
 			panelBaseOld.CreateAnimationList(this)
-			.EasingFadeOut(new System.Windows.Duration(TimeSpan.FromMilliseconds(oldTab == TabsEnum.Null ? 10 : 200)), this.easeFunction, System.Windows.Media.Animation.FillBehavior.Stop)
-			.EasingRenderTranslationSlideTo(new System.Windows.Duration(TimeSpan.FromMilliseconds(oldTab == TabsEnum.Null ? 10 : 200)), currOffset, null, this.easeFunction, null, System.Windows.Media.Animation.FillBehavior.Stop)
+			.EasingFadeOut(new System.Windows.Duration(TimeSpan.FromMilliseconds(oldTab == TabsEnum.Null ? 10 : DURATION)), this.easeFunction, System.Windows.Media.Animation.FillBehavior.Stop)
+			.EasingRenderTranslationSlideTo(new System.Windows.Duration(TimeSpan.FromMilliseconds(oldTab == TabsEnum.Null ? 10 : DURATION)), currOffset, null, this.easeFunction, null, System.Windows.Media.Animation.FillBehavior.Stop)
 			.Begin(
 			delegate
 			{
@@ -198,8 +198,8 @@ namespace PhoneStick.MainControls
 					return;
 				}
 
-				panelBaseNew.CreateAnimationList(this).EasingFadeIn(new System.Windows.Duration(TimeSpan.FromMilliseconds(200)), this.easeFunction, System.Windows.Media.Animation.FillBehavior.Stop)
-					.EasingRenderTranslationSlideTo(new System.Windows.Duration(TimeSpan.FromMilliseconds(200)), 0, null, this.easeFunction, null, System.Windows.Media.Animation.FillBehavior.Stop)
+				panelBaseNew.CreateAnimationList(this).EasingFadeIn(new System.Windows.Duration(TimeSpan.FromMilliseconds(DURATION)), this.easeFunction, System.Windows.Media.Animation.FillBehavior.Stop)
+					.EasingRenderTranslationSlideTo(new System.Windows.Duration(TimeSpan.FromMilliseconds(DURATION)), 0, null, this.easeFunction, null, System.Windows.Media.Animation.FillBehavior.Stop)
 					.Begin(
 					delegate
 					{
