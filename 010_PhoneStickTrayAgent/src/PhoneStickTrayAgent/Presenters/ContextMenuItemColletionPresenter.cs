@@ -105,11 +105,11 @@ namespace PhoneStickTrayAgent.Presenters
         { 
             // UDID is read when the command runs, not when it is built, so it uses whatever value
             // the item holds at that time.
-            _wakeupCommmand = new RelayCommand(o => ServiceUsbDeviceManager.Current.WakeupDevice(UDID));
+            _wakeupCommand = new RelayCommand(o => ServiceUsbDeviceManager.Current.WakeupDevice(UDID));
         }
 
-        readonly ICommand _wakeupCommmand;
-        public ICommand WakeupCommmand { get { return _wakeupCommmand; } }
+        readonly ICommand _wakeupCommand;
+        public ICommand WakeupCommand { get { return _wakeupCommand; } }
         
     }
 }

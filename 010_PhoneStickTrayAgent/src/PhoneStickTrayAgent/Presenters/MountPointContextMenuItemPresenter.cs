@@ -20,13 +20,13 @@ namespace PhoneStickTrayAgent.Presenters
     {
         private MountPointInfo _associatedMountPoint;
 
-        private ICommand _openInExplorerCommmand = null;
+        private ICommand _openInExplorerCommand = null;
 
         public MountPointContextMenuItemPresenter()
         {
             // The command ignores its parameter and reads AssociatedMountPoint when it runs, not
             // when it is created, so it always opens the mount point assigned at that moment.
-            this._openInExplorerCommmand = new RelayCommand((o) =>
+            this._openInExplorerCommand = new RelayCommand((o) =>
             {
                 var explorerProc = new System.Diagnostics.Process()
                                        {
@@ -64,11 +64,11 @@ namespace PhoneStickTrayAgent.Presenters
             }
         }
 
-        public ICommand OpenInExplorerCommmand
+        public ICommand OpenInExplorerCommand
         {
             get
             {
-                return this._openInExplorerCommmand;
+                return this._openInExplorerCommand;
             }
         }
 

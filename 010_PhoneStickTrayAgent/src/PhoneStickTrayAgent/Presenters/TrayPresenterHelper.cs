@@ -428,7 +428,7 @@ namespace PhoneStickTrayAgent.Presenters
                 if (mountPoints.Contains(mountPointContextMenuItemPresenter.AssociatedMountPoint.Type))
                 {
                     if (mountPointContextMenuItemPresenter.IsMounted)
-                        mountPointContextMenuItemPresenter.OpenInExplorerCommmand.Execute(null);
+                        mountPointContextMenuItemPresenter.OpenInExplorerCommand.Execute(null);
 
                     RemoveMountPointFromOpenExplorerList(mountPointContextMenuItemPresenter.AssociatedMountPoint);
                 }
