@@ -34,16 +34,16 @@ namespace App {
         protected override void OnStart(string[] args) {
             Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3755));
             bool versionUpdated = SettingsStore.Instance.SetLatestVersion(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3816) + serviceComponents.c2fd8194c999cad9235e5df49ea94d122());
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3859) + serviceComponents.cbb5251ac7c7dacb78fb89e5d533d49cd());
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3898) + serviceComponents.c4d19d411abb0f278e19e368abf379851());
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3955) + serviceComponents.c79c6960e2736f61532fe7dda1e291090());
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4000) + serviceComponents.cd11c829212fc5e32c4468744e4ccd98d());
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4049) + serviceComponents.cd98c0bae77a2f701876efa85b5c4ff96());
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4090) + serviceComponents.ca15581d8afde70b5ab48fddccbf6cb23());
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4139) + serviceComponents.ca063ae79bee1d826d2d1a89ccec36435());
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4186) + serviceComponents.c02a5da1db8981eadb114ccb15dec8fb4());
-            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4227) + serviceComponents.c18b9891fcd6b9e38db544e09e9410225());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3816) + serviceComponents.OpenLoggingHost());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3859) + serviceComponents.OpenErrorReportingHost());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3898) + serviceComponents.OpenTrackHost());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3955) + serviceComponents.OpenPsDataHost());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4000) + serviceComponents.OpenActivationHost());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4049) + serviceComponents.OpenDataSizesHost());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4090) + serviceComponents.OpenPsSettingsHost());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4139) + serviceComponents.OpenUpdateHost());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4186) + serviceComponents.OpenLifetimeHost());
+            Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4227) + serviceComponents.OpenDriveMessagesHost());
             Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4282));
         }
 
@@ -59,16 +59,16 @@ namespace App {
         protected override void OnStop() {
             Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4347));
             LifetimeService2.Instance.RequestTermination(StringResources.ReadString(4406), null);
-            serviceComponents.c83bae5d4de8c7d6e76ac9f4b010a2565();
-            serviceComponents.ca5079e1da11956063b6dc9dbbde81017();
-            serviceComponents.c8d0a701d0b0b6ea8a1b452894d4b9f5a();
-            serviceComponents.cb2c4f2459362f3f57fb59f040c1544a4();
-            serviceComponents.c3b91ac5609002dc0c7e82487c51ecf36();
-            serviceComponents.c7d32b1f66920bdb95ba9395ca6ee44ba();
-            serviceComponents.c48b2e2446e1d74e2c6159d3fbb30fd59();
-            serviceComponents.c75ddd0710fce54c564b91e272be6a1e2();
-            serviceComponents.c1e01c32978ac3d60c0fe08a92c51b0e3();
-            serviceComponents.c6c34de8c3251b5b3377d40c0bb386938();
+            serviceComponents.CloseLoggingHost();
+            serviceComponents.CloseErrorReportingHost();
+            serviceComponents.CloseTrackHost();
+            serviceComponents.ClosePsDataHost();
+            serviceComponents.CloseActivationHost();
+            serviceComponents.CloseDataSizesHost();
+            serviceComponents.ClosePsSettingsHost();
+            serviceComponents.CloseUpdateHost();
+            serviceComponents.CloseLifetimeHost();
+            serviceComponents.CloseDriveMessagesHost();
             Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(4431));
         }
 
