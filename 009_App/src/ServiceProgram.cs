@@ -109,7 +109,7 @@ namespace App {
         public override bool OnUnhandledException(Exception ex) {
             OnCleanup();
             // Returns true only when the reporter returns null.
-            return ExceptionReporter.Instance.cee679bcf9d0fed6409cc02bf9fa8a533(ex, false) == null;
+            return ExceptionReporter.Instance.WriteExceptionDetailsFile(ex, false) == null;
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace Common.WinInterop.Helpers
         }
 
         /// <summary>Writes the details of an exception of this program; returns the file, or null.</summary>
-        public string cee679bcf9d0fed6409cc02bf9fa8a533(Exception exception, bool isFatal)
+        public string WriteExceptionDetailsFile(Exception exception, bool isFatal)
         {
             AssemblyName name = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName();
             return WriteErrorDetailsFile(name.Name, name.Version.ToString(), exception == null ? string.Empty : exception.ToString(), isFatal);
