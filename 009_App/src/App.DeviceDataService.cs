@@ -292,7 +292,7 @@ namespace App
                 fLockTaken = true;
 
                 OnDeviceConnectionStateChanged(connection.Udid, GetMountFlags(connection.Udid, false, false));
-                DeviceFileCache.Instance.TryValidateSession(connection.Udid);
+                DeviceFileCache.Instance.TryRemoveSessionMounts(connection.Udid);
             }
             finally
             {
@@ -875,8 +875,8 @@ namespace App
                         // Wi-Fi come from the live session flags.
                         device.Flags = GetMountFlags(udid, modelDevice.PairingRecord != null);
                         // Wi-Fi is reported available only when it is enabled for the device and
-                        // the session flag is true.
-                        device.IsWiFiAvailable = modelDevice.WiFiEnabled ? DeviceFileCache.Instance.IsSessionFlagTrue(udid) : false;
+                        // the device trusts this host.
+                        device.IsWiFiAvailable = modelDevice.WiFiEnabled ? DeviceFileCache.Instance.IsSessionTrusted(udid) : false;
                         device.IsTrusted = modelDevice.IsTrusted;
 
                         return device;
@@ -979,7 +979,7 @@ namespace App
         }
 
         /// <summary>
-        /// Returns 6 entries when the session flag is true, adding Containers_Bundle before App,
+        /// Returns 6 entries when the session is locked, adding Containers_Bundle before App,
         /// otherwise 5 entries with App last. So App's index is 5 or 4, depending on that flag.
         /// </summary>
         public MountPointList GetMountPoints(String udid)
@@ -999,7 +999,7 @@ namespace App
                         MountPointList result = new MountPointList();
                         result.Udid = udid;
 
-                        bool extended = DeviceFileCache.Instance.GetSessionNullableFlag(udid) == true;
+                        bool extended = DeviceFileCache.Instance.IsSessionLocked(udid) == true;
                         result.MountPoints = new MountPointInfo[extended ? 6 : 5];
                         result.MountPoints[0] = GetMountPoint(udid, MelreDex.Model.MountPointType.AFC6);
                         result.MountPoints[1] = GetMountPoint(udid, MelreDex.Model.MountPointType.Media);
@@ -1325,7 +1325,7 @@ namespace App
 
                 if (deviceToBeRemoved != null)
                 {
-                    bool result = DeviceFileCache.Instance.TryValidateSession(deviceToBeRemoved.Udid);
+                    bool result = DeviceFileCache.Instance.TryRemoveSessionMounts(deviceToBeRemoved.Udid);
                 }
             }
             finally
@@ -1609,13 +1609,13 @@ namespace App
         }
 
         /// <summary>
-        /// Only AFC6 depends on the session flag; every other type reports write support.
+        /// Only AFC6 depends on the session being paired; every other type reports write support.
         /// </summary>
         public bool IsWriteSupported(MelreDex.Model.MountPointType mountPointType, String udid)
         {
             if (mountPointType == MelreDex.Model.MountPointType.AFC6)
             {
-                return DeviceFileCache.Instance.GetSessionFlag(udid);
+                return DeviceFileCache.Instance.IsSessionPaired(udid);
             }
             return true;
         }
@@ -1665,18 +1665,18 @@ namespace App
 
                     // A mount is needed when the request wants it mounted and it is either not
                     // mounted yet or about to be unmounted for a change. An App mount also needs
-                    // an application, and Containers_Bundle needs the session flag to be true.
+                    // an application, and Containers_Bundle needs a locked session.
                     bool mountNeeded = mountPoint.Mounted &&
                         (unmountNeeded || !modelMountPoint.Mounted) &&
                         (modelMountPoint.Type != MelreDex.Model.MountPointType.App || ((MountPointDetails)mountPoint).Application != null) &&
-                        (mountPoint.Type != MelreDex.Model.MountPointType.Containers_Bundle || DeviceFileCache.Instance.GetSessionNullableFlag(udid) == true);
+                        (mountPoint.Type != MelreDex.Model.MountPointType.Containers_Bundle || DeviceFileCache.Instance.IsSessionLocked(udid) == true);
 
                     // If the unmount fails, the request is rolled back to the stored state: still
                     // mounted, same writability and application. The mount step is then skipped
                     // because handled is false.
                     if (unmountNeeded)
                     {
-                        if (DeviceFileCache.Instance.TryValidateRequest(modelMountPoint))
+                        if (DeviceFileCache.Instance.TryRemoveMount(modelMountPoint))
                         {
                             handled = true;
                             mountPoint.Mounted = false;

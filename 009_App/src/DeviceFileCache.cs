@@ -395,7 +395,7 @@ namespace App
         /// returns true, but a failing read returns false. IsSessionReady, IsSessionActive and
         /// TryRefreshSession use the same rule.
         /// </summary>
-        public bool IsSessionFlagTrue(string serialNumber)
+        public bool IsSessionTrusted(string serialNumber)
         {
             DeviceConnection _Model;
             if (this.sessions.TryGetValue(serialNumber, out _Model))
@@ -468,7 +468,7 @@ namespace App
         /// Returns null both when the session is unknown and when the read fails, so callers cannot
         /// tell those cases apart.
         /// </summary>
-        public bool? GetSessionNullableFlag(string serialNumber)
+        public bool? IsSessionLocked(string serialNumber)
         {
             DeviceConnection _Model;
             if (this.sessions.TryGetValue(serialNumber, out _Model))
@@ -485,7 +485,7 @@ namespace App
             return null;
         }
 
-        public bool GetSessionFlag(string serialNumber)
+        public bool IsSessionPaired(string serialNumber)
         {
             DeviceConnection _Model;
             if (this.sessions.TryGetValue(serialNumber, out _Model))
@@ -656,10 +656,9 @@ namespace App
         }
 
         /// <summary>
-        /// Removes every mount registered under this serial number. The name does not describe this
-        /// behaviour.
+        /// Removes every mount registered under this serial number.
         /// </summary>
-        public bool TryValidateSession(string serialNumber)
+        public bool TryRemoveSessionMounts(string serialNumber)
         {
             try
             {
@@ -726,7 +725,7 @@ namespace App
             }
         }
 
-        public bool TryValidateRequest(MountPointInfo mountPoint)
+        public bool TryRemoveMount(MountPointInfo mountPoint)
         {
             try
             {

@@ -195,11 +195,11 @@ namespace PhoneStick.Tests
         {
             var cache = DeviceFileCache.Instance;
             StartSession();
-            Assert.True(cache.IsSessionFlagTrue(Udid));
+            Assert.True(cache.IsSessionTrusted(Udid));
 
             string properties = Path.Combine(this.device, "device.properties");
             File.WriteAllText(properties, File.ReadAllText(properties).Replace("Trusted=true", "Trusted=false"));
-            Assert.False(cache.IsSessionFlagTrue(Udid));
+            Assert.False(cache.IsSessionTrusted(Udid));
         }
 
         [Fact]
@@ -240,7 +240,7 @@ namespace PhoneStick.Tests
             DeviceConnection session = StartSession();
 
             // The device data service offers Containers_Bundle on this flag and mounts while the session is active.
-            Assert.True(cache.GetSessionNullableFlag(Udid) == true);
+            Assert.True(cache.IsSessionLocked(Udid) == true);
             Assert.True(cache.IsSessionActive(Udid));
             // The mount opens the device's file system, then stops at the drive's icon name (a hidden string).
             cache.TryProcessMountRequest(new MountPointInfo { Udid = Udid, Type = MountPointType.Containers_Bundle, Mounted = true }, null);
