@@ -591,10 +591,10 @@ namespace App
             {
                 try
                 {
-                    var _RealImage = _Model.GetApplication(applicationId);
-                    if (_RealImage != null)
+                    var _Application = _Model.GetApplication(applicationId);
+                    if (_Application != null)
                     {
-                        var _RealImageBytes = _RealImage.GetIconData();
+                        var _RealImageBytes = _Application.GetIconData();
                         var _RealImageSrcStream = new MemoryStream(_RealImageBytes);
                         var _RealImageDestStreams = new MemoryStream[4];
                         _RealImageDestStreams[0] = PresentationImageHelper.Convert(_RealImageSrcStream, KnownPresentaionImageFormats.jpg, 256, 256);
@@ -772,24 +772,24 @@ namespace App
         /// </summary>
         CacheKey GetCacheKey(MountPointInfo mountPoint)
         {
-            string _UIPath = null;
+            string _Name = null;
             if (mountPoint.Type == MelreDex.Model.MountPointType.AFC6)
             {
-                _UIPath = StringResources.ReadString(1512);
+                _Name = StringResources.ReadString(1512);
             }
-            var _UIName = CacheKey.KeyKind.Primary;
+            var _Kind = CacheKey.KeyKind.Primary;
             if (mountPoint.Type == MountPointType.Docs)
             {
-                _UIName = CacheKey.KeyKind.Secondary;
+                _Kind = CacheKey.KeyKind.Secondary;
             }
             else
             {
                 if (mountPoint.Type == MountPointType.Media)
                 {
-                    _UIName = CacheKey.KeyKind.Tertiary;
+                    _Kind = CacheKey.KeyKind.Tertiary;
                 }
             }
-            return new CacheKey(_UIName, _UIPath);
+            return new CacheKey(_Kind, _Name);
         }
 
         /// <summary>
@@ -1087,11 +1087,11 @@ namespace App
                 || cacheKey == null
                 || string.IsNullOrEmpty(cacheKey.Name))
             {
-                long _FullMounterCount;
-                long _CanMountCounter;
-                if (this.TryGetSessionSizes(serialNumber, out _FullMounterCount, out _CanMountCounter))
+                long _TotalSize;
+                long _FreeSize;
+                if (this.TryGetSessionSizes(serialNumber, out _TotalSize, out _FreeSize))
                 {
-                    this.RaiseTransferProgress(serialNumber, _FullMounterCount, _CanMountCounter);
+                    this.RaiseTransferProgress(serialNumber, _TotalSize, _FreeSize);
                 }
             }
         }
@@ -1162,12 +1162,12 @@ namespace App
         /// </summary>
         void OnOperationFailed(string serialNumber, string physicalPath, CacheKey cacheKey, string operation, object state, object result)
         {
-            var _ActCheckError = result as bool?;
+            var _Succeeded = result as bool?;
             this.RaiseOperationCompleted(
                 serialNumber,
                 operation,
                 state,
-                _ActCheckError ?? false);
+                _Succeeded ?? false);
         }
 
         public event Common.Core.Action<string, string, object, bool> OperationCompleted;
