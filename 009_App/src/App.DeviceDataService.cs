@@ -407,7 +407,7 @@ namespace App
                     }
                 }
 
-                bool telemetry = SettingsStore.Instance.GetTelemetry();
+                bool showWelcomeScreen = SettingsStore.Instance.GetShowWelcomeScreen();
                 // With RemountOnConnect, each mount point from the old list is replayed through
                 // ChangeMountPoint. The old entries keep their Mounted state, while the stored
                 // list was just reset to unmounted, so previously mounted drives are mounted
@@ -424,9 +424,9 @@ namespace App
                         }
                     }
                 }
-                else if (SettingsStore.Instance.GetEnabled() || telemetry)
+                else if (SettingsStore.Instance.GetShowAutoPlay() || showWelcomeScreen)
                 {
-                    if (!telemetry && !ProcessHelper.ProcessExists(StringResources.ReadString(5055), -1))
+                    if (!showWelcomeScreen && !ProcessHelper.ProcessExists(StringResources.ReadString(5055), -1))
                     {
                         // Only letters, digits and '-' of the udid are passed on the command line,
                         // so the value cannot inject extra arguments. A null udid becomes an empty
@@ -1316,7 +1316,7 @@ namespace App
                     if (deviceToBeRemoved != null)
                     {
                         bool result = model.Data.Devices.Remove(deviceToBeRemoved);
-                        result = SettingsStore.Instance.SetPreference(udid, false);
+                        result = SettingsStore.Instance.SetWiFiMessageShown(udid, false);
                         SaveModel();
                     }
                 }

@@ -21,11 +21,11 @@ namespace App
       Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(6185), Common.Core.Logging.LogMessageLevel.Service);
       // Store change events are handed to the thread pool, so subscribers are notified off the
       // thread that raised the change.
-      SettingsStore.Instance.EnabledChanged += new System.Action<bool>(OnEnabledChanged);
-      SettingsStore.Instance.AutoSaveChanged += new System.Action<bool>(OnAutoSaveChanged);
+      SettingsStore.Instance.ShowAutoPlayChanged += new System.Action<bool>(OnShowAutoPlayChanged);
+      SettingsStore.Instance.ShowTrayAppChanged += new System.Action<bool>(OnShowTrayAppChanged);
       // If the tray helper is already switched on when the service starts, it is started in the
       // active session now, because no logon event will arrive for a session that is already open.
-      if (SettingsStore.Instance.GetAutoSave())
+      if (SettingsStore.Instance.GetShowTrayApp())
         StartTrayApp(SessionWatcherService.Instance.ActiveSessionId);
       // Logon handling is wired up only after the first start attempt, so later starts come only
       // from logon events.
@@ -75,39 +75,38 @@ namespace App
     }
 
     /// <summary>
-    /// The public names here map onto store settings with different names, so the store key, not
-    /// the method name, decides what is read or written.
+    /// Each getter and setter reads or writes the store setting of the same name.
     /// </summary>
     public bool GetShowAutoPlay()
     {
-      return SettingsStore.Instance.GetEnabled();
+      return SettingsStore.Instance.GetShowAutoPlay();
     }
 
     public void SetShowAutoPlay(bool value)
     {
       // Change events are raised by the store, not here; a client gets OnShowAutoPlayChanged only
-      // if the store raises EnabledChanged.
-      bool flag = SettingsStore.Instance.SetEnabled(value);
+      // if the store raises ShowAutoPlayChanged.
+      bool flag = SettingsStore.Instance.SetShowAutoPlay(value);
     }
 
     public bool GetShowTrayApp()
     {
-      return SettingsStore.Instance.GetAutoSave();
+      return SettingsStore.Instance.GetShowTrayApp();
     }
 
     public void SetShowTrayApp(bool value)
     {
-      bool flag = SettingsStore.Instance.SetAutoSave(value);
+      bool flag = SettingsStore.Instance.SetShowTrayApp(value);
     }
 
     public int GetProgramRunNumber(string name)
     {
-      return SettingsStore.Instance.GetCounter(name);
+      return SettingsStore.Instance.GetProgramRunNumber(name);
     }
 
     public void SetProgramRunNumber(string name, int value)
     {
-      bool flag = SettingsStore.Instance.SetCounter(name, value);
+      bool flag = SettingsStore.Instance.SetProgramRunNumber(name, value);
     }
 
     public bool GetEnableExtendedLogs()
@@ -132,72 +131,72 @@ namespace App
 
     public bool GetShowWelcomeScreen()
     {
-      return SettingsStore.Instance.GetTelemetry();
+      return SettingsStore.Instance.GetShowWelcomeScreen();
     }
 
     public void SetShowWelcomeScreen(bool value)
     {
-      bool flag = SettingsStore.Instance.SetTelemetry(value);
+      bool flag = SettingsStore.Instance.SetShowWelcomeScreen(value);
     }
 
     public bool GetIsShownMountTutorialTracks(string name)
     {
-      return SettingsStore.Instance.GetFeature(name);
+      return SettingsStore.Instance.GetMountTutorialTracksShown(name);
     }
 
     public void SetIsShownMountTutorialTracks(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetFeature(name, value);
+      bool flag = SettingsStore.Instance.SetMountTutorialTracksShown(name, value);
     }
 
     public bool GetIsShownMountTutorialBooks(string name)
     {
-      return SettingsStore.Instance.GetOption(name);
+      return SettingsStore.Instance.GetMountTutorialBooksShown(name);
     }
 
     public void SetIsShownMountTutorialBooks(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetOption(name, value);
+      bool flag = SettingsStore.Instance.SetMountTutorialBooksShown(name, value);
     }
 
     public bool GetIsShownMountTutorialUSB(string name)
     {
-      return SettingsStore.Instance.GetFilter(name);
+      return SettingsStore.Instance.GetMountTutorialUsbShown(name);
     }
 
     public void SetIsShownMountTutorialUSB(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetFilter(name, value);
+      bool flag = SettingsStore.Instance.SetMountTutorialUsbShown(name, value);
     }
 
     public bool GetShowReadWriteAttention(string name)
     {
-      return SettingsStore.Instance.GetHint(name);
+      return SettingsStore.Instance.GetReadWriteAttentionShown(name);
     }
 
     public void SetShowReadWriteAttention(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetHint(name, value);
+      bool flag = SettingsStore.Instance.SetReadWriteAttentionShown(name, value);
     }
 
     public bool GetShowDRMAttention(string name)
     {
-      return SettingsStore.Instance.GetNotice(name);
+      return SettingsStore.Instance.GetDrmAttentionShown(name);
     }
 
     public void SetShowDRMAttention(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetNotice(name, value);
+      bool flag = SettingsStore.Instance.SetDrmAttentionShown(name, value);
     }
 
     public bool GetShowWiFiMessage(string name)
     {
-      return SettingsStore.Instance.GetPreference(name);
+      return SettingsStore.Instance.GetWiFiMessageShown(name);
     }
 
     public void SetShowWiFiMessage(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetPreference(name, value);
+      bool flag = SettingsStore.Instance.SetWiFiMessageShown(name, value);
     }
 
     private void NotifyShowAutoPlayChanged(bool value)
@@ -265,7 +264,7 @@ namespace App
       program.Log(message, messageLevel);
     }
 
-    private void OnEnabledChanged(bool enabled)
+    private void OnShowAutoPlayChanged(bool enabled)
     {
       PSSettingsServiceHost.AutoPlayNotifier autoPlayNotifier = new PSSettingsServiceHost.AutoPlayNotifier();
       autoPlayNotifier.enabled = enabled;
@@ -273,7 +272,7 @@ namespace App
       ThreadPool.QueueUserWorkItem(autoPlayNotifier.Run);
     }
 
-    private void OnAutoSaveChanged(bool enabled)
+    private void OnShowTrayAppChanged(bool enabled)
     {
       PSSettingsServiceHost.TrayAppNotifier trayAppNotifier = new PSSettingsServiceHost.TrayAppNotifier();
       trayAppNotifier.enabled = enabled;
@@ -316,7 +315,7 @@ namespace App
       /// </summary>
       public void Run(object state)
       {
-        if (!SettingsStore.Instance.GetAutoSave())
+        if (!SettingsStore.Instance.GetShowTrayApp())
           return;
         this.owner.StartTrayApp(this.runNumber);
       }

@@ -13,25 +13,25 @@ namespace App
 	public class SettingsStore
 	{
 		#region events
-		public event Action<bool> EnabledChanged = delegate { };
-		void OnEnabledChanged(bool value) { EnabledChanged(value); }
-		public event Action<bool> AutoSaveChanged = delegate { };
-		void OnAutoSaveChanged(bool value) { AutoSaveChanged(value); }
-		public event Action<int> CounterChanged = delegate { };
-		void OnCounterChanged(int value) { CounterChanged(value); }
+		public event Action<bool> ShowAutoPlayChanged = delegate { };
+		void OnShowAutoPlayChanged(bool value) { ShowAutoPlayChanged(value); }
+		public event Action<bool> ShowTrayAppChanged = delegate { };
+		void OnShowTrayAppChanged(bool value) { ShowTrayAppChanged(value); }
+		public event Action<int> ProgramRunNumberChanged = delegate { };
+		void OnProgramRunNumberChanged(int value) { ProgramRunNumberChanged(value); }
 		public event Action<bool> DebugLoggingChanged = delegate { };
 		void OnDebugLoggingChanged(bool value) { DebugLoggingChanged(value); }
-		public event Action<bool> TelemetryChanged = delegate { };
-		void OnTelemetryChanged(bool value) { TelemetryChanged(value); }
+		public event Action<bool> ShowWelcomeScreenChanged = delegate { };
+		void OnShowWelcomeScreenChanged(bool value) { ShowWelcomeScreenChanged(value); }
 
-		public event Common.Core.Action<string, bool> HintChanged = delegate { };
-		void OnHintChanged(string name, bool value) { HintChanged(name, value); }
+		public event Common.Core.Action<string, bool> ReadWriteAttentionShownChanged = delegate { };
+		void OnReadWriteAttentionShownChanged(string name, bool value) { ReadWriteAttentionShownChanged(name, value); }
 
-		public event Common.Core.Action<string, bool> NoticeChanged = delegate { };
-		void OnNoticeChanged(string name, bool value) { NoticeChanged(name, value); }
+		public event Common.Core.Action<string, bool> DrmAttentionShownChanged = delegate { };
+		void OnDrmAttentionShownChanged(string name, bool value) { DrmAttentionShownChanged(name, value); }
 
-		public event Common.Core.Action<string, bool> PreferenceChanged = delegate { };
-		void OnPreferenceChanged(string name, bool value) { PreferenceChanged(name, value); }
+		public event Common.Core.Action<string, bool> WiFiMessageShownChanged = delegate { };
+		void OnWiFiMessageShownChanged(string name, bool value) { WiFiMessageShownChanged(name, value); }
 
 		public event Common.Core.Action<DateTime?, string> LastCheckChanged = delegate { };
 		void OnLastCheckChanged(DateTime? value, string source) { LastCheckChanged(value, source); }
@@ -113,7 +113,7 @@ namespace App
 					return false;
 			}
 		}
-		public bool GetEnabled()
+		public bool GetShowAutoPlay()
 		{
 			lock (this)
 			{
@@ -127,7 +127,7 @@ namespace App
 		/// Returns false only when no data is available. When the value is unchanged it returns
 		/// true without saving or raising the event.
 		/// </summary>
-		public bool SetEnabled(bool value)
+		public bool SetShowAutoPlay(bool value)
 		{
 			lock (this)
 			{
@@ -139,7 +139,7 @@ namespace App
 						this.QueueSave();
 						// Handlers run inside the store lock, on the caller's thread. A handler
 						// that waits on another thread which calls into this store can deadlock.
-						OnEnabledChanged(value);
+						OnShowAutoPlayChanged(value);
 					}
 					return true;
 				}
@@ -148,7 +148,7 @@ namespace App
 			}
 		}
 
-		public bool GetAutoSave()
+		public bool GetShowTrayApp()
 		{
 			lock (this)
 			{
@@ -158,7 +158,7 @@ namespace App
 					return true;
 			}
 		}
-		public bool SetAutoSave(bool value)
+		public bool SetShowTrayApp(bool value)
 		{
 			lock (this)
 			{
@@ -168,7 +168,7 @@ namespace App
 					{
 						data.ShowTrayApp = value;
 						this.QueueSave();
-						OnAutoSaveChanged(value);
+						OnShowTrayAppChanged(value);
 					}
 					return true;
 				}
@@ -177,7 +177,7 @@ namespace App
 			}
 		}
 
-		public int GetCounter(string name)
+		public int GetProgramRunNumber(string name)
 		{
 			lock (this)
 			{
@@ -187,7 +187,7 @@ namespace App
 					return 0;
 			}
 		}
-		public bool SetCounter(string name, int value)
+		public bool SetProgramRunNumber(string name, int value)
 		{
 			lock (this)
 			{
@@ -201,9 +201,9 @@ namespace App
 					{
 						flag.Flag = value;
 						this.QueueSave();
-						// Only the value is reported, not the counter name, so listeners cannot
-						// tell which counter changed.
-						OnCounterChanged(value);
+						// Only the value is reported, not the run number's name, so listeners
+						// cannot tell which run number changed.
+						OnProgramRunNumberChanged(value);
 					}
 					return true;
 				}
@@ -212,7 +212,7 @@ namespace App
 			}
 		}
 
-		public bool GetTelemetry()
+		public bool GetShowWelcomeScreen()
 		{
 			lock (this)
 			{
@@ -222,7 +222,7 @@ namespace App
 					return true;
 			}
 		}
-		public bool SetTelemetry(bool value)
+		public bool SetShowWelcomeScreen(bool value)
 		{
 			lock (this)
 			{
@@ -232,7 +232,7 @@ namespace App
 					{
 						data.ShowWelcomeScreen = value;
 						this.QueueSave();
-						OnTelemetryChanged(value);
+						OnShowWelcomeScreenChanged(value);
 					}
 					return true;
 				}
@@ -281,7 +281,7 @@ namespace App
 			}
 		}
 
-		public bool GetFeature(string name)
+		public bool GetMountTutorialTracksShown(string name)
 		{
 			lock (this)
 			{
@@ -291,7 +291,7 @@ namespace App
 					return true;
 			}
 		}
-		public bool SetFeature(string name, bool value)
+		public bool SetMountTutorialTracksShown(string name, bool value)
 		{
 			lock (this)
 			{
@@ -301,7 +301,7 @@ namespace App
 					if (flag.Flag != value)
 					{
 						flag.Flag = value;
-						// Features, options and filters raise no change event. Listeners learn of
+						// The mount tutorial flags raise no change event. Listeners learn of
 						// these only by reading them again.
 						this.QueueSave();
 					}
@@ -312,7 +312,7 @@ namespace App
 			}
 		}
 
-		public bool GetOption(string name)
+		public bool GetMountTutorialBooksShown(string name)
 		{
 			lock (this)
 			{
@@ -322,7 +322,7 @@ namespace App
 					return true;
 			}
 		}
-		public bool SetOption(string name, bool value)
+		public bool SetMountTutorialBooksShown(string name, bool value)
 		{
 			lock (this)
 			{
@@ -341,7 +341,7 @@ namespace App
 			}
 		}
 
-		public bool GetFilter(string name)
+		public bool GetMountTutorialUsbShown(string name)
 		{
 			lock (this)
 			{
@@ -351,7 +351,7 @@ namespace App
 					return true;
 			}
 		}
-		public bool SetFilter(string name, bool value)
+		public bool SetMountTutorialUsbShown(string name, bool value)
 		{
 			lock (this)
 			{
@@ -370,7 +370,7 @@ namespace App
 			}
 		}
 
-		public bool GetHint(string name)
+		public bool GetReadWriteAttentionShown(string name)
 		{
 			lock (this)
 			{
@@ -380,7 +380,7 @@ namespace App
 					return true;
 			}
 		}
-		public bool SetHint(string name, bool value)
+		public bool SetReadWriteAttentionShown(string name, bool value)
 		{
 			lock (this)
 			{
@@ -391,7 +391,7 @@ namespace App
 					{
 						flag.Flag = value;
 						this.QueueSave();
-						this.OnHintChanged(name, value);
+						this.OnReadWriteAttentionShownChanged(name, value);
 					}
 					return true;
 				}
@@ -400,7 +400,7 @@ namespace App
 			}
 		}
 
-		public bool GetNotice(string name)
+		public bool GetDrmAttentionShown(string name)
 		{
 			lock (this)
 			{
@@ -410,7 +410,7 @@ namespace App
 					return true;
 			}
 		}
-		public bool SetNotice(string name, bool value)
+		public bool SetDrmAttentionShown(string name, bool value)
 		{
 			lock (this)
 			{
@@ -421,7 +421,7 @@ namespace App
 					{
 						flag.Flag = value;
 						this.QueueSave();
-						this.OnNoticeChanged(name, value);
+						this.OnDrmAttentionShownChanged(name, value);
 					}
 					return true;
 				}
@@ -430,7 +430,7 @@ namespace App
 			}
 		}
 
-		public bool GetPreference(string name)
+		public bool GetWiFiMessageShown(string name)
 		{
 			lock (this)
 			{
@@ -440,7 +440,7 @@ namespace App
 					return true;
 			}
 		}
-		public bool SetPreference(string name, bool value)
+		public bool SetWiFiMessageShown(string name, bool value)
 		{
 			lock (this)
 			{
@@ -451,7 +451,7 @@ namespace App
 					{
 						flag.Flag = value;
 						this.QueueSave();
-						this.OnPreferenceChanged(name, value);
+						this.OnWiFiMessageShownChanged(name, value);
 					}
 					return true;
 				}
@@ -471,7 +471,7 @@ namespace App
 			}
 		}
 
-		public string GetLastCheckSource()
+		public string GetLastUpdateCheckTimeText()
 		{
 			lock (this)
 			{

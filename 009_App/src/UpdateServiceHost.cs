@@ -257,7 +257,7 @@ namespace App
 		{
 			lock (this)
 			{
-				return SettingsStore.Instance.GetLastCheckSource();
+				return SettingsStore.Instance.GetLastUpdateCheckTimeText();
 			}
 		}
 
