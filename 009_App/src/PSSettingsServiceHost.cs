@@ -254,14 +254,11 @@ namespace App
 
     private void StartTrayApp(int sessionId)
     {
-      Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(5942) + (object) sessionId, Common.Core.Logging.LogMessageLevel.Important);
+      Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(5942) + sessionId, Common.Core.Logging.LogMessageLevel.Important);
       // Success is taken as a return value of zero or more; the result is only logged, and a
       // failed start is not retried.
-      bool flag1 = Common.WinInterop.Helpers.ProcessHelper.CreateProcessAsUser(Common.WinInterop.Helpers.PathResolver.GetFullPath(StringResources.ReadString(5448)), "", (string) null, StringResources.ReadString(5530), sessionId, 10U) >= 0L;
-      Common.WinInterop.ManagedProgram.ProgramBase program = Common.WinInterop.ManagedProgram.ProgramBase.Current;
-      string message = StringResources.ReadString(6051) + sessionId + StringResources.ReadString(6162) + flag1;
-      Common.Core.Logging.LogMessageLevel messageLevel = Common.Core.Logging.LogMessageLevel.Service;
-      program.Log(message, messageLevel);
+      bool started = Common.WinInterop.Helpers.ProcessHelper.CreateProcessAsUser(Common.WinInterop.Helpers.PathResolver.GetFullPath(StringResources.ReadString(5448)), "", null, StringResources.ReadString(5530), sessionId, 10U) >= 0L;
+      Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(6051) + sessionId + StringResources.ReadString(6162) + started, Common.Core.Logging.LogMessageLevel.Service);
     }
 
     private void OnShowAutoPlayChanged(bool enabled)
@@ -282,10 +279,10 @@ namespace App
 
     private void OnSessionLogon(int sessionId)
     {
-      PSSettingsServiceHost.RunNumberNotifier runNumberNotifier = new PSSettingsServiceHost.RunNumberNotifier();
-      runNumberNotifier.runNumber = sessionId;
-      runNumberNotifier.owner = this;
-      ThreadPool.QueueUserWorkItem(runNumberNotifier.Run);
+      PSSettingsServiceHost.LogonNotifier logonNotifier = new PSSettingsServiceHost.LogonNotifier();
+      logonNotifier.sessionId = sessionId;
+      logonNotifier.owner = this;
+      ThreadPool.QueueUserWorkItem(logonNotifier.Run);
     }
 
     private sealed class AutoPlayNotifier
@@ -304,9 +301,9 @@ namespace App
       public void Run(object state) => this.owner.ApplyShowTrayApp(this.enabled);
     }
 
-    private sealed class RunNumberNotifier
+    private sealed class LogonNotifier
     {
-      public int runNumber;
+      public int sessionId;
       public PSSettingsServiceHost owner;
 
       /// <summary>
@@ -317,7 +314,7 @@ namespace App
       {
         if (!SettingsStore.Instance.GetShowTrayApp())
           return;
-        this.owner.StartTrayApp(this.runNumber);
+        this.owner.StartTrayApp(this.sessionId);
       }
     }
   }
