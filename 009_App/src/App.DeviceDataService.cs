@@ -80,7 +80,7 @@ namespace App
             // later changes.
             OnAvailabilityChanged(DeviceFileCache.Instance.IsEnabled);
 
-            var hModule = NativeCode.LoadLibrary(StringResources.ReadString(5921));
+            NativeCode.LoadLibrary(StringResources.ReadString(5921));
         }
 
         #region Private Methods
@@ -403,7 +403,7 @@ namespace App
                     for (var i = 0; i < wakeupInfoListToBeRemoved.Count; i++)
                     {
                         wakeupInfoListToBeRemoved[i].SignalEvent.Set();
-                        bool result = msWakeupInfo.Remove(wakeupInfoListToBeRemoved[i]);
+                        msWakeupInfo.Remove(wakeupInfoListToBeRemoved[i]);
                     }
                 }
 
@@ -714,8 +714,8 @@ namespace App
         /// </summary>
         private void SaveModelNeededCheckTimer(Object state)
         {
-            bool saveModel = SaveStateIfDirty();
-            bool result = mSaveModelNeededCheckTimer.Change(kSaveModelTimerInterval, Timeout.Infinite);
+            SaveStateIfDirty();
+            mSaveModelNeededCheckTimer.Change(kSaveModelTimerInterval, Timeout.Infinite);
         }
 
         public Boolean IsAMDeviceExternalAPIAvailable()
@@ -800,7 +800,7 @@ namespace App
                 mrwModel.EnterWriteLock();
                 fLockTaken = true;
 
-                bool result = mDataUpdatesSubscribers.Remove(subscriberId);
+                mDataUpdatesSubscribers.Remove(subscriberId);
             }
             finally
             {
@@ -1315,8 +1315,8 @@ namespace App
                     deviceToBeRemoved = model.Data.Devices.Find(x => x.Udid == udid);
                     if (deviceToBeRemoved != null)
                     {
-                        bool result = model.Data.Devices.Remove(deviceToBeRemoved);
-                        result = SettingsStore.Instance.SetWiFiMessageShown(udid, false);
+                        model.Data.Devices.Remove(deviceToBeRemoved);
+                        SettingsStore.Instance.SetWiFiMessageShown(udid, false);
                         SaveModel();
                     }
                 }
@@ -1325,7 +1325,7 @@ namespace App
 
                 if (deviceToBeRemoved != null)
                 {
-                    bool result = DeviceFileCache.Instance.TryRemoveSessionMounts(deviceToBeRemoved.Udid);
+                    DeviceFileCache.Instance.TryRemoveSessionMounts(deviceToBeRemoved.Udid);
                 }
             }
             finally
@@ -1373,7 +1373,7 @@ namespace App
                                 for (var i = 0; i < wakeupInfoListToBeRemoved.Count;i++ )
                                 {
                                     wakeupInfoListToBeRemoved[i].Signal();
-                                    bool result = msWakeupInfo.Remove(wakeupInfoListToBeRemoved[i]);
+                                    msWakeupInfo.Remove(wakeupInfoListToBeRemoved[i]);
                                 }
                             }
                         }
@@ -1450,7 +1450,7 @@ namespace App
                 return;
             }
 
-            bool success = DeviceConnection.Wakeup(modelDevice.PairingRecord);
+            DeviceConnection.Wakeup(modelDevice.PairingRecord);
 
             // Waits up to 60000 ms (one minute) for the device to connect or for Wi-Fi to be
             // turned off. Signal sets IsSignaled, which is reported as failure; Set from a
@@ -1476,7 +1476,7 @@ namespace App
                 }
                 else
                 {
-                    bool result = msWakeupInfo.Remove(wakeupInfo);
+                    msWakeupInfo.Remove(wakeupInfo);
                     OnWakeupFinished(wakeupInfo.Name, false);
                 }
             }
@@ -1496,7 +1496,7 @@ namespace App
             {
                 foreach (KeyValuePair<string, byte[]> pairingRecord in pairingRecords)
                 {
-                    bool result = DeviceConnection.Wakeup(pairingRecord.Value);
+                    DeviceConnection.Wakeup(pairingRecord.Value);
                 }
             }
         }
@@ -1750,7 +1750,7 @@ namespace App
                                 MountPointEntry existingEntry = device.MountPoints.Entries.Find(x => x.Type == mountPoint.Type);
                                 if (existingEntry != null)
                                 {
-                                    bool result = device.MountPoints.Entries.Remove(existingEntry);
+                                    device.MountPoints.Entries.Remove(existingEntry);
                                 }
                                 device.MountPoints.Entries.Add(entry);
                                 SaveModel();

@@ -18,7 +18,7 @@ namespace App {
         /// </summary>
         public void LogOnDispatcher(string category, string message, LogMessageLevel level) {
             var state = new { Timestamp = System.DateTime.Now, Owner = this, Category = category, Message = message, Level = level };
-            var operation = currentDispatcher.BeginInvoke(DispatcherPriority.Normal, (Common.Core.Action)(
+            currentDispatcher.BeginInvoke(DispatcherPriority.Normal, (Common.Core.Action)(
                 delegate {
                     state.Owner.WriteEntry(state.Timestamp, state.Category, state.Message, state.Level);
                 }));

@@ -83,7 +83,7 @@ namespace App
         void Instance_OnPostProcessingStarted(string applicationId, string driveFileSystemPath, object context)
         {
             // we need exclusive access to both PostProcessingList and sessionsUserInfos
-            bool gotLock = lockObject.WaitOne();
+            lockObject.WaitOne();
 
             // tracking the event
             PostProcessedFile postProcessingEvent = CreatePostProcessingEvent(driveFileSystemPath, context);
@@ -108,7 +108,7 @@ namespace App
         void Instance_OnPostProcessingFinished(string applicationId, string driveFileSystemPath, object context, bool success)
         {
             // we need exclusive access to the PostProcessingList
-            bool gotLock = lockObject.WaitOne();
+            lockObject.WaitOne();
 
             // Unlike the start handler, this handler acquires and releases the lock on the same
             // thread.
@@ -131,7 +131,7 @@ namespace App
             {
                 // This runs even if notifying throws. Otherwise the AutoResetEvent stays
                 // unsignaled and every later WaitOne blocks.
-                bool setSuccess = lockObject.Set();
+                lockObject.Set();
             }
         }
 
@@ -232,7 +232,7 @@ namespace App
                     finally
                     {
                         // unlock the section protected by this object
-                        bool lockReleased = lockObject.Set();
+                        lockObject.Set();
                     }
                 });
             // This is a background thread, so it does not keep the service process alive at
@@ -272,7 +272,7 @@ namespace App
                     // Get the user session ID, in this manner we 
                     // make sure that the program is launched in the user interactive session
                     int currentUserloggedSessionId = SessionWatcherService.Instance.ActiveSessionId;
-                    long processid = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
+                    ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
                                                          StringResources.ReadString(5495) + argToPass,
                                                          null, StringResources.ReadString(5530),
                                                          currentUserloggedSessionId, 10u);
@@ -290,7 +290,7 @@ namespace App
         void Process_Exited(object sender, EventArgs e)
         {
             // we need an exclusive access here
-            bool gotLock = lockObject.WaitOne();
+            lockObject.WaitOne();
 
             // This takes lockObject on the thread that raises Exited. If ReportSubscriberExiting
             // is holding the lock while waiting for this process, it unhooks this handler first,
@@ -303,7 +303,7 @@ namespace App
                 if (p != null)
                 {
                     // remove the info about the process that has exited...
-                    bool rmvSuccess = sessionsUserInfos.Remove(p.SessionId);
+                    sessionsUserInfos.Remove(p.SessionId);
                     p.Dispose();
                 }
             }
@@ -313,7 +313,7 @@ namespace App
             finally
             {
                 // The lock is released even when the removal throws.
-                bool setSuccess = lockObject.Set();
+                lockObject.Set();
             }
         }
 
@@ -359,7 +359,7 @@ namespace App
             lock (this)
             {
                 // Removing an unknown id is a no-op.
-                bool ok = subscribers.Remove(subscriberId);
+                subscribers.Remove(subscriberId);
             }
         }
    
@@ -370,7 +370,7 @@ namespace App
         public PostProcessedFile[] GetPostProcessingFiles()
         {
             // get exclusive access
-            bool gotLock = lockObject.WaitOne();
+            lockObject.WaitOne();
 
             try
             {
@@ -381,7 +381,7 @@ namespace App
             finally
             {
                 // release lock
-                bool setSuccess = lockObject.Set();
+                lockObject.Set();
             }
         }
 
@@ -395,7 +395,7 @@ namespace App
         public bool ReportSubscriberExiting(int processId)
         {
             // get exclusive access
-            bool gotLock = lockObject.WaitOne();
+            lockObject.WaitOne();
 
             // If no post processing is pending and the process id is the tracked one,
             // remove it from the references. When 
@@ -439,22 +439,22 @@ namespace App
                             // shutting down.
                             temp.WaitForExit();
                             // release the section protected by this object
-                            bool lockEnded = lockObject.Set();
+                            lockObject.Set();
                         }) { IsBackground = true }.Start();
                     // clear user info collection
-                    bool d = sessionsUserInfos.Remove(temp.SessionId);
+                    sessionsUserInfos.Remove(temp.SessionId);
                 }
                 else
                 {
                     // if the subscriber exiting is not currently trapped - make sure that we're done
                     // with protecting the section by this object
-                    bool lockEnded = lockObject.Set();
+                    lockObject.Set();
                 }
             }
             else
             {
                 // release the section protected by this object
-                bool lockEnded = lockObject.Set();
+                lockObject.Set();
             }
 
             // ret is computed under the lock, but it may be returned before the lock is released
@@ -490,7 +490,7 @@ namespace App
                     {
                         // A subscriber whose callback throws, such as a closed channel, is dropped
                         // for good and must subscribe again.
-                        bool removed = subscribers.Remove(sid[i]);
+                        subscribers.Remove(sid[i]);
                     }
                 }
             }
@@ -520,7 +520,7 @@ namespace App
                     }
                     catch
                     {
-                        bool removed = subscribers.Remove(sid[i]);
+                        subscribers.Remove(sid[i]);
                     }
                 }
             }

@@ -24,7 +24,7 @@ namespace App
 
             // notify the user
             // report in the interactive user session as a ProcessInfo window
-            long ret = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5547)),
+            ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5547)),
                                                          errorFile == null ? null : "-errorfile \"" + errorFile + "\"",
                                                          null, StringResources.ReadString(5530),
                                                          SessionWatcherService.Instance.ActiveSessionId, 10u);

@@ -77,7 +77,7 @@ namespace App
             lock (this)
             {
                 // Removing an unknown id is a no-op.
-                bool ok = subscribers.Remove(subscriberId);
+                subscribers.Remove(subscriberId);
             }
         }
 
@@ -136,7 +136,7 @@ namespace App
                     {
                         // Removal uses the copied key list, so the dictionary is never changed
                         // while it is being enumerated.
-                        bool removed = subscribers.Remove(sid[i]);
+                        subscribers.Remove(sid[i]);
                     }
                 }
             }
@@ -168,7 +168,7 @@ namespace App
                     }
                     catch
                     {
-                        bool removed = subscribers.Remove(sid[i]);
+                        subscribers.Remove(sid[i]);
                     }
                 }
             }

@@ -70,7 +70,7 @@ namespace App
       lock (this)
       {
         // Removing an unknown id is ignored.
-        bool flag = subscribers.Remove(subscriberId);
+        subscribers.Remove(subscriberId);
       }
     }
 
@@ -86,7 +86,7 @@ namespace App
     {
       // Change events are raised by the store, not here; a client gets OnShowAutoPlayChanged only
       // if the store raises ShowAutoPlayChanged.
-      bool flag = SettingsStore.Instance.SetShowAutoPlay(value);
+      SettingsStore.Instance.SetShowAutoPlay(value);
     }
 
     public bool GetShowTrayApp()
@@ -96,7 +96,7 @@ namespace App
 
     public void SetShowTrayApp(bool value)
     {
-      bool flag = SettingsStore.Instance.SetShowTrayApp(value);
+      SettingsStore.Instance.SetShowTrayApp(value);
     }
 
     public int GetProgramRunNumber(string name)
@@ -106,7 +106,7 @@ namespace App
 
     public void SetProgramRunNumber(string name, int value)
     {
-      bool flag = SettingsStore.Instance.SetProgramRunNumber(name, value);
+      SettingsStore.Instance.SetProgramRunNumber(name, value);
     }
 
     public bool GetEnableExtendedLogs()
@@ -116,7 +116,7 @@ namespace App
 
     public void SetEnableExtendedLogs(bool value)
     {
-      bool flag = SettingsStore.Instance.SetDebugLogging(value);
+      SettingsStore.Instance.SetDebugLogging(value);
     }
 
     public string GetDistributor()
@@ -136,7 +136,7 @@ namespace App
 
     public void SetShowWelcomeScreen(bool value)
     {
-      bool flag = SettingsStore.Instance.SetShowWelcomeScreen(value);
+      SettingsStore.Instance.SetShowWelcomeScreen(value);
     }
 
     public bool GetIsShownMountTutorialTracks(string name)
@@ -146,7 +146,7 @@ namespace App
 
     public void SetIsShownMountTutorialTracks(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetMountTutorialTracksShown(name, value);
+      SettingsStore.Instance.SetMountTutorialTracksShown(name, value);
     }
 
     public bool GetIsShownMountTutorialBooks(string name)
@@ -156,7 +156,7 @@ namespace App
 
     public void SetIsShownMountTutorialBooks(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetMountTutorialBooksShown(name, value);
+      SettingsStore.Instance.SetMountTutorialBooksShown(name, value);
     }
 
     public bool GetIsShownMountTutorialUSB(string name)
@@ -166,7 +166,7 @@ namespace App
 
     public void SetIsShownMountTutorialUSB(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetMountTutorialUsbShown(name, value);
+      SettingsStore.Instance.SetMountTutorialUsbShown(name, value);
     }
 
     public bool GetShowReadWriteAttention(string name)
@@ -176,7 +176,7 @@ namespace App
 
     public void SetShowReadWriteAttention(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetReadWriteAttentionShown(name, value);
+      SettingsStore.Instance.SetReadWriteAttentionShown(name, value);
     }
 
     public bool GetShowDRMAttention(string name)
@@ -186,7 +186,7 @@ namespace App
 
     public void SetShowDRMAttention(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetDrmAttentionShown(name, value);
+      SettingsStore.Instance.SetDrmAttentionShown(name, value);
     }
 
     public bool GetShowWiFiMessage(string name)
@@ -196,7 +196,7 @@ namespace App
 
     public void SetShowWiFiMessage(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetWiFiMessageShown(name, value);
+      SettingsStore.Instance.SetWiFiMessageShown(name, value);
     }
 
     private void NotifyShowAutoPlayChanged(bool value)
@@ -219,7 +219,7 @@ namespace App
           {
             // Any exception drops the subscriber for good; the client must subscribe again to get
             // later notifications.
-            bool flag = subscribers.Remove(stringList[index]);
+            subscribers.Remove(stringList[index]);
           }
           ++index;
         }
@@ -240,7 +240,7 @@ namespace App
           }
           catch
           {
-            bool flag = subscribers.Remove(stringList[index]);
+            subscribers.Remove(stringList[index]);
           }
           ++index;
         }

@@ -33,7 +33,7 @@ namespace App {
         /// </summary>
         protected override void OnStart(string[] args) {
             Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3755));
-            bool versionUpdated = SettingsStore.Instance.SetLatestVersion(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);
+            SettingsStore.Instance.SetLatestVersion(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);
             Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3816) + serviceComponents.OpenLoggingHost());
             Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3859) + serviceComponents.OpenErrorReportingHost());
             Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(3898) + serviceComponents.OpenTrackHost());

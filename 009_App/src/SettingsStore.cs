@@ -58,7 +58,7 @@ namespace App
 			{
 				data = new AppSettings();
 
-				bool saved = data.Save();
+				data.Save();
 			}
 
 			// Debug logging is turned on at startup only when the logger writes to a text file.
@@ -82,7 +82,7 @@ namespace App
 		/// </summary>
 		void QueueSave()
 		{
-			var previous = Interlocked.Exchange(ref saveQueued, 1);
+			Interlocked.Exchange(ref saveQueued, 1);
 		}
 
 		public ulong GetUsage()
@@ -622,11 +622,11 @@ namespace App
 		}
 		void OnSaveTimer(object state)
 		{
-			var saved = this.SaveIfQueued();
+			this.SaveIfQueued();
 			// The timer is one-shot (period Infinite) and re-armed only after the save finishes.
 			// Ticks therefore never overlap, and the gap is two minutes from the end of one save
 			// to the start of the next.
-			var changed = saveTimer.Change((int)TimeSpan.FromMinutes(2).TotalMilliseconds, System.Threading.Timeout.Infinite);
+			saveTimer.Change((int)TimeSpan.FromMinutes(2).TotalMilliseconds, System.Threading.Timeout.Infinite);
 		}
 
 		Version installedVersion = null;

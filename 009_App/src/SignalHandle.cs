@@ -76,7 +76,7 @@ namespace App
             // The flag is set before the event, so a thread woken by the event already sees
             // IsSignaled as true. Nothing here resets either one.
             this.isSignaled = true;
-            bool setSuccess = this.signalEvent.Set();
+            this.signalEvent.Set();
         }
 
         #region IDisposable Members

@@ -71,7 +71,7 @@ namespace App
 				if (this.GetIsUpdateAvailable())
 				{
 					handled.Value = false;
-					long processId = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5672)), StringResources.ReadString(6910), null, StringResources.ReadString(5530), SessionWatcherService.Instance.ActiveSessionId, 10);
+					ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5672)), StringResources.ReadString(6910), null, StringResources.ReadString(5530), SessionWatcherService.Instance.ActiveSessionId, 10);
 				}
 			}
 		}
@@ -135,7 +135,7 @@ namespace App
 
 		private void RestartUpdateCheckTimer()
 		{
-			bool timerChangeResult = _checkUpdatesTimer.Change(TimeSpan.FromHours(3), TimeSpan.FromMilliseconds(-1));
+			_checkUpdatesTimer.Change(TimeSpan.FromHours(3), TimeSpan.FromMilliseconds(-1));
 		}
 
 		private void OnCheckUpdatesTimerTimout(object state)
@@ -157,19 +157,19 @@ namespace App
 				return;
 			}
 
-			bool result = SettingsStore.Instance.SetLastCheck(DateTime.Now);
+			SettingsStore.Instance.SetLastCheck(DateTime.Now);
 			RestartUpdateCheckTimer();
 		}
 
 		private void OnUpdateDownloadStarted(object sender, EventArgs e)
 		{
-			bool result = SettingsStore.Instance.SetLastCheck(DateTime.Now);
+			SettingsStore.Instance.SetLastCheck(DateTime.Now);
 			RestartUpdateCheckTimer();
 		}
 
 		private void OnUpdateDownloadFailed(object sender, UpdateErrorEventArgs e)
 		{
-			bool result = SettingsStore.Instance.SetLastCheck(DateTime.Now);
+			SettingsStore.Instance.SetLastCheck(DateTime.Now);
 			RestartUpdateCheckTimer();
 		}
 
@@ -202,7 +202,7 @@ namespace App
 				{ }
 			}
 
-			bool result = SettingsStore.Instance.SetLastCheck(DateTime.Now);
+			SettingsStore.Instance.SetLastCheck(DateTime.Now);
 			RestartUpdateCheckTimer();
 		}
 
@@ -231,7 +231,7 @@ namespace App
 		{
 			lock (this)
 			{
-				bool result = _subscribersDict.Remove(subscriberId);
+				_subscribersDict.Remove(subscriberId);
 			}
 		}
 
@@ -313,7 +313,7 @@ namespace App
 
 		private void OnLastCheckChanged(DateTime? checkTimestamp, string checkTime)
 		{
-			bool queued = ThreadPool.QueueUserWorkItem(state => OnLastUpdateCheckTimeChanged(checkTime));
+			ThreadPool.QueueUserWorkItem(state => OnLastUpdateCheckTimeChanged(checkTime));
 		}
 
 		private void OnLastUpdateCheckTimeChanged(string checkTime)
@@ -330,7 +330,7 @@ namespace App
 					}
 					catch
 					{
-						bool result = _subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(deadSubscribers[i]);
 					}
 				}
 			}
@@ -350,7 +350,7 @@ namespace App
 					}
 					catch
 					{
-						bool result = _subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(deadSubscribers[i]);
 					}
 				}
 			}
@@ -370,7 +370,7 @@ namespace App
 					}
 					catch
 					{
-						bool result = _subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(deadSubscribers[i]);
 					}
 				}
 			}
@@ -390,7 +390,7 @@ namespace App
 					}
 					catch
 					{
-						bool result = _subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(deadSubscribers[i]);
 					}
 				}
 			}
