@@ -19,8 +19,8 @@ namespace App
 
 		private bool _isUpdateAvailable;
 		private Version _updateVersion;
-		private UpdateLocation _updateClient;
-		private UpdateVersionGate _updateFileManager;
+		private UpdateLocation _updateLocation;
+		private UpdateVersionGate _versionGate;
 		private UpdateManager _updateManager;
 		private Timer _checkUpdatesTimer;
 		private Dictionary<string, IUpdateServiceEventsSubscriber> _subscribersDict = new Dictionary<string, IUpdateServiceEventsSubscriber>();
@@ -31,11 +31,11 @@ namespace App
 		{
 			SettingsStore.Instance.LastCheckChanged += new Common.Core.Action<DateTime?, string>(OnLastCheckChanged);
 
-			_updateClient = new UpdateLocation();
-			_updateFileManager = new UpdateVersionGate();
+			_updateLocation = new UpdateLocation();
+			_versionGate = new UpdateVersionGate();
 			_updateManager = new UpdateManager(
-				_updateFileManager,
-				_updateClient,
+				_versionGate,
+				_updateLocation,
 				ProgramBase.Current.CurrentLogger);
 
 			_updateManager.RSSCheckFailed += OnRSSCheckFailed;
@@ -43,16 +43,16 @@ namespace App
 			_updateManager.UpdateDownloadFailed += OnUpdateDownloadFailed;
 			_updateManager.UpdateDownloadSucceeded += OnUpdateDownloadSucceeded;
 
-			DeviceDataService.Instance.RemountConfirmation += new Action<Boxed<bool>>(OnDomainUserLoggedIn);
+			DeviceDataService.Instance.RemountConfirmation += new Action<Boxed<bool>>(OnRemountConfirmation);
 
 			RefreshUpdateStatus(null);
 
 			if (_updateVersion != null)
-				_updateFileManager.SaveLastInstalledUpdateVersion(_updateVersion);
+				_versionGate.SaveLastInstalledUpdateVersion(_updateVersion);
 
 			// The timer is started only once the field holds it, since the first check can re-arm it
 			// through the field at once.
-			_checkUpdatesTimer = new Timer(OnCheckUpdatesTimerTimout, null, Timeout.Infinite, Timeout.Infinite);
+			_checkUpdatesTimer = new Timer(OnCheckUpdatesTimerTimeout, null, Timeout.Infinite, Timeout.Infinite);
 			_checkUpdatesTimer.Change(0, Timeout.Infinite);
 		}
 
@@ -64,7 +64,7 @@ namespace App
 			set { _current = value; }
 		}
 
-		private void OnDomainUserLoggedIn(Boxed<bool> handled)
+		private void OnRemountConfirmation(Boxed<bool> handled)
 		{
 			lock (this)
 			{
@@ -135,10 +135,10 @@ namespace App
 
 		private void RestartUpdateCheckTimer()
 		{
-			_checkUpdatesTimer.Change(TimeSpan.FromHours(3), TimeSpan.FromMilliseconds(-1));
+			_checkUpdatesTimer.Change(TimeSpan.FromHours(3), Timeout.InfiniteTimeSpan);
 		}
 
-		private void OnCheckUpdatesTimerTimout(object state)
+		private void OnCheckUpdatesTimerTimeout(object state)
 		{
 			bool result = _updateManager.CheckForNewUpdates(false, false);
 
@@ -188,12 +188,12 @@ namespace App
 						if (File.Exists(filename))
 							File.Delete(filename);
 
-						File.Move(Path.Combine(((IUpdateLocation)_updateClient).TempDirectory, ((IUpdateLocation)_updateClient).UpdatePackageFilename), filename);
+						File.Move(Path.Combine(((IUpdateLocation)_updateLocation).TempDirectory, ((IUpdateLocation)_updateLocation).UpdatePackageFilename), filename);
 
 						RefreshUpdateStatus(TimeSpan.FromSeconds(-1));
 
 						if (_updateVersion != null)
-							_updateFileManager.SaveLastInstalledUpdateVersion(_updateVersion);
+							_versionGate.SaveLastInstalledUpdateVersion(_updateVersion);
 
 						OnUpdateDownloaded(_updateVersion);
 					}
@@ -320,17 +320,17 @@ namespace App
 		{
 			lock (this)
 			{
-				List<string> deadSubscribers = new List<string>(_subscribersDict.Keys);
+				List<string> subscriberIds = new List<string>(_subscribersDict.Keys);
 
-				for (int i = 0; i < deadSubscribers.Count; i++)
+				for (int i = 0; i < subscriberIds.Count; i++)
 				{
 					try
 					{
-						_subscribersDict[deadSubscribers[i]].OnLastUpdateCheckTimeChanged(checkTime);
+						_subscribersDict[subscriberIds[i]].OnLastUpdateCheckTimeChanged(checkTime);
 					}
 					catch
 					{
-						_subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(subscriberIds[i]);
 					}
 				}
 			}
@@ -340,17 +340,17 @@ namespace App
 		{
 			lock (this)
 			{
-				List<string> deadSubscribers = new List<string>(_subscribersDict.Keys);
+				List<string> subscriberIds = new List<string>(_subscribersDict.Keys);
 
-				for (int i = 0; i < deadSubscribers.Count; i++)
+				for (int i = 0; i < subscriberIds.Count; i++)
 				{
 					try
 					{
-						_subscribersDict[deadSubscribers[i]].OnUpdateDownloaded(version);
+						_subscribersDict[subscriberIds[i]].OnUpdateDownloaded(version);
 					}
 					catch
 					{
-						_subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(subscriberIds[i]);
 					}
 				}
 			}
@@ -360,17 +360,17 @@ namespace App
 		{
 			lock (this)
 			{
-				List<string> deadSubscribers = new List<string>(_subscribersDict.Keys);
+				List<string> subscriberIds = new List<string>(_subscribersDict.Keys);
 
-				for (int i = 0; i < deadSubscribers.Count; i++)
+				for (int i = 0; i < subscriberIds.Count; i++)
 				{
 					try
 					{
-						_subscribersDict[deadSubscribers[i]].OnInstallUpdateStarting();
+						_subscribersDict[subscriberIds[i]].OnInstallUpdateStarting();
 					}
 					catch
 					{
-						_subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(subscriberIds[i]);
 					}
 				}
 			}
@@ -380,17 +380,17 @@ namespace App
 		{
 			lock (this)
 			{
-				List<string> deadSubscribers = new List<string>(_subscribersDict.Keys);
+				List<string> subscriberIds = new List<string>(_subscribersDict.Keys);
 
-				for (int i = 0; i < deadSubscribers.Count; i++)
+				for (int i = 0; i < subscriberIds.Count; i++)
 				{
 					try
 					{
-						_subscribersDict[deadSubscribers[i]].OnInstallUpdateFailed(reason);
+						_subscribersDict[subscriberIds[i]].OnInstallUpdateFailed(reason);
 					}
 					catch
 					{
-						_subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(subscriberIds[i]);
 					}
 				}
 			}
