@@ -60,8 +60,8 @@ namespace App
         /// <param name="label">The mount label.</param>
         /// <param name="scope">The mount scope.</param>
         /// <param name="readOnly">True if mounting should be read only</param>
-        /// <param name="relativeAccess">Relative access to device.</param>
-        /// <param name="destinationPath">Destination path to mount.</param>
+        /// <param name="volumeLabel">The drive's volume label.</param>
+        /// <param name="iconPath">The drive icon's file, written to the registry for the drive letter.</param>
         /// <param name="driveLetter">Generated out parameter with the mounted letter.  Empty character on error.</param>
         /// <returns>True on success.</returns>
         public bool TryAddMount(
@@ -69,8 +69,8 @@ namespace App
             string label,
             CacheKey scope,
             bool readOnly,
-            string relativeAccess,
-            string destinationPath,
+            string volumeLabel,
+            string iconPath,
             out char driveLetter)
         {
             ProgramBase.Current.Log(string.Format("Mounting device {0}:{1}:{2}:ReadOnly:{3}", connection.DeviceName, label, scope, readOnly));
@@ -83,7 +83,7 @@ namespace App
             {
                 try
                 {
-                    var phoneStickServiceDevice = new DriveMounter(connection, label, scope, readOnly, relativeAccess, destinationPath);
+                    var phoneStickServiceDevice = new DriveMounter(connection, label, scope, readOnly, volumeLabel, iconPath);
                     phoneStickServiceDevice.TransferProgress += new Common.Core.Action<string, string, CacheKey, ulong, ulong>(Mount_TransferProgress);
                     phoneStickServiceDevice.BytesTransferred += new Common.Core.Action<string, string, CacheKey, ulong>(Mount_BytesTransferred);
                     phoneStickServiceDevice.LogMessage += new Common.Core.Action<string, string, CacheKey, string, object>(Mount_LogMessage);
@@ -325,9 +325,9 @@ namespace App
             for (int i = 0; i < devices.Length; i++)
                 occupied.Add(devices[i].Name.ToLower()[0]);
 
-            // The search starts at this fixed code and goes upward through 'z'. It returns the
-            // first code not in the taken set, or a zero character when all are taken.
-            int c = 99;
+            // The search starts at 'c' and goes upward through 'z'. It returns the first letter
+            // not in the taken set, or a zero character when all are taken.
+            int c = 'c';
             char letter = '\0';
             while (c <= 'z')
             {
