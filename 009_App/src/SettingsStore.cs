@@ -51,7 +51,7 @@ namespace App
 		#region creation
 		SettingsStore()
 		{
-			var data = AppSettings.Load((Common.Core.Serialization.SettingsSaverBase)SettingsLoader.GetSaver(StringResources.ReadString(615)));
+			var data = AppSettings.Load(SettingsLoader.GetSaver(StringResources.ReadString(615)));
 			// When nothing could be loaded, fresh defaults are built and written at once, so the
 			// next start finds a stored file.
 			if (data is null)
