@@ -81,16 +81,16 @@ namespace App
                 nB.ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max;
                 nB.ReceiveTimeout = TimeSpan.FromHours(1);
 
-                PipeServiceDescriptor oCErrorReportingServiceSingleton = new PipeServiceDescriptor();
-                oCErrorReportingServiceSingleton.HostBinding = nB;
-                oCErrorReportingServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetTrackServiceUri();
-                oCErrorReportingServiceSingleton.ContractType = typeof(MelreDex.WCFServices.TrackService.ITrackService);
-                oCErrorReportingServiceSingleton.ServiceType =
+                PipeServiceDescriptor oCTrackServiceSingleton = new PipeServiceDescriptor();
+                oCTrackServiceSingleton.HostBinding = nB;
+                oCTrackServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetTrackServiceUri();
+                oCTrackServiceSingleton.ContractType = typeof(MelreDex.WCFServices.TrackService.ITrackService);
+                oCTrackServiceSingleton.ServiceType =
                     typeof(TrackReporter)
                     ;
-                oCErrorReportingServiceSingleton.ServiceSingletonInstance = TrackReporter.Instance;
+                oCTrackServiceSingleton.ServiceSingletonInstance = TrackReporter.Instance;
 
-                trackHost = oCErrorReportingServiceSingleton;
+                trackHost = oCTrackServiceSingleton;
             }
 
             return trackHost;
@@ -142,16 +142,16 @@ namespace App
                 nB.SendTimeout = TimeSpan.FromMinutes(10);
                 nB.OpenTimeout = TimeSpan.FromMinutes(10);
 
-                PipeServiceDescriptor oCErrorReportingServiceSingleton = new PipeServiceDescriptor();
-                oCErrorReportingServiceSingleton.HostBinding = nB;
-                oCErrorReportingServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetActivationServiceUri();
-                oCErrorReportingServiceSingleton.ContractType = typeof(MelreDex.WCFServices.ActivationService.IActivationService);
-                oCErrorReportingServiceSingleton.ServiceType =
+                PipeServiceDescriptor oCActivationServiceSingleton = new PipeServiceDescriptor();
+                oCActivationServiceSingleton.HostBinding = nB;
+                oCActivationServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetActivationServiceUri();
+                oCActivationServiceSingleton.ContractType = typeof(MelreDex.WCFServices.ActivationService.IActivationService);
+                oCActivationServiceSingleton.ServiceType =
                     typeof(ActivationHandler)
                     ;
-                oCErrorReportingServiceSingleton.ServiceSingletonInstance = new ActivationHandler();
+                oCActivationServiceSingleton.ServiceSingletonInstance = new ActivationHandler();
 
-                activationHost = oCErrorReportingServiceSingleton;
+                activationHost = oCActivationServiceSingleton;
             }
 
             return activationHost;
@@ -171,16 +171,16 @@ namespace App
                 nB.SendTimeout = TimeSpan.FromMinutes(10);
                 nB.OpenTimeout = TimeSpan.FromMinutes(10);
 
-                PipeServiceDescriptor oCErrorReportingServiceSingleton = new PipeServiceDescriptor();
-                oCErrorReportingServiceSingleton.HostBinding = nB;
-                oCErrorReportingServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetDataSizesServiceUri();
-                oCErrorReportingServiceSingleton.ContractType = typeof(MelreDex.WCFServices.DataSizesService.IDataSizesService);
-                oCErrorReportingServiceSingleton.ServiceType =
+                PipeServiceDescriptor oCDataSizesServiceSingleton = new PipeServiceDescriptor();
+                oCDataSizesServiceSingleton.HostBinding = nB;
+                oCDataSizesServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetDataSizesServiceUri();
+                oCDataSizesServiceSingleton.ContractType = typeof(MelreDex.WCFServices.DataSizesService.IDataSizesService);
+                oCDataSizesServiceSingleton.ServiceType =
                     typeof(DataSizesHost)
                     ;
-                oCErrorReportingServiceSingleton.ServiceSingletonInstance = new DataSizesHost();
+                oCDataSizesServiceSingleton.ServiceSingletonInstance = new DataSizesHost();
 
-                dataSizesHost = oCErrorReportingServiceSingleton;
+                dataSizesHost = oCDataSizesServiceSingleton;
             }
 
             return dataSizesHost;
@@ -200,16 +200,16 @@ namespace App
                 nB.SendTimeout = TimeSpan.FromMinutes(10);
                 nB.OpenTimeout = TimeSpan.FromMinutes(10);
 
-                PipeServiceDescriptor oCErrorReportingServiceSingleton = new PipeServiceDescriptor();
-                oCErrorReportingServiceSingleton.HostBinding = nB;
-                oCErrorReportingServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetPsSettingsServiceUri();
-                oCErrorReportingServiceSingleton.ContractType = typeof(MelreDex.WCFServices.PSSettingsService.IPSSettingsService);
-                oCErrorReportingServiceSingleton.ServiceType =
+                PipeServiceDescriptor oCPSSettingsServiceSingleton = new PipeServiceDescriptor();
+                oCPSSettingsServiceSingleton.HostBinding = nB;
+                oCPSSettingsServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetPsSettingsServiceUri();
+                oCPSSettingsServiceSingleton.ContractType = typeof(MelreDex.WCFServices.PSSettingsService.IPSSettingsService);
+                oCPSSettingsServiceSingleton.ServiceType =
                     typeof(PSSettingsServiceHost)
                     ;
-                oCErrorReportingServiceSingleton.ServiceSingletonInstance = new PSSettingsServiceHost();
+                oCPSSettingsServiceSingleton.ServiceSingletonInstance = new PSSettingsServiceHost();
 
-                psSettingsHost = oCErrorReportingServiceSingleton;
+                psSettingsHost = oCPSSettingsServiceSingleton;
             }
 
             return psSettingsHost;
@@ -259,16 +259,16 @@ namespace App
                 nB.SendTimeout = TimeSpan.FromMinutes(10);
                 nB.OpenTimeout = TimeSpan.FromMinutes(10);
 
-                PipeServiceDescriptor oCErrorReportingServiceSingleton = new PipeServiceDescriptor();
-                oCErrorReportingServiceSingleton.HostBinding = nB;
-                oCErrorReportingServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetLifetimeServiceUri();
-                oCErrorReportingServiceSingleton.ContractType = typeof(MelreDex.WCFServices.LifetimeService.ILifetimeService);
-                oCErrorReportingServiceSingleton.ServiceType =
+                PipeServiceDescriptor oCLifetimeServiceSingleton = new PipeServiceDescriptor();
+                oCLifetimeServiceSingleton.HostBinding = nB;
+                oCLifetimeServiceSingleton.AssociatedWCFUri = WcfUriProvider.GetLifetimeServiceUri();
+                oCLifetimeServiceSingleton.ContractType = typeof(MelreDex.WCFServices.LifetimeService.ILifetimeService);
+                oCLifetimeServiceSingleton.ServiceType =
                     typeof(LifetimeService2)
                     ;
-                oCErrorReportingServiceSingleton.ServiceSingletonInstance = LifetimeService2.Instance;
+                oCLifetimeServiceSingleton.ServiceSingletonInstance = LifetimeService2.Instance;
 
-                lifetimeHost = oCErrorReportingServiceSingleton;
+                lifetimeHost = oCLifetimeServiceSingleton;
             }
 
             return lifetimeHost;
