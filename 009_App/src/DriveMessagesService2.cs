@@ -24,7 +24,7 @@ namespace App
         /// <summary>
         /// The post processing list.
         /// </summary>
-        List<PostProcessedFile> lPP = new List<PostProcessedFile>();
+        List<PostProcessedFile> postProcessingList = new List<PostProcessedFile>();
 
         /// <summary>
         /// The user infos for backup process.
@@ -82,14 +82,14 @@ namespace App
         /// <param name="context">The context of the event.</param>
         void Instance_OnPostProcessingStarted(string applicationId, string driveFileSystemPath, object context)
         {
-            // we need exclusive access to both PostProcessingList and sessionsUserInfos
+            // we need exclusive access to both postProcessingList and sessionsUserInfos
             lockObject.WaitOne();
 
             // tracking the event
             PostProcessedFile postProcessingEvent = CreatePostProcessingEvent(driveFileSystemPath, context);
             // The event is tracked before the helper is launched, so GetPostProcessingFiles and
             // ReportSubscriberExiting already see it as pending while the launch thread runs.
-            lPP.Add(postProcessingEvent);
+            postProcessingList.Add(postProcessingEvent);
 
             // launch the post-process executable with specific arguments
             // this is a void call, we don't really care about the returned processes
@@ -107,7 +107,7 @@ namespace App
         /// <param name="success">True if the post processing succeeded.</param>
         void Instance_OnPostProcessingFinished(string applicationId, string driveFileSystemPath, object context, bool success)
         {
-            // we need exclusive access to the PostProcessingList
+            // we need exclusive access to the postProcessingList
             lockObject.WaitOne();
 
             // Unlike the start handler, this handler acquires and releases the lock on the same
@@ -118,10 +118,10 @@ namespace App
                 // FindIndex returns -1 when nothing matches, so a finish with no recorded start
                 // removes nothing but is still sent to subscribers.
                 int index = postProcessingEvent.Context != null
-                    ? lPP.FindIndex(f => postProcessingEvent.Context.Equals(f.Context))
+                    ? postProcessingList.FindIndex(f => postProcessingEvent.Context.Equals(f.Context))
                     : -1;
                 if (index >= 0)
-                    lPP.RemoveAt(index);
+                    postProcessingList.RemoveAt(index);
 
                 // Subscribers are notified while lockObject is held. NotifyEvents also takes
                 // lock(this), so both locks are held during the callbacks.
@@ -376,7 +376,7 @@ namespace App
             {
                 // A copy is returned, so callers cannot change or enumerate the live list outside
                 // the lock.
-                return lPP.ToArray();
+                return postProcessingList.ToArray();
             }
             finally
             {
@@ -400,7 +400,7 @@ namespace App
             // If no post processing is pending and the process id is the tracked one,
             // remove it from the references. When 
             // it'll actually exit we dont want to get a trap and restart it.
-            bool ret = (lPP.Count <= 0);
+            bool ret = (postProcessingList.Count <= 0);
             // If post-processing is still pending, the lock is released at once and the caller is
             // told to stay alive by getting false.
             if (ret)
