@@ -20,7 +20,7 @@ namespace App
         private DeviceConnection connection;
         private string deviceId;
         private string mountPath;
-        private CacheKey device;
+        private CacheKey key;
         private bool isReadOnly;
         private string volumeLabel;
         private char driveLetter;
@@ -33,14 +33,14 @@ namespace App
         public DriveMounter(
             DeviceConnection connection,
             string mountPath,
-            CacheKey device,
+            CacheKey key,
             bool readOnly,
             string volumeLabel,
             string registryValue)
         {
             this.connection = connection;
             this.deviceId = connection.Udid;
-            this.device = device;
+            this.key = key;
             this.mountPath = mountPath;
             this.isReadOnly = readOnly;
             this.volumeLabel = volumeLabel;
@@ -86,15 +86,15 @@ namespace App
                 return this.mountPath;
             }
         }
-        public CacheKey Device
+        public CacheKey Key
         {
             get
             {
-                return this.device;
+                return this.key;
             }
             set
             {
-                this.device = value;
+                this.key = value;
             }
         }
         public bool IsReadOnly
@@ -204,8 +204,8 @@ namespace App
 
             handlers.Add(new BufferStreamHandler());
 
-            // A null device is treated like Secondary, which gives full access.
-            CacheKey.KeyKind kind = this.device != null ? this.device.Kind : CacheKey.KeyKind.Secondary;
+            // A null key is treated like Secondary, which gives full access.
+            CacheKey.KeyKind kind = this.key != null ? this.key.Kind : CacheKey.KeyKind.Secondary;
             switch (kind)
             {
                 case CacheKey.KeyKind.Secondary:
@@ -220,9 +220,9 @@ namespace App
                     break;
             }
 
-            if ((this.device != null) && (!(string.IsNullOrEmpty(this.device.Name))))
+            if ((this.key != null) && (!(string.IsNullOrEmpty(this.key.Name))))
             {
-                this.operations.PathPrefix = this.device.Name;
+                this.operations.PathPrefix = this.key.Name;
             }
 
             this.operations.Timeout = 80000;
@@ -396,7 +396,7 @@ namespace App
             Common.Core.Action<string, string, CacheKey, ulong, ulong> handler = this.TransferProgress;
             if (handler != null)
             {
-                handler(this.deviceId, this.mountPath, this.device, current, total);
+                handler(this.deviceId, this.mountPath, this.key, current, total);
             }
         }
 
@@ -410,7 +410,7 @@ namespace App
             Common.Core.Action<string, string, CacheKey, ulong> handler = this.BytesTransferred;
             if (handler != null)
             {
-                handler(this.deviceId, this.mountPath, this.device, bytes);
+                handler(this.deviceId, this.mountPath, this.key, bytes);
             }
         }
 
@@ -434,7 +434,7 @@ namespace App
             Common.Core.Action<string, string, CacheKey, string, object> handler = this.LogMessage;
             if (handler != null)
             {
-                handler(this.deviceId, this.mountPath, this.device, path, data);
+                handler(this.deviceId, this.mountPath, this.key, path, data);
             }
         }
 
@@ -448,7 +448,7 @@ namespace App
             Common.Core.Action<string, string, CacheKey, string, object, object> handler = this.LogDetailedMessage;
             if (handler != null)
             {
-                handler(this.deviceId, this.mountPath, this.device, path, data, details);
+                handler(this.deviceId, this.mountPath, this.key, path, data, details);
             }
         }
 
@@ -462,7 +462,7 @@ namespace App
             Common.Core.Action<string, string, CacheKey, string, object> handler = this.LogWarning;
             if (handler != null)
             {
-                handler(this.deviceId, this.mountPath, this.device, path, data);
+                handler(this.deviceId, this.mountPath, this.key, path, data);
             }
         }
 
@@ -476,7 +476,7 @@ namespace App
             Common.Core.Action<string, string, CacheKey, string, object, object> handler = this.LogWarningDetailed;
             if (handler != null)
             {
-                handler(this.deviceId, this.mountPath, this.device, path, data, details);
+                handler(this.deviceId, this.mountPath, this.key, path, data, details);
             }
         }
 
@@ -492,7 +492,7 @@ namespace App
             {
                 // Operation codes that are not defined in AMDeviceFileOperationMessage are passed
                 // on as the enum's default value rather than cast directly.
-                handler(this.deviceId, this.mountPath, this.device, path, Enum.IsDefined(typeof(AMDeviceFileOperationMessage), operation) ? (AMDeviceFileOperationMessage)operation : default(AMDeviceFileOperationMessage), data);
+                handler(this.deviceId, this.mountPath, this.key, path, Enum.IsDefined(typeof(AMDeviceFileOperationMessage), operation) ? (AMDeviceFileOperationMessage)operation : default(AMDeviceFileOperationMessage), data);
             }
         }
     }

@@ -147,7 +147,7 @@ namespace App
                 {
                     // A mount matches only when device id, mount path and scope all agree. The
                     // first match is taken and the others are left alone.
-                    var phoneStickServiceDevice = mounts.Find(a => a.DeviceId == path && a.MountPath == label && CacheKey.AreEqual(a.Device, scope));
+                    var phoneStickServiceDevice = mounts.Find(a => a.DeviceId == path && a.MountPath == label && CacheKey.AreEqual(a.Key, scope));
                     if (phoneStickServiceDevice != null)
                         result = Finalize(phoneStickServiceDevice);
                     else
@@ -297,7 +297,7 @@ namespace App
                 {
                     // Matches on the same three keys as removal. A zero character means either no
                     // match or an exception.
-                    DriveMounter phoneStickServiceDevice = mounts.Find(a => a.DeviceId == path && a.MountPath == label && CacheKey.AreEqual(a.Device, scope));
+                    DriveMounter phoneStickServiceDevice = mounts.Find(a => a.DeviceId == path && a.MountPath == label && CacheKey.AreEqual(a.Key, scope));
                     if (phoneStickServiceDevice != null)
                         driveLetter = phoneStickServiceDevice.DriveLetter;
                     else
@@ -454,7 +454,7 @@ namespace App
                     // Returns the pending byte count of the first mount matching all three keys.
                     // The value -1 stands for both "not found" and "threw", and callers cannot
                     // tell them apart.
-                    var device = mounts.Find(a => a.DeviceId == path && a.MountPath == label && CacheKey.AreEqual(a.Device, scope));
+                    var device = mounts.Find(a => a.DeviceId == path && a.MountPath == label && CacheKey.AreEqual(a.Key, scope));
                     if (device != null)
                         result = (long)device.GetBytesPending();
                     else
