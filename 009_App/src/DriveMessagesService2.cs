@@ -27,9 +27,9 @@ namespace App
         List<PostProcessedFile> postProcessingList = new List<PostProcessedFile>();
 
         /// <summary>
-        /// The user infos for backup process.
+        /// The helper process started in each session, by session id.
         /// </summary>
-        Dictionary<int, Process> sessionsUserInfos = new Dictionary<int, Process>();
+        Dictionary<int, Process> sessionProcesses = new Dictionary<int, Process>();
 
         /// <summary>
         /// The lock object for getting exclusive access.
@@ -82,7 +82,7 @@ namespace App
         /// <param name="context">The context of the event.</param>
         void Instance_OnPostProcessingStarted(string applicationId, string driveFileSystemPath, object context)
         {
-            // we need exclusive access to both postProcessingList and sessionsUserInfos
+            // we need exclusive access to both postProcessingList and sessionProcesses
             lockObject.WaitOne();
 
             // tracking the event
@@ -190,7 +190,7 @@ namespace App
                         // launched, but onComplete still runs. A session that already has a
                         // tracked helper gets no second one.
                         if (currentUserloggedSessionId >= 0
-                            && !sessionsUserInfos.ContainsKey(currentUserloggedSessionId))
+                            && !sessionProcesses.ContainsKey(currentUserloggedSessionId))
                         {
                             // launch the client process in the user session
                             long processId = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
@@ -217,7 +217,7 @@ namespace App
                                     // this session of user's login(instead of having been attached to session 0)
                                     // we're fine in terms of handling files from the phone to the PC
                                     if (!p.HasExited)
-                                        sessionsUserInfos.Add(p.SessionId, p);
+                                        sessionProcesses.Add(p.SessionId, p);
                                 }
                                 catch (Exception ex)
                                 {
@@ -303,7 +303,7 @@ namespace App
                 if (p != null)
                 {
                     // remove the info about the process that has exited...
-                    sessionsUserInfos.Remove(p.SessionId);
+                    sessionProcesses.Remove(p.SessionId);
                     p.Dispose();
                 }
             }
@@ -419,7 +419,7 @@ namespace App
                 Process temp;
                 // The helper counts as tracked only when the entry for its session is this same
                 // process. A helper from an older session does not match.
-                if (sessionsUserInfos.TryGetValue(p.SessionId, out temp) && temp.Id == processId)
+                if (sessionProcesses.TryGetValue(p.SessionId, out temp) && temp.Id == processId)
                 {
                     // do not longer monitor this exit event => this is the correct process
                     // being exited , not a process that was previously started and exited under
@@ -442,7 +442,7 @@ namespace App
                             lockObject.Set();
                         }) { IsBackground = true }.Start();
                     // clear user info collection
-                    sessionsUserInfos.Remove(temp.SessionId);
+                    sessionProcesses.Remove(temp.SessionId);
                 }
                 else
                 {
