@@ -219,7 +219,7 @@ namespace App
                                     if (!p.HasExited)
                                         sessionProcesses.Add(p.SessionId, p);
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                 }
                             }
@@ -340,7 +340,7 @@ namespace App
                     subscribers[subscriberId] = subscriber;
                     res = true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // The call fails outside a WCF operation, for example when
                     // OperationContext.Current is null. That is reported as false, not thrown.

@@ -58,7 +58,7 @@ namespace App
                     subscribers[subscriberId] = subscriber;
                     res = true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // This fails outside a WCF call, where OperationContext.Current is null. That
                     // is reported as false.
