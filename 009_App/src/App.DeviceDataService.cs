@@ -80,7 +80,7 @@ namespace App
             // later changes.
             OnAvailabilityChanged(DeviceFileCache.Instance.IsEnabled);
 
-            var hModule = NativeCode.LoadLibrary(StringResources.ReadString(5921));
+            NativeCode.LoadLibrary(StringResources.ReadString(5921));
         }
 
         #region Private Methods
@@ -292,7 +292,7 @@ namespace App
                 fLockTaken = true;
 
                 OnDeviceConnectionStateChanged(connection.Udid, GetMountFlags(connection.Udid, false, false));
-                DeviceFileCache.Instance.TryValidateSession(connection.Udid);
+                DeviceFileCache.Instance.TryRemoveSessionMounts(connection.Udid);
             }
             finally
             {
@@ -403,11 +403,11 @@ namespace App
                     for (var i = 0; i < wakeupInfoListToBeRemoved.Count; i++)
                     {
                         wakeupInfoListToBeRemoved[i].SignalEvent.Set();
-                        bool result = msWakeupInfo.Remove(wakeupInfoListToBeRemoved[i]);
+                        msWakeupInfo.Remove(wakeupInfoListToBeRemoved[i]);
                     }
                 }
 
-                bool telemetry = SettingsStore.Instance.GetTelemetry();
+                bool showWelcomeScreen = SettingsStore.Instance.GetShowWelcomeScreen();
                 // With RemountOnConnect, each mount point from the old list is replayed through
                 // ChangeMountPoint. The old entries keep their Mounted state, while the stored
                 // list was just reset to unmounted, so previously mounted drives are mounted
@@ -424,9 +424,9 @@ namespace App
                         }
                     }
                 }
-                else if (SettingsStore.Instance.GetEnabled() || telemetry)
+                else if (SettingsStore.Instance.GetShowAutoPlay() || showWelcomeScreen)
                 {
-                    if (!telemetry && !ProcessHelper.ProcessExists(StringResources.ReadString(5055), -1))
+                    if (!showWelcomeScreen && !ProcessHelper.ProcessExists(StringResources.ReadString(5055), -1))
                     {
                         // Only letters, digits and '-' of the udid are passed on the command line,
                         // so the value cannot inject extra arguments. A null udid becomes an empty
@@ -714,8 +714,8 @@ namespace App
         /// </summary>
         private void SaveModelNeededCheckTimer(Object state)
         {
-            bool saveModel = SaveStateIfDirty();
-            bool result = mSaveModelNeededCheckTimer.Change(kSaveModelTimerInterval, Timeout.Infinite);
+            SaveStateIfDirty();
+            mSaveModelNeededCheckTimer.Change(kSaveModelTimerInterval, Timeout.Infinite);
         }
 
         public Boolean IsAMDeviceExternalAPIAvailable()
@@ -800,7 +800,7 @@ namespace App
                 mrwModel.EnterWriteLock();
                 fLockTaken = true;
 
-                bool result = mDataUpdatesSubscribers.Remove(subscriberId);
+                mDataUpdatesSubscribers.Remove(subscriberId);
             }
             finally
             {
@@ -875,8 +875,8 @@ namespace App
                         // Wi-Fi come from the live session flags.
                         device.Flags = GetMountFlags(udid, modelDevice.PairingRecord != null);
                         // Wi-Fi is reported available only when it is enabled for the device and
-                        // the session flag is true.
-                        device.IsWiFiAvailable = modelDevice.WiFiEnabled ? DeviceFileCache.Instance.IsSessionFlagTrue(udid) : false;
+                        // the device trusts this host.
+                        device.IsWiFiAvailable = modelDevice.WiFiEnabled ? DeviceFileCache.Instance.IsSessionTrusted(udid) : false;
                         device.IsTrusted = modelDevice.IsTrusted;
 
                         return device;
@@ -979,7 +979,7 @@ namespace App
         }
 
         /// <summary>
-        /// Returns 6 entries when the session flag is true, adding Containers_Bundle before App,
+        /// Returns 6 entries when the session is locked, adding Containers_Bundle before App,
         /// otherwise 5 entries with App last. So App's index is 5 or 4, depending on that flag.
         /// </summary>
         public MountPointList GetMountPoints(String udid)
@@ -999,7 +999,7 @@ namespace App
                         MountPointList result = new MountPointList();
                         result.Udid = udid;
 
-                        bool extended = DeviceFileCache.Instance.GetSessionNullableFlag(udid) == true;
+                        bool extended = DeviceFileCache.Instance.IsSessionLocked(udid) == true;
                         result.MountPoints = new MountPointInfo[extended ? 6 : 5];
                         result.MountPoints[0] = GetMountPoint(udid, MelreDex.Model.MountPointType.AFC6);
                         result.MountPoints[1] = GetMountPoint(udid, MelreDex.Model.MountPointType.Media);
@@ -1315,8 +1315,8 @@ namespace App
                     deviceToBeRemoved = model.Data.Devices.Find(x => x.Udid == udid);
                     if (deviceToBeRemoved != null)
                     {
-                        bool result = model.Data.Devices.Remove(deviceToBeRemoved);
-                        result = SettingsStore.Instance.SetPreference(udid, false);
+                        model.Data.Devices.Remove(deviceToBeRemoved);
+                        SettingsStore.Instance.SetWiFiMessageShown(udid, false);
                         SaveModel();
                     }
                 }
@@ -1325,7 +1325,7 @@ namespace App
 
                 if (deviceToBeRemoved != null)
                 {
-                    bool result = DeviceFileCache.Instance.TryValidateSession(deviceToBeRemoved.Udid);
+                    DeviceFileCache.Instance.TryRemoveSessionMounts(deviceToBeRemoved.Udid);
                 }
             }
             finally
@@ -1373,7 +1373,7 @@ namespace App
                                 for (var i = 0; i < wakeupInfoListToBeRemoved.Count;i++ )
                                 {
                                     wakeupInfoListToBeRemoved[i].Signal();
-                                    bool result = msWakeupInfo.Remove(wakeupInfoListToBeRemoved[i]);
+                                    msWakeupInfo.Remove(wakeupInfoListToBeRemoved[i]);
                                 }
                             }
                         }
@@ -1450,7 +1450,7 @@ namespace App
                 return;
             }
 
-            bool success = DeviceConnection.Wakeup(modelDevice.PairingRecord);
+            DeviceConnection.Wakeup(modelDevice.PairingRecord);
 
             // Waits up to 60000 ms (one minute) for the device to connect or for Wi-Fi to be
             // turned off. Signal sets IsSignaled, which is reported as failure; Set from a
@@ -1476,7 +1476,7 @@ namespace App
                 }
                 else
                 {
-                    bool result = msWakeupInfo.Remove(wakeupInfo);
+                    msWakeupInfo.Remove(wakeupInfo);
                     OnWakeupFinished(wakeupInfo.Name, false);
                 }
             }
@@ -1496,7 +1496,7 @@ namespace App
             {
                 foreach (KeyValuePair<string, byte[]> pairingRecord in pairingRecords)
                 {
-                    bool result = DeviceConnection.Wakeup(pairingRecord.Value);
+                    DeviceConnection.Wakeup(pairingRecord.Value);
                 }
             }
         }
@@ -1609,13 +1609,13 @@ namespace App
         }
 
         /// <summary>
-        /// Only AFC6 depends on the session flag; every other type reports write support.
+        /// Only AFC6 depends on the session being paired; every other type reports write support.
         /// </summary>
         public bool IsWriteSupported(MelreDex.Model.MountPointType mountPointType, String udid)
         {
             if (mountPointType == MelreDex.Model.MountPointType.AFC6)
             {
-                return DeviceFileCache.Instance.GetSessionFlag(udid);
+                return DeviceFileCache.Instance.IsSessionPaired(udid);
             }
             return true;
         }
@@ -1665,18 +1665,18 @@ namespace App
 
                     // A mount is needed when the request wants it mounted and it is either not
                     // mounted yet or about to be unmounted for a change. An App mount also needs
-                    // an application, and Containers_Bundle needs the session flag to be true.
+                    // an application, and Containers_Bundle needs a locked session.
                     bool mountNeeded = mountPoint.Mounted &&
                         (unmountNeeded || !modelMountPoint.Mounted) &&
                         (modelMountPoint.Type != MelreDex.Model.MountPointType.App || ((MountPointDetails)mountPoint).Application != null) &&
-                        (mountPoint.Type != MelreDex.Model.MountPointType.Containers_Bundle || DeviceFileCache.Instance.GetSessionNullableFlag(udid) == true);
+                        (mountPoint.Type != MelreDex.Model.MountPointType.Containers_Bundle || DeviceFileCache.Instance.IsSessionLocked(udid) == true);
 
                     // If the unmount fails, the request is rolled back to the stored state: still
                     // mounted, same writability and application. The mount step is then skipped
                     // because handled is false.
                     if (unmountNeeded)
                     {
-                        if (DeviceFileCache.Instance.TryValidateRequest(modelMountPoint))
+                        if (DeviceFileCache.Instance.TryRemoveMount(modelMountPoint))
                         {
                             handled = true;
                             mountPoint.Mounted = false;
@@ -1750,7 +1750,7 @@ namespace App
                                 MountPointEntry existingEntry = device.MountPoints.Entries.Find(x => x.Type == mountPoint.Type);
                                 if (existingEntry != null)
                                 {
-                                    bool result = device.MountPoints.Entries.Remove(existingEntry);
+                                    device.MountPoints.Entries.Remove(existingEntry);
                                 }
                                 device.MountPoints.Entries.Add(entry);
                                 SaveModel();

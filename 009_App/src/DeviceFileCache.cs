@@ -395,7 +395,7 @@ namespace App
         /// returns true, but a failing read returns false. IsSessionReady, IsSessionActive and
         /// TryRefreshSession use the same rule.
         /// </summary>
-        public bool IsSessionFlagTrue(string serialNumber)
+        public bool IsSessionTrusted(string serialNumber)
         {
             DeviceConnection _Model;
             if (this.sessions.TryGetValue(serialNumber, out _Model))
@@ -468,7 +468,7 @@ namespace App
         /// Returns null both when the session is unknown and when the read fails, so callers cannot
         /// tell those cases apart.
         /// </summary>
-        public bool? GetSessionNullableFlag(string serialNumber)
+        public bool? IsSessionLocked(string serialNumber)
         {
             DeviceConnection _Model;
             if (this.sessions.TryGetValue(serialNumber, out _Model))
@@ -485,7 +485,7 @@ namespace App
             return null;
         }
 
-        public bool GetSessionFlag(string serialNumber)
+        public bool IsSessionPaired(string serialNumber)
         {
             DeviceConnection _Model;
             if (this.sessions.TryGetValue(serialNumber, out _Model))
@@ -591,10 +591,10 @@ namespace App
             {
                 try
                 {
-                    var _RealImage = _Model.GetApplication(applicationId);
-                    if (_RealImage != null)
+                    var _Application = _Model.GetApplication(applicationId);
+                    if (_Application != null)
                     {
-                        var _RealImageBytes = _RealImage.GetIconData();
+                        var _RealImageBytes = _Application.GetIconData();
                         var _RealImageSrcStream = new MemoryStream(_RealImageBytes);
                         var _RealImageDestStreams = new MemoryStream[4];
                         _RealImageDestStreams[0] = PresentationImageHelper.Convert(_RealImageSrcStream, KnownPresentaionImageFormats.jpg, 256, 256);
@@ -656,10 +656,9 @@ namespace App
         }
 
         /// <summary>
-        /// Removes every mount registered under this serial number. The name does not describe this
-        /// behaviour.
+        /// Removes every mount registered under this serial number.
         /// </summary>
-        public bool TryValidateSession(string serialNumber)
+        public bool TryRemoveSessionMounts(string serialNumber)
         {
             try
             {
@@ -726,7 +725,7 @@ namespace App
             }
         }
 
-        public bool TryValidateRequest(MountPointInfo mountPoint)
+        public bool TryRemoveMount(MountPointInfo mountPoint)
         {
             try
             {
@@ -773,24 +772,24 @@ namespace App
         /// </summary>
         CacheKey GetCacheKey(MountPointInfo mountPoint)
         {
-            string _UIPath = null;
+            string _Name = null;
             if (mountPoint.Type == MelreDex.Model.MountPointType.AFC6)
             {
-                _UIPath = StringResources.ReadString(1512);
+                _Name = StringResources.ReadString(1512);
             }
-            var _UIName = CacheKey.KeyKind.Primary;
+            var _Kind = CacheKey.KeyKind.Primary;
             if (mountPoint.Type == MountPointType.Docs)
             {
-                _UIName = CacheKey.KeyKind.Secondary;
+                _Kind = CacheKey.KeyKind.Secondary;
             }
             else
             {
                 if (mountPoint.Type == MountPointType.Media)
                 {
-                    _UIName = CacheKey.KeyKind.Tertiary;
+                    _Kind = CacheKey.KeyKind.Tertiary;
                 }
             }
-            return new CacheKey(_UIName, _UIPath);
+            return new CacheKey(_Kind, _Name);
         }
 
         /// <summary>
@@ -1088,11 +1087,11 @@ namespace App
                 || cacheKey == null
                 || string.IsNullOrEmpty(cacheKey.Name))
             {
-                long _FullMounterCount;
-                long _CanMountCounter;
-                if (this.TryGetSessionSizes(serialNumber, out _FullMounterCount, out _CanMountCounter))
+                long _TotalSize;
+                long _FreeSize;
+                if (this.TryGetSessionSizes(serialNumber, out _TotalSize, out _FreeSize))
                 {
-                    this.RaiseTransferProgress(serialNumber, _FullMounterCount, _CanMountCounter);
+                    this.RaiseTransferProgress(serialNumber, _TotalSize, _FreeSize);
                 }
             }
         }
@@ -1163,12 +1162,12 @@ namespace App
         /// </summary>
         void OnOperationFailed(string serialNumber, string physicalPath, CacheKey cacheKey, string operation, object state, object result)
         {
-            var _ActCheckError = result as bool?;
+            var _Succeeded = result as bool?;
             this.RaiseOperationCompleted(
                 serialNumber,
                 operation,
                 state,
-                _ActCheckError ?? false);
+                _Succeeded ?? false);
         }
 
         public event Common.Core.Action<string, string, object, bool> OperationCompleted;

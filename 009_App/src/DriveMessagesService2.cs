@@ -24,12 +24,12 @@ namespace App
         /// <summary>
         /// The post processing list.
         /// </summary>
-        List<PostProcessedFile> lPP = new List<PostProcessedFile>();
+        List<PostProcessedFile> postProcessingList = new List<PostProcessedFile>();
 
         /// <summary>
-        /// The user infos for backup process.
+        /// The helper process started in each session, by session id.
         /// </summary>
-        Dictionary<int, Process> sessionsUserInfos = new Dictionary<int, Process>();
+        Dictionary<int, Process> sessionProcesses = new Dictionary<int, Process>();
 
         /// <summary>
         /// The lock object for getting exclusive access.
@@ -82,14 +82,14 @@ namespace App
         /// <param name="context">The context of the event.</param>
         void Instance_OnPostProcessingStarted(string applicationId, string driveFileSystemPath, object context)
         {
-            // we need exclusive access to both PostProcessingList and sessionsUserInfos
-            bool gotLock = lockObject.WaitOne();
+            // we need exclusive access to both postProcessingList and sessionProcesses
+            lockObject.WaitOne();
 
             // tracking the event
             PostProcessedFile postProcessingEvent = CreatePostProcessingEvent(driveFileSystemPath, context);
             // The event is tracked before the helper is launched, so GetPostProcessingFiles and
             // ReportSubscriberExiting already see it as pending while the launch thread runs.
-            lPP.Add(postProcessingEvent);
+            postProcessingList.Add(postProcessingEvent);
 
             // launch the post-process executable with specific arguments
             // this is a void call, we don't really care about the returned processes
@@ -107,8 +107,8 @@ namespace App
         /// <param name="success">True if the post processing succeeded.</param>
         void Instance_OnPostProcessingFinished(string applicationId, string driveFileSystemPath, object context, bool success)
         {
-            // we need exclusive access to the PostProcessingList
-            bool gotLock = lockObject.WaitOne();
+            // we need exclusive access to the postProcessingList
+            lockObject.WaitOne();
 
             // Unlike the start handler, this handler acquires and releases the lock on the same
             // thread.
@@ -118,10 +118,10 @@ namespace App
                 // FindIndex returns -1 when nothing matches, so a finish with no recorded start
                 // removes nothing but is still sent to subscribers.
                 int index = postProcessingEvent.Context != null
-                    ? lPP.FindIndex(f => postProcessingEvent.Context.Equals(f.Context))
+                    ? postProcessingList.FindIndex(f => postProcessingEvent.Context.Equals(f.Context))
                     : -1;
                 if (index >= 0)
-                    lPP.RemoveAt(index);
+                    postProcessingList.RemoveAt(index);
 
                 // Subscribers are notified while lockObject is held. NotifyEvents also takes
                 // lock(this), so both locks are held during the callbacks.
@@ -131,7 +131,7 @@ namespace App
             {
                 // This runs even if notifying throws. Otherwise the AutoResetEvent stays
                 // unsignaled and every later WaitOne blocks.
-                bool setSuccess = lockObject.Set();
+                lockObject.Set();
             }
         }
 
@@ -190,7 +190,7 @@ namespace App
                         // launched, but onComplete still runs. A session that already has a
                         // tracked helper gets no second one.
                         if (currentUserloggedSessionId >= 0
-                            && !sessionsUserInfos.ContainsKey(currentUserloggedSessionId))
+                            && !sessionProcesses.ContainsKey(currentUserloggedSessionId))
                         {
                             // launch the client process in the user session
                             long processId = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
@@ -217,9 +217,9 @@ namespace App
                                     // this session of user's login(instead of having been attached to session 0)
                                     // we're fine in terms of handling files from the phone to the PC
                                     if (!p.HasExited)
-                                        sessionsUserInfos.Add(p.SessionId, p);
+                                        sessionProcesses.Add(p.SessionId, p);
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                 }
                             }
@@ -232,7 +232,7 @@ namespace App
                     finally
                     {
                         // unlock the section protected by this object
-                        bool lockReleased = lockObject.Set();
+                        lockObject.Set();
                     }
                 });
             // This is a background thread, so it does not keep the service process alive at
@@ -272,7 +272,7 @@ namespace App
                     // Get the user session ID, in this manner we 
                     // make sure that the program is launched in the user interactive session
                     int currentUserloggedSessionId = SessionWatcherService.Instance.ActiveSessionId;
-                    long processid = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
+                    ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5448)),
                                                          StringResources.ReadString(5495) + argToPass,
                                                          null, StringResources.ReadString(5530),
                                                          currentUserloggedSessionId, 10u);
@@ -290,7 +290,7 @@ namespace App
         void Process_Exited(object sender, EventArgs e)
         {
             // we need an exclusive access here
-            bool gotLock = lockObject.WaitOne();
+            lockObject.WaitOne();
 
             // This takes lockObject on the thread that raises Exited. If ReportSubscriberExiting
             // is holding the lock while waiting for this process, it unhooks this handler first,
@@ -303,7 +303,7 @@ namespace App
                 if (p != null)
                 {
                     // remove the info about the process that has exited...
-                    bool rmvSuccess = sessionsUserInfos.Remove(p.SessionId);
+                    sessionProcesses.Remove(p.SessionId);
                     p.Dispose();
                 }
             }
@@ -313,7 +313,7 @@ namespace App
             finally
             {
                 // The lock is released even when the removal throws.
-                bool setSuccess = lockObject.Set();
+                lockObject.Set();
             }
         }
 
@@ -340,7 +340,7 @@ namespace App
                     subscribers[subscriberId] = subscriber;
                     res = true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // The call fails outside a WCF operation, for example when
                     // OperationContext.Current is null. That is reported as false, not thrown.
@@ -359,7 +359,7 @@ namespace App
             lock (this)
             {
                 // Removing an unknown id is a no-op.
-                bool ok = subscribers.Remove(subscriberId);
+                subscribers.Remove(subscriberId);
             }
         }
    
@@ -370,18 +370,18 @@ namespace App
         public PostProcessedFile[] GetPostProcessingFiles()
         {
             // get exclusive access
-            bool gotLock = lockObject.WaitOne();
+            lockObject.WaitOne();
 
             try
             {
                 // A copy is returned, so callers cannot change or enumerate the live list outside
                 // the lock.
-                return lPP.ToArray();
+                return postProcessingList.ToArray();
             }
             finally
             {
                 // release lock
-                bool setSuccess = lockObject.Set();
+                lockObject.Set();
             }
         }
 
@@ -395,12 +395,12 @@ namespace App
         public bool ReportSubscriberExiting(int processId)
         {
             // get exclusive access
-            bool gotLock = lockObject.WaitOne();
+            lockObject.WaitOne();
 
             // If no post processing is pending and the process id is the tracked one,
             // remove it from the references. When 
             // it'll actually exit we dont want to get a trap and restart it.
-            bool ret = (lPP.Count <= 0);
+            bool ret = (postProcessingList.Count <= 0);
             // If post-processing is still pending, the lock is released at once and the caller is
             // told to stay alive by getting false.
             if (ret)
@@ -419,7 +419,7 @@ namespace App
                 Process temp;
                 // The helper counts as tracked only when the entry for its session is this same
                 // process. A helper from an older session does not match.
-                if (sessionsUserInfos.TryGetValue(p.SessionId, out temp) && temp.Id == processId)
+                if (sessionProcesses.TryGetValue(p.SessionId, out temp) && temp.Id == processId)
                 {
                     // do not longer monitor this exit event => this is the correct process
                     // being exited , not a process that was previously started and exited under
@@ -439,22 +439,22 @@ namespace App
                             // shutting down.
                             temp.WaitForExit();
                             // release the section protected by this object
-                            bool lockEnded = lockObject.Set();
+                            lockObject.Set();
                         }) { IsBackground = true }.Start();
                     // clear user info collection
-                    bool d = sessionsUserInfos.Remove(temp.SessionId);
+                    sessionProcesses.Remove(temp.SessionId);
                 }
                 else
                 {
                     // if the subscriber exiting is not currently trapped - make sure that we're done
                     // with protecting the section by this object
-                    bool lockEnded = lockObject.Set();
+                    lockObject.Set();
                 }
             }
             else
             {
                 // release the section protected by this object
-                bool lockEnded = lockObject.Set();
+                lockObject.Set();
             }
 
             // ret is computed under the lock, but it may be returned before the lock is released
@@ -490,7 +490,7 @@ namespace App
                     {
                         // A subscriber whose callback throws, such as a closed channel, is dropped
                         // for good and must subscribe again.
-                        bool removed = subscribers.Remove(sid[i]);
+                        subscribers.Remove(sid[i]);
                     }
                 }
             }
@@ -520,7 +520,7 @@ namespace App
                     }
                     catch
                     {
-                        bool removed = subscribers.Remove(sid[i]);
+                        subscribers.Remove(sid[i]);
                     }
                 }
             }

@@ -21,11 +21,11 @@ namespace App
       Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(6185), Common.Core.Logging.LogMessageLevel.Service);
       // Store change events are handed to the thread pool, so subscribers are notified off the
       // thread that raised the change.
-      SettingsStore.Instance.EnabledChanged += new System.Action<bool>(OnEnabledChanged);
-      SettingsStore.Instance.AutoSaveChanged += new System.Action<bool>(OnAutoSaveChanged);
+      SettingsStore.Instance.ShowAutoPlayChanged += new System.Action<bool>(OnShowAutoPlayChanged);
+      SettingsStore.Instance.ShowTrayAppChanged += new System.Action<bool>(OnShowTrayAppChanged);
       // If the tray helper is already switched on when the service starts, it is started in the
       // active session now, because no logon event will arrive for a session that is already open.
-      if (SettingsStore.Instance.GetAutoSave())
+      if (SettingsStore.Instance.GetShowTrayApp())
         StartTrayApp(SessionWatcherService.Instance.ActiveSessionId);
       // Logon handling is wired up only after the first start attempt, so later starts come only
       // from logon events.
@@ -70,44 +70,43 @@ namespace App
       lock (this)
       {
         // Removing an unknown id is ignored.
-        bool flag = subscribers.Remove(subscriberId);
+        subscribers.Remove(subscriberId);
       }
     }
 
     /// <summary>
-    /// The public names here map onto store settings with different names, so the store key, not
-    /// the method name, decides what is read or written.
+    /// Each getter and setter reads or writes the store setting of the same name.
     /// </summary>
     public bool GetShowAutoPlay()
     {
-      return SettingsStore.Instance.GetEnabled();
+      return SettingsStore.Instance.GetShowAutoPlay();
     }
 
     public void SetShowAutoPlay(bool value)
     {
       // Change events are raised by the store, not here; a client gets OnShowAutoPlayChanged only
-      // if the store raises EnabledChanged.
-      bool flag = SettingsStore.Instance.SetEnabled(value);
+      // if the store raises ShowAutoPlayChanged.
+      SettingsStore.Instance.SetShowAutoPlay(value);
     }
 
     public bool GetShowTrayApp()
     {
-      return SettingsStore.Instance.GetAutoSave();
+      return SettingsStore.Instance.GetShowTrayApp();
     }
 
     public void SetShowTrayApp(bool value)
     {
-      bool flag = SettingsStore.Instance.SetAutoSave(value);
+      SettingsStore.Instance.SetShowTrayApp(value);
     }
 
     public int GetProgramRunNumber(string name)
     {
-      return SettingsStore.Instance.GetCounter(name);
+      return SettingsStore.Instance.GetProgramRunNumber(name);
     }
 
     public void SetProgramRunNumber(string name, int value)
     {
-      bool flag = SettingsStore.Instance.SetCounter(name, value);
+      SettingsStore.Instance.SetProgramRunNumber(name, value);
     }
 
     public bool GetEnableExtendedLogs()
@@ -117,7 +116,7 @@ namespace App
 
     public void SetEnableExtendedLogs(bool value)
     {
-      bool flag = SettingsStore.Instance.SetDebugLogging(value);
+      SettingsStore.Instance.SetDebugLogging(value);
     }
 
     public string GetDistributor()
@@ -132,72 +131,72 @@ namespace App
 
     public bool GetShowWelcomeScreen()
     {
-      return SettingsStore.Instance.GetTelemetry();
+      return SettingsStore.Instance.GetShowWelcomeScreen();
     }
 
     public void SetShowWelcomeScreen(bool value)
     {
-      bool flag = SettingsStore.Instance.SetTelemetry(value);
+      SettingsStore.Instance.SetShowWelcomeScreen(value);
     }
 
     public bool GetIsShownMountTutorialTracks(string name)
     {
-      return SettingsStore.Instance.GetFeature(name);
+      return SettingsStore.Instance.GetMountTutorialTracksShown(name);
     }
 
     public void SetIsShownMountTutorialTracks(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetFeature(name, value);
+      SettingsStore.Instance.SetMountTutorialTracksShown(name, value);
     }
 
     public bool GetIsShownMountTutorialBooks(string name)
     {
-      return SettingsStore.Instance.GetOption(name);
+      return SettingsStore.Instance.GetMountTutorialBooksShown(name);
     }
 
     public void SetIsShownMountTutorialBooks(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetOption(name, value);
+      SettingsStore.Instance.SetMountTutorialBooksShown(name, value);
     }
 
     public bool GetIsShownMountTutorialUSB(string name)
     {
-      return SettingsStore.Instance.GetFilter(name);
+      return SettingsStore.Instance.GetMountTutorialUsbShown(name);
     }
 
     public void SetIsShownMountTutorialUSB(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetFilter(name, value);
+      SettingsStore.Instance.SetMountTutorialUsbShown(name, value);
     }
 
     public bool GetShowReadWriteAttention(string name)
     {
-      return SettingsStore.Instance.GetHint(name);
+      return SettingsStore.Instance.GetReadWriteAttentionShown(name);
     }
 
     public void SetShowReadWriteAttention(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetHint(name, value);
+      SettingsStore.Instance.SetReadWriteAttentionShown(name, value);
     }
 
     public bool GetShowDRMAttention(string name)
     {
-      return SettingsStore.Instance.GetNotice(name);
+      return SettingsStore.Instance.GetDrmAttentionShown(name);
     }
 
     public void SetShowDRMAttention(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetNotice(name, value);
+      SettingsStore.Instance.SetDrmAttentionShown(name, value);
     }
 
     public bool GetShowWiFiMessage(string name)
     {
-      return SettingsStore.Instance.GetPreference(name);
+      return SettingsStore.Instance.GetWiFiMessageShown(name);
     }
 
     public void SetShowWiFiMessage(string name, bool value)
     {
-      bool flag = SettingsStore.Instance.SetPreference(name, value);
+      SettingsStore.Instance.SetWiFiMessageShown(name, value);
     }
 
     private void NotifyShowAutoPlayChanged(bool value)
@@ -220,7 +219,7 @@ namespace App
           {
             // Any exception drops the subscriber for good; the client must subscribe again to get
             // later notifications.
-            bool flag = subscribers.Remove(stringList[index]);
+            subscribers.Remove(stringList[index]);
           }
           ++index;
         }
@@ -241,7 +240,7 @@ namespace App
           }
           catch
           {
-            bool flag = subscribers.Remove(stringList[index]);
+            subscribers.Remove(stringList[index]);
           }
           ++index;
         }
@@ -255,17 +254,14 @@ namespace App
 
     private void StartTrayApp(int sessionId)
     {
-      Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(5942) + (object) sessionId, Common.Core.Logging.LogMessageLevel.Important);
+      Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(5942) + sessionId, Common.Core.Logging.LogMessageLevel.Important);
       // Success is taken as a return value of zero or more; the result is only logged, and a
       // failed start is not retried.
-      bool flag1 = Common.WinInterop.Helpers.ProcessHelper.CreateProcessAsUser(Common.WinInterop.Helpers.PathResolver.GetFullPath(StringResources.ReadString(5448)), "", (string) null, StringResources.ReadString(5530), sessionId, 10U) >= 0L;
-      Common.WinInterop.ManagedProgram.ProgramBase program = Common.WinInterop.ManagedProgram.ProgramBase.Current;
-      string message = StringResources.ReadString(6051) + sessionId + StringResources.ReadString(6162) + flag1;
-      Common.Core.Logging.LogMessageLevel messageLevel = Common.Core.Logging.LogMessageLevel.Service;
-      program.Log(message, messageLevel);
+      bool started = Common.WinInterop.Helpers.ProcessHelper.CreateProcessAsUser(Common.WinInterop.Helpers.PathResolver.GetFullPath(StringResources.ReadString(5448)), "", null, StringResources.ReadString(5530), sessionId, 10U) >= 0L;
+      Common.WinInterop.ManagedProgram.ProgramBase.Current.Log(StringResources.ReadString(6051) + sessionId + StringResources.ReadString(6162) + started, Common.Core.Logging.LogMessageLevel.Service);
     }
 
-    private void OnEnabledChanged(bool enabled)
+    private void OnShowAutoPlayChanged(bool enabled)
     {
       PSSettingsServiceHost.AutoPlayNotifier autoPlayNotifier = new PSSettingsServiceHost.AutoPlayNotifier();
       autoPlayNotifier.enabled = enabled;
@@ -273,7 +269,7 @@ namespace App
       ThreadPool.QueueUserWorkItem(autoPlayNotifier.Run);
     }
 
-    private void OnAutoSaveChanged(bool enabled)
+    private void OnShowTrayAppChanged(bool enabled)
     {
       PSSettingsServiceHost.TrayAppNotifier trayAppNotifier = new PSSettingsServiceHost.TrayAppNotifier();
       trayAppNotifier.enabled = enabled;
@@ -283,10 +279,10 @@ namespace App
 
     private void OnSessionLogon(int sessionId)
     {
-      PSSettingsServiceHost.RunNumberNotifier runNumberNotifier = new PSSettingsServiceHost.RunNumberNotifier();
-      runNumberNotifier.runNumber = sessionId;
-      runNumberNotifier.owner = this;
-      ThreadPool.QueueUserWorkItem(runNumberNotifier.Run);
+      PSSettingsServiceHost.LogonNotifier logonNotifier = new PSSettingsServiceHost.LogonNotifier();
+      logonNotifier.sessionId = sessionId;
+      logonNotifier.owner = this;
+      ThreadPool.QueueUserWorkItem(logonNotifier.Run);
     }
 
     private sealed class AutoPlayNotifier
@@ -305,9 +301,9 @@ namespace App
       public void Run(object state) => this.owner.ApplyShowTrayApp(this.enabled);
     }
 
-    private sealed class RunNumberNotifier
+    private sealed class LogonNotifier
     {
-      public int runNumber;
+      public int sessionId;
       public PSSettingsServiceHost owner;
 
       /// <summary>
@@ -316,9 +312,9 @@ namespace App
       /// </summary>
       public void Run(object state)
       {
-        if (!SettingsStore.Instance.GetAutoSave())
+        if (!SettingsStore.Instance.GetShowTrayApp())
           return;
-        this.owner.StartTrayApp(this.runNumber);
+        this.owner.StartTrayApp(this.sessionId);
       }
     }
   }

@@ -19,8 +19,8 @@ namespace App
 
 		private bool _isUpdateAvailable;
 		private Version _updateVersion;
-		private UpdateLocation _updateClient;
-		private UpdateVersionGate _updateFileManager;
+		private UpdateLocation _updateLocation;
+		private UpdateVersionGate _versionGate;
 		private UpdateManager _updateManager;
 		private Timer _checkUpdatesTimer;
 		private Dictionary<string, IUpdateServiceEventsSubscriber> _subscribersDict = new Dictionary<string, IUpdateServiceEventsSubscriber>();
@@ -31,11 +31,11 @@ namespace App
 		{
 			SettingsStore.Instance.LastCheckChanged += new Common.Core.Action<DateTime?, string>(OnLastCheckChanged);
 
-			_updateClient = new UpdateLocation();
-			_updateFileManager = new UpdateVersionGate();
+			_updateLocation = new UpdateLocation();
+			_versionGate = new UpdateVersionGate();
 			_updateManager = new UpdateManager(
-				_updateFileManager,
-				_updateClient,
+				_versionGate,
+				_updateLocation,
 				ProgramBase.Current.CurrentLogger);
 
 			_updateManager.RSSCheckFailed += OnRSSCheckFailed;
@@ -43,16 +43,16 @@ namespace App
 			_updateManager.UpdateDownloadFailed += OnUpdateDownloadFailed;
 			_updateManager.UpdateDownloadSucceeded += OnUpdateDownloadSucceeded;
 
-			DeviceDataService.Instance.RemountConfirmation += new Action<Boxed<bool>>(OnDomainUserLoggedIn);
+			DeviceDataService.Instance.RemountConfirmation += new Action<Boxed<bool>>(OnRemountConfirmation);
 
 			RefreshUpdateStatus(null);
 
 			if (_updateVersion != null)
-				_updateFileManager.SaveLastInstalledUpdateVersion(_updateVersion);
+				_versionGate.SaveLastInstalledUpdateVersion(_updateVersion);
 
 			// The timer is started only once the field holds it, since the first check can re-arm it
 			// through the field at once.
-			_checkUpdatesTimer = new Timer(OnCheckUpdatesTimerTimout, null, Timeout.Infinite, Timeout.Infinite);
+			_checkUpdatesTimer = new Timer(OnCheckUpdatesTimerTimeout, null, Timeout.Infinite, Timeout.Infinite);
 			_checkUpdatesTimer.Change(0, Timeout.Infinite);
 		}
 
@@ -64,14 +64,14 @@ namespace App
 			set { _current = value; }
 		}
 
-		private void OnDomainUserLoggedIn(Boxed<bool> handled)
+		private void OnRemountConfirmation(Boxed<bool> handled)
 		{
 			lock (this)
 			{
 				if (this.GetIsUpdateAvailable())
 				{
 					handled.Value = false;
-					long processId = ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5672)), StringResources.ReadString(6910), null, StringResources.ReadString(5530), SessionWatcherService.Instance.ActiveSessionId, 10);
+					ProcessHelper.CreateProcessAsUser(PathResolver.GetFullPath(StringResources.ReadString(5672)), StringResources.ReadString(6910), null, StringResources.ReadString(5530), SessionWatcherService.Instance.ActiveSessionId, 10);
 				}
 			}
 		}
@@ -135,10 +135,10 @@ namespace App
 
 		private void RestartUpdateCheckTimer()
 		{
-			bool timerChangeResult = _checkUpdatesTimer.Change(TimeSpan.FromHours(3), TimeSpan.FromMilliseconds(-1));
+			_checkUpdatesTimer.Change(TimeSpan.FromHours(3), Timeout.InfiniteTimeSpan);
 		}
 
-		private void OnCheckUpdatesTimerTimout(object state)
+		private void OnCheckUpdatesTimerTimeout(object state)
 		{
 			bool result = _updateManager.CheckForNewUpdates(false, false);
 
@@ -157,19 +157,19 @@ namespace App
 				return;
 			}
 
-			bool result = SettingsStore.Instance.SetLastCheck(DateTime.Now);
+			SettingsStore.Instance.SetLastCheck(DateTime.Now);
 			RestartUpdateCheckTimer();
 		}
 
 		private void OnUpdateDownloadStarted(object sender, EventArgs e)
 		{
-			bool result = SettingsStore.Instance.SetLastCheck(DateTime.Now);
+			SettingsStore.Instance.SetLastCheck(DateTime.Now);
 			RestartUpdateCheckTimer();
 		}
 
 		private void OnUpdateDownloadFailed(object sender, UpdateErrorEventArgs e)
 		{
-			bool result = SettingsStore.Instance.SetLastCheck(DateTime.Now);
+			SettingsStore.Instance.SetLastCheck(DateTime.Now);
 			RestartUpdateCheckTimer();
 		}
 
@@ -188,12 +188,12 @@ namespace App
 						if (File.Exists(filename))
 							File.Delete(filename);
 
-						File.Move(Path.Combine(((IUpdateLocation)_updateClient).TempDirectory, ((IUpdateLocation)_updateClient).UpdatePackageFilename), filename);
+						File.Move(Path.Combine(((IUpdateLocation)_updateLocation).TempDirectory, ((IUpdateLocation)_updateLocation).UpdatePackageFilename), filename);
 
 						RefreshUpdateStatus(TimeSpan.FromSeconds(-1));
 
 						if (_updateVersion != null)
-							_updateFileManager.SaveLastInstalledUpdateVersion(_updateVersion);
+							_versionGate.SaveLastInstalledUpdateVersion(_updateVersion);
 
 						OnUpdateDownloaded(_updateVersion);
 					}
@@ -202,7 +202,7 @@ namespace App
 				{ }
 			}
 
-			bool result = SettingsStore.Instance.SetLastCheck(DateTime.Now);
+			SettingsStore.Instance.SetLastCheck(DateTime.Now);
 			RestartUpdateCheckTimer();
 		}
 
@@ -231,7 +231,7 @@ namespace App
 		{
 			lock (this)
 			{
-				bool result = _subscribersDict.Remove(subscriberId);
+				_subscribersDict.Remove(subscriberId);
 			}
 		}
 
@@ -257,7 +257,7 @@ namespace App
 		{
 			lock (this)
 			{
-				return SettingsStore.Instance.GetLastCheckSource();
+				return SettingsStore.Instance.GetLastUpdateCheckTimeText();
 			}
 		}
 
@@ -313,24 +313,24 @@ namespace App
 
 		private void OnLastCheckChanged(DateTime? checkTimestamp, string checkTime)
 		{
-			bool queued = ThreadPool.QueueUserWorkItem(state => OnLastUpdateCheckTimeChanged(checkTime));
+			ThreadPool.QueueUserWorkItem(state => OnLastUpdateCheckTimeChanged(checkTime));
 		}
 
 		private void OnLastUpdateCheckTimeChanged(string checkTime)
 		{
 			lock (this)
 			{
-				List<string> deadSubscribers = new List<string>(_subscribersDict.Keys);
+				List<string> subscriberIds = new List<string>(_subscribersDict.Keys);
 
-				for (int i = 0; i < deadSubscribers.Count; i++)
+				for (int i = 0; i < subscriberIds.Count; i++)
 				{
 					try
 					{
-						_subscribersDict[deadSubscribers[i]].OnLastUpdateCheckTimeChanged(checkTime);
+						_subscribersDict[subscriberIds[i]].OnLastUpdateCheckTimeChanged(checkTime);
 					}
 					catch
 					{
-						bool result = _subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(subscriberIds[i]);
 					}
 				}
 			}
@@ -340,17 +340,17 @@ namespace App
 		{
 			lock (this)
 			{
-				List<string> deadSubscribers = new List<string>(_subscribersDict.Keys);
+				List<string> subscriberIds = new List<string>(_subscribersDict.Keys);
 
-				for (int i = 0; i < deadSubscribers.Count; i++)
+				for (int i = 0; i < subscriberIds.Count; i++)
 				{
 					try
 					{
-						_subscribersDict[deadSubscribers[i]].OnUpdateDownloaded(version);
+						_subscribersDict[subscriberIds[i]].OnUpdateDownloaded(version);
 					}
 					catch
 					{
-						bool result = _subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(subscriberIds[i]);
 					}
 				}
 			}
@@ -360,17 +360,17 @@ namespace App
 		{
 			lock (this)
 			{
-				List<string> deadSubscribers = new List<string>(_subscribersDict.Keys);
+				List<string> subscriberIds = new List<string>(_subscribersDict.Keys);
 
-				for (int i = 0; i < deadSubscribers.Count; i++)
+				for (int i = 0; i < subscriberIds.Count; i++)
 				{
 					try
 					{
-						_subscribersDict[deadSubscribers[i]].OnInstallUpdateStarting();
+						_subscribersDict[subscriberIds[i]].OnInstallUpdateStarting();
 					}
 					catch
 					{
-						bool result = _subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(subscriberIds[i]);
 					}
 				}
 			}
@@ -380,17 +380,17 @@ namespace App
 		{
 			lock (this)
 			{
-				List<string> deadSubscribers = new List<string>(_subscribersDict.Keys);
+				List<string> subscriberIds = new List<string>(_subscribersDict.Keys);
 
-				for (int i = 0; i < deadSubscribers.Count; i++)
+				for (int i = 0; i < subscriberIds.Count; i++)
 				{
 					try
 					{
-						_subscribersDict[deadSubscribers[i]].OnInstallUpdateFailed(reason);
+						_subscribersDict[subscriberIds[i]].OnInstallUpdateFailed(reason);
 					}
 					catch
 					{
-						bool result = _subscribersDict.Remove(deadSubscribers[i]);
+						_subscribersDict.Remove(subscriberIds[i]);
 					}
 				}
 			}
