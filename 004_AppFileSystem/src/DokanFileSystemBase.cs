@@ -181,9 +181,8 @@ namespace App.FileSystem
 			request.Mode = mode;
 			request.Options = options;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleCreateFile(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleCreateFile(request).Evaluate();
 		}
 
 		protected abstract QuadFlagCheck HandleCreateFile(OpenRequest request);
@@ -195,9 +194,8 @@ namespace App.FileSystem
 			var request = new OpenDirectoryRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleOpenDirectory(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleOpenDirectory(request).Evaluate();
 		}
 		protected abstract ExistsCheck HandleOpenDirectory(OpenDirectoryRequest request);
 
@@ -208,9 +206,8 @@ namespace App.FileSystem
 			var request = new CreateDirectoryRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleCreateDirectory(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleCreateDirectory(request).Evaluate();
 		}
 		protected abstract LockedCheck HandleCreateDirectory(CreateDirectoryRequest request);
 
@@ -221,9 +218,8 @@ namespace App.FileSystem
 			var request = new CleanupRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleCleanup(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleCleanup(request).Evaluate();
 		}
 		protected abstract BasicCheck HandleCleanup(CleanupRequest request);
 
@@ -234,9 +230,8 @@ namespace App.FileSystem
 			var request = new CloseFileRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleCloseFile(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleCloseFile(request).Evaluate();
 		}
 		protected abstract DeniedCheck HandleCloseFile(CloseFileRequest request);
 
@@ -259,10 +254,9 @@ namespace App.FileSystem
 			request.ReadBytes = readBytes;
 			request.Offset = offset;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			var result = HandleReadFile(pending);
-			readBytes = pending.ReadBytes;
+			TryResetTimeout(request);
+			var result = HandleReadFile(request);
+			readBytes = request.ReadBytes;
 			return result.Evaluate();
 		}
 		protected abstract FlagPairCheck HandleReadFile(ReadResult request);
@@ -284,10 +278,9 @@ namespace App.FileSystem
 			request.WrittenBytes = writtenBytes;
 			request.Offset = offset;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			var result = HandleWriteFile(pending);
-			writtenBytes = pending.WrittenBytes;
+			TryResetTimeout(request);
+			var result = HandleWriteFile(request);
+			writtenBytes = request.WrittenBytes;
 			return result.Evaluate();
 		}
 		protected abstract ActiveFlagPairCheck HandleWriteFile(WriteResult request);
@@ -299,9 +292,8 @@ namespace App.FileSystem
 			var request = new FlushFileBuffersRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleFlushFileBuffers(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleFlushFileBuffers(request).Evaluate();
 		}
 		protected abstract SecondFlagCheck HandleFlushFileBuffers(FlushFileBuffersRequest request);
 
@@ -318,10 +310,9 @@ namespace App.FileSystem
 			request.FileName = AppendPathPrefix(filename);
 			request.FileInfo = fileinfo;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			var result = HandleGetFileInformation(pending);
-			fileinfo = pending.FileInfo;
+			TryResetTimeout(request);
+			var result = HandleGetFileInformation(request);
+			fileinfo = request.FileInfo;
 			return result.Evaluate();
 		}
 		protected abstract NegatedPairCheck HandleGetFileInformation(FileInfoArgs request);
@@ -340,12 +331,11 @@ namespace App.FileSystem
 			request.FileName = AppendPathPrefix(filename);
 			request.Files = new System.Collections.Generic.List<Dokan.FileInformation>();
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			var result = HandleFindFiles(pending);
-			if (pending.Files != null)
+			TryResetTimeout(request);
+			var result = HandleFindFiles(request);
+			if (request.Files != null)
 			{
-				files.AddRange(pending.Files);
+				files.AddRange(request.Files);
 			}
 
 			return result.Evaluate();
@@ -361,9 +351,8 @@ namespace App.FileSystem
 			request.FileName = AppendPathPrefix(filename);
 			request.Attributes = attr;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleSetFileAttributes(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleSetFileAttributes(request).Evaluate();
 		}
 		protected abstract SpareCheck HandleSetFileAttributes(AttributesArgs request);
 		public int SetFileTime(
@@ -379,9 +368,8 @@ namespace App.FileSystem
 			request.LastAccessTime = atime;
 			request.LastWriteTime = mtime;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleSetFileTime(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleSetFileTime(request).Evaluate();
 		}
 		protected abstract IdleCheck HandleSetFileTime(FileTimesArgs request);
 
@@ -392,9 +380,8 @@ namespace App.FileSystem
 			var request = new DeleteFileRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleDeleteFile(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleDeleteFile(request).Evaluate();
 		}
 		protected abstract WriteFlagCheck HandleDeleteFile(DeleteFileRequest request);
 
@@ -405,9 +392,8 @@ namespace App.FileSystem
 			var request = new DeleteDirectoryRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleDeleteDirectory(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleDeleteDirectory(request).Evaluate();
 		}
 		protected abstract ReadFlagCheck HandleDeleteDirectory(DeleteDirectoryRequest request);
 
@@ -426,9 +412,8 @@ namespace App.FileSystem
 			request.NewName = AppendPathPrefix(newname);
 			request.Replace = replace;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleMoveFile(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleMoveFile(request).Evaluate();
 		}
 		protected abstract OrderedFlagCheck HandleMoveFile(RenameArgs request);
 
@@ -441,9 +426,8 @@ namespace App.FileSystem
 			request.FileName = AppendPathPrefix(filename);
 			request.Length = length;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleSetEndOfFile(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleSetEndOfFile(request).Evaluate();
 		}
 		protected abstract SharedFlagPairCheck HandleSetEndOfFile(ResizeArgs request);
 
@@ -456,9 +440,8 @@ namespace App.FileSystem
 			request.FileName = AppendPathPrefix(filename);
 			request.Length = length;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleSetAllocationSize(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleSetAllocationSize(request).Evaluate();
 		}
 		protected abstract NoOpCheck HandleSetAllocationSize(SetLengthArgs request);
 
@@ -473,9 +456,8 @@ namespace App.FileSystem
 			request.Offset = offset;
 			request.Length = length;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleLockFile(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleLockFile(request).Evaluate();
 		}
 		protected abstract TraceCheck HandleLockFile(RangeArgs request);
 
@@ -490,9 +472,8 @@ namespace App.FileSystem
 			request.Offset = offset;
 			request.Length = length;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleUnlockFile(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleUnlockFile(request).Evaluate();
 		}
 		protected abstract ProbeCheck HandleUnlockFile(LockArgs request);
 
@@ -512,12 +493,11 @@ namespace App.FileSystem
 			request.TotalBytes = totalBytes;
 			request.TotalFreeBytes = totalFreeBytes;
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			var result = HandleGetDiskFreeSpace(pending);
-			freeBytesAvailable = pending.FreeBytesAvailable;
-			totalBytes = pending.TotalBytes;
-			totalFreeBytes = pending.TotalFreeBytes;
+			TryResetTimeout(request);
+			var result = HandleGetDiskFreeSpace(request);
+			freeBytesAvailable = request.FreeBytesAvailable;
+			totalBytes = request.TotalBytes;
+			totalFreeBytes = request.TotalFreeBytes;
 			OnDiskSpaceChanged(totalBytes, totalFreeBytes, freeBytesAvailable);
 			return result.Evaluate();
 		}
@@ -527,9 +507,8 @@ namespace App.FileSystem
 		{
 			var request = new UnmountRequest();
 			request.Info = info;
-			var pending = request;
-			TryResetTimeout(pending);
-			return HandleUnmount(pending).Evaluate();
+			TryResetTimeout(request);
+			return HandleUnmount(request).Evaluate();
 		}
 		protected abstract PassCheck HandleUnmount(UnmountRequest request);
 
