@@ -445,7 +445,7 @@ namespace App.FileSystem
 			return new DeniedCheck();
 		}
 
-		protected override FlagPairCheck OnReadFile (ReadResult a_info)
+		protected override FlagPairCheck OnReadFile (ReadFileRequest a_info)
 		{
 			string logPrefix = StringTable.Get(354) + a_info.FileName + StringTable.Get(459) + a_info.Offset + StringTable.Get(170) + a_info.Buffer.Length + StringTable.Get(173) + Thread.CurrentThread.ManagedThreadId;
 			Logger.DebugLog(logPrefix);
@@ -499,7 +499,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override ActiveFlagPairCheck OnWriteFile (WriteResult a_info)
+		protected override ActiveFlagPairCheck OnWriteFile (WriteFileRequest a_info)
 		{
 			string logPrefix = StringTable.Get(561) + a_info.FileName + StringTable.Get(459) + a_info.Offset + StringTable.Get(170) + a_info.Buffer.Length + StringTable.Get(173) + Thread.CurrentThread.ManagedThreadId;
 			Logger.DebugLog(logPrefix);
@@ -1012,7 +1012,7 @@ namespace App.FileSystem
 			return new TraceCheck();
 		}
 
-		protected override ProbeCheck OnUnlockFile (LockArgs a_info)
+		protected override ProbeCheck OnUnlockFile (UnlockArgs a_info)
 		{
 			return new ProbeCheck();
 		}

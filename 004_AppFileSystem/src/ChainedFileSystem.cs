@@ -41,12 +41,12 @@ namespace App.FileSystem
         /// Core work for HandleReadFile. Its return value is handed to every frame's Unwind before
         /// HandleReadFile returns it.
         /// </summary>
-        protected abstract FlagPairCheck OnReadFile(ReadResult request);
+        protected abstract FlagPairCheck OnReadFile(ReadFileRequest request);
         /// <summary>
         /// Core work for HandleWriteFile. It receives the request produced by the last frame's
         /// Request property.
         /// </summary>
-        protected abstract ActiveFlagPairCheck OnWriteFile(WriteResult request);
+        protected abstract ActiveFlagPairCheck OnWriteFile(WriteFileRequest request);
         /// <summary>
         /// The core decorator function
         /// </summary>
@@ -94,7 +94,7 @@ namespace App.FileSystem
         /// <summary>
         /// Core work for HandleUnlockFile. It receives the request as rewritten by the chain.
         /// </summary>
-        protected abstract ProbeCheck OnUnlockFile(LockArgs request);
+        protected abstract ProbeCheck OnUnlockFile(UnlockArgs request);
         /// <summary>
         /// The core decorator function
         /// </summary>
@@ -388,9 +388,9 @@ namespace App.FileSystem
         /// The same chain pattern, built from CreateDelete frames and ending in OnReadFile.
         /// </summary>
         protected sealed override FlagPairCheck
-            HandleReadFile(ReadResult request)
+            HandleReadFile(ReadFileRequest request)
         {
-            ReadResult current = request;
+            ReadFileRequest current = request;
             FlagPairCheck result = null;
             bool proceed = true;
             var stack = new Stack<DeleteOperation>();
@@ -434,9 +434,9 @@ namespace App.FileSystem
         /// The same chain pattern, built from CreateMove frames and ending in OnWriteFile.
         /// </summary>
         protected sealed override ActiveFlagPairCheck
-            HandleWriteFile(WriteResult request)
+            HandleWriteFile(WriteFileRequest request)
         {
-            WriteResult current = request;
+            WriteFileRequest current = request;
             ActiveFlagPairCheck result = null;
             bool proceed = true;
             var stack = new Stack<EnumerateRequest>();
@@ -989,9 +989,9 @@ namespace App.FileSystem
         /// OnUnlockFile.
         /// </summary>
         protected sealed override ProbeCheck
-            HandleUnlockFile(LockArgs request)
+            HandleUnlockFile(UnlockArgs request)
         {
-            LockArgs current = request;
+            UnlockArgs current = request;
             ProbeCheck result = null;
             bool proceed = true;
             var stack = new Stack<UnlockFileFrame>();

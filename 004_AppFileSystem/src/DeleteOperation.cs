@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class DeleteOperation : OperationFrame<DeleteOperation, ReadResult, FlagPairCheck>
+    public sealed class DeleteOperation : OperationFrame<DeleteOperation, ReadFileRequest, FlagPairCheck>
     {
-        public DeleteOperation(ReadResult request, Common.Core.Func<bool, DeleteOperation> approve, Common.Core.Action<DeleteOperation, FlagPairCheck> handle)
+        public DeleteOperation(ReadFileRequest request, Common.Core.Func<bool, DeleteOperation> approve, Common.Core.Action<DeleteOperation, FlagPairCheck> handle)
             : base(request, approve, handle)
         {
         }

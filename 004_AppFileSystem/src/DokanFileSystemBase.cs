@@ -248,7 +248,7 @@ namespace App.FileSystem
 			long offset,
 			Dokan.DokanFileInfo info)
 		{
-			var request = new ReadResult();
+			var request = new ReadFileRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Buffer = buffer;
 			request.ReadBytes = readBytes;
@@ -259,7 +259,7 @@ namespace App.FileSystem
 			readBytes = request.ReadBytes;
 			return result.Evaluate();
 		}
-		protected abstract FlagPairCheck HandleReadFile(ReadResult request);
+		protected abstract FlagPairCheck HandleReadFile(ReadFileRequest request);
 
 		/// <summary>
 		/// Same copy-back order as ReadFile: WrittenBytes is taken from the request only after the
@@ -272,7 +272,7 @@ namespace App.FileSystem
 			long offset,
 			Dokan.DokanFileInfo info)
 		{
-			var request = new WriteResult();
+			var request = new WriteFileRequest();
 			request.FileName = AppendPathPrefix(filename);
 			request.Buffer = buffer;
 			request.WrittenBytes = writtenBytes;
@@ -283,7 +283,7 @@ namespace App.FileSystem
 			writtenBytes = request.WrittenBytes;
 			return result.Evaluate();
 		}
-		protected abstract ActiveFlagPairCheck HandleWriteFile(WriteResult request);
+		protected abstract ActiveFlagPairCheck HandleWriteFile(WriteFileRequest request);
 
 		public int FlushFileBuffers(
 			string filename,
@@ -467,7 +467,7 @@ namespace App.FileSystem
 			long length,
 			Dokan.DokanFileInfo info)
 		{
-			var request = new LockArgs();
+			var request = new UnlockArgs();
 			request.FileName = AppendPathPrefix(filename);
 			request.Offset = offset;
 			request.Length = length;
@@ -475,7 +475,7 @@ namespace App.FileSystem
 			TryResetTimeout(request);
 			return HandleUnlockFile(request).Evaluate();
 		}
-		protected abstract ProbeCheck HandleUnlockFile(LockArgs request);
+		protected abstract ProbeCheck HandleUnlockFile(UnlockArgs request);
 
 		/// <summary>
 		/// All three space values go back to the driver, and DiskSpaceChanged is raised on every

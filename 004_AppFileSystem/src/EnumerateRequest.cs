@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class EnumerateRequest : OperationFrame<EnumerateRequest, WriteResult, ActiveFlagPairCheck>
+    public sealed class EnumerateRequest : OperationFrame<EnumerateRequest, WriteFileRequest, ActiveFlagPairCheck>
     {
-        public EnumerateRequest(WriteResult request, Common.Core.Func<bool, EnumerateRequest> approve, Common.Core.Action<EnumerateRequest, ActiveFlagPairCheck> handle)
+        public EnumerateRequest(WriteFileRequest request, Common.Core.Func<bool, EnumerateRequest> approve, Common.Core.Action<EnumerateRequest, ActiveFlagPairCheck> handle)
             : base(request, approve, handle)
         {
         }

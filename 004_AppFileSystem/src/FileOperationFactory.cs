@@ -103,10 +103,10 @@ namespace App.FileSystem
 
         /// <summary>
         /// The parameter types do not follow the method names here and in several factory methods
-        /// below. The delete operation takes a ReadResult, and the types are paired exactly as
+        /// below. The delete operation takes a ReadFileRequest, and the types are paired exactly as
         /// written.
         /// </summary>
-        public DeleteOperation CreateDelete(ReadResult request)
+        public DeleteOperation CreateDelete(ReadFileRequest request)
         {
             return new DeleteOperation(request, new Common.Core.Func<bool, DeleteOperation>(CanDelete), new Common.Core.Action<DeleteOperation, FlagPairCheck>(HandleDelete));
         }
@@ -121,10 +121,10 @@ namespace App.FileSystem
         }
 
         /// <summary>
-        /// Move builds an EnumerateRequest from a WriteResult; the names do not describe the
+        /// Move builds an EnumerateRequest from a WriteFileRequest; the names do not describe the
         /// pairing, so change it only together with the constructor it calls.
         /// </summary>
-        public EnumerateRequest CreateMove(WriteResult request)
+        public EnumerateRequest CreateMove(WriteFileRequest request)
         {
             return new EnumerateRequest(request, new Common.Core.Func<bool, EnumerateRequest>(CanMove), new Common.Core.Action<EnumerateRequest, ActiveFlagPairCheck>(HandleMove));
         }
@@ -307,7 +307,7 @@ namespace App.FileSystem
         {
         }
 
-        public UnlockFileFrame CreateUnmount(LockArgs request)
+        public UnlockFileFrame CreateUnmount(UnlockArgs request)
         {
             return new UnlockFileFrame(request, new Common.Core.Func<bool, UnlockFileFrame>(CanUnmount), new Common.Core.Action<UnlockFileFrame, ProbeCheck>(HandleUnmount));
         }

@@ -322,13 +322,13 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override FlagPairCheck OnReadFile(ReadResult aRequest)
+        protected override FlagPairCheck OnReadFile(ReadFileRequest aRequest)
         {
             return base.OnReadFile(aRequest);
         }
 
         //----------------------------------------------------------------------
-        protected override ActiveFlagPairCheck OnWriteFile(WriteResult aRequest)
+        protected override ActiveFlagPairCheck OnWriteFile(WriteFileRequest aRequest)
         {
             // The Access field in this log text holds the buffer length.
             string logMessage = "OnReadFile [" + aRequest.FileName + " Offset=" + aRequest.Offset + ", Access=" + aRequest.Buffer.Length + "] Thread: " + Thread.CurrentThread.ManagedThreadId;
@@ -584,7 +584,7 @@ namespace App.FileSystem
         }
 
         //----------------------------------------------------------------------
-        protected override ProbeCheck OnUnlockFile(LockArgs aRequest)
+        protected override ProbeCheck OnUnlockFile(UnlockArgs aRequest)
         {
             return base.OnUnlockFile(aRequest);
         }

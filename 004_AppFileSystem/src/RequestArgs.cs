@@ -50,7 +50,7 @@ namespace App.FileSystem
     /// ReadBytes counts the bytes actually placed in Buffer and may be less than Buffer.Length at
     /// end of file.
     /// </summary>
-    public sealed class ReadResult : FileRequest
+    public sealed class ReadFileRequest : FileRequest
     {
         public byte[] Buffer { get; set; }
         public uint ReadBytes { get; set; }
@@ -79,7 +79,7 @@ namespace App.FileSystem
         public DateTime LastWriteTime { get; set; }
     }
 
-    public sealed class LockArgs : FileRequest
+    public sealed class UnlockArgs : FileRequest
     {
         public long Offset { get; set; }
         public long Length { get; set; }
@@ -93,7 +93,7 @@ namespace App.FileSystem
     /// WrittenBytes reports how many bytes of Buffer were stored starting at Offset; it may be less
     /// than Buffer.Length.
     /// </summary>
-    public sealed class WriteResult : FileRequest
+    public sealed class WriteFileRequest : FileRequest
     {
         public byte[] Buffer { get; set; }
         public uint WrittenBytes { get; set; }

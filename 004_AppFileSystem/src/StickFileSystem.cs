@@ -385,7 +385,7 @@ namespace App.FileSystem
 			}
 		}
 
-		protected override FlagPairCheck OnReadFile(ReadResult info)
+		protected override FlagPairCheck OnReadFile(ReadFileRequest info)
 		{
 			return base.OnReadFile(info);
 		}
@@ -394,7 +394,7 @@ namespace App.FileSystem
 		/// A successful write marks the track modified and refreshes its size from the stream
 		/// length, so listings show the new size before the commit.
 		/// </summary>
-		protected override ActiveFlagPairCheck OnWriteFile(WriteResult info)
+		protected override ActiveFlagPairCheck OnWriteFile(WriteFileRequest info)
 		{
 			var result = base.OnWriteFile(info);
 			if (result.Evaluate() == 0 && m_device != null)
@@ -828,7 +828,7 @@ namespace App.FileSystem
 			return base.OnLockFile(info);
 		}
 
-		protected override ProbeCheck OnUnlockFile(LockArgs info)
+		protected override ProbeCheck OnUnlockFile(UnlockArgs info)
 		{
 			return base.OnUnlockFile(info);
 		}

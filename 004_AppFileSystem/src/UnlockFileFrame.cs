@@ -1,8 +1,8 @@
 namespace App.FileSystem
 {
-    public sealed class UnlockFileFrame : OperationFrame<UnlockFileFrame, LockArgs, ProbeCheck>
+    public sealed class UnlockFileFrame : OperationFrame<UnlockFileFrame, UnlockArgs, ProbeCheck>
     {
-        public UnlockFileFrame(LockArgs request, Common.Core.Func<bool, UnlockFileFrame> approve, Common.Core.Action<UnlockFileFrame, ProbeCheck> handle)
+        public UnlockFileFrame(UnlockArgs request, Common.Core.Func<bool, UnlockFileFrame> approve, Common.Core.Action<UnlockFileFrame, ProbeCheck> handle)
             : base(request, approve, handle)
         {
         }
