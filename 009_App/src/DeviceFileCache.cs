@@ -798,40 +798,40 @@ namespace App
         /// </summary>
         string GetVolumeLabel(MountPointInfo mountPoint, string volumeName)
         {
-            string _Temp = "_PS_";
+            string _Prefix = "_PS_";
             if (mountPoint.Type == MelreDex.Model.MountPointType.AFC6)
             {
-                _Temp = "_ExactPath_";
+                _Prefix = "_ExactPath_";
             }
             else
             {
                 if (mountPoint.Type == MelreDex.Model.MountPointType.Docs)
                 {
-                    _Temp = "_Doc_";
+                    _Prefix = "_Doc_";
                 }
                 else
                 {
                     if (mountPoint.Type == MelreDex.Model.MountPointType.Media)
                     {
-                        _Temp = "_Pic_";
+                        _Prefix = "_Pic_";
                     }
                     else
                     {
                         if (mountPoint.Type == MountPointType.Containers_Data)
                         {
-                            _Temp = "_Other_";
+                            _Prefix = "_Other_";
                         }
                         else
                         {
                             if (mountPoint.Type == MountPointType.App)
                             {
-                                _Temp = ((MountPointDetails)mountPoint).Application.Name;
+                                _Prefix = ((MountPointDetails)mountPoint).Application.Name;
                             }
                         }
                     }
                 }
             }
-            return _Temp + "_" + volumeName;
+            return _Prefix + "_" + volumeName;
         }
 
         /// <summary>
@@ -841,126 +841,126 @@ namespace App
         string GetIconFilePath(string serialNumber, DeviceModelType modelType, MountPointType mountType, string physicalPath)
         {
             string _ResultFilePath = null;
-            string _Image = string.Empty;
+            string _Offset = string.Empty;
             switch (modelType)
             {
                 case DeviceModelType.iPhone1:
                     {
-                        _Image = "0,0";
+                        _Offset = "0,0";
                         break;
                     }
                 case DeviceModelType.iPhone3G:
                     {
-                        _Image = "-16,0";
+                        _Offset = "-16,0";
                         break;
                     }
                 case DeviceModelType.iPhone4Black:
                 case DeviceModelType.iPhone4SBlack:
                 case DeviceModelType.iPhone5Black:
                     {
-                        _Image = "-32,0";
+                        _Offset = "-32,0";
                         break;
                     }
                 case DeviceModelType.iPhone4White:
                 case DeviceModelType.iPhone4SWhite:
                 case DeviceModelType.iPhone5White:
                     {
-                        _Image = "-48,0";
+                        _Offset = "-48,0";
                         break;
                     }
                 case DeviceModelType.iPhone5C:
                     {
-                        _Image = "-64,0";
+                        _Offset = "-64,0";
                         break;
                     }
                 case DeviceModelType.iPhone5S:
                     {
-                        _Image = "-80,0";
+                        _Offset = "-80,0";
                         break;
                     }
                 case DeviceModelType.iPod1:
                     {
-                        _Image = "-96,0";
+                        _Offset = "-96,0";
                         break;
                     }
                 case DeviceModelType.iPod2:
                 case DeviceModelType.iPod3:
                     {
-                        _Image = "-112,0";
+                        _Offset = "-112,0";
                         break;
                     }
                 case DeviceModelType.iPod4Black:
                 case DeviceModelType.iPod5Black:
                     {
-                        _Image = "0,0";
+                        _Offset = "0,0";
                         break;
                     }
                 case DeviceModelType.iPod4White:
                 case DeviceModelType.iPod5Silver:
                     {
-                        _Image = "-128,0";
+                        _Offset = "-128,0";
                         break;
                     }
                 case DeviceModelType.iPad:
                     {
-                        _Image = "-144,0";
+                        _Offset = "-144,0";
                         break;
                     }
                 case DeviceModelType.iPad2Black:
                     {
-                        _Image = "-160,0";
+                        _Offset = "-160,0";
                         break;
                     }
                 case DeviceModelType.iPad3Black:
                     {
-                        _Image = "-176,0";
+                        _Offset = "-176,0";
                         break;
                     }
                 case DeviceModelType.iPad4Black:
                     {
-                        _Image = "-192,0";
+                        _Offset = "-192,0";
                         break;
                     }
                 case DeviceModelType.iPadMiniBlack:
                 case DeviceModelType.iPadMiniWhite:
                     {
-                        _Image = "-208,0";
+                        _Offset = "-208,0";
                         break;
                     }
                 case DeviceModelType.iPadAir:
                     {
-                        _Image = "-224,0";
+                        _Offset = "-224,0";
                         break;
                     }
                 case DeviceModelType.iPadMiniRetina:
                     {
-                        _Image = "-240,0";
+                        _Offset = "-240,0";
                         break;
                     }
                 case DeviceModelType.AppleTV2:
                 case DeviceModelType.AppleTV3:
                     {
-                        _Image = "-256,0";
+                        _Offset = "-256,0";
                         break;
                     }
                 case DeviceModelType.iPhone3GS:
                     {
-                        _Image = "-272,0";
+                        _Offset = "-272,0";
                         break;
                     }
                 case DeviceModelType.IPhone4CDMA:
                     {
-                        _Image = "-288,0";
+                        _Offset = "-288,0";
                         break;
                     }
                 case DeviceModelType.iPadAirWhite:
                     {
-                        _Image = "-304,0";
+                        _Offset = "-304,0";
                         break;
                     }
                 default:
                     {
-                        _Image = "0,0";
+                        _Offset = "0,0";
                         break;
                     }
             }
@@ -985,7 +985,7 @@ namespace App
                 default:
                     {
                         string _Type = mountType.ToString().ToLower();
-                        _FileName = string.Format(StringResources.ReadString(2096), _Image, _Type);
+                        _FileName = string.Format(StringResources.ReadString(2096), _Offset, _Type);
                         break;
                     }
             }

@@ -138,11 +138,11 @@ namespace App
         /// <summary>
         /// Handles the OnFileOperationMessage event of Instance control.
         /// </summary>
-        /// <param name="arg1">The arg1.</param>
+        /// <param name="serialNumber">The serial number of the device.</param>
         /// <param name="driveFileSystemPath">The drive file system path.</param>
         /// <param name="fileOperationMessage">The file operation message.</param>
-        /// <param name="arg4">The arg4.</param>
-        void Instance_OnFileOperationMessage(string arg1, string driveFileSystemPath, AMDeviceFileOperationMessage fileOperationMessage, object arg4)
+        /// <param name="state">The state passed with the message.</param>
+        void Instance_OnFileOperationMessage(string serialNumber, string driveFileSystemPath, AMDeviceFileOperationMessage fileOperationMessage, object state)
         {
             // Uploads only collect names. The launch waits for a drop message, so a batch of
             // uploads leads to one helper start.
